@@ -1,0 +1,247 @@
+using TALLENEX.Shared.Controls;
+using TALLENEX.Shared.Controls.BaseControls;
+using TALLENEX.Shared.StruCad;
+using TALLENEX.Shared.StruCad.Plotting;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using System.Drawing.Printing;
+
+using Teigha.Core;
+using Teigha.TG;
+using Teigha.TD;
+using System.IO;
+
+
+namespace TALLENEX.Applications.DrawingViewer.Controls
+{
+    public class DrawingViewerControl : BaseControl
+    {
+        #region enum MouseToolMode
+        public enum MouseToolMode
+        {
+            Pan,
+            Zoom
+        }
+        /// <summary>
+        /// Values are +1 for in, -1 for out and 0 for extents.
+        /// </summary>
+        public enum ZoomType
+        {
+            ZoomIn = 1,
+            ZoomOut = -1,
+            ZoomExtents = 0
+        }
+        #endregion
+
+        #region Variables
+
+        private DrawingViewerControl.MouseToolMode _mouseMode;
+        private PrinterSettings _printerSettings;
+        private Color _backgroundColor = Color.White;
+        private bool _printColor = Properties.Settings.Default.PrintColour;
+        private bool _showColors = Properties.Settings.Default.ShowColours;
+
+        // properties in AutoCAD
+        private List<DrawingView> _viewers = new List<DrawingView>();
+        private DrawingView _viewer = null;
+        private OdDbDatabase _tdDatabase = null;
+        private OdDgDatabase _tgDatabase = null;
+        private System.ComponentModel.IContainer components = null;
+        #endregion
+
+        #region Form Code
+
+        /// <summary>
+        /// Default constructor.
+        /// </summary>
+        public DrawingViewerControl()
+            : base()
+        {
+            this.InitializeComponent();
+            if (!DesignMode)
+            {
+            }
+        }
+
+        #endregion
+
+        #region Browsable Properties
+
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public Color BackgroundColor
+        {
+            get { return _backgroundColor; }
+            set
+            {
+                _backgroundColor = value;
+                // Before a drawing is loaded the colour is only stored. CreateViews applies it to
+                // the new viewer.
+                if (_viewer != null)
+                {
+                    _viewer.BackgroundColour = _backgroundColor;
+                    foreach (DrawingView v in _viewers)
+                    {
+                        v.BackgroundColour = _backgroundColor;
+                    }
+                }
+            }
+        }
+
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public DrawingViewerControl.MouseToolMode MouseMode
+        {
+            get { return _mouseMode; }
+            set
+            {
+                _mouseMode = value;
+                if (_viewer != null)
+                {
+                    _viewer.MouseMode = _mouseMode;
+                }
+            }
+        }
+
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public bool PrintColor
+        {
+            get { return _printColor; }
+            set { _printColor = value; }
+        }
+
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public bool ShowColors
+        {
+            get { return _showColors; }
+            set
+            {
+                _showColors = value;
+                if (_viewer != null)
+                {
+                    _viewer.ShowColours = _showColors;
+                    foreach (DrawingView v in _viewers)
+                    {
+                        v.ShowColours = _showColors;
+                    }
+                }
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public void LoadDrawing(string fileName)
+        {
+            DeleteViews();
+            // Only a lowercase ".dwg" extension selects DWG; every other file is treated as DGN.
+            bool DWGFile = (Path.GetExtension(fileName) == ".dwg");
+            // Create a View with a DWG or DGN Database object Id
+            CreateViews(DWGFile, fileName);
+        }
+
+        
+        /// <summary>
+        /// This method creates and sets up DrawingView control in user control window.
+        /// </summary>
+        /// <param name="DWG">True for a DWG file, false for DGN.</param>
+        /// <param name="fName">Name of the drawing file.</param>
+        private void CreateViews(bool DWG, string fName)
+        {
+            // add the view control
+            _viewer = new DrawingView();
+            // The colour is set before ResetDevice so the new device gets this background and its
+            // palette.
+            _viewer.BackgroundColour = _backgroundColor;
+            _viewer.ResetDevice(DWG);
+            _viewers.Add(_viewer);
+            // DeleteViews has just cleared the list, so the first entry is the viewer created
+            // here.
+            _viewer = _viewers.First();
+            _viewer.Dock = DockStyle.Fill;
+            _viewer.Margin = new Padding(1);
+            Controls.Add(_viewer);
+            _viewer.Focus();
+            _viewer.FitView();
+        }
+
+        private void DeleteViews()
+        {
+            // Each device is released before its view is dropped from the list and the controls.
+            foreach (DrawingView v in _viewers)
+            {
+                v.DeleteContext();
+            }
+            _viewers.Clear();
+            Controls.Clear();
+        }
+
+        public void Zoom(ZoomType zoomType)
+        {
+            if (_viewer != null)
+            {
+                switch (zoomType)
+                {
+                    case ZoomType.ZoomExtents:
+                        _viewer.FitView();
+                        break;
+                    case ZoomType.ZoomIn:
+                        _viewer.Zoom(DrawingView.ZoomFactor);
+                        break;
+                    case ZoomType.ZoomOut:
+                        // Zooming out uses the reciprocal, 1 / 1.5 ≈ 0.667, so one step in and one
+                        // step out give back the original scale.
+                        _viewer.Zoom(1 / DrawingView.ZoomFactor);
+                        break;
+                }
+            }
+        }
+
+        public void Print(string fileName)
+        {
+            if (_viewer != null)
+            {
+               
+            }
+        }
+
+        public void QuickPrint(string fileName)
+        {
+            if (_viewer != null)
+            {
+            }
+        }
+
+        #endregion
+
+        #region IDisposable Implementation
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">Determines whether managed resources should be disposed.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #endregion
+
+        #region Windows Control Designer Generated Code
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.AutoScaleMode = AutoScaleMode.Font;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,15 @@
+using Ascon.Pilot.SDK;
+using Ascon.Pilot.SDK.Menu;
+using System;
+
+namespace PilotIcePlugin
+{
+    /// <summary>
+    /// A pair of an attribute name and a settings value.
+    /// </summary>
+    public class PairAttributeSetting
+    {
+        public String attribute;
+        public String setting;
+    }
+}

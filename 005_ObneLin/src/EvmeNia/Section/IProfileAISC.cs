@@ -1,0 +1,7 @@
+namespace EvmeNia.Section
+{
+    public interface IProfileAISC : IRolledProfile
+    {
+        int Team { get; }
+    }
+}

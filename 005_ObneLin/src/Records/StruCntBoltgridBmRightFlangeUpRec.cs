@@ -1,0 +1,15 @@
+namespace ObneLin.Records
+{
+    /// <summary>
+    /// Symmetric bolt grid layout, stored under its own keyword.
+    /// </summary>
+    public class StruCntBoltgridBmRightFlangeUpRec : StruCntBoltgridSymmetricalRec
+    {
+        #region StruCntRecord Members
+        public override string KeyWord
+        {
+            get { return "BOLTGRID_BEAM_RIGHT_FLANGE_UP"; }
+        }
+        #endregion
+    }
+}

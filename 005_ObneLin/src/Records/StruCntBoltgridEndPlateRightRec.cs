@@ -1,0 +1,15 @@
+namespace ObneLin.Records
+{
+    /// <summary>
+    /// Symmetric bolt grid layout under its own keyword.
+    /// </summary>
+    public class StruCntBoltgridEndPlateRightRec : StruCntBoltgridSymmetricalRec
+    {
+        #region StruCntRecord Members
+        public override string KeyWord
+        {
+            get { return "BOLTGRID_END_PLATE_RIGHT"; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,15 @@
+namespace ObneLin.Records
+{
+    /// <summary>
+    /// Uses the end plate layout unchanged under its own keyword.
+    /// </summary>
+    public class StruCntEndPlateBeamRightRec : StruCntEndPlateRec
+    {
+        #region StruCntRecord Members
+        public override string KeyWord
+        {
+            get { return "END_PLATE_BEAM_RIGHT"; }
+        }
+        #endregion
+    }
+}

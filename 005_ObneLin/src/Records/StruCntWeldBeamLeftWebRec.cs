@@ -1,0 +1,16 @@
+namespace ObneLin.Records
+{
+    /// <summary>
+    /// Weld layout under its own keyword.
+    /// </summary>
+    public class StruCntWeldBeamLeftWebRec : StruCntWeldMemberRec
+    {
+        #region StruCntRecord Members
+        public override string KeyWord
+        {
+            get { return "WELD_BEAM_LEFT_WEB"; }
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,15 @@
+namespace ObneLin.Records
+{
+    /// <summary>
+    /// Weld layout under its own keyword.
+    /// </summary>
+    public class StruCntWeldBeamRightBottomFlangeRec : StruCntWeldMemberRec
+    {
+        #region StruCntRecord Members
+        public override string KeyWord
+        {
+            get { return "WELD_BEAM_RIGHT_BOTTOM_FLANGE"; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,7 @@
+namespace Teigha.ApplicationServices
+{
+    /// <summary>
+    /// Handler signature for document collection events.
+    /// </summary>
+    public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace Teigha.ApplicationServices
+{
+    /// <summary>
+    /// Handler signature raised before a layout switch.
+    /// </summary>
+    public delegate void LayoutSwitchingEventHandler(object sender, LayoutSwitchingEventArgs Args);
+}

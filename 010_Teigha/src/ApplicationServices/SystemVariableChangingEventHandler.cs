@@ -1,0 +1,7 @@
+namespace Teigha.ApplicationServices
+{
+    /// <summary>
+    /// Handler signature raised before a system variable changes.
+    /// </summary>
+    public delegate void SystemVariableChangingEventHandler(object sender, SystemVariableChangingEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace Teigha.EditorInput
+{
+    /// <summary>
+    /// Handler signature raised when a drag operation ends.
+    /// </summary>
+    public delegate void DraggingEndedEventHandler(object sender, DraggingEndedEventArgs e);
+}

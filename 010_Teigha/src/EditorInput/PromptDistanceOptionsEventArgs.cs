@@ -1,0 +1,42 @@
+using System;
+using System.Runtime.ExceptionServices;
+using Teigha.Runtime;
+using Teigha.Geometry;
+using Teigha.GraphicsInterface;
+using Teigha.DatabaseServices;
+using Teigha.DatabaseServices.TransactionManager;
+using Teigha.Colors;
+using Teigha.ApplicationServices;
+using FLT = System.Single;
+using WORD = System.UInt16;
+using DWORD = System.UInt32;
+using UINT = System.UInt32;
+using INT32 = System.Int32;
+using UINT32 = System.UInt32;
+using LONG = System.Int32;
+using INT64 = System.Int64;
+using BYTE = System.Byte;
+using DWORDLONG = System.UInt64;
+using HANDLE = System.IntPtr;
+using Gs;
+
+namespace Teigha.EditorInput
+{
+  /// <summary>
+  /// Passes the distance prompt options through unchanged.
+  /// </summary>
+  public class PromptDistanceOptionsEventArgs : EventArgs
+  {
+    private PromptDistanceOptions m_options;
+
+    internal PromptDistanceOptionsEventArgs(PromptDistanceOptions options) {
+      this.m_options = options;
+    }
+
+    public PromptDistanceOptions Options {
+      get {
+        return this.m_options;
+      }
+    }
+  }
+}

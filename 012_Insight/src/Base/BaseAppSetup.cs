@@ -1,0 +1,75 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Base
+{
+    [Serializable]
+    [DisplayName("Application Options")]
+    public class BaseAppSetup : InsightAppSetup, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The field is set before the base Singleton is assigned, because the getter reads that
+        /// field; both then hold the same instance.
+        /// </summary>
+        public static new BaseAppSetup Singleton { get => singleton;
+            set
+            {
+                singleton = value; 
+                InsightAppSetup.Singleton = Singleton;
+            }
+        }
+
+        internal override void NotifyPropertyChanged(string property)
+        {
+            Insight.NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, property);
+        }
+
+
+        static BaseAppSetup singleton;
+
+        #region Events
+
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+        #endregion
+
+        internal override void Save()
+        {
+            if (savingWorker == null)
+            {
+                savingWorker = new BackgroundWorker();
+                savingWorker.DoWork += savingWorker_DoWork;
+            }
+
+            // Nothing is written while in startup mode or before both singletons exist.
+            if (InsightAppSetup.Singleton != null && Singleton != null && !Singleton.InStartupMode) // if not in startup mode
+            {
+                savingWorker.RunWorkerAsync();
+            }
+        }
+
+        private void savingWorker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            // Any failure is swallowed, so a failed save never reaches the caller.
+            try
+            {
+                // FileMode.Create truncates an existing settings file before the new content is
+                // written.
+                using (var fileStream = File.Open(AppSettingsPath, FileMode.Create))
+                {
+                    var serializer = new XmlSerializer(typeof(BaseAppSetup));
+
+                    // The static Singleton is written, not the instance Save was called on.
+                    serializer.Serialize(fileStream, Singleton);
+                    fileStream.Close();
+                }
+            }
+            catch (Exception)
+            {
+                // ignored
+            }
+        }
+    }
+}

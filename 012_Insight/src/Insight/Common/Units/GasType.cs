@@ -1,0 +1,7 @@
+namespace Insight.Common.Units
+{
+    /// <summary>
+    /// Combustible is zero and therefore the default gas type.
+    /// </summary>
+    public enum GasType { Combustible, Toxic }
+}

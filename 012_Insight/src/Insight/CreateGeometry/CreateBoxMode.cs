@@ -1,0 +1,7 @@
+namespace Insight.CreateGeometry
+{
+    /// <summary>
+    /// FirstPoint is zero and therefore the default box creation mode.
+    /// </summary>
+    public enum CreateBoxMode { FirstPoint, SecondPoint, Height}
+}

@@ -1,0 +1,99 @@
+using Insight.Common.Units;
+using System.Windows;
+using System.Windows.Controls;
+using Xceed.Wpf.Toolkit;
+using Xceed.Wpf.Toolkit.PropertyGrid;
+using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
+
+namespace Insight.UserInterface.Custom_Editors
+{
+    /// <summary>
+    /// Interaction logic for TimeEditor.xaml
+    /// </summary>
+    public partial class TimeEditor : UserControl, ITypeEditor, System.ComponentModel.INotifyPropertyChanged
+    {
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value"
+            , typeof(Time), typeof(TimeEditor)
+            , new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public Time Value
+        {
+            get { return (Time)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+        /// <summary>
+        /// Reads and takes the number in the current unit. The setter converts it to the standard
+        /// figure before building a new Time with the same unit.
+        /// </summary>
+        public double DisplayValue
+        {
+            get { return Value.DisplayValue; }
+            set
+            {
+                var standardValue = Units.ConvertToStandard(value, Value.Unit);
+                Value = new Time(standardValue, Value.Unit, 2);
+            }
+        }
+        public TimeEditor()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Nulls and unchanged numbers are ignored, so filling the box does not write back. The box
+        /// holds a number in the current unit, which is converted to standard first.
+        /// </summary>
+        private void doubleUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (e.OldValue != null && e.NewValue != null && (double)e.OldValue != (double)e.NewValue)
+            {
+                var standardValue = Units.ConvertToStandard((double)e.NewValue, Value.Unit);
+                Value = new Time(standardValue, Value.Unit, 2);
+            }
+        }
+        /// <summary>
+        /// Read-only items bind one way, so edits here never reach the property.
+        /// </summary>
+        public FrameworkElement ResolveEditor(PropertyItem propertyItem)
+        {
+            var binding = new System.Windows.Data.Binding("Value") { Source = propertyItem, Mode = propertyItem.IsReadOnly ? System.Windows.Data.BindingMode.OneWay : System.Windows.Data.BindingMode.TwoWay };
+            System.Windows.Data.BindingOperations.SetBinding(this, ValueProperty, binding);
+            return this;
+        }
+        /// <summary>
+        /// Steps one display unit, then converts, so 5 in the shown unit becomes 6 or 4 in that
+        /// unit, not one standard unit.
+        /// </summary>
+        private void ButtonSpinner_Spin(object sender, SpinEventArgs e)
+        {
+            if (e.Direction == SpinDirection.Increase)
+            {
+                Value = new Time(Units.ConvertToStandard(Value.DisplayValue + 1, Value.Unit), Value.Unit, 2);
+            }
+            else
+            {
+                Value = new Time(Units.ConvertToStandard(Value.DisplayValue - 1, Value.Unit), Value.Unit, 2);
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds from the same standard figure with the current unit, so the quantity keeps its
+        /// size while its shown number follows the unit. Skipped when nothing is bound yet.
+        /// </summary>
+        private void unitSelector_UnitChanged(object sender, System.EventArgs e)
+        {
+            if (Value != null)
+            {
+                Value = new Time(Value.Value, Value.Unit, 2);
+            }
+        }
+        /// <summary>
+        /// The unit handler is attached only once the control has loaded.
+        /// </summary>
+        private void TimeEditorUC_Loaded(object sender, RoutedEventArgs e)
+        {
+            unitSelector.UnitChanged += unitSelector_UnitChanged;
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+    }
+}
