@@ -140,6 +140,7 @@ namespace ObneLin
         FILLET = 1,
         FILLET_TOP = 2,
         FILLET_BOT = 3,
+        Unknown = UNDEFINDED,
     }
 
     public enum TRANSVERSE_DEPTH_TYPE
@@ -247,7 +248,10 @@ namespace ObneLin
         Lower = 1,
         Middle = 2,
         UpToLo = 3,
-        LoToUp = 4
+        LoToUp = 4,
+        // The two slope directions by the end the cut starts from.
+        UpTangent = UpToLo,
+        LowTangent = LoToUp
     }
 
     internal enum EXTEND_TYPE

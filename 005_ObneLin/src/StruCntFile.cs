@@ -595,14 +595,14 @@ namespace ObneLin
                 m_FileRecords[record.KeyWord] = record;
         }
         /// <summary>
-        /// This only makes sure an extra data record exists in the table, creating an empty one if
-        /// needed.
+        /// Stores the value under its key in the extra data record, creating the record if needed.
         /// </summary>
         public void AddExtraData(string key, double value)
         {
             StruCntExtraDataRec aRec = ExtraData;
             if (aRec == null)
                 aRec = new StruCntExtraDataRec();
+            aRec.AddExtraValue(key, value);
             m_FileRecords[aRec.KeyWord] = aRec;
         }
 
@@ -640,7 +640,7 @@ namespace ObneLin
             string newname = name;
             string existingName = "null";
             newname = newname.Replace("*", "X");
-            newname.ToUpper();
+            newname = newname.ToUpper();
             if (!SteelProfileAdapter.Instance.ProfileExists(adapter.ToString(), newname, out existingName))
                 existingName = "null";
             
@@ -962,6 +962,8 @@ namespace ObneLin
                         currRecord = new StruCntTopWasherRec();
                     else if(line.StartsWith("PLATECLR_"))
                         currRecord = new StruCntPlateClearenceRec();
+                    else if (line.StartsWith("EXTRA_DATA"))
+                        currRecord = new StruCntExtraDataRec();
 
                     // A line that matches no keyword is skipped rather than rejected, so the
                     // reader moves on line by line until it reaches a keyword it knows.

@@ -107,9 +107,10 @@ namespace ObneLin.Records
         {
             if (m_Version == null)
                 return -1.0;
-            // Anything shorter than the keyword plus three characters and not starting with it has
-            // no number; e.g. "VERSION 1.4" passes, and the digits after the keyword become 1.4.
-            if (!m_Version.StartsWith(KeyWord) && m_Version.Length < KeyWord.Length + 3)
+            // Anything not starting with the keyword, or shorter than the keyword plus three
+            // characters, has no number; e.g. "VERSION 1.4" passes, and the digits after the
+            // keyword become 1.4.
+            if (!m_Version.StartsWith(KeyWord) || m_Version.Length < KeyWord.Length + 3)
                 return -1.0;
 
             int idx = KeyWord.Length;
@@ -143,7 +144,7 @@ namespace ObneLin.Records
                 {
                     break;
                 }
-                strVersion.Trim();
+                strVersion = strVersion.Trim();
                 // Leading spaces are stripped here because Export writes the macro description
                 // with one leading space.
                 while (strVersion.Length > 0 && strVersion[0] == ' ')

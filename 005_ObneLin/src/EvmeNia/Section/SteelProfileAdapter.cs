@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SteelProfile = ObneLin.Entities.SteelProfile;
 
 namespace EvmeNia.Section
 {
