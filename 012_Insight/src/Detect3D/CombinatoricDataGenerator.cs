@@ -4,7 +4,6 @@ using Insight.Export;
 using System.Windows.Forms;
 using System.Linq;
 using System.Collections.Generic;
-using Insight.Core;
 using System.ComponentModel;
 using System;
 using System.IO;

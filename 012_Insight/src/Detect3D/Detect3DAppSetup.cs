@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.IO;
 using Insight;
 using System.Xml.Serialization;
-using MiscUtility;
 using Insight.Common.Units;
 using LogicNP.CryptoLicensing;
 using Insight.Licensing;

@@ -14,7 +14,6 @@ using Insight;
 using Insight.Common;
 using Insight.Common.Interfaces;
 using Insight.Geometry;
-using Insight.Layouts;
 using Insight.Maths;
 using Insight.UserInterface;
 using Insight.UserInterface.Custom_Editors;

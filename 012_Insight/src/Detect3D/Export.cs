@@ -25,8 +25,6 @@ using Insight.Optimization;
 
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using Insight.Owin.Server.Services;
-using Insight.Pathway;
 
 using Detect3D.FireMapping;
 using Detect3D.GasMapping;

@@ -1,9 +1,7 @@
 using Insight;
 using Insight.Common;
 using Insight.Common.Interfaces;
-using Insight.Hashing;
 using Insight.Maths;
-using Insight.Maths.Extensions;
 using Insight.Octrees;
 using Insight.ViewModels;
 using System;

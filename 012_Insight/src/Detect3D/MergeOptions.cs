@@ -5,7 +5,6 @@ using System.Windows;
 using System.Xml.Serialization;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Insight.AR;
 using System.Runtime.CompilerServices;
 
 namespace Detect3D

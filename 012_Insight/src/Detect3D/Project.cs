@@ -10,7 +10,7 @@ using devDept.Geometry;
 using Detect3D.FireMapping;
 using Detect3D.GasMapping;
 using Detect3D.Optimization;
-using Detect3D.UserInterface.Detect3DUI;
+using static Detect3D.UserInterface.Detect3DUI;
 using Insight;
 using Insight.Common;
 using Insight.Common.Units;

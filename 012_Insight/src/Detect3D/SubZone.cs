@@ -16,8 +16,6 @@ using Insight;
 using Insight.Common;
 using Insight.Common.Units;
 using Insight.Common.Interfaces;
-using Insight.CGDG;
-using Insight.Grids;
 using Insight.Octrees;
 using Insight.Maths;
 using Insight.ViewModels;

@@ -2,7 +2,6 @@ using devDept.Eyeshot.Entities;
 using Insight.CFD;
 using Insight.Maths;
 using Insight.UserInterface;
-using Insight.UserInterface.ViewModels;
 using System;
 using System.Drawing;
 using System.Xml.Serialization;

@@ -12,7 +12,6 @@ using static Detect3DCore.Diagnostics.Logging;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Realization.LiveHighlighting;
 using Detect3D;
 using MessageBox = Insight.UserInterface.MessageBox;
 

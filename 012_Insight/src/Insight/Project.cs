@@ -7,7 +7,6 @@ namespace Insight
     using Maths;
     using MoreLinq;
     using Newtonsoft.Json;
-    using ObjectViewer.ViewModels;
     using System;
     using System.IO;
     using System.IO.Compression;

@@ -9,14 +9,11 @@ using System.Drawing;
 using System.Linq;
 using System.Xml.Serialization;
 using Insight.Common;
-using Insight.Common.Extensions;
 using Insight.Common.Units;
 using Insight.Geometry;
 using Insight.ViewModels;
 using System.Threading.Tasks;
-using Insight.Geometry.Query;
 using Insight.UserInterface;
-using Insight.Menus;
 
 namespace Insight
 {

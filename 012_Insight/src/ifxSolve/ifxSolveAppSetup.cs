@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Insight;
 using Insight.CFD;
-using Insight.CSharp;
 using ifxSolve.ViewModels;
 using InFlux;
 using System.ComponentModel;

@@ -1,10 +1,8 @@
 using Insight;
 using Insight.Common.Units;
-using Insight.Extensions;
 using Insight.Maths;
 using Insight.UserInterface;
 using Insight.UserInterface.Custom_Editors;
-using Insight.Utility;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -14,7 +12,6 @@ using System.Windows.Media.Media3D;
 using System.Windows.Forms;
 using Xceed.Wpf.Toolkit;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Insight.Algorithms.Integrity;
 
 namespace Detect3D.FireMapping
 {

@@ -6,16 +6,10 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using Insight;
-using Insight.Base;
-using Insight.Algorithms.Standards;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
 using Insight.Maths;
-using Insight.Algorithms.Visibility;
 using Insight.Common;
-using Insight.EventData;
-using Insight.UI;
-using Detect3D.ModelFormats.Command_Queue_Shared;
 
 namespace Detect3D.FireMapping
 {

@@ -11,7 +11,6 @@ using Detect3D;
 using Ookii.Dialogs.Wpf;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using Insight.Cad;
 using Insight.Common;
 using Detect3D.Optimization;
 

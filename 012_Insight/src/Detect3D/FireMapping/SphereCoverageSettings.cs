@@ -1,10 +1,8 @@
 using Insight;
 using Insight.Common.Units;
-using Insight.Extensions;
 using Insight.Maths;
 using Insight.UserInterface;
 using Insight.UserInterface.Custom_Editors;
-using Insight.Utility;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ namespace Detect3D.UserInterface {
     using Detect3D.FireMapping;
     using Insight;
     using Insight.Common;
-    using Insight.Interfaces;
     using Insight.Maths;
     using Insight.UserInterface;
     using Insight.ViewModels;

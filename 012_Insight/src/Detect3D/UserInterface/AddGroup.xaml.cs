@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows;
 using Insight;
 using Insight.Common;
-using Insight.NameValidation;
 
 namespace Detect3D.UserInterface
 {

@@ -6,12 +6,10 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using Insight;
 using Insight.Maths;
-using Insight.Common.Labels;
 using Insight.Common;
 using Insight.ViewModels;
 using Detect3D.ViewModels;
 using static Detect3D.ViewModels.AddItemViewModel;
-using Insight.NameValidation;
 
 namespace Detect3D.UserInterface
 {

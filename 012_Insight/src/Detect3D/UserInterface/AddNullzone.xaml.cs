@@ -5,7 +5,6 @@ using Insight;
 using Insight.Maths;
 using Insight.ViewModels;
 using Insight.Common;
-using Insight.NameValidation;
 
 namespace Detect3D.UserInterface
 {

@@ -9,7 +9,6 @@ using Insight.ViewModels;
 using Insight.Maths;
 using Insight.Common.Units;
 using Detect3D.GasMapping;
-using Insight.NameValidation;
 
 namespace Detect3D.UserInterface
 {

@@ -1,10 +1,7 @@
 using Insight;
 using Insight.Common;
-using Insight.Common.BackgroundTask;
 using Insight.Export;
 using Insight.UserInterface;
-using Insight.UserInterface.View;
-using Insight.UserInterface.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,6 @@
 using Insight;
 using Insight.Common;
-using Insight.Common.Databases;
 using Insight.UserInterface;
-using Insight.UserInterface.View;
-using Insight.UserInterface.ViewModel;
 using Detect3D.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

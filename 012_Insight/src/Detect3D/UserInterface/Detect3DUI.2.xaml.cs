@@ -4,7 +4,6 @@ using Detect3D.UserInterface;
 using Detect3D.ViewModels;
 
 using Insight.Common;
-using Insight.FileReaderWriters;
 using Insight.UserInterface;
 using Insight.ViewModels;
 

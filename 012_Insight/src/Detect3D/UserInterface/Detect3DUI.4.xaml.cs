@@ -1,14 +1,9 @@
 using Detect3D;
 using Detect3D.AutoUpdating;
-using Detect3D.Extensions;
 using Detect3D.FireMapping;
 using Detect3D.GasMapping;
 using Insight;
-using Insight.Common.Importers;
 using Insight.Maths;
-using Insight.UI;
-using Insight.UI.Controls;
-using Insight.UI.Controls.Viewport;
 using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Concurrent;

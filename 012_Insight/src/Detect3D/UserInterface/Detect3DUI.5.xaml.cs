@@ -9,8 +9,6 @@ using System.Timers;
 using Ookii.Dialogs.Wpf;
 using Insight.ViewModels;
 using Insight;
-using Detect3D.NetOptimization;
-using Detect3D.EmailReport;
 using Detect3D.ViewModels;
 using Detect3D.GasMapping;
 using Insight.Common;

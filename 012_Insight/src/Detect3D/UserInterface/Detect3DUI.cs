@@ -20,17 +20,9 @@ namespace Detect3D.UserInterface
     using Insight.UserInterface;
     using Detect3D.AutoUpdating;
     using Detect3D.ViewModels;
-    using Detect3D.IO;
-    using Detect3DService;
-    using Detect3D.Benchmarking;
     using System.ServiceModel;
-    using Detect3D.UI;
-    using ReportSuite.ModelForm;
     using System.Windows.Forms.Integration;
     using System.Windows.Forms;
-    using Insight.FireGas;
-    using Insight.FlameDetectorAnalysis;
-    using Insight.GasDetectorModule;
 
     public partial class Detect3DUI : System.Windows.Controls.UserControl, INotifyPropertyChanged
     {

@@ -11,7 +11,6 @@ using System.ComponentModel;
 
 using Insight;
 using Insight.Common.Interfaces;
-using Insight.Drawing;
 using Insight.Geometry;
 using Insight.UserInterface;
 
@@ -33,7 +32,6 @@ using System.Xml.Linq;
 using System.ServiceModel;
 using System.Windows.Threading;
 
-using Insight.Handler;
 
 using MIConvexHull;
 

@@ -1,7 +1,6 @@
 using devDept.Eyeshot.Entities;
 using Detect3D.ViewModels;
 using Insight;
-using Insight.Control;
 using Insight.UserInterface;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Insight.Control;
 using System.Windows;
 using System.Windows.Controls;
 

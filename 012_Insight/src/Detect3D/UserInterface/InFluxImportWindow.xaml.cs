@@ -1,4 +1,3 @@
-using Detect3D.Data;
 using System;
 using System.ComponentModel;
 using System.IO;

@@ -1,5 +1,4 @@
 using Insight;
-using Insight.Control;
 using Insight.Export;
 using Insight.Maths;
 using Insight.UserInterface;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Insight.Control;
 using System;
 using System.IO;
 using Insight.Export;

@@ -3,8 +3,6 @@ using Insight.CFD;
 using Insight.CFD.PostProcessing;
 using Insight.CFD.UserInterface;
 using Insight.Common;
-using Insight.Density;
-using Insight.Density.UserInterface;
 using Insight.Maths;
 using Insight.PostProcessing;
 using Insight.UserInterface;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows;
 using Insight;
 using Insight.CFD;
-using Insight.CFD.Scheduler;
 using Insight.CFD.UserInterface;
 using Insight.Common.Units;
 using System.ComponentModel;

@@ -13,7 +13,7 @@ namespace InFlux.UserInterface
     using Insight.UserInterface;
     using Insight.Maths;
     using Insight.ViewModels;
-    using InfluxUI;
+    using static InFlux.UserInterface.InfluxUI;
 
     // Interaction logic for AddEvaporatingPool.xaml
     public partial class AddEvaporatingPool : BaseAddInflowUC, INotifyPropertyChanged

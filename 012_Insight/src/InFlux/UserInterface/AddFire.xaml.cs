@@ -12,7 +12,6 @@ using Insight.CFD;
 using Insight.Common;
 using Insight.Common.Units;
 using InFlux.UserInterface;
-using Insight.WPF;
 
 namespace InFlux.UserInterface
 {

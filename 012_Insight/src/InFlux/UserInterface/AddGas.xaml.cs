@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows;
 using Insight;
 using Insight.CFD;
-using Insight.CFD.ProjectTree;
 using Insight.Common.Units;
 using System.ComponentModel;
 using System.Collections.ObjectModel;

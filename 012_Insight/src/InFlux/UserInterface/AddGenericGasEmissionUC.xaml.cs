@@ -3,7 +3,6 @@ using Insight;
 using Insight.Maths;
 using System;
 using System.Linq;
-using InFlux.Properties;
 using System.Windows;
 using Insight.CFD.UserInterface;
 using Insight.CFD.PostProcessing;

@@ -14,7 +14,7 @@ namespace InFlux.UserInterface
     using Insight.Maths;
     using Insight.UserInterface;
     using Insight.ViewModels;
-    using InfluxUI;
+    using static InFlux.UserInterface.InfluxUI;
 
     /// <summary>
     /// control for adding a hot surface

@@ -3,7 +3,6 @@ using Insight.CFD;
 using Insight.CFD.PostProcessing;
 using Insight.CFD.UserInterface;
 using Insight.Common;
-using InFlux.Properties;
 using Insight.Maths;
 using Insight.ViewModels;
 using System;

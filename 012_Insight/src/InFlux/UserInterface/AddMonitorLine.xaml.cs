@@ -6,7 +6,6 @@ using Insight;
 using Insight.CFD;
 using Insight.Common;
 using Insight.Maths;
-using Insight.UserControls;
 using Insight.ViewModels;
 using Insight.CFD.PostProcessing;
 using System.ComponentModel;

@@ -14,7 +14,7 @@ using Insight.CFD.PostProcessing;
 using Insight.Common;
 using Insight.Maths;
 using Insight.ViewModels;
-using InfluxUI;
+using static InFlux.UserInterface.InfluxUI;
 using Insight;
 
 

@@ -12,7 +12,6 @@ using Insight.Common;
 using devDept.Geometry;
 using devDept.Graphics;
 using Insight.Maths;
-using InfluxUI;
 
 namespace InFlux.UserInterface
 {

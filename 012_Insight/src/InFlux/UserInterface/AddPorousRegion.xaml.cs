@@ -13,7 +13,6 @@ using devDept.Graphics;
 using Insight.Maths;
 
 using InFlux.ViewModels;
-using InfluxUI;
 
 namespace InFlux.UserInterface
 {

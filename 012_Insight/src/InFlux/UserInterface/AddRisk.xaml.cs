@@ -11,7 +11,6 @@ using Insight.ViewModels;
 using Insight.CFD;
 using Insight.Risk;
 using InFlux.ViewModels;
-using InfluxUI;
 
 namespace InFlux.UserInterface
 {

@@ -17,47 +17,12 @@ using Insight.CFD.PostProcessing;
 using Insight.CFD.UserInterface;
 using Insight.ViewModels;
 using Insight.UserInterface;
-using Insight.UserInterface.Prompts;
-using Insight.Display.BarChart;
-using Insight.Display.Charts;
-using Insight.Display.Isocurves;
-using Insight.Display.Contours;
-using Insight.Display.Vectors;
-using Insight.Display.Isosurfaces;
-using Insight.Display.Streamlines;
-using Insight.Display.Overlays;
-using Insight.UserInterface.FileMgt;
-using Insight.Sampling;
-using Insight.CFD.Heat;
-using Insight.CFD.Species;
-using Insight.Field;
 using Insight.Licensing;
-using Insight.UserInterface.Licensing;
-using Insight.UserInterface.Reporting;
-using Insight.Query;
-using Insight.Risk.RiskAssessment;
-using Insight.UserInterface.Risk.RiskAssessment;
-using Insight.Display.Risk.RiskContours;
-using Insight.Display.Risk.RiskIsosurfaces;
-using Insight.Geometry.Simplification;
-using Insight.UserInterface.Risk.Exposures;
-using Insight.Geometry.Cutting;
 using Microsoft.Win32;
-using Insight.Fuel;
-using Insight.Validation.Heat;
-using Insight.UserInterface.Licensing.Modules.Custom;
-using Insight.UserInterface.Modules.Visualization;
-using Insight.UserInterface.Modules.CFD;
-using Insight.UserInterface.Modules.FEA;
-using Insight.UserInterface.Modules.Plumes;
 
-using Insight.Plots;
-using Insight.Plume;
-using InFlux.UserInterface.AppSetups;
 using System.Windows.Shell;
 using InFlux.ViewModels;
 using System.Collections.ObjectModel;
-using InFlux.Modules.Plumes;
 
 namespace InFlux.UserInterface 
 {

@@ -20,15 +20,11 @@ using Insight.CFD.PostProcessing;
 using Insight.Common;
 using Insight.Common.Interfaces;
 using Insight.CreateGeometry;
-using Insight.Fire;
 
-using Insight.Sprinkler;
 using Insight.Risk;
 using Insight.Risk.PostProcessing;
 
 using InFlux.ViewModels;
-using InFlux.DataConnections;
-using InFlux.Properties;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -44,7 +40,6 @@ using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 using Brushes = System.Windows.Media.Brushes;
 using MenuItem = System.Windows.Controls.MenuItem;
 using AppViewModel = Insight.ViewModels.AppViewModel;
-using InFlux.Attributes;
 
 namespace InFlux.UserInterface
 {

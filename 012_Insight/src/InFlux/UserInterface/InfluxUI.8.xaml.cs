@@ -2,7 +2,6 @@ using Insight;
 using Insight.CFD;
 using Insight.CFD.PostProcessing;
 using Insight.Export;
-using Insight.Monitor;
 using Insight.Risk;
 using Insight.UserInterface;
 using Insight.UserInterface.RiskAnalysis;

@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Insight;
 using Insight.CFD;
-using Insight.CSharp.UserInterface;
 
 namespace InFlux.UserInterface;
 

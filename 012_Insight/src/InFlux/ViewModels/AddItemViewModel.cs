@@ -2,7 +2,6 @@ using Insight;
 using Insight.CFD;
 using Insight.CFD.PostProcessing;
 using InFlux.UserInterface;
-using InFlux.Utilities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

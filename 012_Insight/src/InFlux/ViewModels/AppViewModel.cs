@@ -4,21 +4,15 @@ using InFlux.UserInterface;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Insight.CFD.Solver;
 
 using Ionic.Zip;
 
 using Insight.ViewModels;
 using Insight.CFD.PostProcessing;
 using System.Collections.ObjectModel;
-using InFlux.Utilities;
 using System.Windows.Threading;
-using InFlux.IO;
 using Ookii.Dialogs.Wpf;
 using System.Windows;
-using Insight.Analytics.SpectralAnalysis;
-using Insight.Analytics.Integrations;
-using NeuralFlux;
 
 namespace InFlux.ViewModels
 {

@@ -8,12 +8,9 @@ using System.Threading.Tasks;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Insight.CFD;
-using Insight.CFD.WindSimulation;
 using Insight.Common;
-using Insight.Loads;
 using Insight.Maths;
 using Insight.Octrees;
-using Insight.Plotting;
 using Insight.ViewModels;
 
 namespace Insight.CFD

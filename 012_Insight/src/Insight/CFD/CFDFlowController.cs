@@ -1,6 +1,3 @@
-using Insight.CFD.Elements;
-using Insight.CFD.Global;
-using Insight.CFD.Numerical;
 using System.Threading;
 
 namespace Insight.CFD

@@ -21,11 +21,9 @@ using MoreLinq;
 using Insight.Risk;
 using Insight.Risk.PostProcessing;
 using Insight.Common;
-using Insight.CFD.SolverAccess;
 using Insight.CFD.UserInterface;
 using Insight.UserInterface;
 using Insight.ViewModels;
-using Insight.CFD.SolverAccess.SolverInterface;
 
 namespace Insight.CFD
 {

@@ -1,6 +1,4 @@
 using Ionic.Zip;
-using Insight.CFD.Visualization;
-using Insight.CFD.Simulation;
 using Insight.CFD.PostProcessing;
 using Insight.Common;
 using Insight.Geometry;
@@ -16,7 +14,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Windows;
-using Insight.Geometry.Tessellation;
 
 namespace Insight.CFD
 {

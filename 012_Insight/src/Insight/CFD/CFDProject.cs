@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using Insight.Geometry;
 using Insight.ViewModels;
 using Insight.UserInterface;
-using Insight.IO;
 using System.Windows;
 using Ookii.Dialogs.Wpf;
 using devDept.Eyeshot;

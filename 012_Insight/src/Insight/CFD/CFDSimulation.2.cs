@@ -1,14 +1,5 @@
-using Insight.CFD.ControlPanels;
-using Insight.Collections;
 using Insight.Common;
-using Insight.CoolingLoad;
-using Insight.CSharpWrapper;
-using Insight.INF;
 using Insight.Octrees;
-using Insight.RayTracing;
-using Insight.RayTracing.GPURayTracer;
-using Insight.UserControls.STL;
-using Insight.Visualization;
 using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Concurrent;

@@ -1,5 +1,4 @@
 using System;
-using BDGeometry;
 using System.Linq;
 using System.IO.Compression;
 using System.Runtime.Serialization;
@@ -7,11 +6,8 @@ using System.Windows;
 using devDept.Eyeshot;
 using System.ComponentModel;
 using System.Collections.Generic;
-using Insight.CAD;
 using Insight.Octrees;
-using Insight.Runtime;
 
-using Insight.CFD.Radiation;
 using Newtonsoft.Json;
 
 namespace Insight.CFD

@@ -1,9 +1,6 @@
-using Insight.File;
 using Insight.Maths;
 using Insight.Octrees;
-using Insight.Particle;
 using System;
-using Insight.WPF.UserControls;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -13,7 +10,6 @@ using Ionic.Zlib;
 using Ionic.Zip;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using Insight.CAD;
 using System.ComponentModel;
 
 namespace Insight.CFD

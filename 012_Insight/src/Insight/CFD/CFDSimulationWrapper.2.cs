@@ -16,7 +16,6 @@ using System.Windows;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 using Insight.CFD.UserInterface;
-using Insight.HighPerformance;
 using Insight.Common.Interfaces;
 
 namespace Insight.CFD

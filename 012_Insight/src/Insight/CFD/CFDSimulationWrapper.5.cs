@@ -1,13 +1,8 @@
-using CSSolversWrapper;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Serialization;
-using Insight.CFD.Engines.Cooja;
-using Insight.CFD.Engines.Radiation;
-using Insight.CFD.Engines.Turbulence;
-using Insight.CFD.ThermalLoader;
 using Insight.Common;
 using Insight.Common.Interfaces;
 using Insight.Geometry;

@@ -1,4 +1,3 @@
-using Commercial;
 using Insight.Common;
 using Insight.CFD.PostProcessing;
 using Insight.Risk;

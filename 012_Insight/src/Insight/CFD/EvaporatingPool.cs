@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Insight;
-using Insight.CAD;
 using Insight.Common.Units;
 using Insight.Maths;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;

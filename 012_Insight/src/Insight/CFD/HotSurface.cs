@@ -10,7 +10,6 @@ using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using Insight.Common;
 using Insight.Common.Interfaces;
-using Insight.Common.Managers;
 using Insight.Common.Units;
 using Insight.Maths;
 using Insight.Octrees;

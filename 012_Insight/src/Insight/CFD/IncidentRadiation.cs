@@ -1,5 +1,4 @@
 using Insight.Octrees;
-using Insight.Octrees.Tools;
 using System;
 using System.Threading.Tasks;
 

@@ -14,7 +14,6 @@ using System.Dynamic;
 using System;
 using System.Collections.Generic;
 using Insight.Common.Units;
-using Insight.Controls.TreeListView;
 
 namespace Insight.CFD
 {

@@ -2,7 +2,6 @@ using Insight.Octrees;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using KeyedCollection;
 using System.Windows.Media.Media3D;
 using Insight.Common;
 using MIConvexHull;

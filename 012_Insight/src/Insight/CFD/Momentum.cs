@@ -1,6 +1,5 @@
 using Insight.Maths;
 using Insight.Octrees;
-using Insight.Octrees.Tools;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,5 +1,3 @@
-using Insight.CFD.Ventilation;
-using Insight.CFD.Wind;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using Insight.CFD.PostProcessing;
 using Insight.Common.Units;
-using Insight.CONTAM;
 using Insight.Geometry;
 using Insight.Maths;
 using Insight.Risk.PostProcessing;

@@ -1,4 +1,3 @@
-using Insight.Octrees.Tools;
 using System;
 
 namespace Insight.CFD

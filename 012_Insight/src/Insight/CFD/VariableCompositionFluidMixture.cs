@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Insight.Bases;
 using Insight.Common;
 using Insight.Common.Units;
-using Insight.Fires;
 using Insight.Octrees;
 
 namespace Insight.CFD

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
-using Insight.CAD;
 using Insight.CFD;
 using Insight.Common;
 using Insight.Common.Units;
-using Insight.Data;
 using Insight.Maths;
 using Insight.Octrees;
-using Insight.Database;
-using Insight.Database.Structures;
-using Insight.UI;
 
 
 

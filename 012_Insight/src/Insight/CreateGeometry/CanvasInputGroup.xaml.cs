@@ -4,7 +4,6 @@ using System.Windows.Controls;
 
 using devDept.Geometry;
 
-using Dimensional;
 using Insight.Common;
 using Insight.Common.Units;
 using Insight.Maths;

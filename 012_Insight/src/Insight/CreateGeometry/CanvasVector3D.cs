@@ -3,7 +3,6 @@ using devDept.Geometry;
 using devDept.Serialization;
 using System.ComponentModel;
 using Insight.UserInterface;
-using Insight.Structure;
 
 using Insight.Maths;
 using Insight.Common.Units;

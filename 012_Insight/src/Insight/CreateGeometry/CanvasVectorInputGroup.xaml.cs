@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Insight.UserInterface;
-using Insight.Structure;
 
 using System.Windows.Threading;
 using Insight.Common.Units;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Linq;
 using Insight.Common.Units;
-using Insight.Common.Util;
 
 namespace Insight.CreateGeometry
 {

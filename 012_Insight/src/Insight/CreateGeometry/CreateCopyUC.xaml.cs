@@ -3,8 +3,6 @@ using devDept.Geometry;
 using Insight;
 using Insight.Common;
 using Insight.Geometry;
-using Insight.UserInterface.Dragablz;
-using Insight.UserInterface.Primitives;
 using Insight.ViewModels;
 using System;
 using System.Collections.Generic;

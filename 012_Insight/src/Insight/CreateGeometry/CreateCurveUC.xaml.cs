@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Insight.UserInterface.Primitives;
 using Insight.Common.Units;
 using Insight.Geometry;
 using devDept.Eyeshot.Entities;

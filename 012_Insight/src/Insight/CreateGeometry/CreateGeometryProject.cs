@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Insight.Common.Units;
 using Insight.Geometry;
-using Insight.Solution;
 using Insight.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Insight.Common;
-using Insight.Common.Editor;
-using Insight.DataCollect;
 using Insight.ViewModels;
 using Microsoft.Win32;
 using MoreLinq;

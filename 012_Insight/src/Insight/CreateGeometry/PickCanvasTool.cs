@@ -9,7 +9,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Insight.Common;
-using Insight.Common.Extensions;
 using Insight.Common.Units;
 using Insight.Maths;
 using Insight.UserInterface;

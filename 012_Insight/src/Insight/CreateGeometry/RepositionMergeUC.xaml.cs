@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using devDept.Eyeshot.Entities;
 using Insight.Common;
-using Insight.Graphics;
 using Xceed.Wpf.Toolkit;
 
 namespace Insight.CreateGeometry

@@ -1,7 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Insight.Common.Extensions;
-using Insight.Common.CreateGeometry;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,7 +9,6 @@ using Insight.Common.Units;
 using Insight.Common;
 using Insight.Maths;
 using CGSurface = Insight.CreateGeometry.Surface;
-using Insight.Utilities;
 
 namespace Insight.CreateGeometry
 {

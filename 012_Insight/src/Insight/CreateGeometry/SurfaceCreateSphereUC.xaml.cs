@@ -8,9 +8,6 @@ using devDept.Geometry;
 using Insight.Common;
 using CGSurface = Insight.CreateGeometry.Surface;
 using Point3D = devDept.Geometry.Point3D;
-using Insight.Common.CreateGeometry;
-using Insight.Common.Extensions;
-using Insight.Utilities;
 using Insight.Common.Units;
 using Insight.Maths;
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Insight.UI.Command;
 using Insight.Maths;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
-using Insight.UI.Command;
 using Insight.Maths;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;

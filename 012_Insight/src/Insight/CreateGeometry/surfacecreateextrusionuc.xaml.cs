@@ -31,7 +31,6 @@ using devDept.Serialization;
 using Insight.Common;
 using Insight.Common.Units;
 using Insight.UserInterface;
-using Insight.Structure;
 using Insight.Maths;
 using Insight.ViewModels;
 

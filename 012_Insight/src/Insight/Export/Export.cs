@@ -24,7 +24,6 @@ using iTextSharp.text.pdf;
 
 using System.Data;
 
-using Insight.Analysis;
 
 
 namespace Insight.Export

@@ -22,7 +22,6 @@ using System.Threading.Tasks;
 using Insight.ViewModels;
 using System.Diagnostics;
 using Insight.Geometry.Readers;
-using Insight.Common.IO;
 
 namespace Insight.Geometry
 {

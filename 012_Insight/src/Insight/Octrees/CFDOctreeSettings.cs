@@ -1,9 +1,7 @@
 using devDept.Eyeshot;
 using devDept.Geometry;
 using Insight.CFD;
-using Insight.CFD.Solver;
 using Insight.Common;
-using Insight.Common.FileTypes;
 using Insight.Common.Units;
 using Insight.Maths;
 using Ionic.Zlib;

@@ -8,8 +8,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Drawing;
-using Insight.Engineering;
-using Insight.Mathematics;
 using System.Collections.Concurrent;
 
 namespace Insight.Octrees

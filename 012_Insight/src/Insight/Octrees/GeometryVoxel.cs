@@ -8,7 +8,6 @@ using static Insight.Common.Utilities;
 using Insight.Geometry;
 using Insight.Maths;
 using Insight.ViewModels;
-using Insight.Mathematics;
 
 namespace Insight.Octrees
 {

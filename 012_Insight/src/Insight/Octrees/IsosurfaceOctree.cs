@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Insight.CFD.Common;
 using MoreLinq;
 
 namespace Insight.Octrees

@@ -1,9 +1,6 @@
 using devDept.Geometry;
 using Insight.CFD;
-using Insight.CFD.Solver;
-using Insight.CFD.Surface;
 using Insight.Common;
-using Insight.Common.FileTypes;
 using Insight.Common.Units;
 using Insight.Maths;
 using Ionic.Zlib;

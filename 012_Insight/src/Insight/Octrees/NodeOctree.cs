@@ -18,7 +18,6 @@ using Insight.Maths;
 using Insight.Common;
 using Insight.ViewModels;
 using Insight.PostProcessing;
-using Insight.GraphicsExtensions;
 
 namespace Insight.Octrees
 {

@@ -7,7 +7,6 @@ namespace Insight.Octrees
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
     using Insight.Common;
-    using Insight.DataStructures;
     using Insight.Maths;
     using Sutherland;
     using System.Windows;

@@ -1,4 +1,3 @@
-using Insight.CFD.Common;
 
 namespace Insight.Octrees
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using Insight.Common;
-using Insight.DataStructures;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;

@@ -1,9 +1,6 @@
-  using C3D;
 using Insight.CFD;
-using Insight.CFD.GLMesh;
 using Insight.CFD.PostProcessing;
 using Insight.Common.Units;
-using Insight.Mesh;
 using Insight.Risk.Optimization;
 using Insight.UserInterface.Custom_Editors;
 using Ookii.Dialogs.Wpf;

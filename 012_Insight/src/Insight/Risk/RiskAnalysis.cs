@@ -4,7 +4,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using Insight.CFD;
-using Insight.CFD.PostVariables;
 using Insight.Common;
 using Insight.Common.Interfaces;
 using Insight.Maths;

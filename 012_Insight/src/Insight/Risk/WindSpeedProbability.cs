@@ -1,6 +1,5 @@
 namespace Insight.Risk
 {
-    using Common.UI;
     using Common.Units;
     using System;
     using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Insight.CreateGeometry;
-using Insight.InsightProject;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

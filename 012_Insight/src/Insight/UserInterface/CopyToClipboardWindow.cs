@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using Insight.WPF;
 using Insight.ViewModels;
 using Insight.CFD;
 using Insight.Common;

@@ -20,9 +20,7 @@ namespace Insight.UserInterface
     using System.Windows.Forms.Integration;
     using Insight.Common;
     using ViewModels;
-    using Options;
     using Geometry;
-    using Common.HtmlScripting;
     using Maths;
 
     /// <summary>

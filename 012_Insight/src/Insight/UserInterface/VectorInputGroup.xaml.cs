@@ -9,7 +9,6 @@ using devDept.Geometry;
 using Insight.Common.Units;
 using Insight.Maths;
 using Insight.Common;
-using Insight.LaserScanning;
 
 namespace Insight.UserInterface
 {

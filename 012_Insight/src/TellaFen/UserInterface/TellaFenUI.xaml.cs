@@ -9,8 +9,6 @@ using System.Windows.Controls;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using devDept.Graphics;
-using TellaFen.FireMapping;
-using TellaFen.GasMapping;
 using Insight;
 using Insight.Export;
 using Insight.Geometry;

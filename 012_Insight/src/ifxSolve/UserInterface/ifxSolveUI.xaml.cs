@@ -8,14 +8,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 using Insight;
-using Insight.AR;
 using Insight.AutoUpdating;
 using Insight.CFD;
-using Insight.EM;
 using Insight.Common;
 using Insight.UserInterface;
-using Insight.UserInterface.Licensing;
-using Insight.UserInterface.SceneController.ControllerBase;
 
 using ifxSolve.ViewModels;
 

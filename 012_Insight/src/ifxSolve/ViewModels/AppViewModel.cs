@@ -1,8 +1,6 @@
 using Insight;
 using Insight.CFD;
-using Insight.CSharp.UserInterface;
 using Insight.ViewModels;
-using Insight.UserInterface.UserControls;
 using System;
 using System.ComponentModel;
 

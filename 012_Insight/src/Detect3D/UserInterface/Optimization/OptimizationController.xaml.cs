@@ -17,11 +17,9 @@ using LiveCharts;
 using LiveCharts.Wpf;
 using Insight.Export;
 using devDept.Eyeshot;
-using Insight.Projects;
 using Insight.Licensing;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
-using Insight.Marble.UserInterface;
 using Detect3D.Optimization;
 
 namespace Detect3D.UserInterface.Optimization

@@ -3,7 +3,6 @@ namespace Insight.CFD.PostProcessing
     using System.Windows.Forms;
     using OpenGL;
     using System;
-    using Insight.CFD.UserInterface.Custom_Editors;
     using Insight.ViewModels;
     using Insight.PostProcessing;
     using Insight.Risk;

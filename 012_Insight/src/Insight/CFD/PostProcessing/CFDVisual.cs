@@ -11,15 +11,12 @@ using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using devDept.Graphics;
 
-using Insight.CFD.StructuralMechanics;
-using Insight.Common.Helpers;
 using Insight.Common.Interfaces;
 using Insight.Maths;
 using Insight.Octrees;
 using Insight.PostProcessing;
 using Insight.UserInterface;
 using Insight.ViewModels;
-using Insight.Utilities;
 
 
 namespace Insight.CFD.PostProcessing

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.ComponentModel;
-using Insight.Monitors;
 using Insight.Common;
-using Insight.CFD.UserInterface.PostProcessing;
 using System.Data.SQLite;
 
 namespace Insight.CFD.PostProcessing

@@ -1,11 +1,8 @@
-using CFDSetupAndRun;
 using Insight.Common;
 using Insight.Risk;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
-using FireDynamics;
-using HVACDuctMesher;
 using iTextSharp.text;
 using Insight.UserInterface.RiskAnalysis;
 using System;

@@ -1,25 +1,17 @@
 using devDept.Eyeshot;
 using Insight.Octrees;
 using Insight.CFD.PostProcessing;
-using Insight.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Insight.Common;
-using Insight.IO.Parsers;
 using System.Windows;
-using Insight.CFD.ImmersedBoundary;
-using Insight.Options;
-using Insight.CFD.PreProcessing;
 using Insight.UserInterface;
-using Insight.UtilityPlugins.DataTransfer;
 using System.Windows.Threading;
 using devDept.Eyeshot.Entities;
 using System.Runtime.CompilerServices;
-using Insight.Interrogation;
 using Point = System.Windows.Point;
-using Insight.Primitives;
 using devDept.Eyeshot.Translators;
 using System.Data.SQLite;
 

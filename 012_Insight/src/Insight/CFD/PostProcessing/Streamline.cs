@@ -1,8 +1,6 @@
-using Insight.CFD.PreProcessing;
 using Insight.Common;
 using Insight.Maths;
 using Insight.Octrees;
-using Insight.Primitives;
 using Insight.UserInterface;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;

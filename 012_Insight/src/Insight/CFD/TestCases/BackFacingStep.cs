@@ -8,7 +8,6 @@ using System.Windows;
 using Insight.CFD;
 using Insight.Common.Units;
 using Insight.Common;
-using Insight.Extensions;
 using Insight.Geometry;
 using Insight.Maths;
 using Insight.Octrees;

@@ -8,7 +8,6 @@ using System.Windows;
 
 using Insight.Maths;
 using Insight.Common.Units;
-using Insight.CIM.UserTypes;
 using Insight.Octrees;
 using Insight.CFD.FlowProfiles;
 using devDept.Geometry;

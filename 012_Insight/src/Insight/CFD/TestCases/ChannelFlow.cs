@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using Insight.Common.Units;
-using Insight.CIM.UserTypes;
 using Insight.Octrees;
 using System.ComponentModel;
 using Insight.Common;
 using Insight.Geometry;
 using System.Windows;
 using System.Text;
-using Insight.Octrees.Extensions;
 using System.Xml.Linq;
-using Insight.CIM.ProjectManagement;
 
 namespace Insight.CFD.TestCases
 {

@@ -1,6 +1,3 @@
-using Insight.CFD.Fans;
-using Insight.CFD.PostprocessingTools;
-using Insight.CFD.WindTunnel;
 using Insight.Common;
 using Insight.Common.Units;
 using Insight.Geometry;
@@ -24,7 +21,6 @@ using System.Drawing;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RCCFD;
 using Task = System.Threading.Tasks.Task;
 
 

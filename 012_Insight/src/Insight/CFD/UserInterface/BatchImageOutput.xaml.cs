@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using Insight.CFD.PostProcessing;
-using Insight.InFlux.ViewModels;
 using Ookii.Dialogs.Wpf;
 
     /// <summary>

@@ -3,7 +3,6 @@ using Insight.Common;
 using Insight.CFD;
 using Insight.CFD.PostProcessing;
 using Insight.CFD.UserInterface;
-using Insight.CFD.UserInterface.Windows;
 using Insight.Maths;
 using Insight.ViewModels;
 using System;

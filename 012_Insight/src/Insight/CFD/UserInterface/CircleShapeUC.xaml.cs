@@ -5,10 +5,8 @@ using devDept.Eyeshot.Entities;
 using Insight.Maths;
 using devDept.Geometry;
 
-using Insight.Common.CFD;
 
 using System.ComponentModel;
-using Insight.Common.Materials;
 using Insight.Common.Units;
 using Insight.UserInterface;
 using Insight.Common;

@@ -10,11 +10,7 @@ using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
 using InFlux.ViewModels;
-using Insight.Exceptions;
 using System.IO;
-using Insight.Projects.CFDProject;
-using Insight.InsightNotification;
-using Insight.CFD.Projects;
 
 namespace Insight.CFD.UserInterface
 {

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Data;
 using Insight.Export;
-using Insight.InputControls;
 using InFlux.ViewModels;
 
 namespace Insight.CFD.UserInterface

@@ -10,8 +10,6 @@ using devDept.Eyeshot;
 
 using Insight.Maths;
 using Insight.Common.Units;
-using Insight.Common.CFD;
-using Insight.Common.Materials;
 
 using Insight.UserInterface;
 using Insight.Common;

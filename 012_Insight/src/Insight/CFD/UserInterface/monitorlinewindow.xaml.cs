@@ -3,7 +3,6 @@ using Insight.CFD.PostProcessing;
 using Insight.Common;
 using Insight.Export;
 using InFlux;
-using InFlux.Common;
 using InFlux.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Insight.RiskAssessment;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -11,7 +11,6 @@ namespace Insight.Risk.PostProcessing
     using Maths;
     using Octrees;
     using Common;
-    using Common.Reporting;
     using Insight.PostProcessing;
     using UserInterface;
     using devDept.Eyeshot.Entities;

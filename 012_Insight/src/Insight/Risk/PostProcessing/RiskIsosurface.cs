@@ -1,5 +1,4 @@
 using Insight.CFD;
-using Insight.CFD.AgentModel;
 using Insight.Maths;
 using Insight.Octrees;
 using Insight.PostProcessing;

@@ -1,5 +1,4 @@
 using Insight.CFD;
-using Insight.CFD.AgentModel;
 using Insight.Common;
 using Insight.Common.Interfaces;
 using Insight.Maths;
@@ -20,7 +19,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Graphics;
 using devDept.Geometry;
-using Insight.RiskAssessment;
 
 namespace Insight.Risk.PostProcessing
 {

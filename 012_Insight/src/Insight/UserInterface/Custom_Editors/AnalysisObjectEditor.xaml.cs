@@ -1,4 +1,3 @@
-using Insight.Common.Enums;
 using Insight.Common.Interfaces;
 using System.Windows;
 using System.Windows.Controls;

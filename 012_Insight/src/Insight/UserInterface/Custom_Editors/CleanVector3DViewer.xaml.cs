@@ -1,4 +1,3 @@
-using Insight.Configuration.Enums;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

@@ -1,4 +1,3 @@
-using Insight.Base.Enums;
 using Insight.Common.Units;
 using System.Collections.Generic;
 using System.Windows;

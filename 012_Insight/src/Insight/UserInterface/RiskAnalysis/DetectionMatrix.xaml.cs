@@ -12,7 +12,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Insight.CFD;
 using Insight.Risk;
-using Insight.Risk.Optimization.Interface;
 using InFlux.ViewModels;
 using Insight.Risk.Optimization;
 

@@ -1,6 +1,5 @@
 using Insight.CFD;
 using Insight.Risk;
-using Insight.UserInterface.Basic;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -1,12 +1,10 @@
 using Insight.CFD;
 using Insight.CFD.PostProcessing;
-using Insight.CFD.VMS;
 using Insight.Common;
 using Insight.Common.Units;
 using Insight.Export;
 using Insight.Maths;
 using Insight.Risk;
-using Insight.UserInterface.ViewModels;
 using Insight.ViewModels;
 using devDept.Eyeshot;
 using devDept.Geometry;

@@ -5,7 +5,6 @@ using Insight.CFD.UserInterface;
 using Insight.Common;
 using Insight.Common.Units;
 using Insight.Risk;
-using InFlux.UserInterface.Controls;
 using InFlux.ViewModels;
 using System;
 using System.Collections.Generic;
