@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TALLENEX.Shared.Geometry;
-using TALLENEX.Shared.Geometry.SolidModel;
+using TALLENEX.Shared.SolidModel;
 
 namespace TALLENEX.Shared.Clash
 {

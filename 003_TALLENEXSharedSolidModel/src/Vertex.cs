@@ -13,11 +13,17 @@ namespace TALLENEX.Shared.SolidModel
     public class Vertex
     {
         /// <summary>
+        /// Where a vertex made by drilling lies: inside a face, or on a face's boundary.
+        /// </summary>
+        public enum Whereabouts { Internal, Boundary }
+
+        /// <summary>
         /// A Vertex is a point in space plus the edges that meet at it. The shared topology is
         /// reached only through those edges.
         /// </summary>
         private Vector3 mPosition;                      // The vertex cartesean coordinate.
         private List<Edge> mEdgeList = new List<Edge>();// The list of edges that share this vertex.
+        private Whereabouts mWhereabouts;
 
         /// <summary>
         /// Initialize a new instance of the <see cref="Vertex"/> class with initial capacity
@@ -59,6 +65,15 @@ namespace TALLENEX.Shared.SolidModel
         public Vertex(Vector3 position)
         {
             mPosition = new Vector3(position);
+        }
+
+        /// <summary>
+        /// Initialize a new instance of the <see cref="Vertex"/> class that knows where it lies.
+        /// </summary>
+        public Vertex(Vector3 position, Whereabouts whereabouts)
+            : this(position)
+        {
+            mWhereabouts = whereabouts;
         }
 
         internal void AddEdge(Edge edge)
