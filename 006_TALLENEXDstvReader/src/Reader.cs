@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-using TALLENEX.DSTV;
-using TALLENEX.StruCam;
-using TALLENEX.StruCam.Utility;
+using AC.DSTV;
+using AC.StruCam;
+using AC.StruCam.Utility;
 
 namespace TALLENEX.DstvReader
 {
@@ -2143,10 +2143,11 @@ namespace TALLENEX.DstvReader
                                     // The virtual partner hole marks the far end of the slot,
                                     // SlotWidth along the slot angle. It shares the SlotId, which
                                     // increases once per slot.
-                                    phantomHole.X = hole.X + Math.Cos(curHole.Angle * DEGTORAD) * curHole.SlotWidth;
+                                    phantomHole.X = curHole.X + Math.Cos(curHole.Angle * DEGTORAD) * curHole.SlotWidth;
                                     double Yadj = Math.Sin(curHole.Angle * DEGTORAD) * curHole.SlotWidth;
-                                    // Yadj starts from the file Y rather than hole.Y, so the
-                                    // Bottom offset for the partner is added separately below.
+                                    // X and Yadj start from the file position rather than the
+                                    // shifted hole, so the Bottom offset for the partner is added
+                                    // once, below.
                                     Yadj = curHole.Y + Yadj;
 
                                     switch (mSquareLocation)
@@ -2180,18 +2181,18 @@ namespace TALLENEX.DstvReader
                             ((List<Hole>)currentPiece.HoleList).Add(hole);
 
                             // create a matching phantom hole
-                            var phantomHole = new Hole(currentPiece);
-                            phantomHole.Face = hole.Face;
-                            phantomHole.Diameter = curHole.Diameter;
-                            phantomHole.IsVirtual = true;
-                            phantomHole.ToolType = ToolType.DISK_FACE_DRILL;
-                            phantomHole.X = hole.X + Math.Cos(curHole.Angle * DEGTORAD) * curHole.SlotWidth;
-                            double Yadj = Math.Sin(curHole.Angle * DEGTORAD) * curHole.SlotWidth;
-                            Yadj = curHole.Y + Yadj;
-                            phantomHole.Y = ConvertYDimension(Yadj, curHole.Face, currentPiece);
-                            phantomHole.SlotId = slotId;
+                            var slotEndHole = new Hole(currentPiece);
+                            slotEndHole.Face = hole.Face;
+                            slotEndHole.Diameter = curHole.Diameter;
+                            slotEndHole.IsVirtual = true;
+                            slotEndHole.ToolType = ToolType.DISK_FACE_DRILL;
+                            slotEndHole.X = hole.X + Math.Cos(curHole.Angle * DEGTORAD) * curHole.SlotWidth;
+                            double slotEndY = Math.Sin(curHole.Angle * DEGTORAD) * curHole.SlotWidth;
+                            slotEndY = curHole.Y + slotEndY;
+                            slotEndHole.Y = ConvertYDimension(slotEndY, curHole.Face, currentPiece);
+                            slotEndHole.SlotId = slotId;
 
-                            ((List<Hole>)currentPiece.HoleList).Add(phantomHole);
+                            ((List<Hole>)currentPiece.HoleList).Add(slotEndHole);
 
                             slotId++;
                             continue;
@@ -2256,8 +2257,9 @@ namespace TALLENEX.DstvReader
             bool blockFound = false;
 
             // The match is exact and case-sensitive against the trimmed line. The search starts at
-            // the current line, so a line already positioned on a block name matches again.
-            while (!blockFound && CurrentLineNumber < this.mLines.Count)
+            // the current line, so a line already positioned on a block name matches again. A
+            // block name on the last line opens no block: nothing follows it to read.
+            while (!blockFound && CurrentLineNumber < this.mLines.Count - 1)
             {
                 if (string.Compare(this.mLines[this.mCurrentLine], blockName) == 0)
                 {
@@ -2276,7 +2278,7 @@ namespace TALLENEX.DstvReader
             bool blockFound = false;
 
             // Returns at the first line that matches any of the names, in list order.
-            while (!blockFound && CurrentLineNumber < this.mLines.Count)
+            while (!blockFound && CurrentLineNumber < this.mLines.Count - 1)
             {
                 foreach (string blockName in blockNames)
                 {
