@@ -25,7 +25,9 @@ namespace EvmeNia.Section
                 if (s_Instance == null)
                 {
                     s_Instance = new SteelProfileAdapter();
-                    string folder = Path.Combine(Path.GetDirectoryName(typeof(SteelProfileAdapter).Assembly.Location), "Catalogs");
+                    // CodeBase, not Location: a shadow-copied assembly still finds the folder it came from.
+                    string assembly = new Uri(typeof(SteelProfileAdapter).Assembly.CodeBase).LocalPath;
+                    string folder = Path.Combine(Path.GetDirectoryName(assembly), "Catalogs");
                     if (Directory.Exists(folder))
                         foreach (string file in Directory.GetFiles(folder, "*.xml"))
                             s_Instance.LoadDatabase(file, LoadMode.OvverideExisting);
