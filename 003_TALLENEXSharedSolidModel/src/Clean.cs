@@ -99,13 +99,12 @@ namespace TALLENEX.Shared.SolidModel
                                 frontCoedge.Edge.EndVertex.EdgeList.Remove(frontCoedge.Edge);
                                 frontCoedge.ParentLoop.CoedgeList.Remove(frontCoedge);
 
-                                // The inner loops of the removed face are moved across. Their
-                                // ParentFace is not reassigned here.
+                                // The inner loops of the removed face are moved across.
                                 if (removedFace.LoopList.Count > 1)
                                 {
                                     for (int i = 1; i < removedFace.LoopList.Count; i++)
                                     {
-                                        mergedFace.LoopList.Add(removedFace.LoopList[i]);
+                                        mergedFace.AddLoop(removedFace.LoopList[i]);
                                     }
                                 }
 

@@ -333,7 +333,7 @@ namespace TALLENEX.Shared.SolidModel
                         // Below the 0.01 threshold, the interior point is offset with the outgoing
                         // normal alone and no intersection is taken. This avoids intersecting
                         // nearly parallel offset lines.
-                        if (t0 % n1 < 0.01)
+                        if (Math.Abs(t0 % n1) < 0.01)
                         {
                             left[i] = pointArray[i] - halfThickness * n1;
                             right[i] = pointArray[i] + halfThickness * n1;
@@ -452,7 +452,8 @@ namespace TALLENEX.Shared.SolidModel
             {
                 Loop loop = null;
                 // The face is built only when the loop succeeds. Otherwise face stays null.
-                if (MakePolygonLoop(pointArray, out loop))
+                ok = MakePolygonLoop(pointArray, out loop);
+                if (ok)
                 {
                     Vector3 normal = Functions.CalculateNormal(new List<Vector3>(pointArray));
                     Plane plane = new Plane(pointArray[0], normal);
@@ -461,6 +462,7 @@ namespace TALLENEX.Shared.SolidModel
             }
             catch (Exception)
             {
+                ok = false;
             }
             return ok;
         }

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using TALLENEX.Shared.Geometry;
+using TALLENEX.Shared.SolidModel;
+using Xunit;
+
+namespace TALLENEX.Shared.SolidModel.Tests
+{
+    /// <summary>Branches and error paths that the jobs rest on.</summary>
+    public class RuleTests
+    {
+        static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True((expected - actual).Length() < 1e-9, expected + " <> " + actual);
+        }
+
+        [Theory]
+        [InlineData(10)]
+        [InlineData(-10)]
+        public void ThickPolylineMitresTurnsBothWays(double turn)
+        {
+            Loop loop;
+            Assert.True(Construct.MakeThickPolylineLoop(new[] { new Vector2(0, 0), new Vector2(10, 0), new Vector2(10, turn) }, 2, out loop));
+            double s = Math.Sign(turn);
+            Near(new Vector3(10 + s, -1, 0), loop.CoedgeList[1].StartVertex.Position);
+            Near(new Vector3(10 - s, 1, 0), loop.CoedgeList[4].StartVertex.Position);
+        }
+
+        [Fact]
+        public void PolygonFaceFailsWithoutPoints()
+        {
+            Face face;
+            Assert.False(Construct.MakePolygonFace(new Vector3[0], out face));
+            Assert.Null(face);
+            Assert.True(Construct.MakePolygonFace(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0) }, out face));
+            Assert.Equal(Vector3.ZAxis, ((Plane)face.Surface).Normal);
+        }
+
+        /// <summary>
+        /// A block whose front is two coplanar faces, one of them drilled: merging them must hand
+        /// the hole to the face that stays, or the SAT export cannot find the hole's face.
+        /// </summary>
+        [Theory]
+        [InlineData(2.5)]
+        [InlineData(7.5)]
+        public void MergedFaceKeepsTheHoleOfTheRemovedFace(double x)
+        {
+            Face face;
+            Construct.MakePolygonFace(new[] { new Vector3(0, 0, 0), new Vector3(5, 0, 0), new Vector3(10, 0, 0), new Vector3(10, 10, 0), new Vector3(0, 10, 0) }, out face);
+            BrepSolid solid;
+            Assert.True(Sweep.SweepFace(face, new Vector3(0, 0, 10), out solid));
+            Assert.True(Drill.DrillHole(solid, new Drill.Hole('O', new Vector3(x, 0, 5), Vector3.YAxis, 1), new Drill.Hole('O', new Vector3(x, 10, 5), Vector3.YAxis, 1)));
+            Assert.True(Clean.MergeCoplanarFaces(solid, 0.001, 1e-6));
+            Assert.Equal(7, solid.FaceList.Count());
+            Assert.All(solid.FaceList, f => Assert.All(f.LoopList, l => Assert.Same(f, l.ParentFace)));
+            string file = Path.GetTempFileName();
+            new AcisExport().Export(solid, file);
+            Assert.Equal(7, File.ReadAllLines(file).Count(l => l.StartsWith("face ")));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void SlotNeedsItsVector()
+        {
+            BrepSolid box = JobTests.Box(10);
+            var square = new Drill.Hole('S', new Vector3(0, 0, 10), Vector3.ZAxis, 1);
+            Assert.False(Drill.DrillHole(box, square, new Drill.Hole('S', Vector3.Zero, Vector3.ZAxis, 1)));
+            Assert.False(Drill.DrillHole(box, new Drill.Hole('O', new Vector3(0, 0, 20), Vector3.ZAxis, 1), new Drill.Hole('O', new Vector3(0, 0, 15), Vector3.ZAxis, 1)));
+            Assert.Equal(6, box.FaceList.Count());
+        }
+    }
+}
