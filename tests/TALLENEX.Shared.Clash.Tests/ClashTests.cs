@@ -30,5 +30,23 @@ namespace TALLENEX.Shared.Clash.Tests
                 Assert.InRange(point[i], 5, 10);
             Assert.False(ClashEngine.CheckClash(a, far, false, out point));
         }
+    
+        /// <summary>A pin through a drilled hole clashes only when it is wider than the hole.</summary>
+        [Theory]
+        [InlineData(8, false)]
+        [InlineData(12, true)]
+        public void PinThroughHole(double radius, bool clash)
+        {
+            BrepSolid plate = Box(100, new Vector3(-50, -50, 0));
+            Assert.True(Drill.DrillHole(plate, new Drill.Hole('O', new Vector3(0, 0, 100), Vector3.ZAxis, 10), new Drill.Hole('O', Vector3.Zero, Vector3.ZAxis, 10)));
+            Face face;
+            Construct.MakeCircleFace(radius, out face);
+            Transform.LocalToGlobal(face, new CoordinateSystem(Vector3.XAxis, Vector3.YAxis, Vector3.ZAxis, new Vector3(0, 0, -5)));
+            BrepSolid pin;
+            Sweep.SweepFace(face, new Vector3(0, 0, 110), out pin);
+            Vector3 point;
+            Assert.Equal(clash, ClashEngine.CheckClash(plate, pin, false, out point));
+            Assert.Equal(clash, ClashEngine.CheckClash(pin, plate, false, out point));
+        }
     }
 }
