@@ -519,7 +519,7 @@ namespace DSTVXML
                             // so no extra job is written.
                             holeBackupChildNode = mXML.CreateElement("bhjob");
                             // Diameters are compared exactly, so 20.0 matches and 20.5 does not.
-                            // Example: a 20 mm hole gives the pair 40.00 and 10.00.
+                            // Example: a 20 mm hole gets a blind hole 10.00 wide and 40.00 deep.
                             if (hole.Diameter == 10)
                             {
                                 dBackupDepth = 18.00;
@@ -586,11 +586,8 @@ namespace DSTVXML
                             }
                             if (holeBackupChildNode != null)
                             {
-                                // The first value of the pair goes into "diameter" and the second
-                                // into "depth", so a 20 mm hole writes diameter="40" and
-                                // depth="10".
-                                AddAttributeToElement(holeBackupChildNode, "diameter", dBackupDepth);
-                                AddAttributeToElement(holeBackupChildNode, "depth", dBackupHoleDiameter);
+                                AddAttributeToElement(holeBackupChildNode, "diameter", dBackupHoleDiameter);
+                                AddAttributeToElement(holeBackupChildNode, "depth", dBackupDepth);
                             }
                         }
                     }
@@ -651,11 +648,14 @@ namespace DSTVXML
                     if (holeBackupChildNode != null)
                     {
                         // The extra job copies the reference from the hole job, which must already
-                        // be set. holejob.ParentNode is null for a Face.None hole, so that case
-                        // would throw here and fail the whole conversion.
-                        holeBackupChildNode.Attributes.Append(mXML.CreateAttribute("reference")).Value = holejob.Attributes["reference"].Value;
-                        AddElementToParent(holeBackupChildNode, child.Clone(), false);
-                        AddElementToParent(holejob.ParentNode, holeBackupChildNode);
+                        // be set. A Face.None hole has no level group (holejob.ParentNode is
+                        // null), so it gets no extra job either.
+                        if (holejob.ParentNode != null)
+                        {
+                            holeBackupChildNode.Attributes.Append(mXML.CreateAttribute("reference")).Value = holejob.Attributes["reference"].Value;
+                            AddElementToParent(holeBackupChildNode, child.Clone(), false);
+                            AddElementToParent(holejob.ParentNode, holeBackupChildNode);
+                        }
                         // Reset so the extra job is not carried over to the next hole.
                         holeBackupChildNode = null;
                     }
@@ -951,10 +951,9 @@ namespace DSTVXML
                 }
                 fileLineCount++;
                 // Nulled control bytes, and non-ASCII characters turned into '?' by ASCIIEncoding,
-                // change the stored line. The stored text already has "&" replaced by "&amp;"
-                // before the XML writer escapes it again, so the later text search and replace
-                // must match that form. The flag keeps an empty line as an empty attribute.
-                AddAttributeToElement(dataNode, "line", ascii.GetString(b).Replace("&", "&amp;"), true);
+                // change the stored line. The XML writer escapes "&" itself. The flag keeps an
+                // empty line as an empty attribute.
+                AddAttributeToElement(dataNode, "line", ascii.GetString(b), true);
                 dataNodes.Add(dataNode);
             }
             AddElementsToParent(originalFileNode, dataNodes, false);
