@@ -181,7 +181,7 @@ namespace TALLENEX.Shared.SolidModel
                                 var cone = surface as Cone;
                                 // For a free arc on a cone, the centre and radius move by the
                                 // axial and radial parts of the offset.
-                                var centre = curve.Centre + offset * cone.CosAngle * cone.Axis;
+                                var centre = curve.Centre - offset * cone.CosAngle * cone.Axis;
                                 var radius = curve.Radius + offset * cone.SinAngle;
                                 edge.Curve = new Arc(centre, curve.Normal, radius);
                             }

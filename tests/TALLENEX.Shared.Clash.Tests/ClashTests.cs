@@ -48,5 +48,17 @@ namespace TALLENEX.Shared.Clash.Tests
             Assert.Equal(clash, ClashEngine.CheckClash(plate, pin, false, out point));
             Assert.Equal(clash, ClashEngine.CheckClash(pin, plate, false, out point));
         }
+    
+        [Fact]
+        public void QuickClashUsesTransformsAndTolerances()
+        {
+            BrepSolid a = Box(10, Vector3.Zero);
+            BrepSolid b = Box(10, new Vector3(5, 5, 5));
+            Matrix4 away = Matrix4.ComposeMatrix(Matrix3.Identity, Vector3.One, new Vector3(100, 0, 0));
+            Assert.False(ClashEngine.CheckQuickClash(a, b, null, away, 0, 0));
+            BrepSolid near = Box(10, new Vector3(12, 0, 0));
+            Assert.False(ClashEngine.CheckQuickClash(a, near, null, null, 0, 0));
+            Assert.True(ClashEngine.CheckQuickClash(a, near, null, null, 1.5, 1.5));
+        }
     }
 }

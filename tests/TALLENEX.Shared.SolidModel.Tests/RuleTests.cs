@@ -69,5 +69,27 @@ namespace TALLENEX.Shared.SolidModel.Tests
             Assert.False(Drill.DrillHole(box, new Drill.Hole('O', new Vector3(0, 0, 20), Vector3.ZAxis, 1), new Drill.Hole('O', new Vector3(0, 0, 15), Vector3.ZAxis, 1)));
             Assert.Equal(6, box.FaceList.Count());
         }
+    
+        /// <summary>
+        /// Free arc edges of a tapered face move with the offset so that they stay on the offset
+        /// cone.
+        /// </summary>
+        [Fact]
+        public void OffsetKeepsFreeArcsOnTheCone()
+        {
+            Face face = new Face(new Cone(Vector3.Zero, Vector3.ZAxis, 5, -45));
+            Vertex low = new Vertex(new Vector3(5, 0, 0)), high = new Vertex(new Vector3(3, 0, 2));
+            face.AddLoop().AddCoedge(new Edge(low, low, new Arc(Vector3.Zero, Vector3.ZAxis, 5)), Coedge.Direction.Forward);
+            face.AddLoop().AddCoedge(new Edge(high, high, new Arc(new Vector3(0, 0, 2), Vector3.ZAxis, 3)), Coedge.Direction.Forward);
+            var solid = new BrepSolid();
+            solid.AddFace(face);
+            Assert.True(Offset.Expand(solid, 1));
+            Cone cone = (Cone)face.Surface;
+            foreach (Edge edge in solid.EdgeList)
+            {
+                Assert.Equal(0.0, Distance.PointToSurface(edge.Curve.EvaluatePosition(1.0), cone), 9);
+                Assert.Equal(0.0, Distance.PointToSurface(edge.StartVertex.Position, cone), 9);
+            }
+        }
     }
 }
