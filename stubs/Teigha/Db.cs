@@ -13,16 +13,18 @@ namespace Teigha.TD
     public enum OpenMode { kNotOpen = -1, kForRead = 0, kForWrite = 1, kForNotify = 2 }
     public enum SaveType { kDwg = 0, kDxf = 1, kDxb = 2 }
     public enum DwgVersion { vAC14, vAC15, vAC18, vAC21, vAC24, vAC27, vAC32 }
+    public enum MeasurementValue { kEnglish = 0, kMetric = 1 }
 
-    public class OdDbHandle
+    public class OdDbHandle : IDisposable
     {
         readonly ulong value;
         public OdDbHandle(ulong value) { this.value = value; }
         public ulong ToUInt64() => value;
         public override string ToString() => value.ToString("X");
+        public void Dispose() { }
     }
 
-    public class OdDbObjectId
+    public class OdDbObjectId : IDisposable
     {
         internal readonly OdDbDatabase db;
         internal readonly ulong handle;
@@ -43,39 +45,38 @@ namespace Teigha.TD
         }
         public override bool Equals(object obj) => obj is OdDbObjectId o && o.db == db && o.handle == handle;
         public override int GetHashCode() => handle.GetHashCode();
+        public void Dispose() { }
     }
 
     public class OdDbObject : OdRxObject
     {
         internal OdDbObjectId id = OdDbObjectId.kNull;
-        internal OdDbObjectId owner = OdDbObjectId.kNull;
         bool erased;
         public OdDbObjectId objectId() => id;
-        public OdDbObjectId ownerId() => owner;
         public OdDbDatabase database() => id.database();
+        public OdDbHandle getDbHandle() => id.getHandle();
         public bool isErased() => erased;
         public OdResult erase(bool eraseIt = true) { erased = eraseIt; return OdResult.eOk; }
     }
 
-    // Walks a snapshot of ids, skipping erased objects.
+    // Walks a snapshot of objects, skipping erased ones.
     public class OdDbObjectIterator : OdRxObject
     {
-        readonly List<OdDbObjectId> ids;
+        readonly List<OdDbObject> items;
         int pos;
-        internal OdDbObjectIterator(IEnumerable<OdDbObjectId> ids) { this.ids = ids.ToList(); }
-        public void start(bool atBeginning = true, bool skipErased = true) { pos = atBeginning ? 0 : ids.Count - 1; Skip(skipErased, 1); }
-        public bool done() => pos < 0 || pos >= ids.Count;
+        internal OdDbObjectIterator(IEnumerable<OdDbObject> items) { this.items = items.ToList(); start(); }
+        public void start(bool atBeginning = true, bool skipErased = true) { pos = atBeginning ? 0 : items.Count - 1; Skip(skipErased, atBeginning ? 1 : -1); }
+        public bool done() => pos < 0 || pos >= items.Count;
         public void step(bool forward = true, bool skipErased = true) { pos += forward ? 1 : -1; Skip(skipErased, forward ? 1 : -1); }
-        public OdDbObjectId objectId() => done() ? OdDbObjectId.kNull : ids[pos];
-        public OdDbEntity entity(OpenMode openMode = OpenMode.kForRead, bool openErasedEntity = false) => objectId().openObject(openMode, openErasedEntity) as OdDbEntity;
-        void Skip(bool skipErased, int dir) { while (skipErased && !done() && ids[pos].isErased()) pos += dir; }
+        public OdDbObjectId objectId() => done() ? OdDbObjectId.kNull : items[pos].objectId();
+        public OdDbEntity entity(OpenMode openMode = OpenMode.kForRead, bool openErasedEntity = false) => done() ? null : items[pos] as OdDbEntity;
+        void Skip(bool skipErased, int dir) { while (skipErased && !done() && items[pos].isErased()) pos += dir; }
     }
 
     public class OdDbSymbolTableIterator : OdDbObjectIterator
     {
-        internal OdDbSymbolTableIterator(IEnumerable<OdDbObjectId> ids) : base(ids) { }
+        internal OdDbSymbolTableIterator(IEnumerable<OdDbObject> items) : base(items) { }
         public OdDbObjectId getRecordId() => objectId();
-        public OdDbSymbolTableRecord getRecord(OpenMode openMode = OpenMode.kForRead, bool openErasedRecord = false) => objectId().openObject(openMode, openErasedRecord) as OdDbSymbolTableRecord;
     }
 
     public class OdDbSymbolTableRecord : OdDbObject
@@ -87,26 +88,27 @@ namespace Teigha.TD
 
     public class OdDbSymbolTable : OdDbObject
     {
-        internal readonly List<OdDbObjectId> records = new List<OdDbObjectId>();
+        readonly List<OdDbSymbolTableRecord> records = new List<OdDbSymbolTableRecord>();
         public OdDbSymbolTableIterator newIterator(bool atBeginning = true, bool skipDeleted = true)
         {
             var it = new OdDbSymbolTableIterator(records);
             it.start(atBeginning, skipDeleted);
             return it;
         }
-        public OdDbObjectId getAt(string recordName, bool getErasedRecord = false)
-            => records.FirstOrDefault(r => (getErasedRecord || !r.isErased()) && string.Equals(((OdDbSymbolTableRecord)r.openObject(OpenMode.kForRead, true)).getName(), recordName, StringComparison.OrdinalIgnoreCase)) ?? OdDbObjectId.kNull;
-        public bool has(string recordName) => !getAt(recordName).isNull();
+        internal OdDbObjectId getAt(string recordName)
+            => records.FirstOrDefault(r => !r.isErased() && string.Equals(r.getName(), recordName, StringComparison.OrdinalIgnoreCase))?.objectId() ?? OdDbObjectId.kNull;
         public OdDbObjectId add(OdDbSymbolTableRecord record)
         {
-            OdDbObjectId rid = record.objectId().isNull() ? database().addObject(record) : record.objectId();
-            record.owner = id;
-            records.Add(rid);
-            return rid;
+            database().addObject(record, id);
+            records.Add(record);
+            return record.objectId();
         }
     }
 
-    public class OdDbBlockTable : OdDbSymbolTable { }
+    public class OdDbBlockTable : OdDbSymbolTable
+    {
+        public OdDbObjectId getModelSpaceId() => database().getModelSpaceId();
+    }
     public class OdDbTextStyleTable : OdDbSymbolTable { }
     public class OdDbLayerTable : OdDbSymbolTable { }
 
@@ -117,11 +119,10 @@ namespace Teigha.TD
 
     public class OdDbBlockTableRecord : OdDbSymbolTableRecord
     {
-        internal readonly List<OdDbObjectId> entities = new List<OdDbObjectId>();
+        readonly List<OdDbEntity> entities = new List<OdDbEntity>();
         internal OdDbObjectId layout = OdDbObjectId.kNull;
         string path = "";
         public string pathName() => path;
-        public void setPathName(string pathName) { path = pathName ?? ""; }
         public bool isFromExternalReference() => path.Length > 0;
         public bool isLayout() => !layout.isNull();
         public OdDbObjectId getLayoutId() => layout;
@@ -133,10 +134,9 @@ namespace Teigha.TD
         }
         public OdDbObjectId appendOdDbEntity(OdDbEntity entity)
         {
-            OdDbObjectId eid = entity.objectId().isNull() ? database().addObject(entity) : entity.objectId();
-            entity.owner = id;
-            entities.Add(eid);
-            return eid;
+            database().addObject(entity, id);
+            entities.Add(entity);
+            return entity.objectId();
         }
     }
 
@@ -144,22 +144,43 @@ namespace Teigha.TD
     {
         string file = "";
         public string fileName() => file;
-        public void setFileName(string fileName) { file = fileName ?? ""; }
     }
 
     public class OdDbViewportTableRecord : OdDbSymbolTableRecord
     {
         OdGePoint2d center = new OdGePoint2d();
         double w = 1, h = 1;
-        public OdGePoint2d centerPoint() => new OdGePoint2d(center.x, center.y);
         public void setCenterPoint(OdGePoint2d point) { center = new OdGePoint2d(point.x, point.y); }
-        public double width() => w;
         public void setWidth(double width) { w = width; }
-        public double height() => h;
         public void setHeight(double height) { h = height; }
     }
 
-    public class OdDbLayerTableRecord : OdDbSymbolTableRecord { }
+    public class OdDbLayerTableRecord : OdDbSymbolTableRecord
+    {
+        OdCmColor col = new OdCmColor(OdCmEntityColor.Items_ColorMethod.kByColorIndex);
+        public OdDbLayerTableRecord() { col.setColorIndex(7); }
+        public static OdDbLayerTableRecord createObject() => new OdDbLayerTableRecord();
+        public OdCmColor color() => new OdCmColor(col);
+        public void setColorIndex(short colorIndex) { col.setColorIndex(colorIndex); }
+    }
+
+    public class OdDbDictionary : OdDbObject
+    {
+        readonly Dictionary<string, OdDbObject> entries = new Dictionary<string, OdDbObject>(StringComparer.OrdinalIgnoreCase);
+        public OdDbObjectId setAt(string key, OdDbObject newValue)
+        {
+            database().addObject(newValue, id);
+            entries[key] = newValue;
+            return newValue.objectId();
+        }
+    }
+
+    public class OdDbDatabaseSummaryInfo : OdRxObject
+    {
+        internal OdDbDatabase db;
+        internal string title = "";
+        public void setTitle(string value) { title = value ?? ""; }
+    }
 
     public class OdDbPlotSettings : OdDbObject
     {
@@ -176,7 +197,6 @@ namespace Teigha.TD
         public PlotPaperUnits plotPaperUnits() => units;
         public bool printLineweights() => lineweights;
         public void setPrintLineweights(bool value) { lineweights = value; }
-        public bool scaleLineweights() => scaleLw;
         public void setScaleLineweights(bool value) { scaleLw = value; }
         public bool showPlotStyles() => plotStyles;
         public PlotRotation plotRotation() => rotation;
@@ -188,9 +208,9 @@ namespace Teigha.TD
     {
         internal OdDbObjectId block = OdDbObjectId.kNull;
         string name = "";
-        public string getLayoutName() => name;
-        public void setLayoutName(string layoutName) { name = layoutName ?? ""; }
-        public OdDbObjectId getBlockTableRecordId() => block;
+        internal string getLayoutName() => name;
+        internal void setLayoutName(string layoutName) { name = layoutName ?? ""; }
+        internal OdDbObjectId getBlockTableRecordId() => block;
         public OdDbObjectId activeViewportId() => OdDbObjectId.kNull;
     }
 
@@ -206,33 +226,43 @@ namespace Teigha.TD
         ulong nextHandle = 1;
         string fileName;
         readonly DwgVersion version;
-        readonly OdDbObjectId blockTable, textStyleTable, viewportTable, layerTable, modelSpace;
+        readonly OdDbObjectId blockTable, textStyleTable, viewportTable, layerTable, modelSpace, groups, materials;
         OdDbObjectId activeLayoutBtr;
-        bool tileMode = true;
+        bool tileMode = true, undoDisabled;
         byte xclipFrame;
         int transactions;
+        UnitsValue insUnits;
+        OdGePoint3d extMin = new OdGePoint3d(1e20, 1e20, 1e20), extMax = new OdGePoint3d(-1e20, -1e20, -1e20);
+        internal string title = "";
 
-        internal OdDbDatabase(string fileName, DwgVersion version)
+        internal OdDbDatabase(string fileName, DwgVersion version, UnitsValue units)
         {
             this.fileName = fileName;
             this.version = version;
-            blockTable = addObject(new OdDbBlockTable());
-            textStyleTable = addObject(new OdDbTextStyleTable());
-            viewportTable = addObject(new OdDbViewportTable());
-            layerTable = addObject(new OdDbLayerTable());
+            insUnits = units;
+            blockTable = addObject(new OdDbBlockTable(), OdDbObjectId.kNull);
+            textStyleTable = addObject(new OdDbTextStyleTable(), OdDbObjectId.kNull);
+            viewportTable = addObject(new OdDbViewportTable(), OdDbObjectId.kNull);
+            layerTable = addObject(new OdDbLayerTable(), OdDbObjectId.kNull);
+            groups = addObject(new OdDbDictionary(), OdDbObjectId.kNull);
+            materials = addObject(new OdDbDictionary(), OdDbObjectId.kNull);
             var ms = new OdDbBlockTableRecord();
             ms.setName("*Model_Space");
             modelSpace = ((OdDbBlockTable)blockTable.openObject()).add(ms);
             var model = new OdDbLayout { block = modelSpace };
             model.setLayoutName("Model");
-            ms.layout = addObject(model);
+            ms.layout = addObject(model, OdDbObjectId.kNull);
             activeLayoutBtr = modelSpace;
         }
 
-        internal OdDbObjectId addObject(OdDbObject obj)
+        // Makes the object resident (once) and records its owner.
+        internal OdDbObjectId addObject(OdDbObject obj, OdDbObjectId ownerId)
         {
-            obj.id = new OdDbObjectId(this, nextHandle++);
-            objects[obj.id.handle] = obj;
+            if (obj.id.isNull())
+            {
+                obj.id = new OdDbObjectId(this, nextHandle++);
+                objects[obj.id.handle] = obj;
+            }
             return obj.id;
         }
 
@@ -244,8 +274,14 @@ namespace Teigha.TD
         public OdDbObjectId getLayerTableId() => layerTable;
         public OdDbObjectId getModelSpaceId() => modelSpace;
         public OdDbObjectId getActiveLayoutBTRId() => activeLayoutBtr;
+        public OdDbObjectId getGroupDictionaryId() => groups;
+        public OdDbObjectId getMaterialDictionaryId() => materials;
+        public OdGePoint3d getEXTMIN() => new OdGePoint3d(extMin.x, extMin.y, extMin.z);
+        public OdGePoint3d getEXTMAX() => new OdGePoint3d(extMax.x, extMax.y, extMax.z);
+        public UnitsValue getINSUNITS() => insUnits;
+        public void setINSUNITS(UnitsValue value) { insUnits = value; }
+        public void disableUndoRecording(bool disable) { undoDisabled = disable; }
         public bool getTILEMODE() => tileMode;
-        public byte getXCLIPFRAME() => xclipFrame;
         public void setXCLIPFRAME(byte value) { xclipFrame = value; }
 
         public void setCurrentLayout(string layoutName)
@@ -259,8 +295,6 @@ namespace Teigha.TD
 
         public void startTransaction() { transactions++; }
         public void endTransaction() { if (transactions > 0) transactions--; }
-        public void abortTransaction() { if (transactions > 0) transactions--; }
-        public int numActiveTransactions() => transactions;
 
         // No drawing writer stands behind this: saving renames the database and writes nothing.
         public void save(string fileName) { this.fileName = fileName; }
@@ -276,45 +310,16 @@ namespace Teigha.TD
         }
     }
 
-    public class OdDbEntity : OdDbObject
-    {
-        public static OdDbEntity cast(OdRxObject obj) => obj as OdDbEntity;
-        public virtual OdResult getGeomExtents(OdGeExtents3d extents) => OdResult.eInvalidExtents;
-    }
-
-    public class OdDbBlockReference : OdDbEntity
-    {
-        OdDbObjectId block = OdDbObjectId.kNull;
-        OdGeMatrix3d transform = new OdGeMatrix3d();
-        public OdDbObjectId blockTableRecord() => block;
-        public void setBlockTableRecord(OdDbObjectId blockId) { block = blockId; }
-        public OdGeMatrix3d blockTransform() => new OdGeMatrix3d().setToProduct(transform, new OdGeMatrix3d());
-        public void setBlockTransform(OdGeMatrix3d xform) { transform = new OdGeMatrix3d().setToProduct(xform, new OdGeMatrix3d()); }
-    }
-
-    public class OdDbRasterImageDef : OdDbObject
-    {
-        string source = "";
-        public string sourceFileName() => source;
-        public void setSourceFileName(string pathName) { source = pathName ?? ""; }
-    }
-
-    public class OdDbRasterImage : OdDbEntity
-    {
-        OdDbObjectId def = OdDbObjectId.kNull;
-        public OdDbObjectId imageDefId() => def;
-        public void setImageDefId(OdDbObjectId imageId) { def = imageId; }
-    }
-
     public class OdDbHostAppServices : OdDbBaseHostAppServices
     {
         OdDbPlotSettingsValidator validator;
         public OdDbDatabase readFile(string filename, bool allowCPConversion = false, bool partialLoad = false)
         {
             if (string.IsNullOrEmpty(filename) || !File.Exists(filename)) throw new OdEdException(OdResult.eFileNotFound);
-            return new OdDbDatabase(filename, OdDbDatabase.ReadVersion(filename));
+            return new OdDbDatabase(filename, OdDbDatabase.ReadVersion(filename), default(UnitsValue));
         }
-        public OdDbDatabase createDatabase(bool createDefaultDrawing = true) => new OdDbDatabase("", DwgVersion.vAC32);
+        public OdDbDatabase createDatabase(bool createDefaultDrawing = true, MeasurementValue measurement = MeasurementValue.kEnglish)
+            => new OdDbDatabase("", DwgVersion.vAC32, measurement == MeasurementValue.kMetric ? UnitsValue.Millimeter : UnitsValue.Inch);
         public OdDbPlotSettingsValidator plotSettingsValidator() => validator ?? (validator = new OdDbPlotSettingsValidator());
         public virtual string getSubstituteFontByChar(OdFont pFont, char unicodeChar, OdDbDatabase pDb) => "";
     }
@@ -325,6 +330,8 @@ namespace Teigha.TD
     {
         public static void odInitialize(OdRxSystemServices pSysServices) { Globals.systemServices = pSysServices; }
         public static void odUninitialize() { Globals.systemServices = null; }
+        public static OdDbDatabaseSummaryInfo oddbGetSummaryInfo(OdDbDatabase pDb) => new OdDbDatabaseSummaryInfo { db = pDb, title = pDb.title };
+        public static void oddbPutSummaryInfo(OdDbDatabaseSummaryInfo pInfo) { pInfo.db.title = pInfo.title; }
 
         // Gives the device the views of the database's active layout: one view for the layout.
         public static OdGsLayoutHelper setupActiveLayoutViews(OdGsDevice pDevice, OdGiContextForDbDatabase pGiCtx)

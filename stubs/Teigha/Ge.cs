@@ -27,7 +27,6 @@ namespace Teigha.Core
         public double dotProduct(OdGeVector3d v) => x * v.x + y * v.y + z * v.z;
         public OdGeVector3d crossProduct(OdGeVector3d v) => new OdGeVector3d(y * v.z - z * v.y, z * v.x - x * v.z, x * v.y - y * v.x);
         public OdGeVector3d normal() { double l = length(); return l == 0 ? new OdGeVector3d() : this * (1 / l); }
-        public OdGeVector3d normalize() { OdGeVector3d n = normal(); x = n.x; y = n.y; z = n.z; return this; }
         public OdGeVector3d transformBy(OdGeMatrix3d m)
         {
             double nx = m[0, 0] * x + m[0, 1] * y + m[0, 2] * z, ny = m[1, 0] * x + m[1, 1] * y + m[1, 2] * z, nz = m[2, 0] * x + m[2, 1] * y + m[2, 2] * z;
@@ -49,10 +48,8 @@ namespace Teigha.Core
         public double x { get; set; }
         public double y { get; set; }
         public double z { get; set; }
-        public static OdGePoint3d kOrigin => new OdGePoint3d();
-        public OdGePoint3d set(double xx, double yy, double zz) { x = xx; y = yy; z = zz; return this; }
-        public OdGeVector3d asVector() => new OdGeVector3d(x, y, z);
-        public double distanceTo(OdGePoint3d p) => (this - p).length();
+        internal OdGePoint3d set(double xx, double yy, double zz) { x = xx; y = yy; z = zz; return this; }
+        internal OdGeVector3d asVector() => new OdGeVector3d(x, y, z);
         public OdGePoint3d transformBy(OdGeMatrix3d m)
         {
             double nx = m[0, 0] * x + m[0, 1] * y + m[0, 2] * z + m[0, 3], ny = m[1, 0] * x + m[1, 1] * y + m[1, 2] * z + m[1, 3], nz = m[2, 0] * x + m[2, 1] * y + m[2, 2] * z + m[2, 3];
@@ -84,7 +81,7 @@ namespace Teigha.Core
     {
         readonly double[,] e = new double[4, 4];
         public OdGeMatrix3d() { setToIdentity(); }
-        public double this[int row, int col] { get => e[row, col]; set => e[row, col] = value; }
+        internal double this[int row, int col] { get => e[row, col]; set => e[row, col] = value; }
         public double GetItem(int row, int col) => e[row, col];
         public OdGeMatrix3d setToIdentity()
         {
@@ -106,7 +103,6 @@ namespace Teigha.Core
             for (int j = 0; j < 4; j++) for (int i = 0; i < 3; i++) e[i, j] = cols[j][i];
             return this;
         }
-        public static OdGeMatrix3d translation(OdGeVector3d v) => new OdGeMatrix3d().setCoordSystem(new OdGePoint3d(v.x, v.y, v.z), OdGeVector3d.kXAxis, OdGeVector3d.kYAxis, OdGeVector3d.kZAxis);
 
         // Gauss-Jordan inverse; a singular matrix gives the identity back unchanged.
         public OdGeMatrix3d inverse()
@@ -172,7 +168,6 @@ namespace Teigha.Core
             max.set(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
             return this;
         }
-        public OdGeExtents3d addExt(OdGeExtents3d ext) => ext.isValidExtents() ? addPoint(ext.min).addPoint(ext.max) : this;
         public void Dispose() { }
     }
 
@@ -189,6 +184,29 @@ namespace Teigha.Core
             max = new OdGePoint3d(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
             return this;
         }
+        public void Dispose() { }
+    }
+
+    public class OdGeLineSeg3d : IDisposable
+    {
+        OdGePoint3d start = new OdGePoint3d(), end = new OdGePoint3d(1, 0, 0);
+        public OdGePoint3d startPoint() => new OdGePoint3d(start.x, start.y, start.z);
+        public OdGePoint3d endPoint() => new OdGePoint3d(end.x, end.y, end.z);
+        public void Dispose() { }
+    }
+
+    // A circular arc: centre, radius, normal, reference vector and start/end angles from it.
+    public class OdGeCircArc3d : IDisposable
+    {
+        OdGePoint3d c = new OdGePoint3d();
+        OdGeVector3d n = OdGeVector3d.kZAxis, refVec = OdGeVector3d.kXAxis;
+        double r = 1, startAng, endAng = 2 * Math.PI;
+        public OdGePoint3d center() => new OdGePoint3d(c.x, c.y, c.z);
+        public double radius() => r;
+        public OdGeVector3d normal() => new OdGeVector3d(n.x, n.y, n.z);
+        public OdGePoint3d startPoint() => PointAt(startAng);
+        public OdGePoint3d endPoint() => PointAt(endAng);
+        OdGePoint3d PointAt(double a) => c + refVec.normal() * (r * Math.Cos(a)) + n.crossProduct(refVec).normal() * (r * Math.Sin(a));
         public void Dispose() { }
     }
 }

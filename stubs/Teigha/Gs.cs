@@ -36,12 +36,10 @@ namespace Teigha.Core
         uint borderColor;
         int borderWeight;
 
-        public OdGePoint3d position() => new OdGePoint3d(pos.x, pos.y, pos.z);
-        public OdGePoint3d target() => new OdGePoint3d(tgt.x, tgt.y, tgt.z);
-        public OdGeVector3d upVector() => new OdGeVector3d(up.x, up.y, up.z);
-        public double fieldWidth() => fieldW;
-        public double fieldHeight() => fieldH;
-        public bool isPerspective() => proj == Projection.kPerspective;
+        internal OdGePoint3d position() => new OdGePoint3d(pos.x, pos.y, pos.z);
+        internal OdGePoint3d target() => new OdGePoint3d(tgt.x, tgt.y, tgt.z);
+        internal OdGeVector3d upVector() => new OdGeVector3d(up.x, up.y, up.z);
+        internal bool isPerspective() => proj == Projection.kPerspective;
 
         public void setView(OdGePoint3d position, OdGePoint3d target, OdGeVector3d upVector, double fieldWidth, double fieldHeight, Projection projection = Projection.kParallel)
         {
@@ -95,10 +93,9 @@ namespace Teigha.Core
         public OdRxDictionary properties() => props;
         public int numViews() => views.Count;
         public OdGsView viewAt(int viewIndex) => viewIndex >= 0 && viewIndex < views.Count ? views[viewIndex] : null;
-        public void addView(OdGsView view) { view.dcRect = rect; views.Add(view); }
+        internal void addView(OdGsView view) { view.dcRect = rect; views.Add(view); }
         public void eraseAllViews() { views.Clear(); }
         public void setUserGiContext(OdRxObject userGiContext) { userContext = userGiContext; }
-        public OdRxObject userGiContext() => userContext;
         public void setBackgroundColor(uint backgroundColor) { background = backgroundColor; }
         public uint getBackgroundColor() => background;
         public void setLogicalPalette(uint[] logicalPalette, int numColors)
@@ -191,7 +188,7 @@ namespace Teigha.TD
         uint paletteBackground;
         public static OdGiContextForDbDatabase createObject() => new OdGiContextForDbDatabase();
         public void setDatabase(OdDbDatabase database) { db = database; }
-        public OdDbDatabase getDatabase() => db;
+        internal OdDbDatabase getDatabase() => db;
         public void enableGsModel(bool enable) { gsModel = enable; }
         public void setPlotGeneration(bool plotGen) { plotGeneration = plotGen; }
         public void setPaletteBackground(uint color) { paletteBackground = color; }
