@@ -39,9 +39,8 @@ namespace Teigha.Core
     {
         public OdRxVariantValue(bool v) { Value = v; }
         public OdRxVariantValue(int v) { Value = v; }
-        public OdRxVariantValue(double v) { Value = v; }
         public OdRxVariantValue(string v) { Value = v; }
-        public object Value { get; }
+        internal object Value { get; }
     }
 
     public class OdRxDictionary : OdRxObject
