@@ -172,11 +172,6 @@ namespace TALLENEX.Shared.SolidModel
                 edge[1] = new Edge(vertex[1], vertex[2]);
                 edge[2] = new Edge(vertex[2], vertex[3]);
                 edge[3] = new Edge(vertex[3], vertex[0]);
-                // Each vertex is registered only with the edge that starts at it.
-                vertex[0].AddEdge(edge[0]);
-                vertex[1].AddEdge(edge[1]);
-                vertex[2].AddEdge(edge[2]);
-                vertex[3].AddEdge(edge[3]);
                 Coedge[] coedge = new Coedge[4];
                 coedge[0] = new Coedge(null, edge[0], Coedge.Direction.Forward);
                 coedge[1] = new Coedge(null, edge[1], Coedge.Direction.Forward);
@@ -213,10 +208,6 @@ namespace TALLENEX.Shared.SolidModel
                 outerEdge[1] = new Edge(outerVertex[1], outerVertex[2]);
                 outerEdge[2] = new Edge(outerVertex[2], outerVertex[3]);
                 outerEdge[3] = new Edge(outerVertex[3], outerVertex[0]);
-                outerVertex[0].AddEdge(outerEdge[0]);
-                outerVertex[1].AddEdge(outerEdge[1]);
-                outerVertex[2].AddEdge(outerEdge[2]);
-                outerVertex[3].AddEdge(outerEdge[3]);
                 Coedge[] outerCoedge = new Coedge[4];
                 outerCoedge[0] = new Coedge(null, outerEdge[0], Coedge.Direction.Forward);
                 outerCoedge[1] = new Coedge(null, outerEdge[1], Coedge.Direction.Forward);
@@ -235,10 +226,6 @@ namespace TALLENEX.Shared.SolidModel
                 innerEdge[1] = new Edge(innerVertex[1], innerVertex[2]);
                 innerEdge[2] = new Edge(innerVertex[2], innerVertex[3]);
                 innerEdge[3] = new Edge(innerVertex[3], innerVertex[0]);
-                innerVertex[0].AddEdge(innerEdge[0]);
-                innerVertex[1].AddEdge(innerEdge[1]);
-                innerVertex[2].AddEdge(innerEdge[2]);
-                innerVertex[3].AddEdge(innerEdge[3]);
                 Coedge[] innerCoedge = new Coedge[4];
                 innerCoedge[0] = new Coedge(null, innerEdge[0], Coedge.Direction.Forward);
                 innerCoedge[1] = new Coedge(null, innerEdge[1], Coedge.Direction.Forward);
@@ -283,7 +270,6 @@ namespace TALLENEX.Shared.SolidModel
                     // The modulo wraps the last edge back to vertex 0, which closes the loop
                     // without a repeated point.
                     Edge edge = new Edge(vertex[i], vertex[(i + 1) % noPoints]);
-                    vertex[i].AddEdge(edge);
                     coedgeArray[i] = new Coedge(null, edge, Coedge.Direction.Forward);
                 }
                 loop = new Loop(coedgeArray);
@@ -390,7 +376,6 @@ namespace TALLENEX.Shared.SolidModel
                     // The edge from index newPoints - 1 back to 0 closes the band across the start
                     // of the polyline.
                     Edge edge = new Edge(vertex[i], vertex[(i + 1) % newPoints]);
-                    vertex[i].AddEdge(edge);
                     coedgeArray[i] = new Coedge(null, edge, Coedge.Direction.Forward);
                 }
                 loop = new Loop(coedgeArray);
@@ -425,7 +410,6 @@ namespace TALLENEX.Shared.SolidModel
                 for (Int32 i = 0; i < noPoints; i++)
                 {
                     Edge edge = new Edge(vertex[i], vertex[(i + 1) % noPoints]);
-                    vertex[i].AddEdge(edge);
                     coedgeArray[i] = new Coedge(null, edge, Coedge.Direction.Forward);
                 }
                 loop = new Loop(coedgeArray);

@@ -82,7 +82,7 @@ namespace TALLENEX.Shared.Geometry
 
         internal static Quaternion FromAxisAngle(Vector3 axis, double angle)
         {
-            Vector3 a = axis.GetNormalizedCopy() * Math.Sin(angle / 2);
+            Vector3 a = Math.Sin(angle / 2) * axis.GetNormalizedCopy();
             return new Quaternion(Math.Cos(angle / 2), a.X, a.Y, a.Z);
         }
 

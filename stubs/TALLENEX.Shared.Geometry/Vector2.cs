@@ -29,6 +29,5 @@ namespace TALLENEX.Shared.Geometry
         public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Vector2 && this == (Vector2)obj; }
         public override int GetHashCode() { return X.GetHashCode() * 397 ^ Y.GetHashCode(); }
-        public override string ToString() { return string.Format("({0}, {1})", X, Y); }
     }
 }

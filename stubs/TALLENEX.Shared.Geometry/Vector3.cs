@@ -75,7 +75,6 @@ namespace TALLENEX.Shared.Geometry
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Vector3 operator -(Vector3 a) { return new Vector3(-a.X, -a.Y, -a.Z); }
         public static Vector3 operator *(double s, Vector3 a) { return new Vector3(s * a.X, s * a.Y, s * a.Z); }
-        public static Vector3 operator *(Vector3 a, double s) { return s * a; }
         public static Vector3 operator /(Vector3 a, double s) { return new Vector3(a.X / s, a.Y / s, a.Z / s); }
 
         /// <summary>Cross product.</summary>

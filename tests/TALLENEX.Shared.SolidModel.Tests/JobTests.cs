@@ -119,7 +119,9 @@ namespace TALLENEX.Shared.SolidModel.Tests
             Assert.Equal(8, lines.Count(l => l.StartsWith("point ")));
             Assert.Equal("End-of-ACIS-data", lines.Last());
             new AcisExport().Dump(box, file);
-            Assert.Equal(8, File.ReadAllLines(file).Count(l => l.StartsWith("Vertex = ")));
+            string[] vertexLines = File.ReadAllLines(file).Where(l => l.StartsWith("Vertex = ")).ToArray();
+            Assert.Equal(8, vertexLines.Length);
+            Assert.All(vertexLines, l => Assert.Equal(3, l.Split('=').Last().Split(' ').Where(e => e != "").Distinct().Count()));
             File.Delete(file);
         }
 

@@ -28,6 +28,21 @@ namespace TALLENEX.Shared.SolidModel.Tests
         }
 
         [Fact]
+        public void ProfileVerticesHoldEachEdgeOnce()
+        {
+            Face rect, hollow;
+            Loop polygon, polygon3, band;
+            Construct.MakeRectangleFace(4, 2, out rect);
+            Construct.MakeRectangleHollowFace(10, 6, 1, out hollow);
+            Construct.MakePolygonLoop(new[] { new Vector2(0, 0), new Vector2(3, 0), new Vector2(0, 4) }, out polygon);
+            Construct.MakePolygonLoop(new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(0, 4, 0) }, out polygon3);
+            Construct.MakeThickPolylineLoop(new[] { new Vector2(0, 0), new Vector2(10, 0) }, 2, out band);
+            var loops = rect.LoopList.Concat(hollow.LoopList).Concat(new[] { polygon, polygon3, band });
+            foreach (Coedge coedge in loops.SelectMany(l => l.CoedgeList))
+                Assert.Equal(new[] { coedge.PreviousCoedge.Edge, coedge.Edge }, coedge.StartVertex.EdgeList.OrderBy(e => e == coedge.Edge));
+        }
+
+        [Fact]
         public void PolygonFaceFailsWithoutPoints()
         {
             Face face;
