@@ -621,7 +621,7 @@ namespace RecognizeInterface
                     }
 
                     if (doSave)
-                        if (pr.Print(dbTreeNode.tempFileName, ((CommonDocumentTreeNode)_layoutNode).LayoutId, ((CommonDocumentTreeNode)nn).Area, ((DocumentTreeNode)nn).StampScale, _preview, outFile, ((DocumentTreeNode)n).state == StateDTN.CheckedColor, "Microsoft XPS Document Writer", _isVector, true, TeighaUtils.Printing.PrintQuality.Max))
+                        if (pr.Print(dbTreeNode.tempFileName, ((CommonDocumentTreeNode)_layoutNode).LayoutId, ((CommonDocumentTreeNode)nn).Area, ((DocumentTreeNode)nn).StampScale, _preview, outFile, ((DocumentTreeNode)n).state == StateDTN.CheckedColor, "Microsoft XPS Document Writer", _isVector, true))
                         {
                             if (_printFiles != null)
                             {

@@ -35,6 +35,8 @@ namespace TeighaUtils
                 foreach (var l_mail in l_mails)
                     mMailMessage.To.Add(l_mail.Trim());
 
+                if (!string.IsNullOrEmpty(attachFile))
+                    mMailMessage.Attachments.Add(new Attachment(attachFile));
                 mMailMessage.Body = message;
                 mMailMessage.BodyEncoding = Encoding.UTF8;
                 mMailMessage.Subject = caption;
