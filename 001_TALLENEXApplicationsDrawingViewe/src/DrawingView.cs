@@ -61,7 +61,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
 
         public OdDbDatabase DataBase
         {
-            get { return _database; }
+            get { return _tdDatabase; }
         }
 
         public bool IsDWG
@@ -114,8 +114,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
             set
             {
                 _showColors = value;
-                // The device is rebuilt only when both databases are set.
-                if (_tdDatabase != null && _tgDatabase != null)
+                // The device is rebuilt when a drawing is set.
+                if (_tdDatabase != null || _tgDatabase != null)
                 {
                     ResetDevice(_isDWG);
                 }
@@ -191,7 +191,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                 return;
             }
 
-            // Get OpenGL device for redering
+            // Get OpenGL device for redering, in place of the one made before
+            DeleteContext();
             _gsDevice = module.createDevice();
             OdRxDictionary props = _gsDevice.properties();
             // A window handle is preferred. A device context is used only when the device exposes
@@ -207,20 +208,13 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
 
             SetViewColours(_showColors, _backgroundColor);
 
-            // creating device based on TD database
-            if (_tdDatabase != null)
+            // creating device based on TD or TG database
+            if (_tdDatabase != null || _tgDatabase != null)
             {
-                // setup drawing context object and link it to TD database
-                OdGiContextForDbDatabase database = OdGiContextForDbDatabase.createObject();
-                database.enableGsModel(true);
-                database.setDatabase(_tdDatabase);
-                _gsDevice.setUserGiContext(database);
-
-                // creating 3D drawing environment (here could be some errors reported if something is wrong with DWG file)
-                _gsDevice = TD_Db.setupActiveLayoutViews(_gsDevice, database);
+                _gsDevice = SetupViews(_gsDevice);
 
                 // set view border properties
-                bool tileMode = _tdDatabase.getTILEMODE();
+                bool tileMode = _tdDatabase == null || _tdDatabase.getTILEMODE();
                 // Paper space (TILEMODE off) passes model = false, which skips view 0 when drawing
                 // borders.
                 SetViewportBorderProperties(_gsDevice, !tileMode);
@@ -234,6 +228,62 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                 OnResize(EventArgs.Empty);
 
                 FitView();
+            }
+        }
+
+        /// <summary>
+        /// Links a device to the drawing's database and gives it the database's views.
+        /// </summary>
+        /// <param name="device">Device to set up.</param>
+        /// <returns>The device holding the views.</returns>
+        private OdGsDevice SetupViews(OdGsDevice device)
+        {
+            if (_tdDatabase != null)
+            {
+                // setup drawing context object and link it to TD database
+                OdGiContextForDbDatabase database = OdGiContextForDbDatabase.createObject();
+                database.enableGsModel(true);
+                database.setDatabase(_tdDatabase);
+                device.setUserGiContext(database);
+
+                // creating 3D drawing environment (here could be some errors reported if something is wrong with DWG file)
+                return TD_Db.setupActiveLayoutViews(device, database);
+            }
+            // the DGN model is drawn as its vectorised view shows it
+            OdGiContextForDgDatabase context = OdGiContextForDgDatabase.createObject(_tgDatabase, (OdDgView)_tgVectorisedViewId.safeOpenObject());
+            device.setUserGiContext(context);
+            return OdGsDeviceForDgModel.setupModelView(_tgVectorisedModelId, _tgVectorisedViewId, device, context);
+        }
+
+        /// <summary>
+        /// Draws the drawing on a printed page: a device of the engine's GDI module draws the
+        /// database's views into the page's device context, fitted to the bounds, on white.
+        /// </summary>
+        /// <param name="graphics">Graphics of the page.</param>
+        /// <param name="bounds">Area of the page to draw in.</param>
+        /// <param name="printColour">True to print in colour, false in black on white.</param>
+        internal void PrintPage(Graphics graphics, Rectangle bounds, bool printColour)
+        {
+            OdGsModule module = (OdGsModule)Globals.odrxDynamicLinker().loadModule("WinGDI.txv", false);
+            OdGsDevice device = module.createDevice();
+            IntPtr hdc = graphics.GetHdc();
+            try
+            {
+                device.properties().putAt("WindowHDC", new OdRxVariantValue(hdc.ToInt32()));
+                device = SetupViews(device);
+                // White paper takes the palette the view takes for a bright background.
+                uint[] palette = printColour ? AllPalettes.getDarkPalette() : _monoPalette;
+                palette[0] = _monoPalette[0];
+                device.setBackgroundColor(palette[0]);
+                device.setLogicalPalette(palette, 256);
+                device.onSize(new OdGsDCRect(bounds.Left, bounds.Right, bounds.Bottom, bounds.Top));
+                OdAbstractViewPE.cast((OdRxObject)device.viewAt(0)).zoomExtents((OdRxObject)device.viewAt(0));
+                device.update();
+            }
+            finally
+            {
+                ((OdRxObject)device).Dispose();
+                graphics.ReleaseHdc(hdc);
             }
         }
 
@@ -506,6 +556,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                     }
                     else if (_mouseMode == DrawingViewerControl.MouseToolMode.Zoom)
                     {
+                        // Dragging up by the view's height zooms in by scaleFactor, down zooms out.
+                        _gsDevice.viewAt(0).zoom(Math.Pow(scaleFactor, (_lastMousePosition.Y - e.Location.Y) / (double)Height));
                     }
                 }
                 // Updated in every mode, so switching to Pan mid-drag does not jump.

@@ -1,7 +1,6 @@
 using TALLENEX.Shared.Controls;
 using TALLENEX.Shared.Controls.BaseControls;
 using TALLENEX.Shared.StruCad;
-using TALLENEX.Shared.StruCad.Plotting;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -51,6 +50,11 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         private OdDbDatabase _tdDatabase = null;
         private OdDgDatabase _tgDatabase = null;
         private System.ComponentModel.IContainer components = null;
+
+        // The engine's services, started once for all controls by the first drawing loaded.
+        private static ExSystemServices _systemServices;
+        private static ExHostAppServices _dwgHostApp;
+        private static OdExDgnHostAppServices _dgnHostApp;
         #endregion
 
         #region Form Code
@@ -137,8 +141,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         public void LoadDrawing(string fileName)
         {
             DeleteViews();
-            // Only a lowercase ".dwg" extension selects DWG; every other file is treated as DGN.
-            bool DWGFile = (Path.GetExtension(fileName) == ".dwg");
+            // A ".dwg" extension in any case selects DWG; every other file is treated as DGN.
+            bool DWGFile = string.Equals(Path.GetExtension(fileName), ".dwg", StringComparison.OrdinalIgnoreCase);
             // Create a View with a DWG or DGN Database object Id
             CreateViews(DWGFile, fileName);
         }
@@ -151,11 +155,23 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         /// <param name="fName">Name of the drawing file.</param>
         private void CreateViews(bool DWG, string fName)
         {
+            // open the drawing through the engine's host services
+            StartServices();
+            _tdDatabase = DWG ? _dwgHostApp.readFile(fName) : null;
+            _tgDatabase = DWG ? null : _dgnHostApp.readFile(fName);
+
             // add the view control
             _viewer = new DrawingView();
             // The colour is set before ResetDevice so the new device gets this background and its
             // palette.
             _viewer.BackgroundColour = _backgroundColor;
+            _viewer.TDDatabase = _tdDatabase;
+            _viewer.TGDatabase = _tgDatabase;
+            if (!DWG)
+            {
+                _viewer.TGVectorisedModelId = _tgDatabase.getActiveModelId();
+                _viewer.TGVectorisedViewId = FirstViewId(_tgDatabase);
+            }
             _viewer.ResetDevice(DWG);
             _viewers.Add(_viewer);
             // DeleteViews has just cleared the list, so the first entry is the viewer created
@@ -177,6 +193,37 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
             }
             _viewers.Clear();
             Controls.Clear();
+            _viewer = null;
+        }
+
+        /// <summary>
+        /// Starts the engine once: system services, graphics, the DGN module and the host
+        /// services that read DWG and DGN files.
+        /// </summary>
+        private static void StartServices()
+        {
+            if (_systemServices == null)
+            {
+                _systemServices = new ExSystemServices();
+                TD_Db.odInitialize(_systemServices);
+                Globals.odgsInitialize();
+                Globals.odrxDynamicLinker().loadModule("TG_Db", false);
+                _dwgHostApp = new ExHostAppServices();
+                _dgnHostApp = new OdExDgnHostAppServices();
+            }
+        }
+
+        /// <summary>
+        /// Id of the first view in the active view group of a DGN database.
+        /// </summary>
+        private static OdDgElementId FirstViewId(OdDgDatabase database)
+        {
+            using (OdDgViewGroup viewGroup = (OdDgViewGroup)database.getActiveViewGroupId().safeOpenObject())
+            using (OdDgElementIterator iterator = viewGroup.createIterator())
+            {
+                iterator.start();
+                return iterator.item();
+            }
         }
 
         public void Zoom(ZoomType zoomType)
@@ -204,7 +251,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         {
             if (_viewer != null)
             {
-               
+                PrintDrawing(true, fileName);
             }
         }
 
@@ -212,6 +259,43 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         {
             if (_viewer != null)
             {
+                PrintDrawing(false, fileName);
+            }
+        }
+
+        /// <summary>
+        /// Prints the drawing on one page, in colour when PrintColor is set. The dialog, when
+        /// shown, chooses the printer, and its choice is kept for the next print. A file name
+        /// sends the page to that file rather than to the printer.
+        /// </summary>
+        private void PrintDrawing(bool showDialog, string fileName)
+        {
+            if (_printerSettings == null)
+            {
+                _printerSettings = new PrinterSettings();
+            }
+            _printerSettings.PrintToFile = !string.IsNullOrEmpty(fileName);
+            if (_printerSettings.PrintToFile)
+            {
+                _printerSettings.PrintFileName = fileName;
+            }
+            using (PrintDocument document = new PrintDocument())
+            {
+                document.PrinterSettings = _printerSettings;
+                document.DefaultPageSettings.Color = _printColor;
+                document.PrintPage += (sender, e) => _viewer.PrintPage(e.Graphics, e.MarginBounds, _printColor);
+                if (showDialog)
+                {
+                    using (PrintDialog dialog = new PrintDialog())
+                    {
+                        dialog.Document = document;
+                        if (dialog.ShowDialog(this) != DialogResult.OK)
+                        {
+                            return;
+                        }
+                    }
+                }
+                document.Print();
             }
         }
 
