@@ -1,9 +1,9 @@
-// Stand-in for the outside control library RecognizeCtrls: the base tree nodes of the recognition
+// Stand-in for the outside recognition library RecognizeLib: the base tree nodes of the recognition
 // tree (change tracking between loading and closing, layout and area of a document, check box).
 using System.Windows.Forms;
 using RecognizeLib;
 
-namespace RecognizeCtrls
+namespace RecognizeLib
 {
     public class RecognizeTreeNode : TreeNode
     {
