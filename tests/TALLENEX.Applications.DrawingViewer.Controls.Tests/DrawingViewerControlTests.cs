@@ -69,10 +69,10 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
             return new OdGePoint3d().transformBy(OdAbstractViewPE.cast(view).eyeToWorld(view));
         }
 
-        private void Mouse(string handler, int x, int y)
+        private void Mouse(string handler, int x, int y, int delta = 0)
         {
             typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(MouseEventArgs) }, null)
-                .Invoke(View(), new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+                .Invoke(View(), new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, delta) });
         }
 
         // Answers the dialog that the action opens, if any, and tells whether one opened.
@@ -143,7 +143,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
         }
 
         [Fact]
-        public void MouseDrag_PansInPanModeAndZoomsInZoomMode()
+        public void Mouse_DragPansOrZoomsByModeAndTheWheelZooms()
         {
             _control.LoadDrawing(Drawing("plan.dwg", "AC1027"));
             double units = UnitsPerPixel();
@@ -159,6 +159,9 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
             Mouse("OnMouseUp", 120, 100 - View().Height);
             Mouse("OnMouseMove", 120, 100);
             Assert.Equal(units / 2, UnitsPerPixel(), 9);
+
+            Mouse("OnMouseWheel", 120, 100, 120);
+            Assert.Equal(units / 3, UnitsPerPixel(), 9);
         }
 
         [Fact]
