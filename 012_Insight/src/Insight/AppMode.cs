@@ -19,13 +19,9 @@ namespace Insight
         }
 
         internal static readonly AppMode FullFunctionality = new AppMode(0, "Full Functionality");
-        /// <summary>
-        /// Reads FullFunctionality.Value, so FullFunctionality must stay declared above; static
-        /// fields initialize in textual order.
-        /// </summary>
-        internal static readonly AppMode Demo = new AppMode(FullFunctionality.Value, "Full Functionality");
+        internal static readonly AppMode Demo = new AppMode(1, "Demo");
         internal static readonly AppMode Marketing = new AppMode(2, "Marketing");
-        internal static readonly AppMode Viewing = new AppMode(FullFunctionality.Value, "Full Functionality");
+        internal static readonly AppMode Viewing = new AppMode(3, "Viewing");
         internal static readonly AppMode ZoneLicensing = new AppMode(5, "Zone Licensing");
     }
 }

@@ -17,7 +17,7 @@ using devDept.Geometry;
 using devDept.Eyeshot.Labels;
 using Insight.Risk;
 
-namespace Insight
+namespace Insight.CFD.PostProcessing
 {
     [Serializable]
     [DisplayName("Monitor Point")]

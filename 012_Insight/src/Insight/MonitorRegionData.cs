@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 
-namespace Insight
+namespace Insight.CFD.PostProcessing
 {
     [Serializable]
     [Obsolete("MonitorLineData is used only for converting old files that used it. The monitor SQL db has replaced it.")]

@@ -18,7 +18,7 @@ using Insight.ViewModels;
 using Insight.UserInterface;
 using Insight.Common.Units;
 
-namespace TellaFen
+namespace Detect3D
 {
     /// <summary>
     /// NullZones are sub-regions of zones where mitigation technologies do not exist. Equipment (process pipes, process vessels) can exist in these regions but

@@ -44,7 +44,7 @@ namespace Detect3D.FireMapping
         internal override void CalcVisibilityToAll()
         {
             // Visibility is worked out against every flame detector in the current fire project.
-            PointVisibility = CalcVisibiltyTo(Project.Current.FireProject.FlameDetectors.ToList<Detector>());
+            PointVisibility = CalcVisibiltyTo(Detect3D.Project.Current.FireProject.FlameDetectors.ToList<Detector>());
         }
         /// <summary>
         /// Sums each flame detector's visibility code for the point. The result is 0 when there are
@@ -53,9 +53,9 @@ namespace Detect3D.FireMapping
         internal override int CalcVisibilityOfPointToAll(ref double x, ref double y, ref double z,ref CoverageReference reference)
         {
             int code = 0;
-            for (int i = 0; i < Project.Current.FireProject.FlameDetectors.Count; i++)
+            for (int i = 0; i < Detect3D.Project.Current.FireProject.FlameDetectors.Count; i++)
             {
-                code += Project.Current.FireProject.FlameDetectors[i].CalcVisibilityOfPoint(ref x, ref y, ref z, ref reference);
+                code += Detect3D.Project.Current.FireProject.FlameDetectors[i].CalcVisibilityOfPoint(ref x, ref y, ref z, ref reference);
             }
             return code;
         }
@@ -417,23 +417,23 @@ namespace Detect3D.FireMapping
         internal static void UpdateAllAction()
         {
             // Returns before the progress display is touched, so nothing needs resetting.
-            if (Project.Current.FireProject.FireZones == null || Project.Current.FireProject.FireZones.Count == 0)
+            if (Detect3D.Project.Current.FireProject.FireZones == null || Detect3D.Project.Current.FireProject.FireZones.Count == 0)
                 return;
             InsightApp.Current.MakeProgressIndeterminate("Updating Fire Zones");
 
             // Zones are regenerated in parallel over index ranges. Each index touches only its own
             // zone and skips the per-zone project notification.
-            Parallel.ForEach(Insight.Common.Utilities.CreatePartitioner(Project.Current.FireProject.FireZones.Count), partRange =>
+            Parallel.ForEach(Insight.Common.Utilities.CreatePartitioner(Detect3D.Project.Current.FireProject.FireZones.Count), partRange =>
             {
                 for(int i=partRange.Item1; i < partRange.Item2;++i)
                 {
-                    Project.Current.FireProject.FireZones[i].RegenWithoutProjectNotify();   
+                    Detect3D.Project.Current.FireProject.FireZones[i].RegenWithoutProjectNotify();   
                 }
             });
             // Parallel.ForEach blocks until every range has finished, so progress resets only
             // after all zones are regenerated.
             InsightApp.Current.ResetProgress();
-            foreach (var zone in Project.Current.Zones)
+            foreach (var zone in Detect3D.Project.Current.Zones)
             {
                  // Up-to-date checks run one after another on the calling thread, and only after
                  // regeneration, over all project zones.

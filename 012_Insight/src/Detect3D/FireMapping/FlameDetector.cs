@@ -24,7 +24,6 @@ using Insight.Maths;
 using Insight.Octrees;
 using Insight.ViewModels;
 
-using Extensions = Insight.Extensions;
 
 namespace Detect3D.FireMapping
 {
@@ -200,7 +199,7 @@ namespace Detect3D.FireMapping
                 {
                     if (communicateUpToDate)
                     {
-                        foreach (FireZone item in Project.Current.FireProject.FireZones)
+                        foreach (FireZone item in Detect3D.Project.Current.FireProject.FireZones)
                         {
                             item.IsUpToDate = false;
                         }
@@ -235,7 +234,7 @@ namespace Detect3D.FireMapping
                     ModelMaxRangeSquared = Insight.Common.Utilities.IntegerPower(model.MaxRange, 2);
                 }
                 IsUpToDate = false;
-                Project.Current.FireProject.RefreshProjectDatabase();
+                Detect3D.Project.Current.FireProject.RefreshProjectDatabase();
                 Insight.NotifyPropertyChanged.Raise(PropertyChanged, this);
                 if (InfoLabel != null)
                 {
@@ -307,7 +306,7 @@ namespace Detect3D.FireMapping
                 if (tmp)
                 {
                     Insight.NotifyPropertyChanged.Raise(PropertyChanged, this);
-                    Project.Current.FireProject.NotifyFlameDetectorsChanged(null);
+                    Detect3D.Project.Current.FireProject.NotifyFlameDetectorsChanged(null);
                 }
             }
         }
@@ -332,8 +331,8 @@ namespace Detect3D.FireMapping
                 {
                     if (highlighted)
                     {
-                        ModelEntities.ForEach(e => { e.Color = Project.Current.ProjectSettings.AutoHighlightColor; });
-                        VectorEntity[0].Color = Project.Current.ProjectSettings.AutoHighlightColor;
+                        ModelEntities.ForEach(e => { e.Color = Detect3D.Project.Current.ProjectSettings.AutoHighlightColor; });
+                        VectorEntity[0].Color = Detect3D.Project.Current.ProjectSettings.AutoHighlightColor;
                     }
                     else if (!enabled)
                     {
@@ -493,7 +492,7 @@ namespace Detect3D.FireMapping
                 double newAz = displayAzimuthInDegrees;
                 // In the ClockwiseFromY system the shown angle maps to 90 minus it: 30 becomes 60,
                 // and 120 becomes -30, wrapped to 330.
-                if (Project.Current != null && Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
+                if (Detect3D.Project.Current != null && Detect3D.Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
                 {
                     newAz = 90 - newAz;
                     newAz = Insight.Common.Utilities.LimitAngleToPositiveSingleCycle(newAz);
@@ -828,7 +827,7 @@ namespace Detect3D.FireMapping
                 System.Drawing.Color tmp = Enabled ? entityColor : DisabledColor;
                 if (Highlighted)
                 {
-                    tmp = Project.Current.ProjectSettings.AutoHighlightColor;
+                    tmp = Detect3D.Project.Current.ProjectSettings.AutoHighlightColor;
                 }
                 if (Entities != null)
                 {
@@ -1116,7 +1115,7 @@ namespace Detect3D.FireMapping
         {
             // The default name numbers from the current detector count; for example, "Flame
             // Detector 03" when two exist.
-            this.Name = name == null ? "Flame Detector " + (Project.Current.FireProject.FlameDetectors.Count + 1).ToString("00") : name;
+            this.Name = name == null ? "Flame Detector " + (Detect3D.Project.Current.FireProject.FlameDetectors.Count + 1).ToString("00") : name;
             // quiet sets the model field directly, skipping the setter's project refresh and
             // up-to-date handling.
             if (quiet)
@@ -1206,7 +1205,7 @@ namespace Detect3D.FireMapping
 
         internal override bool RemoveWithoutNotify()
         {
-            if (Project.Current.FireProject.FlameDetectors.Contains(this))
+            if (Detect3D.Project.Current.FireProject.FlameDetectors.Contains(this))
             {
                 // A detector that is updating is not removed; the user is told to wait.
                 if (isReportingProgress)
@@ -1214,7 +1213,7 @@ namespace Detect3D.FireMapping
                     InsightApp.IssueInfo("This item cannot be removed as it is currently updating. Please wait until the update is complete, and then remove the item.", "Remove Info");
                     return false;
                 }
-                Project.Current.FireProject.FlameDetectors.Remove(this);
+                Detect3D.Project.Current.FireProject.FlameDetectors.Remove(this);
                 RemoveEntities();
                 AppViewModel.Viewport.RemoveLabel(DetectorLabel, false);
                 AppViewModel.Viewport.RemoveLabel(InfoLabel, false);
@@ -1226,7 +1225,7 @@ namespace Detect3D.FireMapping
 
         private void RemoveFromOptimizations()
         {
-            foreach (var fireZone in Project.Current.FireProject.FireZones)
+            foreach (var fireZone in Detect3D.Project.Current.FireProject.FireZones)
             {
                 if (fireZone.Optimization != null && fireZone.Optimization.ProblemDefinition != null)
                 {
@@ -1243,10 +1242,10 @@ namespace Detect3D.FireMapping
 
         internal override void NotifyProject()
         {
-            Project.Current.FireProject.NotifyFlameDetectorsChanged(null);
+            Detect3D.Project.Current.FireProject.NotifyFlameDetectorsChanged(null);
             AppViewModel.InvalidateViewport(false);
-            Project.Current.FireProject.NotifyDisplayObjectsChanged();
-            Project.Current.FireProject.RefreshProjectDatabase();
+            Detect3D.Project.Current.FireProject.NotifyDisplayObjectsChanged();
+            Detect3D.Project.Current.FireProject.RefreshProjectDatabase();
         }
 
         protected override void AddEntities(bool autoInvalidate = true)
@@ -1385,7 +1384,7 @@ namespace Detect3D.FireMapping
         protected override void WorkCompleted()
         {
             WorkCompletedWithoutProjectNotify();
-            Project.Current.FireProject.NotifyFlameDetectorsChanged(null);
+            Detect3D.Project.Current.FireProject.NotifyFlameDetectorsChanged(null);
         }
 
         protected override void WorkCompletedWithoutProjectNotify()
@@ -1399,7 +1398,7 @@ namespace Detect3D.FireMapping
         protected override void Regen(object param)
         {
             RegenWithoutProjectNotify(param);
-            Project.Current.FireProject.NotifyFlameDetectorsChanged(param);
+            Detect3D.Project.Current.FireProject.NotifyFlameDetectorsChanged(param);
         }
 
         internal override void RegenWithoutProjectNotify(object param)
@@ -1523,7 +1522,7 @@ namespace Detect3D.FireMapping
                 double tend = 1;
                 try
                 {
-                    tend = Geometry.RayIntersection(Origin, dt * v, Project.Current.Geometry.Where(g => g.Enabled == true).ToList());
+                    tend = Geometry.RayIntersection(Origin, dt * v, Detect3D.Project.Current.Geometry.Where(g => g.Enabled == true).ToList());
                 }
                 catch (Exception)
                 {
@@ -1706,7 +1705,7 @@ namespace Detect3D.FireMapping
 
         private void CopyResolution(object obj)
         {
-            foreach (var item in Project.Current.FireProject.FlameDetectors)
+            foreach (var item in Detect3D.Project.Current.FireProject.FlameDetectors)
             {
                 if (!item.Equals(this))
                 {
@@ -1728,18 +1727,18 @@ namespace Detect3D.FireMapping
         {
             var comp = new ModelEqualityComparer();
 
-            if (Project.Current.FireProject.CombinedDatabase == null)
+            if (Detect3D.Project.Current.FireProject.CombinedDatabase == null)
             {
-                Project.Current.FireProject.RefreshCombinedModelDatabase();
+                Detect3D.Project.Current.FireProject.RefreshCombinedModelDatabase();
                 
             }
 
             // Swaps in the database's instance that is equal under ModelEqualityComparer, so the
             // detector shares that reference. The field is set directly, so the detector is not
             // marked out of date.
-            if (Project.Current.FireProject.CombinedDatabase.Models.Contains(this.Model, comp)) //if it is in a fire project
+            if (Detect3D.Project.Current.FireProject.CombinedDatabase.Models.Contains(this.Model, comp)) //if it is in a fire project
             {
-                model = Project.Current.FireProject.CombinedDatabase.Models.First(m => comp.Equals(m, model));
+                model = Detect3D.Project.Current.FireProject.CombinedDatabase.Models.First(m => comp.Equals(m, model));
                 Insight.NotifyPropertyChanged.Raise(PropertyChanged, this, "Model");
             }
         }
@@ -1753,7 +1752,7 @@ namespace Detect3D.FireMapping
             // entered is not overwritten by a near-identical one. Only a real mismatch, after
             // wrapping to one positive turn, updates the display.
             double newAz = Math.Round(Insight.Common.Utilities.rad2deg(Azimuth), 3);
-            if (Project.Current != null && Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
+            if (Detect3D.Project.Current != null && Detect3D.Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
             {
                 newAz = 90 - newAz;
             }
@@ -1858,10 +1857,10 @@ namespace Detect3D.FireMapping
         {
             var clone = Insight.Common.Utilities.DeepClone(this);
             // The name is made unique before the clone joins the list it is checked against.
-            clone.MakeNameUnique(Project.Current.FireProject.FlameDetectors.ToList<Detector>());
+            clone.MakeNameUnique(Detect3D.Project.Current.FireProject.FlameDetectors.ToList<Detector>());
             clone.AddEntitiesAfterDeserialization();
-            Project.Current.FireProject.FlameDetectors.Add(clone);
-            Insight.NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.FireProject, "FlameDetectors");
+            Detect3D.Project.Current.FireProject.FlameDetectors.Add(clone);
+            Insight.NotifyPropertyChanged.Raise(PropertyChanged, Detect3D.Project.Current.FireProject, "FlameDetectors");
             return clone;
         }
 
@@ -1922,7 +1921,7 @@ namespace Detect3D.FireMapping
             InsightApp.InUIThread(() =>
                 {
                     // Applies only to a preview detector not yet in the project.
-                    if (Project.Current != null && !Project.Current.FireProject.FlameDetectors.Contains(this))
+                    if (Detect3D.Project.Current != null && !Detect3D.Project.Current.FireProject.FlameDetectors.Contains(this))
                     {
                         if (IsBlocked)
                         {
@@ -1959,7 +1958,7 @@ namespace Detect3D.FireMapping
             // displayed mesh is scaled down from that.
             if (!UpdateOnDeserialization)
             {
-                Multiplier = Project.Current.MaxFOVMultiplier();
+                Multiplier = Detect3D.Project.Current.MaxFOVMultiplier();
             }
             this.RayMesh = new RayMesh(this);
             // Ray lengths are stretched by Multiplier here. T is a fraction of that stretched
@@ -2056,41 +2055,41 @@ namespace Detect3D.FireMapping
             }
 
             // With no geometry the box is left unclipped.
-            if (Project.Current.Geometry.Count > 0)
+            if (Detect3D.Project.Current.Geometry.Count > 0)
             {
-                overallGeometryMin = new Point3D(Project.Current.Geometry[0].MinPoint.X, Project.Current.Geometry[0].MinPoint.Y, Project.Current.Geometry[0].MinPoint.Z);
-                overallGeometryMax = new Point3D(Project.Current.Geometry[0].MaxPoint.X, Project.Current.Geometry[0].MaxPoint.Y, Project.Current.Geometry[0].MaxPoint.Z);
+                overallGeometryMin = new Point3D(Detect3D.Project.Current.Geometry[0].MinPoint.X, Detect3D.Project.Current.Geometry[0].MinPoint.Y, Detect3D.Project.Current.Geometry[0].MinPoint.Z);
+                overallGeometryMax = new Point3D(Detect3D.Project.Current.Geometry[0].MaxPoint.X, Detect3D.Project.Current.Geometry[0].MaxPoint.Y, Detect3D.Project.Current.Geometry[0].MaxPoint.Z);
 
-                for (int j = 1; j < Project.Current.Geometry.Count; j++)
+                for (int j = 1; j < Detect3D.Project.Current.Geometry.Count; j++)
                 {
-                    if (Project.Current.Geometry[j].MinPoint.X < overallGeometryMin.X)
+                    if (Detect3D.Project.Current.Geometry[j].MinPoint.X < overallGeometryMin.X)
                     {
-                        overallGeometryMin.X = Project.Current.Geometry[j].MinPoint.X;
+                        overallGeometryMin.X = Detect3D.Project.Current.Geometry[j].MinPoint.X;
                     }
 
-                    if (Project.Current.Geometry[j].MinPoint.Y < overallGeometryMin.Y)
+                    if (Detect3D.Project.Current.Geometry[j].MinPoint.Y < overallGeometryMin.Y)
                     {
-                        overallGeometryMin.Y = Project.Current.Geometry[j].MinPoint.Y;
+                        overallGeometryMin.Y = Detect3D.Project.Current.Geometry[j].MinPoint.Y;
                     }
 
-                    if (Project.Current.Geometry[j].MinPoint.Z < overallGeometryMin.Z)
+                    if (Detect3D.Project.Current.Geometry[j].MinPoint.Z < overallGeometryMin.Z)
                     {
-                        overallGeometryMin.Z = Project.Current.Geometry[j].MinPoint.Z;
+                        overallGeometryMin.Z = Detect3D.Project.Current.Geometry[j].MinPoint.Z;
                     }
 
-                    if (Project.Current.Geometry[j].MaxPoint.X > overallGeometryMax.X)
+                    if (Detect3D.Project.Current.Geometry[j].MaxPoint.X > overallGeometryMax.X)
                     {
-                        overallGeometryMax.X = Project.Current.Geometry[j].MaxPoint.X;
+                        overallGeometryMax.X = Detect3D.Project.Current.Geometry[j].MaxPoint.X;
                     }
 
-                    if (Project.Current.Geometry[j].MaxPoint.Y > overallGeometryMax.Y)
+                    if (Detect3D.Project.Current.Geometry[j].MaxPoint.Y > overallGeometryMax.Y)
                     {
-                        overallGeometryMax.Y = Project.Current.Geometry[j].MaxPoint.Y;
+                        overallGeometryMax.Y = Detect3D.Project.Current.Geometry[j].MaxPoint.Y;
                     }
 
-                    if (Project.Current.Geometry[j].MaxPoint.Z > overallGeometryMax.Z)
+                    if (Detect3D.Project.Current.Geometry[j].MaxPoint.Z > overallGeometryMax.Z)
                     {
-                        overallGeometryMax.Z = Project.Current.Geometry[j].MaxPoint.Z;
+                        overallGeometryMax.Z = Detect3D.Project.Current.Geometry[j].MaxPoint.Z;
                     }
                 }
 
@@ -2132,7 +2131,7 @@ namespace Detect3D.FireMapping
 
             // Only enabled geometry is inserted. The flag argument is false while detectors update
             // in parallel.
-            Insight.Octrees.GeometryOctree tree = new Insight.Octrees.GeometryOctree(Project.Current.Geometry.Where(g => g.Enabled == true).ToList(),
+            Insight.Octrees.GeometryOctree tree = new Insight.Octrees.GeometryOctree(Detect3D.Project.Current.Geometry.Where(g => g.Enabled == true).ToList(),
                     OctreeNumLevels, OctreeNumTriangles, int.MaxValue, 0.0, minPoint, maxPoint,
                     !updatingInParallel, levelDivideConditionForFlameDetectors);
 
@@ -2464,7 +2463,7 @@ namespace Detect3D.FireMapping
             }
             // Rays were cast to the project's largest multiplier, so the mesh is scaled back to
             // this detector's grade; for example, 1.0 / 1.25 = 0.8 of the cast length.
-            return RayMesh.Triangulate(Origin, true, DisplayMultiplier / Project.Current.MaxFOVMultiplier());
+            return RayMesh.Triangulate(Origin, true, DisplayMultiplier / Detect3D.Project.Current.MaxFOVMultiplier());
         }
 
         /// <summary>
@@ -3039,12 +3038,12 @@ namespace Detect3D.FireMapping
         {
             if (proj == null)
             {
-                proj = Project.Current.FireProject;
+                proj = Detect3D.Project.Current.FireProject;
             }
             // Partitions cover disjoint index ranges, so each detector's scratch fields are used
             // by one thread only.
             OrderablePartitioner<Tuple<int, int>> detectorPartitioner =
-                Insight.Common.Utilities.CreatePartitioner(Project.Current.FireProject.FlameDetectors.Count, -1, 1);
+                Insight.Common.Utilities.CreatePartitioner(Detect3D.Project.Current.FireProject.FlameDetectors.Count, -1, 1);
             Parallel.ForEach(detectorPartitioner,
                 (partRange) =>
                 {
@@ -3083,20 +3082,20 @@ namespace Detect3D.FireMapping
 
         internal static void UpdateAllAction()
         {
-            if (Project.Current.FireProject.FlameDetectors == null || Project.Current.FireProject.FlameDetectors.Count == 0)
+            if (Detect3D.Project.Current.FireProject.FlameDetectors == null || Detect3D.Project.Current.FireProject.FlameDetectors.Count == 0)
             {
                 return;
             }
             InsightApp.Current.MakeProgressIndeterminate("Updating Flame Detectors");
             {              
                 OrderablePartitioner<Tuple<int, int>> detectorPartitioner =
-                      Insight.Common.Utilities.CreatePartitioner(Project.Current.FireProject.FlameDetectors.Count, -1, 1);
+                      Insight.Common.Utilities.CreatePartitioner(Detect3D.Project.Current.FireProject.FlameDetectors.Count, -1, 1);
                 Parallel.ForEach(detectorPartitioner,
                     (partRange) =>
                     {
                         for (int i = partRange.Item1; i < partRange.Item2; i++)
                         {
-                            var det = Project.Current.FireProject.FlameDetectors[i];
+                            var det = Detect3D.Project.Current.FireProject.FlameDetectors[i];
                             // updatingInParallel changes how the octree is built while other
                             // detectors update at the same time.
                             det.updatingInParallel = true;
@@ -3112,15 +3111,15 @@ namespace Detect3D.FireMapping
         {
             // Goes backwards so removals do not shift indices still to visit. Only the final call,
             // on index 0, uses Remove instead of RemoveWithoutNotify.
-            for (int i = Project.Current.FireProject.FlameDetectors.Count - 1; i >= 0; i--)
+            for (int i = Detect3D.Project.Current.FireProject.FlameDetectors.Count - 1; i >= 0; i--)
             {
                 if (i > 0)
                 {
-                    Project.Current.FireProject.FlameDetectors[i].RemoveWithoutNotify();
+                    Detect3D.Project.Current.FireProject.FlameDetectors[i].RemoveWithoutNotify();
                 }
                 else
                 {
-                    Project.Current.FireProject.FlameDetectors[i].Remove();
+                    Detect3D.Project.Current.FireProject.FlameDetectors[i].Remove();
                 }
             }
         }
@@ -3130,7 +3129,7 @@ namespace Detect3D.FireMapping
         /// </summary>
         internal void AddToUnstartedOptimizations()
         {
-            foreach (var cZone in Project.Current.FireProject.FireZones)
+            foreach (var cZone in Detect3D.Project.Current.FireProject.FireZones)
             {
                 // Optimizations that have already run once keep their initial layout.
                 if (cZone.Optimization != null && !cZone.Optimization.HasRunAtLeastOnce && cZone.Optimization.ProblemDefinition != null)
@@ -3227,7 +3226,7 @@ namespace Detect3D.FireMapping
         {
             if (Model == null)
             {
-                Model = Project.Current.ProjectSettings.DefaultFlameDetectorModel;
+                Model = Detect3D.Project.Current.ProjectSettings.DefaultFlameDetectorModel;
             }
 
             // Old-format loads get a fresh mesh at Multiplier 1. UpdateOnDeserialization, set
@@ -3391,7 +3390,7 @@ namespace Detect3D.FireMapping
             // Model sizes the ray mesh below, hence the default when the stored one is null.
             if (Model == null)
             {
-                Model = Project.Current.ProjectSettings.DefaultFlameDetectorModel;
+                Model = Detect3D.Project.Current.ProjectSettings.DefaultFlameDetectorModel;
             }
             var totalNumRays2 = (int)info.GetInt32("RayMesh_TotalNumRays");
             var totalNumQuads = (int)info.GetInt32("Rays_TotalNumQuads");

@@ -75,9 +75,9 @@ namespace Detect3D.FireMapping
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "IsFavorite");
                 // The combined database is refreshed only when a model becomes a favourite outside
                 // startup. Clearing the flag does not refresh it.
-                if (!Detect3DAppSetup.Singleton.InStartupMode && IsFavorite && Project.Current != null && Project.Current.FireProject != null)
+                if (!Detect3DAppSetup.Singleton.InStartupMode && IsFavorite && Detect3D.Project.Current != null && Detect3D.Project.Current.FireProject != null)
                 {
-                    Project.Current.FireProject.RefreshCombinedModelDatabase();
+                    Detect3D.Project.Current.FireProject.RefreshCombinedModelDatabase();
                 }
                 // Favourites are saved only when this exact model is held in the manufacturer
                 // database. Copies held elsewhere change only in memory.
@@ -544,14 +544,14 @@ namespace Detect3D.FireMapping
         {
             // Nothing is reassigned when every detector already refers to this instance. Detectors
             // without a model are never given one.
-            if (Project.Current.FireProject.FlameDetectors.Any(d => d.Model != this))
+            if (Detect3D.Project.Current.FireProject.FlameDetectors.Any(d => d.Model != this))
             {
-                Project.Current.FireProject.FlameDetectors.Where(d => d.Model != null).ToList().ForEach(d => d.Model = this);
+                Detect3D.Project.Current.FireProject.FlameDetectors.Where(d => d.Model != null).ToList().ForEach(d => d.Model = this);
                 // Recalculation runs only when the project auto-updates. Otherwise detectors keep
                 // their old coverage until the next update.
-                if (Project.Current.ProjectSettings.AutoUpdate)
+                if (Detect3D.Project.Current.ProjectSettings.AutoUpdate)
                 {
-                    Project.Current.FireProject.UpdateAll(null);
+                    Detect3D.Project.Current.FireProject.UpdateAll(null);
                 }
             };
         }
@@ -769,8 +769,8 @@ namespace Detect3D.FireMapping
         {
             FlameDetectorModel result = null;
             ModelEqualityComparer comp = new ModelEqualityComparer();
-            if (Project.Current.FireProject.CombinedDatabase.Models.Contains(model, comp))
-                result = Project.Current.FireProject.CombinedDatabase.Models.First(m => comp.Equals(m, model));
+            if (Detect3D.Project.Current.FireProject.CombinedDatabase.Models.Contains(model, comp))
+                result = Detect3D.Project.Current.FireProject.CombinedDatabase.Models.First(m => comp.Equals(m, model));
 
             if (result != null) return result;
             return model;

@@ -84,7 +84,7 @@ namespace Detect3D.FireMapping
 		/// <summary>
 		/// Default grid of 100 azimuth by 30 elevation rays.
 		/// </summary>
-		internal RayMesh() : this(Project.Current.ProjectSettings.DefaultFlameDetectorModel, 100, 30) { }
+		internal RayMesh() : this(Detect3D.Project.Current.ProjectSettings.DefaultFlameDetectorModel, 100, 30) { }
 		/// <summary>
 		/// Capacities come from the detector's current base grid. Without a mesh they are 0 and
 		/// fall back to this grid's own counts.

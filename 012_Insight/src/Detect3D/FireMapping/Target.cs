@@ -153,7 +153,7 @@ namespace Detect3D.FireMapping
         [Category("Placement and Size")]
         [DisplayName("Defining Point 1")]
 	    [Description("The second point of the target defined by the user (read-only).")]
-        [Editor(typeof(UserInterface.Custom_Editors.LengthPoint3DEditor), typeof(UserInterface.Custom_Editors.LengthPoint3DEditor))]
+        [Editor(typeof(Insight.UserInterface.Custom_Editors.LengthPoint3DEditor), typeof(Insight.UserInterface.Custom_Editors.LengthPoint3DEditor))]
         public LengthPoint3D Point1
         {
             get { return point1; }
@@ -167,7 +167,7 @@ namespace Detect3D.FireMapping
 
                 // Geometry is rebuilt only for targets already in the project list; a target still
                 // being set up just stores the value.
-                if (Project.Current.FireProject.Targets.Contains(this))
+                if (Detect3D.Project.Current.FireProject.Targets.Contains(this))
                 {
                     RefreshEntities();
                     Regen();
@@ -178,7 +178,7 @@ namespace Detect3D.FireMapping
         [Category("Placement and Size")]
         [DisplayName("Defining Point 2")]
 	    [Description("The second point of the target defined by the user (ignore if type is point).")]
-        [Editor(typeof(UserInterface.Custom_Editors.LengthPoint3DEditor), typeof(UserInterface.Custom_Editors.LengthPoint3DEditor))]
+        [Editor(typeof(Insight.UserInterface.Custom_Editors.LengthPoint3DEditor), typeof(Insight.UserInterface.Custom_Editors.LengthPoint3DEditor))]
         public LengthPoint3D Point2
         {
             get { return point2; }
@@ -190,7 +190,7 @@ namespace Detect3D.FireMapping
 
                 // For a point target Point2 has no effect on the drawn geometry, so no rebuild
                 // happens.
-                if (Project.Current.FireProject.Targets.Contains(this) && Type != TargetType.Point)
+                if (Detect3D.Project.Current.FireProject.Targets.Contains(this) && Type != TargetType.Point)
                 {
                     RefreshEntities();
                     Regen();
@@ -201,7 +201,7 @@ namespace Detect3D.FireMapping
         [Category("Placement and Size")]
         [DisplayName("Radius 1")]
 	    [Description("The radius of the target defined by the user about Point 1 (ignore if type is point or line).")]
-        [Editor(typeof(UserInterface.Custom_Editors.LengthPointEditor), typeof(UserInterface.Custom_Editors.LengthPointEditor))]
+        [Editor(typeof(Insight.UserInterface.Custom_Editors.LengthPointEditor), typeof(Insight.UserInterface.Custom_Editors.LengthPointEditor))]
         public LengthPoint Radius1
         {
             get { return radius1; }
@@ -210,7 +210,7 @@ namespace Detect3D.FireMapping
                 radius1 = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Radius1");
 
-                if (Project.Current.FireProject.Targets.Contains(this))
+                if (Detect3D.Project.Current.FireProject.Targets.Contains(this))
                 {
                     RefreshEntities();
                     Regen();
@@ -221,7 +221,7 @@ namespace Detect3D.FireMapping
         [Category("Placement and Size")]
         [DisplayName("Radius 2")]
 	    [Description("The radius of the target defined by the user about Point 2 (ignore if type is point or line).")]
-        [Editor(typeof(UserInterface.Custom_Editors.LengthPointEditor), typeof(UserInterface.Custom_Editors.LengthPointEditor))]
+        [Editor(typeof(Insight.UserInterface.Custom_Editors.LengthPointEditor), typeof(Insight.UserInterface.Custom_Editors.LengthPointEditor))]
         public LengthPoint Radius2
         {
             get { return radius2; }
@@ -230,7 +230,7 @@ namespace Detect3D.FireMapping
                 radius2 = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Radius2");
 
-                if (Project.Current.FireProject.Targets.Contains(this))
+                if (Detect3D.Project.Current.FireProject.Targets.Contains(this))
                 {
                     RefreshEntities();
                     Regen();
@@ -284,7 +284,7 @@ namespace Detect3D.FireMapping
                 entityColor = value;
                 // The field keeps the user's colour while highlighted entities show the project
                 // highlight colour, so turning highlight off restores the stored colour.
-                Color highlightColor = Highlighted ? Project.Current.ProjectSettings.AutoHighlightColor : entityColor;
+                Color highlightColor = Highlighted ? Detect3D.Project.Current.ProjectSettings.AutoHighlightColor : entityColor;
                 for (int i = 0; i < Entities.Count; i++)
                 {
                     Entities[i].Color = highlightColor;
@@ -337,7 +337,7 @@ namespace Detect3D.FireMapping
         internal Target(TargetType targetType, string _name = null)
         {
             // Set target values
-            Name = _name == null ? "Target " + (Project.Current.FireProject.Targets.Count + 1).ToString("00") : _name;
+            Name = _name == null ? "Target " + (Detect3D.Project.Current.FireProject.Targets.Count + 1).ToString("00") : _name;
             // The Type setter calls ChangeType only when the value differs from the field. Here
             // Entities is still null and the target is not in the project list, so the setters it
             // runs redraw nothing.
@@ -549,7 +549,7 @@ namespace Detect3D.FireMapping
         {
             // Once off the project list, later setter calls on this instance no longer rebuild
             // geometry.
-            Project.Current.FireProject.Targets.Remove(this);
+            Detect3D.Project.Current.FireProject.Targets.Remove(this);
             // Entities are in the scene only while visible; labels are removed regardless.
             if (Visible)
                 Insight.ViewModels.AppViewModel.Viewport.AddRemoveEntities(Entities, Layer, false);
@@ -562,7 +562,7 @@ namespace Detect3D.FireMapping
             }
 
             Insight.ViewModels.AppViewModel.InvalidateViewport();
-            Project.Current.FireProject.NotifyDisplayObjectsChanged();
+            Detect3D.Project.Current.FireProject.NotifyDisplayObjectsChanged();
         }
 
        
@@ -745,12 +745,12 @@ namespace Detect3D.FireMapping
             Target clonedTarget = Utilities.DeepClone(this);
             // Renamed against the existing targets, including the original, before the clone joins
             // the list.
-            clonedTarget.MakeNameUnique(Project.Current.FireProject.Targets.ToList());
+            clonedTarget.MakeNameUnique(Detect3D.Project.Current.FireProject.Targets.ToList());
             // The clone's entities and label are put into the scene before it is added to the
             // project.
             clonedTarget.AddEntitiesAfterDeserialization();
-            Project.Current.FireProject.Targets.Add(clonedTarget);
-            NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.FireProject, "Targets");
+            Detect3D.Project.Current.FireProject.Targets.Add(clonedTarget);
+            NotifyPropertyChanged.Raise(PropertyChanged, Detect3D.Project.Current.FireProject, "Targets");
             return clonedTarget;
         }
 
@@ -798,7 +798,7 @@ namespace Detect3D.FireMapping
             // the rest alone.
             if (on && othersOff)
             {
-                Project.Current.UnhighlightAllExcept(this);
+                Detect3D.Project.Current.UnhighlightAllExcept(this);
             }
             Highlighted = on;
         }
@@ -906,17 +906,17 @@ namespace Detect3D.FireMapping
         {
             DataTable returnTable = new DataTable();
 
-            int numberTargets = Project.Current.FireProject.Targets.Count;
+            int numberTargets = Detect3D.Project.Current.FireProject.Targets.Count;
 
             returnTable.Columns.Add("Flame Detectors", typeof(string));
             int numberOfDups = 0;
-            for (int t = 0; t < Project.Current.FireProject.Targets.Count; t++)
+            for (int t = 0; t < Detect3D.Project.Current.FireProject.Targets.Count; t++)
             {
-                var currentTarget = Project.Current.FireProject.Targets[t];
+                var currentTarget = Detect3D.Project.Current.FireProject.Targets[t];
 
                 if (t > 0)
                 {
-                    numberOfDups = Project.Current.FireProject.Targets.ToList().GetRange(0, t)
+                    numberOfDups = Detect3D.Project.Current.FireProject.Targets.ToList().GetRange(0, t)
                         .Count(x => x.Name == currentTarget.Name);
                 }
 
@@ -929,7 +929,7 @@ namespace Detect3D.FireMapping
             // With no targets the table has only the detector column and no rows.
             if (numberTargets > 0)
             {
-                foreach (FlameDetector detector in Project.Current.FireProject.FlameDetectors)
+                foreach (FlameDetector detector in Detect3D.Project.Current.FireProject.FlameDetectors)
                 {
                     object[] valuesToAdd = new object[numberTargets + 1];
                     valuesToAdd[0] = detector.Name;
@@ -938,7 +938,7 @@ namespace Detect3D.FireMapping
                     {
                         // Values follow the target list order, matching the column order added
                         // above.
-                        valuesToAdd[t + 1] = Project.Current.FireProject.Targets[t].IsVisisbleTo(detector) ? "YES" : "NO";
+                        valuesToAdd[t + 1] = Detect3D.Project.Current.FireProject.Targets[t].IsVisisbleTo(detector) ? "YES" : "NO";
                     }
                     returnTable.Rows.Add(valuesToAdd);
                 }

@@ -15,9 +15,6 @@ using Insight.ViewModels;
 using System.Drawing;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System.Windows.Input;
-using static Insight.AddEntitiesActions;
-using static Detect3D.Configuration;
-using static Detect3D.Octrees.VoxelOctree;
 using Detect3D.Octrees;
 using static Detect3D.Octrees.VoxelType;
 using Insight.Common.Interfaces;
@@ -96,7 +93,7 @@ namespace Detect3D.GasMapping
                 // will not be regenerated.
                 if (!IsUpToDate && communicateUpToDate && InProject)
                 {
-                    foreach (var zone in Project.Current.GasProject.GasZones)
+                    foreach (var zone in Detect3D.Project.Current.GasProject.GasZones)
                     {
                         zone.IsUpToDate = false;
                     }
@@ -138,7 +135,7 @@ namespace Detect3D.GasMapping
                 if (raiseEvent)
                 {
                     Insight.NotifyPropertyChanged.Raise(this.PropertyChanged, this, "Enabled");
-                    Project.Current.GasProject.NotifyGasDetectorsChanged();
+                    Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
                 }
 
                 AppViewModel.InvalidateViewport();
@@ -160,7 +157,7 @@ namespace Detect3D.GasMapping
                 {
                     if (highlighted)
                     {
-                        ModelEntities.ForEach(e => { e.Color = Project.Current.ProjectSettings.AutoHighlightColor; });
+                        ModelEntities.ForEach(e => { e.Color = Detect3D.Project.Current.ProjectSettings.AutoHighlightColor; });
                     }
                     else
                     {
@@ -197,7 +194,7 @@ namespace Detect3D.GasMapping
                 IsUpToDate = false;
                 // The UpRange ≤ Range rule is only kept once the detector is in the project's
                 // list. Setting Range 4 with UpRange 5 pulls UpRange down to 4.
-                if (Project.Current.GasProject.AcousticDetectors.Contains(this))
+                if (Detect3D.Project.Current.GasProject.AcousticDetectors.Contains(this))
                 {
                     if (Range.Value < UpRange.Value)
                     {
@@ -222,7 +219,7 @@ namespace Detect3D.GasMapping
                 upRange = value;
                 Insight.NotifyPropertyChanged.Raise(this.PropertyChanged, this, "UpRange");
                 IsUpToDate = false;
-                if (Project.Current.GasProject.AcousticDetectors.Contains(this))
+                if (Detect3D.Project.Current.GasProject.AcousticDetectors.Contains(this))
                 {
                     // Raising UpRange above Range drags Range up with it, again only for detectors
                     // in the project.
@@ -281,7 +278,7 @@ namespace Detect3D.GasMapping
                 // matching value and leaves the entered value untouched.
                 displayAzimuthInDegrees = value;
                 double temp = displayAzimuthInDegrees;
-                if (Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
+                if (Detect3D.Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
                 {
                     // Clockwise from Y becomes counter-clockwise from X. Entering 30° gives 60°;
                     // entering 120° gives −30°, which is then wrapped into one positive cycle.
@@ -389,7 +386,7 @@ namespace Detect3D.GasMapping
         {
             // Default names count the existing detectors. With four present, the new one is
             // "Acoustic Leak Detector 05".
-            Name = (name == null) ? "Acoustic Leak Detector " + (Project.Current.GasProject.AcousticDetectors.Count + 1).ToString("00") : name;
+            Name = (name == null) ? "Acoustic Leak Detector " + (Detect3D.Project.Current.GasProject.AcousticDetectors.Count + 1).ToString("00") : name;
 
             // A new point, so the caller's origin object is not shared.
             this.Origin = new LengthPoint3D(origin.X, origin.Y, origin.Z, origin.Unit);
@@ -414,7 +411,7 @@ namespace Detect3D.GasMapping
 
         internal override bool RemoveWithoutNotify()
         {
-            if (Project.Current.GasProject.AcousticDetectors.Contains(this))
+            if (Detect3D.Project.Current.GasProject.AcousticDetectors.Contains(this))
             {
                 // Refused while a regeneration is reporting progress; the caller sees false.
                 if (isReportingProgress)
@@ -423,7 +420,7 @@ namespace Detect3D.GasMapping
                     return false;
                 }
 
-                Project.Current.GasProject.AcousticDetectors.Remove(this);
+                Detect3D.Project.Current.GasProject.AcousticDetectors.Remove(this);
                 RemoveEntities(true);
                 AppViewModel.Viewport.RemoveLabel(DetectorLabel);
                 return true;
@@ -434,9 +431,9 @@ namespace Detect3D.GasMapping
 
         internal override void NotifyProject()
         {
-            Project.Current.GasProject.NotifyGasDetectorsChanged();
+            Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
             AppViewModel.InvalidateViewport();
-            Project.Current.GasProject.NotifyDisplayObjectsChanged();
+            Detect3D.Project.Current.GasProject.NotifyDisplayObjectsChanged();
         }
 
         internal override List<Entity> GenerateEntities(Color color, bool forPreview = false)
@@ -609,7 +606,7 @@ namespace Detect3D.GasMapping
         {
             WorkCompletedWithoutProjectNotify();
 
-            Project.Current.GasProject.NotifyGasDetectorsChanged();
+            Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
         }
 
         internal override void Transform(Transformation xform, bool update)
@@ -640,10 +637,10 @@ namespace Detect3D.GasMapping
         {
             var another = this.DeepClone();
             // The name is made unique against the existing list before the clone is added.
-            another.MakeNameUnique(Project.Current.GasProject.AcousticDetectors.ToList<Detector>());
+            another.MakeNameUnique(Detect3D.Project.Current.GasProject.AcousticDetectors.ToList<Detector>());
             another.AddEntitiesAfterDeserialization();
-            Project.Current.GasProject.AcousticDetectors.Add(another);
-            Insight.NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GasProject, "AcousticDetectors");
+            Detect3D.Project.Current.GasProject.AcousticDetectors.Add(another);
+            Insight.NotifyPropertyChanged.Raise(PropertyChanged, Detect3D.Project.Current.GasProject, "AcousticDetectors");
             return another;
         }
 
@@ -664,7 +661,7 @@ namespace Detect3D.GasMapping
             Insight.NotifyPropertyChanged.Raise(this.PropertyChanged, this, "Range");
             Insight.NotifyPropertyChanged.Raise(this.PropertyChanged, this, "UpRange");
             RefreshEntities();
-            if (Project.Current.GasProject.AcousticDetectors.Contains(this))
+            if (Detect3D.Project.Current.GasProject.AcousticDetectors.Contains(this))
             {
                 RefreshEntities();
             }
@@ -672,7 +669,7 @@ namespace Detect3D.GasMapping
 
         private void CopyRangeSettings(object obj)
         {
-            foreach (var det in Project.Current.GasProject.AcousticDetectors)
+            foreach (var det in Detect3D.Project.Current.GasProject.AcousticDetectors)
             {
                 if (!det.Equals(this))
                 {
@@ -697,7 +694,7 @@ namespace Detect3D.GasMapping
             // Rounded to three decimals so radian round-trip noise does not count as a mismatch
             // and overwrite the displayed value.
             var temp = Math.Round(Utilities.rad2deg(Azimuth), 3);
-            if (Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
+            if (Detect3D.Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
             {
                 // Reverses the conversion in DisplayAzimuthInDegrees, since 90 − θ is its own
                 // inverse.
@@ -811,14 +808,14 @@ namespace Detect3D.GasMapping
 
         internal static void UpdateAllAction()
         {
-            if (Project.Current.GasProject.AcousticDetectors == null)
+            if (Detect3D.Project.Current.GasProject.AcousticDetectors == null)
             { return; }
             InsightApp.Current.MakeProgressIndeterminate("Updating Acoustic Leak Detectors");
             // Each detector regenerates in its own parallel iteration. Progress is indeterminate
             // since no per-item count is reported.
-            Parallel.For(0, Project.Current.GasProject.AcousticDetectors.Count, i =>
+            Parallel.For(0, Detect3D.Project.Current.GasProject.AcousticDetectors.Count, i =>
             {
-                Project.Current.GasProject.AcousticDetectors[i].RegenWithoutProjectNotify();
+                Detect3D.Project.Current.GasProject.AcousticDetectors[i].RegenWithoutProjectNotify();
             });
             InsightApp.Current.ResetProgress();
         }
@@ -827,15 +824,15 @@ namespace Detect3D.GasMapping
         {
             // Runs backwards so removals do not shift indices still to be visited. Only index 0
             // uses Remove, so the project is notified once, after the rest go silently.
-            for (int i = Project.Current.GasProject.AcousticDetectors.Count - 1; i >= 0; i--)
+            for (int i = Detect3D.Project.Current.GasProject.AcousticDetectors.Count - 1; i >= 0; i--)
             {
                 if (i > 0)
                 {
-                    Project.Current.GasProject.AcousticDetectors[i].RemoveWithoutNotify();
+                    Detect3D.Project.Current.GasProject.AcousticDetectors[i].RemoveWithoutNotify();
                 }
                 else
                 {
-                    Project.Current.GasProject.AcousticDetectors[i].Remove();
+                    Detect3D.Project.Current.GasProject.AcousticDetectors[i].Remove();
                 }
             }
         }

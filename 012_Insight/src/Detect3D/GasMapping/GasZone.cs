@@ -38,7 +38,7 @@ namespace Detect3D.GasMapping
         #region Instance Methods
         internal override void CalcVisibilityToAll()
         {
-            PointVisibility = CalcVisibiltyTo(Project.Current.GasProject.AllGasDetectors);
+            PointVisibility = CalcVisibiltyTo(Detect3D.Project.Current.GasProject.AllGasDetectors);
         }
 
         /// <summary>
@@ -47,8 +47,8 @@ namespace Detect3D.GasMapping
         internal override int CalcVisibilityOfPointToAll(ref double x, ref double y, ref double z, ref CoverageReference reference)
         {
             int num = 0;
-            for (int index = 0; index < Project.Current.GasProject.AllGasDetectors.Count; ++index)
-                num += Project.Current.GasProject.AllGasDetectors[index].CalcVisibilityOfPoint(ref x, ref y, ref z, ref reference);
+            for (int index = 0; index < Detect3D.Project.Current.GasProject.AllGasDetectors.Count; ++index)
+                num += Detect3D.Project.Current.GasProject.AllGasDetectors[index].CalcVisibilityOfPoint(ref x, ref y, ref z, ref reference);
             return num;
         }
         #endregion
@@ -58,22 +58,22 @@ namespace Detect3D.GasMapping
         {
             // Returning before the progress call means the indicator is never left indeterminate
             // when there is nothing to update.
-            if (Project.Current.GasProject.GasZones == null)
+            if (Detect3D.Project.Current.GasProject.GasZones == null)
                 return;
-            if (Project.Current.GasProject.GasZones.Count == 0)
+            if (Detect3D.Project.Current.GasProject.GasZones.Count == 0)
                 return;
             InsightApp.Current.MakeProgressIndeterminate("Updating Gas Zones");
             // Each partition covers a half-open index range, so every zone is regenerated exactly
             // once across the parallel tasks.
-            Parallel.ForEach(Insight.Common.Utilities.CreatePartitioner(Project.Current.GasProject.GasZones.Count, -1, 1), (partRange =>
+            Parallel.ForEach(Insight.Common.Utilities.CreatePartitioner(Detect3D.Project.Current.GasProject.GasZones.Count, -1, 1), (partRange =>
             {
                 for (int index = partRange.Item1; index < partRange.Item2; ++index)
-                    Project.Current.GasProject.GasZones[index].RegenWithoutProjectNotify(null);
+                    Detect3D.Project.Current.GasProject.GasZones[index].RegenWithoutProjectNotify(null);
             }));
             InsightApp.Current.ResetProgress();
             // Runs only after every regeneration has finished, and checks all project zones, not
             // just gas zones.
-            foreach (var zone in Project.Current.Zones)
+            foreach (var zone in Detect3D.Project.Current.Zones)
                 zone.CheckUpToDate();
         }
         #endregion

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Runtime.Serialization;
 using System.Windows.Input;
 using Detect3D.Octrees;
 using devDept.Eyeshot.Entities;
@@ -142,7 +143,7 @@ namespace Detect3D.GasMapping
                 if (changed)
                 {
                     NotifyPropertyChanged(@"Enabled");
-                    Project.Current.GasProject.NotifyGasDetectorsChanged();
+                    Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
                 }
 
                 AppViewModel.InvalidateViewport();
@@ -159,7 +160,7 @@ namespace Detect3D.GasMapping
                 if (ModelEntities != null)
                 {
                     if (highlighted)
-                        ModelEntities.ForEach(e => e.Color = Project.Current.ProjectSettings.AutoHighlightColor);
+                        ModelEntities.ForEach(e => e.Color = Detect3D.Project.Current.ProjectSettings.AutoHighlightColor);
                     else if (!enabled)
                         ModelEntities.ForEach(e => e.Color = DisabledColor);
                     else
@@ -255,7 +256,7 @@ namespace Detect3D.GasMapping
 
                 // Only detectors already in the project redraw. A preview detector keeps its
                 // entities.
-                if (Project.Current.GasProject.LineGasDetectors.Contains(this)) RefreshEntities();
+                if (Detect3D.Project.Current.GasProject.LineGasDetectors.Contains(this)) RefreshEntities();
             }
         }
 
@@ -346,7 +347,7 @@ namespace Detect3D.GasMapping
                 // communicateUpToDate off to suppress this when no update is asked for.
                 if (!IsUpToDate && communicateUpToDate && InProject)
                 {
-                    foreach (GasZone zone in Project.Current.GasProject.GasZones)
+                    foreach (GasZone zone in Detect3D.Project.Current.GasProject.GasZones)
                         zone.IsUpToDate = false;
                         
                     RefreshEntities();
@@ -498,7 +499,7 @@ namespace Detect3D.GasMapping
         internal LineGasDetector(Point3D p1, Point3D p2, GasType type, GasConcentrationLineIntegral hiAlarm = null, GasConcentrationLineIntegral loAlarm = null, string name = null)
         {
             // With two detectors already present, the default name is "Open-Path Gas Detector 03".
-            Name = name == null ? $@"Open-Path Gas Detector {Project.Current.GasProject.LineGasDetectors.Count + 1:00}" : name;
+            Name = name == null ? $@"Open-Path Gas Detector {Detect3D.Project.Current.GasProject.LineGasDetectors.Count + 1:00}" : name;
             Point1 = new LengthPoint3D(p1.X, p1.Y, p1.Z);
             Point2 = new LengthPoint3D(p2.X, p2.Y, p2.Z);
 
@@ -529,7 +530,7 @@ namespace Detect3D.GasMapping
         /// </summary>
         internal override bool RemoveWithoutNotify()
         {
-            if (Project.Current.GasProject.LineGasDetectors.Contains(this))
+            if (Detect3D.Project.Current.GasProject.LineGasDetectors.Contains(this))
             {
                 // A detector that is still updating cannot be removed, and the call reports false.
                 if (isReportingProgress)
@@ -538,7 +539,7 @@ namespace Detect3D.GasMapping
                     return false;
                 }
 
-                Project.Current.GasProject.LineGasDetectors.Remove(this);
+                Detect3D.Project.Current.GasProject.LineGasDetectors.Remove(this);
                 RemoveEntities(true);
                 AppViewModel.Viewport.RemoveLabel(DetectorLabel);
                 return true;
@@ -553,10 +554,10 @@ namespace Detect3D.GasMapping
 
         internal override void NotifyProject()
         {
-            Project.Current.GasProject.NotifyGasDetectorsChanged();
+            Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
             AppViewModel.InvalidateViewport();
 
-            Project.Current.GasProject.NotifyDisplayObjectsChanged();
+            Detect3D.Project.Current.GasProject.NotifyDisplayObjectsChanged();
         }
 
         #endregion
@@ -833,7 +834,7 @@ namespace Detect3D.GasMapping
         {
             WorkCompletedWithoutProjectNotify();
 
-            Project.Current.GasProject.NotifyGasDetectorsChanged();
+            Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
         }
 
         #region Internal Transform Method 
@@ -1019,7 +1020,7 @@ namespace Detect3D.GasMapping
 
         private void CopyAlarmSettings(object obj)
         {
-            foreach (LineGasDetector detector in Project.Current.GasProject.LineGasDetectors)
+            foreach (LineGasDetector detector in Detect3D.Project.Current.GasProject.LineGasDetectors)
             {
                 // Every other line gas detector in the project receives the settings. Each gets
                 // its own new instances, so no alarm object is shared.
@@ -1057,15 +1058,15 @@ namespace Detect3D.GasMapping
                     return;
                 }
 
-                if (Project.Current.ProjectSettings.OpenPathBeamClearance.Value > 0)
+                if (Detect3D.Project.Current.ProjectSettings.OpenPathBeamClearance.Value > 0)
                 {
                     // Rings are ceil(clearance / 0.1), clamped to 2..5. For example, a clearance
                     // of 0.25 gives 3 rings at radii 0.25, 0.125 and 0. The zero ring is skipped
                     // because the centre ray has already been tested.
-                    int rings = (int)Math.Max(Math.Min(Math.Ceiling(Project.Current.ProjectSettings.OpenPathBeamClearance.Value / 0.1), 5), 2);
+                    int rings = (int)Math.Max(Math.Min(Math.Ceiling(Detect3D.Project.Current.ProjectSettings.OpenPathBeamClearance.Value / 0.1), 5), 2);
                     int individualRays = 8;
 
-                    List<double> rList = Utilities.linspace(Project.Current.ProjectSettings.OpenPathBeamClearance.Value, 0, rings).ToList();
+                    List<double> rList = Utilities.linspace(Detect3D.Project.Current.ProjectSettings.OpenPathBeamClearance.Value, 0, rings).ToList();
 
                     Point3D p;
                     Vector3D ac = new Vector3D(n.X, n.Y, n.Z);
@@ -1129,7 +1130,7 @@ namespace Detect3D.GasMapping
             InsightApp.InUIThread(() =>
             {
                 // Only a preview detector, not yet in the project, shows the blockage warning.
-                if (Project.Current != null && !Project.Current.GasProject.LineGasDetectors.Contains(this))
+                if (Detect3D.Project.Current != null && !Detect3D.Project.Current.GasProject.LineGasDetectors.Contains(this))
                 {
                     if (IsBlocked)
                         PreviewLabel.Text = @"Preview: Open-Path Gas Detector" + "\n\nWARNING: The detector's beam may be blocked by geometry.";
@@ -1318,13 +1319,13 @@ namespace Detect3D.GasMapping
             LineGasDetector detector = Utilities.DeepClone(this);
 
             // ensure the name is unique
-            detector.MakeNameUnique(Project.Current.GasProject.LineGasDetectors.ToList<Detector>());
+            detector.MakeNameUnique(Detect3D.Project.Current.GasProject.LineGasDetectors.ToList<Detector>());
             // A deep clone carries no viewport entities, so they are added before the clone joins
             // the list.
             detector.AddEntitiesAfterDeserialization();
 
-            Project.Current.GasProject.LineGasDetectors.Add(detector);
-            Insight.NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GasProject, @"LineGasDetectors");
+            Detect3D.Project.Current.GasProject.LineGasDetectors.Add(detector);
+            Insight.NotifyPropertyChanged.Raise(PropertyChanged, Detect3D.Project.Current.GasProject, @"LineGasDetectors");
 
             return detector;
         }
@@ -1334,7 +1335,7 @@ namespace Detect3D.GasMapping
 
         internal static void TestAllBeamBlockages()
         {
-            foreach (LineGasDetector flame in Project.Current.GasProject.LineGasDetectors)
+            foreach (LineGasDetector flame in Detect3D.Project.Current.GasProject.LineGasDetectors)
                 flame.TestDetectorBlockage();
         }
 
@@ -1346,11 +1347,11 @@ namespace Detect3D.GasMapping
         {
             // Iterating backwards keeps indices valid while items are removed. Only the last
             // removal, at index 0, goes through Remove rather than RemoveWithoutNotify.
-            for (int i = Project.Current.GasProject.LineGasDetectors.Count - 1; i >= 0; i--)
+            for (int i = Detect3D.Project.Current.GasProject.LineGasDetectors.Count - 1; i >= 0; i--)
                 if (i > 0)
-                    Project.Current.GasProject.LineGasDetectors[i].RemoveWithoutNotify();
+                    Detect3D.Project.Current.GasProject.LineGasDetectors[i].RemoveWithoutNotify();
                 else
-                    Project.Current.GasProject.LineGasDetectors[i].Remove();
+                    Detect3D.Project.Current.GasProject.LineGasDetectors[i].Remove();
         }
 
         internal static void UpdateAll()
@@ -1360,12 +1361,12 @@ namespace Detect3D.GasMapping
 
         internal static void UpdateAllAction()
         {
-            if (Project.Current.GasProject.LineGasDetectors == null)
+            if (Detect3D.Project.Current.GasProject.LineGasDetectors == null)
                 return;
             InsightApp.Current.MakeProgressIndeterminate(@"Updating Open-Path Gas Detectors");
             // Each detector regenerates without project notification. Progress stays indeterminate
             // until all have finished.
-            Parallel.For(0, Project.Current.GasProject.LineGasDetectors.Count, i => { Project.Current.GasProject.LineGasDetectors[i].RegenWithoutProjectNotify(null); });
+            Parallel.For(0, Detect3D.Project.Current.GasProject.LineGasDetectors.Count, i => { Detect3D.Project.Current.GasProject.LineGasDetectors[i].RegenWithoutProjectNotify(null); });
             InsightApp.Current.ResetProgress();
         }
 

@@ -62,7 +62,7 @@ namespace Detect3D.GasMapping
 		{
 			// The default name is numbered from the current count. With four detectors it is
 			// "Point Gas Detector 05".
-			Name = name == null ? "Point Gas Detector " + (Project.Current.GasProject.PointGasDetectors.Count + 1).ToString("00") : name;
+			Name = name == null ? "Point Gas Detector " + (Detect3D.Project.Current.GasProject.PointGasDetectors.Count + 1).ToString("00") : name;
 			Origin = new LengthPoint3D(
 				origin.X, 
 				origin.Y, 
@@ -120,7 +120,7 @@ namespace Detect3D.GasMapping
 				// clears it when called with update false.
 				if (IsUpToDate == false && communicateUpToDate && InProject)
 				{
-					foreach (var j in Project.Current.GasProject.GasZones)
+					foreach (var j in Detect3D.Project.Current.GasProject.GasZones)
 					{
 						j.IsUpToDate = false;
 					}
@@ -190,7 +190,7 @@ namespace Detect3D.GasMapping
 
 				NotifyPropertyChanged("GasDetectorType");
 
-				if (Project.Current != null && Project.Current.GasProject.PointGasDetectors.Contains(this))
+				if (Detect3D.Project.Current != null && Detect3D.Project.Current.GasProject.PointGasDetectors.Contains(this))
 					RefreshEntities();
 				if (InfoLabel != null) UpdateDetectorInfoText();
 			}
@@ -259,7 +259,7 @@ namespace Detect3D.GasMapping
 				if (changed)
 				{
 					NotifyPropertyChanged("Enabled");
-					Project.Current.GasProject.NotifyGasDetectorsChanged();
+					Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
 				}
 				AppViewModel.InvalidateViewport();
 			}
@@ -276,7 +276,7 @@ namespace Detect3D.GasMapping
 				{
 					if (highlighted)
 					{
-						ModelEntities.ForEach((e) => e.Color = Project.Current.ProjectSettings.AutoHighlightColor);
+						ModelEntities.ForEach((e) => e.Color = Detect3D.Project.Current.ProjectSettings.AutoHighlightColor);
 					}
 					else if (!enabled)
 					{
@@ -353,7 +353,7 @@ namespace Detect3D.GasMapping
 
 		internal override bool RemoveWithoutNotify()
 		{
-			if (!Project.Current.GasProject.PointGasDetectors.Contains(this)) return false;
+			if (!Detect3D.Project.Current.GasProject.PointGasDetectors.Contains(this)) return false;
 
 			// Removal is refused while this detector is reporting progress.
 			if (isReportingProgress)
@@ -362,7 +362,7 @@ namespace Detect3D.GasMapping
 				return false;
 			}
 
-			Project.Current.GasProject.PointGasDetectors.Remove(this);
+			Detect3D.Project.Current.GasProject.PointGasDetectors.Remove(this);
 			RemoveEntities(true);
 			AppViewModel.Viewport.RemoveLabel(DetectorLabel, false);
 			return true;
@@ -370,9 +370,9 @@ namespace Detect3D.GasMapping
 
 		internal override void NotifyProject()
 		{
-			Project.Current.GasProject.NotifyGasDetectorsChanged(null);
+			Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged(null);
 			AppViewModel.InvalidateViewport();
-			Project.Current.GasProject.NotifyDisplayObjectsChanged();
+			Detect3D.Project.Current.GasProject.NotifyDisplayObjectsChanged();
 		}
 
 		#region Generation of Entities
@@ -487,7 +487,7 @@ namespace Detect3D.GasMapping
 		protected override void WorkCompleted()
 		{
 			WorkCompletedWithoutProjectNotify();
-			Project.Current.GasProject.NotifyGasDetectorsChanged();
+			Detect3D.Project.Current.GasProject.NotifyGasDetectorsChanged();
 		}
 
 
@@ -520,10 +520,10 @@ namespace Detect3D.GasMapping
 		public object AddDeepCloneToProject()
 		{
 			PointGasDetector clone = Utilities.DeepClone(this);
-			clone.MakeNameUnique(Project.Current.GasProject.PointGasDetectors.ToList<Detector>());
+			clone.MakeNameUnique(Detect3D.Project.Current.GasProject.PointGasDetectors.ToList<Detector>());
 			clone.AddEntitiesAfterDeserialization();
-			Project.Current.GasProject.PointGasDetectors.Add(clone);
-			Insight.NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GasProject, "PointGasDetectors");
+			Detect3D.Project.Current.GasProject.PointGasDetectors.Add(clone);
+			Insight.NotifyPropertyChanged.Raise(PropertyChanged, Detect3D.Project.Current.GasProject, "PointGasDetectors");
 			return clone;
 		}
 
@@ -554,7 +554,7 @@ namespace Detect3D.GasMapping
 
 		private void CopyAlarmSettings(object obj)
 		{
-			foreach (var d in Project.Current.GasProject.PointGasDetectors)
+			foreach (var d in Detect3D.Project.Current.GasProject.PointGasDetectors)
 			{
 				if (!d.Equals(this))
 				{
@@ -729,14 +729,14 @@ namespace Detect3D.GasMapping
 
 		internal static void UpdateAllAction()
 		{
-			if (Project.Current.GasProject.PointGasDetectors == null) return;
+			if (Detect3D.Project.Current.GasProject.PointGasDetectors == null) return;
 
 			InsightApp.Current.MakeProgressIndeterminate("Updating Point Gas Detectors");
 			// Detectors regenerate concurrently. Parallel.For returns only when all have finished,
 			// so progress is reset after the last one.
-			Parallel.For(0, Project.Current.GasProject.PointGasDetectors.Count, (i) =>
+			Parallel.For(0, Detect3D.Project.Current.GasProject.PointGasDetectors.Count, (i) =>
 			{
-				Project.Current.GasProject.PointGasDetectors[i].RegenWithoutProjectNotify(null);
+				Detect3D.Project.Current.GasProject.PointGasDetectors[i].RegenWithoutProjectNotify(null);
 			});
 			InsightApp.Current.ResetProgress();
 		}
@@ -745,17 +745,17 @@ namespace Detect3D.GasMapping
 		{
 			// The loop runs backwards so that removing an item does not shift the ones still to
 			// visit. An empty list runs no iterations.
-			for (int i = Project.Current.GasProject.PointGasDetectors.Count - 1; i >= 0; i--)
+			for (int i = Detect3D.Project.Current.GasProject.PointGasDetectors.Count - 1; i >= 0; i--)
 			{
 				if (i > 0)
 				{
-					Project.Current.GasProject.PointGasDetectors[i].RemoveWithoutNotify();
+					Detect3D.Project.Current.GasProject.PointGasDetectors[i].RemoveWithoutNotify();
 				}
 				else
 				{
 					// Only the last removal, at index 0, goes through Remove rather than
 					// RemoveWithoutNotify.
-					Project.Current.GasProject.PointGasDetectors[i].Remove(null);
+					Detect3D.Project.Current.GasProject.PointGasDetectors[i].Remove(null);
 				}
 			}
 		}

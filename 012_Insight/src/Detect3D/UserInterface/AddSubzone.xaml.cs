@@ -18,6 +18,7 @@ using Insight.ViewModels;
 using Insight;
 using MoreLinq;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using Detect3D.ViewModels;
 

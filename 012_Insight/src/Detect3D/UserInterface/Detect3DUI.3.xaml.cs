@@ -22,7 +22,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using Xceed.Wpf.Toolkit.Core.Converters;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using Keys = System.Windows.Forms.Keys;

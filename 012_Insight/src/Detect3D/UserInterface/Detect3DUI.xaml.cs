@@ -40,9 +40,7 @@ using MoreLinq;
 using Detect3D.ViewModels;
 using System.Windows.Media.Animation;
 using Image = System.Windows.Controls.Image;
-using Ookii.Dialogs.Wpf.Interop;
 
-using System.Windows.Controls.DataVisualization.Charting;
 
 using Insight.ViewModels;
 using System.Windows.Controls.Primitives;

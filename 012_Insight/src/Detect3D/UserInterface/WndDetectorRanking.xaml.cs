@@ -22,7 +22,7 @@ namespace Detect3D.UserInterface
     {
         #region Data members
 
-        private Insight.CommonZone selectedZone;
+        private CommonZone selectedZone;
 
         private SubZone selectedSubZone;
 
@@ -41,7 +41,7 @@ namespace Detect3D.UserInterface
 
         #region Properties
 
-        public Insight.CommonZone SelectedZone
+        public CommonZone SelectedZone
         {
             get
             {

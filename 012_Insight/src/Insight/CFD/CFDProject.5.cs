@@ -10,7 +10,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows;
-using Detect3D = Insight.Detect3D;
 using MonitorGroup = Insight.CFD.PostProcessing.MonitorGroup;
 using Monitor = Insight.CFD.PostProcessing.Monitor;
 

@@ -16,7 +16,6 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using MoreLinq;
-using InfluxInstall = Insight.Install.Installation;
 
 namespace Insight.CFD
 {

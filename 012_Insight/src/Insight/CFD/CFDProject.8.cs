@@ -3,7 +3,6 @@ using Insight.CFD.PostProcessing;
 using Insight.Common;
 using Insight.Geometry;
 using LiveCharts;
-using LiveCharts.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

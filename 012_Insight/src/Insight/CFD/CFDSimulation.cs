@@ -17,7 +17,6 @@ namespace Insight.CFD
     using DXD = devDept;
     using System.Collections;
     using System.Collections.Concurrent;
-    using static GhostBuilder;
 
     /// <summary>
     /// Settings particular to a singular CFD simulations. Assigned when the 
@@ -218,9 +217,9 @@ namespace Insight.CFD
         /// IsTransient, Settings or AmbientTemperature are used.
         /// </summary>
         [Browsable(false)]
-        public bool IsTransient { get { return Settings.TemporalDiscretization != TemporalDiscretizations.SteadyState; } }
+        public bool IsTransient { get { return Settings.TemporalDiscretization != TemporalDiscretization.Steady; } }
         internal bool HasEnergyEquation { get { return TransportEquations.ContainsKey(Scalar.h); } }
-        internal bool HasTemperatureDependentCp { get { return Settings.CombustionModel != CombustionModels.NoCombustion; } }
+        internal bool HasTemperatureDependentCp { get { return Settings.CombustionModel != CombustionModels.None; } }
 
         [Browsable(false)]
         public bool IsInitialized { get { return Status.HasFlag(SimulationStatus.Initialized); } }

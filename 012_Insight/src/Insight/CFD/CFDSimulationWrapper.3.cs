@@ -115,7 +115,7 @@ namespace Insight.CFD
         internal virtual void CompleteDeserialization()
         {
             CompleteSimulationSerialization();
-            State = SimulationState.AwakeForSetUp;
+            State = SimulationState.Sleep;
             // Without a serialized octree there is no mesh to set up, so only post-processing is
             // possible.
             if (Simulation != null && Simulation.SerializedOctreeCompressedStream == null)

@@ -1,8 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Graphics;
-using devDept.Serialization;
 using Insight.Common;
 using Insight.Common.Interfaces;
 using Insight.Geometry;
@@ -475,7 +473,7 @@ namespace Insight.CFD
         /// <param name="e"></param>
         private void ResumeWhenStateChanged(object sender, EventArgs e)
         {
-            if (State == SimulationState.AwakeForSim)
+            if (State == SimulationState.AwakeForSolution)
                 Start();
             StateChanged -= ResumeWhenStateChanged;
         }
@@ -582,7 +580,7 @@ namespace Insight.CFD
                 }
 
                 // If awakening, step by step
-                for (int i = (int)SimulationState.DeepArchive; i >= (int)newState; i--)
+                for (int i = (int)SimulationState.Archive; i >= (int)newState; i--)
                 {
                     // If awakening, step by step all the way from target state to current state
                     if (i < curStateInt)
@@ -645,7 +643,7 @@ namespace Insight.CFD
                             ID.ToString(), CFDProject.DataName, CFDProject.CurrentCFDProject.GetBinaryFormatter());
                     success = Simulation.SerializedOctreeCompressedStream != null;
                 }
-                else if (newState == SimulationState.AwakeForSim)
+                else if (newState == SimulationState.AwakeForSolution)
                 {
                     Simulation.Octree.PrepareStencils();
                     Simulation.InitializeFromCurrent();
@@ -808,7 +806,7 @@ namespace Insight.CFD
                 var timeLapsed = DateTime.UtcNow - LastActive;
                 if (CanSetState && timeLapsed.TotalSeconds > Settings.TimeToSleep)
                 {
-                    if (State == SimulationState.AwakeForPost || State == SimulationState.AwakeForSim)
+                    if (State == SimulationState.AwakeForPost || State == SimulationState.AwakeForSolution)
                     {
                         SetState(SimulationState.Sleep);
                     }

@@ -20,7 +20,6 @@ using System.Diagnostics;
 
 namespace Insight.CFD
 {
-    [Serializable]
     public abstract partial class CFDSimulationWrapper : IAnalysisObject, IUpToDate, ISerializable
     {
         internal virtual void DeserializeWrapper(SerializationInfo info)

@@ -8,22 +8,6 @@ using System.Threading.Tasks;
 
 namespace Insight.CFD
 {
-    internal enum DivideFunctionType
-    {
-        DivideXYOnly,
-        DivideXZOnly,
-        DivideYZOnly,
-        BackgroundDivide,
-        MatchVentilationOctree,
-        JetProfile,
-        BoundaryLayerDivide,
-        GroundLevelBoundaryLayerRestriction,
-        CombinedFunctions,
-        WallDivide,
-        SurfaceMountedCube,
-        SMCRestrict
-    }
-
     #region OctreeDivideFunctions3
 
     [Serializable]

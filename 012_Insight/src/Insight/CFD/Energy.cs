@@ -15,7 +15,7 @@ namespace Insight.CFD
         {
             get
             {
-                if (Simulation.Settings.CombustionModel != CombustionModel.None)
+                if (Simulation.Settings.CombustionModel != CombustionModels.None)
                 {
                     return Simulation.Settings.UnderRelaxationFactorEnthalpy;
                 }
@@ -55,7 +55,7 @@ namespace Insight.CFD
                 }
             });
 
-            if (Simulation.Settings.SolveCombustion && Simulation.Settings.CombustionModel != CombustionModel.None)
+            if (Simulation.Settings.SolveCombustion && Simulation.Settings.CombustionModel != CombustionModels.None)
             {
                 Parallel.ForEach(Simulation.Octree.SolverNodePartitioner, (partRange) =>
                 {
@@ -72,7 +72,7 @@ namespace Insight.CFD
                 });
             }
 
-            if (Simulation.Settings.SolveRadiation && Simulation.Settings.RadiationModel != RadiationModel.None)
+            if (Simulation.Settings.SolveRadiation && Simulation.Settings.RadiationModel != RadiationModels.None)
             {
                 Simulation.RadiationModel.EnergySourceTerm();
             }

@@ -232,7 +232,7 @@ namespace Insight.CFD
         {
             get
             {
-                return (Settings.TemporalDiscretization == TemporalDiscretizations.Steady ? "Steady" : "Transient") + " Fire Simulation\n" + SolverNotes;
+                return (Settings.TemporalDiscretization == TemporalDiscretization.Steady ? "Steady" : "Transient") + " Fire Simulation\n" + SolverNotes;
             }
         }
 
@@ -505,7 +505,7 @@ namespace Insight.CFD
              */
 
             // Configure settings both steadey and transient
-            if (Settings.TemporalDiscretization == TemporalDiscretizations.Steady)
+            if (Settings.TemporalDiscretization == TemporalDiscretization.Steady)
             {
                 // Steady adaption runs from iteration 200 to 320 every 40, for example at 200,
                 // 240, 280 and 320, within a cap of 400 outer iterations.

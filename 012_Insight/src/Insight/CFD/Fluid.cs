@@ -335,7 +335,7 @@ namespace Insight.CFD
             return GetDensity(null, referencePressure, (float)temperature.Value);
         }
 
-        internal float CalcDensity(Pressure pressure, Temperature temperature)
+        internal float CalcDensity(Common.Units.Pressure pressure, Temperature temperature)
         {
             return CalcDensity((float)pressure.Value, (float)temperature.Value);
         }

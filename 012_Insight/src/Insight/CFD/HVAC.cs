@@ -226,7 +226,7 @@ namespace Insight.CFD
             else if (Type == HVACType.PassiveOpening || Type == HVACType.PassiveOutlet)
             {
                 // The two passive types differ only in the blockage they pass on.
-                BlockageType blockage = Type == HVACType.PassiveOutlet ? BlockageType.Both : BlockageType.Inlet;
+                BlockageType blockage = Type == HVACType.PassiveOutlet ? BlockageType.FlowOnlyOut : BlockageType.None;
                 boundaryConditions.Add(new Pressure(simulation, reference, FarFieldPressureType.OpeningStatic, $"{Name} {GetTypeString()} Boundary", BoundaryNormalDirection.Unset, true, blockage));
             }
             return boundaryConditions;

@@ -27,7 +27,7 @@ namespace Insight.CFD
 
         private double dischargeCoefficient = 0.8;
         private LengthPoint diskDiameter = new LengthPoint(0.1);
-        private Pressure diskPressure = new Pressure(Pressure.Atmospheric.Value, PressureUnit.pascal);
+        private Common.Units.Pressure diskPressure = new Common.Units.Pressure(Common.Units.Pressure.Atmospheric.Value, PressureUnit.pascal);
         private Temperature diskTemperature = new Temperature();
         private Speed diskVelocity = new Speed();
         private Density diskDensityUnit = new Density();
@@ -35,7 +35,7 @@ namespace Insight.CFD
         internal MassFlowRate BlowdownFlowRate { get; set; } = new MassFlowRate();
         private bool choked;
         
-        private Pressure upstreamPressure = new Pressure(Pressure.Atmospheric.Value, PressureUnit.pascal);
+        private Common.Units.Pressure upstreamPressure = new Common.Units.Pressure(Common.Units.Pressure.Atmospheric.Value, PressureUnit.pascal);
         private Temperature upstreamTemperature = new Temperature();
 
         protected Time blowdownTime = new Time(double.PositiveInfinity);
@@ -95,7 +95,7 @@ namespace Insight.CFD
         [DisplayName("Disk Pressure")]
         [Description("The pressure of the expanded disk.")]
         [ReadOnly(true)]
-        public Pressure DiskPressure
+        public Common.Units.Pressure DiskPressure
         {
             get { return diskPressure; }
             set
@@ -229,7 +229,7 @@ namespace Insight.CFD
         [Description("The pressure of the expanded disk.")]
         [ReadOnly(true)]
         [PropertyOrder(1)]
-        public Pressure UpstreamPressure
+        public Common.Units.Pressure UpstreamPressure
         {
             get { return upstreamPressure; }
             set
@@ -454,7 +454,7 @@ namespace Insight.CFD
         { }
 
         internal HighPressureLeak(string name, LengthPoint3D origin, Vector3D normal, Fluid fluid,
-            Pressure upstreamPressure, Temperature upstreamTemperature, LengthPoint holeSize,
+            Common.Units.Pressure upstreamPressure, Temperature upstreamTemperature, LengthPoint holeSize,
             Volume inventory = null, double dischargeCoefficient = 0.8, Time shutdownTime = null, 
             Time blowdownTime = null, LengthPoint blowdownValveSize = null, LeakGroup group = null, bool regen = true)
         {
@@ -465,7 +465,7 @@ namespace Insight.CFD
             FlowSurface = new CircularInflow(origin, normal, new LengthPoint());
             // Pressure, temperature and hole size are copied, so the caller's objects are not
             // shared.
-            UpstreamPressure = new Pressure(upstreamPressure);
+            UpstreamPressure = new Common.Units.Pressure(upstreamPressure);
             UpstreamTemperature = new Temperature(upstreamTemperature);
             HoleSurface = new CircularInflow(origin, normal, new LengthPoint(holeSize));
             DischargeCoefficient = dischargeCoefficient;
@@ -708,17 +708,17 @@ namespace Insight.CFD
 
         internal override void CalcProperties()
         {
-            double upstreamGaugePressure = Pressure.Atmospheric.Value;
+            double upstreamGaugePressure = Common.Units.Pressure.Atmospheric.Value;
             // Upstream pressure is never taken below atmospheric. At exactly atmospheric the ratio
             // is 1, the release is subsonic and the flow is zero.
-            double upstreamPressureValue = UpstreamPressure > Pressure.Atmospheric ? UpstreamPressure.Value : upstreamGaugePressure; // we want to only use positive gauge pressure
+            double upstreamPressureValue = UpstreamPressure > Common.Units.Pressure.Atmospheric ? UpstreamPressure.Value : upstreamGaugePressure; // we want to only use positive gauge pressure
             double upstreamTemperatureValue = UpstreamTemperature.Value;
             double fuelMolarMass = Fluid.MolarMass;
             double idealCp = Fluid.Cp;
             double upstreamDensity = Fluid.CalcDensity((float)upstreamPressureValue, (float)upstreamTemperatureValue);
             // Example: a molar mass of 16 kg/kmol gives rm ≈ 519.6 J/(kg.K).
             double rm = 8314 / fuelMolarMass;         // universal gas constant (J/kmol.K) / molar mass (kg/kmol) = [J/(kg.K)]
-            double diskPressureValue = Pressure.Atmospheric.Value;
+            double diskPressureValue = Common.Units.Pressure.Atmospheric.Value;
             // gamma = Cp/Cv with Cv = Cp - rm. Example: rm/Cp = 0.2857 gives gamma = 1.4.
             double gamma = 1.0 / (1.0 - (rm / idealCp));
             double area = 1.0;                  // unknown @ this stage - need to know by solving expansion
@@ -731,7 +731,7 @@ namespace Insight.CFD
 
             Choked = pr > chokeRatio;
 
-            DiskPressure = new Pressure(diskPressureValue, PressureUnit.atm);
+            DiskPressure = new Common.Units.Pressure(diskPressureValue, PressureUnit.atm);
 
             if (Choked)
             {
@@ -796,14 +796,14 @@ namespace Insight.CFD
         /// </summary>
         internal override void CalcPropertiesFromFlowRate(MassFlowRate flowRate)
         {
-            double upstreamGaugePressure = Pressure.Atmospheric.Value;
-            double upstreamPressureValue = UpstreamPressure > Pressure.Atmospheric ? UpstreamPressure.Value : upstreamGaugePressure; // we want to only use positive gauge pressure
+            double upstreamGaugePressure = Common.Units.Pressure.Atmospheric.Value;
+            double upstreamPressureValue = UpstreamPressure > Common.Units.Pressure.Atmospheric ? UpstreamPressure.Value : upstreamGaugePressure; // we want to only use positive gauge pressure
             double upstreamTemperatureValue = UpstreamTemperature.Value;
             double fuelMolarMass = Fluid.MolarMass;
             double idealCp = Fluid.Cp;
             double upstreamDensity = Fluid.CalcDensity((float)upstreamPressureValue, (float)upstreamTemperatureValue);
             double rm = 8314 / fuelMolarMass;         // universal gas constant (J/kmol.K) / molar mass (kg/kmol) = [J/(kg.K)]
-            double diskPressureValue = Pressure.Atmospheric.Value;
+            double diskPressureValue = Common.Units.Pressure.Atmospheric.Value;
             double gamma = 1.0 / (1.0 - (rm / idealCp));
             double area = 1.0;                  // unknown @ this stage - need to know by solving expansion
 
@@ -865,7 +865,7 @@ namespace Insight.CFD
                 double convergenceCrit = 0.0001;
 
                 // Continue incrementing conditions until at atmospheric (with some 1 %) - assume atmospheric does not depend on current elevation
-                Pressure atm = 1.01 * Pressure.Atmospheric;
+                Common.Units.Pressure atm = 1.01 * Common.Units.Pressure.Atmospheric;
 
                 // A zero-length increment gives an independent copy with recomputed properties, so
                 // the profile never mutates this instance after time 0.
@@ -947,7 +947,7 @@ namespace Insight.CFD
                     // Each pass restarts from this instance's pressure, temperature and density;
                     // only the averaged flow rate changes between passes.
                     next.UpstreamTemperature = new Temperature(UpstreamTemperature.Value + diffFromStart * UpstreamPressure.Value / (Common.Utilities.Squared(rhoAtStart) * Fluid.Cv), UpstreamTemperature.Unit);
-                    next.UpstreamPressure = new Pressure((rhoAtStart + diffFromStart) * Fluid.Rm * next.UpstreamTemperature.Value, UpstreamPressure.Unit);
+                    next.UpstreamPressure = new Common.Units.Pressure((rhoAtStart + diffFromStart) * Fluid.Rm * next.UpstreamTemperature.Value, UpstreamPressure.Unit);
 
                     next.CalcProperties();
                     flowRate = 0.5 * (TotalMassFlowRate(currentTime) + next.TotalMassFlowRate(currentTime + timeStep));
@@ -968,7 +968,7 @@ namespace Insight.CFD
         internal HighPressureLeak NoFlowEquivalent()
         {
             HighPressureLeak noFlow = LiteCopy();
-            noFlow.UpstreamPressure = new Pressure(Pressure.Atmospheric);
+            noFlow.UpstreamPressure = new Common.Units.Pressure(Common.Units.Pressure.Atmospheric);
             noFlow.CalcProperties();
             noFlow.DiskDiameter = new LengthPoint(DiskDiameter);
             return noFlow;
@@ -1207,7 +1207,7 @@ namespace Insight.CFD
             {
                 Fluid = this.Fluid,
                 FlowSurface = new CircularInflow(HoleSurface.Center, HoleSurface.Normal, new LengthPoint()),
-                UpstreamPressure = new Pressure(upstreamPressure),
+                UpstreamPressure = new Common.Units.Pressure(upstreamPressure),
                 UpstreamTemperature = new Temperature(upstreamTemperature),
                 HoleSurface = new CircularInflow(HoleSurface),
                 DischargeCoefficient = dischargeCoefficient

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Insight.Maths;
 using Insight.Common;
-using devDept.Eyeshot.Design;
 using devDept.Eyeshot.Entities;
 
 namespace Insight.CFD

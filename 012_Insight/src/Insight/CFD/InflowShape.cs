@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Insight.Maths;
 
 using System.Linq;
-using devDept.Eyeshot.Design;
 using devDept.Eyeshot.Entities;
 using System.Windows.Forms;
 using Insight.UserInterface.Custom_Editors;

@@ -380,7 +380,7 @@ namespace Insight.CFD
             CFDOctreeSerializationHelper helper = null;
             // The ventilation simulation must be in one of these four states; otherwise helper
             // stays null.
-            if ((AssociatedVentilationSimulation.State == SimulationState.AwakeForPost || AssociatedVentilationSimulation.State == SimulationState.NotRun))
+            if ((AssociatedVentilationSimulation.State == SimulationState.AwakeForPost || AssociatedVentilationSimulation.State == SimulationState.None))
             {
                 helper = new CFDOctreeSerializationHelper(AssociatedVentilationSimulation);
             }

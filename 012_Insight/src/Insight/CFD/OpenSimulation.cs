@@ -238,7 +238,7 @@ namespace Insight.CFD
 			Simulation.InitialConditions.Add(Scalar.P, new InitialCondition(Simulation, InitialConditionType.ConstantValue, new float[1]));
 
 
-			if (Settings.TurbulenceModel != TurbulenceModels.None)
+			if (Settings.TurbulenceModel != TurbulenceModels.Laminar)
 			{
 				// The turbulence start values use the same 0.001 reference speed.
 				foreach (var PV0 in Simulation.TurbulenceModel.StandardInitialConditions(0.001f))

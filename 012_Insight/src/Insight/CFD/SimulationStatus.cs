@@ -54,5 +54,13 @@ namespace Insight.CFD
         /// Solver terminated prematurely
         /// </summary>
         Crashed = 512,
+        /// <summary>
+        /// No fluid zone was found in the domain
+        /// </summary>
+        NoFluidZones = 1024,
+        /// <summary>
+        /// Solving iterations beyond the set number
+        /// </summary>
+        ExtraIterations = 2048,
     };
 }

@@ -42,7 +42,7 @@ namespace Insight.CFD
         /// The ambient pressure on the site.
         /// </summary>
         [Category("Site"), DisplayName("Ambient Pressure"),  Description("The ambient pressure of the site.")]
-        public Pressure AmbientPressure
+        public Common.Units.Pressure AmbientPressure
         {
             get { return ambientPressure; }
             set
@@ -51,7 +51,7 @@ namespace Insight.CFD
                 PropertyChanged.Raise(this, "AmbientPressure");
             }
         }
-        Pressure ambientPressure = new Pressure(101325, PressureUnit.atm);
+        Common.Units.Pressure ambientPressure = new Common.Units.Pressure(101325, PressureUnit.atm);
 
         /// <summary>
         /// The ambient temperature of the site.

@@ -3,7 +3,6 @@ using System;
 namespace Insight.CFD
 {
     using Octrees;
-    using static Constants;
 
     [Serializable]
     public class Soot : TransportEquation, System.ComponentModel.INotifyPropertyChanged

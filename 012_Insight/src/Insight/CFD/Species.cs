@@ -38,10 +38,10 @@ namespace Insight.CFD
         /// </summary>
         internal override void SourceTerm()
         {
-            // Only the non-MultiTransport combustion models take this branch, and it always
+            // Every combustion model takes this branch, and it always
             // returns early, so the default transport source is never added for combustion
             // species.
-            if (Simulation.Settings.SolveCombustion && Simulation.Settings.CombustionModel != CombustionModel.MultiTransport)
+            if (Simulation.Settings.SolveCombustion && Simulation.Settings.CombustionModel != CombustionModels.None)
             {
                 // First() throws if no multi-component assignment maps to this scalar, so every
                 // species solved under combustion must have one.

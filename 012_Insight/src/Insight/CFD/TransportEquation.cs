@@ -651,7 +651,7 @@ namespace Insight.CFD
         internal void AddHigherOrderDeferredCorrection()
         {
             ConvectionScheme scheme = Simulation.Settings.ConvectionScheme;
-            if (scheme != ConvectionScheme.UPWIND)
+            if (scheme != ConvectionScheme.FOU)
             {
                 Parallel.ForEach(Simulation.Octree.SolverNodePartitioner, partRange =>
                 {

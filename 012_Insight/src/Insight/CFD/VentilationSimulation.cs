@@ -222,7 +222,7 @@ namespace Insight.CFD
             
             // Composite inflows are expanded first, so nested HVAC inflows are also considered.
             var hvacInflows = Inflow.ExpandList(Inflows)
-                .Where(i => (i is HVAC) && (i as HVAC).Type == HVACType.EntrainmentInflow &&
+                .Where(i => (i is HVAC) && (i as HVAC).Type == HVACType.ActiveInlet &&
                 (i as HVAC).TemperatureType == TemperatureOptions.SetValue).Select(i => i as HVAC).ToList();
             if (hvacInflows.Count > 0)
             {

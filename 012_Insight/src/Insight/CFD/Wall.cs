@@ -186,7 +186,7 @@ namespace Insight.CFD
         private void AlignNormals()
         {
             //Ensure normals are consistent direction within surface, then flip as required from emenation of the surface
-            Vector3F setNormal = (NormalDirection == BoundaryNormalDirection.Empirical) ? null : BoundaryCondition.BoundaryNormals[NormalDirection];
+            Vector3F setNormal = (NormalDirection == BoundaryNormalDirection.Unset) ? null : BoundaryCondition.BoundaryNormals[NormalDirection];
 
             //consistent surface traversal
             if (this.BoundaryNodes.Count > 0)

@@ -649,7 +649,7 @@ namespace Insight.CFD
 				Simulation.InitialConditions.Add(Scalar.U, new InitialCondition(this.Simulation, InitialConditionType.RichardsHoxeyU, refVelocity, zMin, zref, z0));
 			}
 			// Add 20160224
-            else if(inletProfile == InletProfile.Constant)
+            else if(inletProfile == InletProfile.Standard)
             {
 				Simulation.InitialConditions.Add(Scalar.U, new InitialCondition(this.Simulation, InitialConditionType.ConstantValue, (float)WindSpeed.Value));
 			}

@@ -217,7 +217,7 @@ namespace Insight.Common
 
         internal bool IsBase { get; set; }
 
-        internal tSegment(int v0, int v1, Point3D p0, Point3D p1, bool isBase)
+        internal tSegment(int v0, int v1, Point3D p0, Point3D p1, bool isBase = false)
         {
             this.V0 = v0;
             this.V1 = v1;

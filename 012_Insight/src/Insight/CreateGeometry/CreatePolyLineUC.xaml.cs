@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using elem = Insight.Maths.Elements;
 using Insight.UserInterface;
 using System.Drawing;
 using devDept.Eyeshot.Entities;

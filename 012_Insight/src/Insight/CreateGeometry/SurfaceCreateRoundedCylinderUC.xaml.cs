@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Insight.Common.Units;
 using Insight.Common;
 using Insight.Maths;
-using CGSurface = Insight.CreateGeometry.Surface;
 
 namespace Insight.CreateGeometry
 {

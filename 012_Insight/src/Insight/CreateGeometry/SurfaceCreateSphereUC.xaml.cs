@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Insight.Common;
-using CGSurface = Insight.CreateGeometry.Surface;
 using Point3D = devDept.Geometry.Point3D;
 using Insight.Common.Units;
 using Insight.Maths;

@@ -485,7 +485,7 @@ namespace Insight.Export
             chart.YAxis.Title.Text = yAxisTitle;
             chart.YAxis.Title.Font.Size = 11;
 
-            chart.Border.Fill.Style = OfficeOpenXml.Drawing.eFillStyle.NoFill;
+            chart.Border.Fill.Style = eFillStyle.NoFill;
 
             chart.Title.Text = title;
             chart.Title.Font.Size = 12;

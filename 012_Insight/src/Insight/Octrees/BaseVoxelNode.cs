@@ -149,9 +149,11 @@ namespace Insight.Octrees {
 
 		internal virtual List<N> GetTraversedNodes(int toLevel, int direction, bool plus) {
 			var edge = GetEdge(plus, direction);
+			if (edge == null)
+				return new List<N>();
 			// The list starts with this edge's near node.
 			var nodes = new List<N>() { plus ? edge.StartNode : edge.EndNode };
-			if (edge == null || edge.Level <= toLevel) {
+			if (edge.Level <= toLevel) {
 				nodes.Add(plus ? edge.EndNode : edge.StartNode);
 			} else {
 				// An edge at level L spans 2^(25-L) units. For toLevel 3 and level-5 edges, the

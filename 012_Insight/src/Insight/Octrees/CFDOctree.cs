@@ -707,7 +707,7 @@ namespace Insight.Octrees
         /// Returns the level-1 voxel counts per axis. Expansion slabs use fixed counts. Each axis
         /// gets at least 2, and the flat axis of a 2D case gets exactly 2.
         /// </summary>
-        internal override (int n1, int n2, int n3) SetLevel0Children(Level<CFDVoxel, CFDFace, InsightTriangle, CFDOctree> level)
+        internal override (int, int, int) SetLevel0Children(Level<CFDVoxel, CFDFace, InsightTriangle, CFDOctree> level)
         {
             if (IsExpansion)
                 return (expansionLevel0n[0], expansionLevel0n[1], expansionLevel0n[2]);

@@ -1,7 +1,6 @@
 using Insight.Geometry;
 using Insight.Maths;
 using Insight.ViewModels;
-using Polygon = Insight.Maths.Polygon;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -113,8 +112,8 @@ namespace Insight.Octrees
       // triangles against the root voxel.
       Voxel.Nodes[0] = new GeometryNode();
       Voxel.Nodes[7] = new GeometryNode();
-      Voxel.Nodes[0].Position = minPoint;
-      Voxel.Nodes[7].Position = maxPoint;
+      Voxel.Nodes[0].Position = (Point3F)minPoint;
+      Voxel.Nodes[7].Position = (Point3F)maxPoint;
 
       List<InsightTriangle> triangles = new List<InsightTriangle>();
       for (int g = 0; g < geometries.Count; g++)
@@ -198,8 +197,8 @@ namespace Insight.Octrees
       else
       {
         // This overload takes the box bounds explicitly, captured as locals for the lambda.
-        Point3F min = minPoint;
-        Point3F max = maxPoint;
+        Point3F min = (Point3F)minPoint;
+        Point3F max = (Point3F)maxPoint;
         Voxel.ContainedObjects = new List<InsightTriangle>(triangles.Where(t => Voxel.VoxelTriangleIntersection(t, min, max, false)).ToList());
       }
 

@@ -117,7 +117,7 @@ namespace Insight.Octrees
         }
 
         // Returns the level 0 dimensions of the CFD octree.
-        internal override (int ni, int nj, int nk) SetLevel0Children(Level<IsosurfaceVoxel, IsosurfaceFace, object, IsosurfaceOctree> level)
+        internal override (int, int, int) SetLevel0Children(Level<IsosurfaceVoxel, IsosurfaceFace, object, IsosurfaceOctree> level)
         {
             // Level 0 uses the CFD cell counts, so level 0 child n covers the same cell as CFD
             // child n.

@@ -163,7 +163,7 @@ namespace Insight.Octrees
 
                     if (extendedPlus != extendedMinus)
                     {
-                        entities.Add(BaseVoxelEdge<E, N>.GetEntity(color, extendedMinus, extendedPlus));
+                        entities.Add(BaseVoxelEdge<E, N>.GetEntity(color, extendedMinus, extendedPlus, 1f));
                     }
                 }
             }

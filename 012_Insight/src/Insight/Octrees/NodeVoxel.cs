@@ -10,6 +10,7 @@ namespace Insight.Octrees
     using Insight.Maths;
     using Sutherland;
     using System.Windows;
+    using Point = System.Windows.Point;
 
     /// <summary>
     /// A class for holding the octree node voxel.
@@ -314,7 +315,7 @@ namespace Insight.Octrees
                             // An existing edge at edgeLevel whose far node is already known
                             // replaces the fresh node in the neighbouring slot. This keeps nodes
                             // shared with cells that were split earlier.
-                            inheritedN = n.Traverse(edgeLevel, 0, inheritEdge: true);
+                            inheritedN = n.Traverse(edgeLevel, 0, plus: true);
                             if (inheritedN != null)
                             {
                                 nodeList[idx + istep] = inheritedN;
@@ -324,7 +325,7 @@ namespace Insight.Octrees
                         // Edges in the +ve direction.
                         if (j != nj - 1)
                         {
-                            inheritedN = n.Traverse(edgeLevel, 1, inheritEdge: true);
+                            inheritedN = n.Traverse(edgeLevel, 1, plus: true);
                             if (inheritedN != null)
                             {
                                 nodeList[idx + jstep] = inheritedN;
@@ -334,7 +335,7 @@ namespace Insight.Octrees
                         // Edges in the +ve direction.
                         if (k != nk - 1)
                         {
-                            inheritedN = n.Traverse(edgeLevel, 2, inheritEdge: true);
+                            inheritedN = n.Traverse(edgeLevel, 2, plus: true);
                             if (inheritedN != null)
                             {
                                 nodeList[idx + kstep] = inheritedN;

@@ -29,7 +29,6 @@ namespace Insight.UserInterface
         private LengthUnit selectedUnit;
         private double chordError;
 
-        internal SelectUnitsWindow CurrentWindow;
         public bool PerformCropping { get; set; }
         public LengthPoint3D CropPoint1 { get; set; }
         public LengthPoint3D CropPoint2 { get; set; }

@@ -200,7 +200,7 @@ namespace Insight.CFD.PostProcessing
             }
 
             // Setup the colormap and levels
-            ColorMap map = new ColorMap((ColorMethod == ColorStyle.Auto) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map, NumIntervals);
+            ColorMap map = new ColorMap((ColorMethod == ColorStyle.DefaultColorMap) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map, NumIntervals);
             // levels must hold NumIntervals + 1 bounds, since interval i spans levels[i] to
             // levels[i + 1]. For example, 20 intervals need 21 bounds.
             double[] levels = map.GetValues(NumIntervals);
@@ -289,7 +289,7 @@ namespace Insight.CFD.PostProcessing
             // Entity colours and the viewport are changed on the UI thread.
             InsightApp.InUIThread(() =>
             {
-                ColorMap map = new ColorMap((ColorMethod == ColorStyle.Auto) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map, NumIntervals);
+                ColorMap map = new ColorMap((ColorMethod == ColorStyle.DefaultColorMap) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map, NumIntervals);
 
                 // If NumIntervals has changed since the last generation, the count differs and
                 // recolouring waits for regeneration.

@@ -2158,7 +2158,7 @@ namespace Insight.CFD.PostProcessing
             chart.XAxis.Title.Font.Size = 11;
             chart.YAxis.Title.Text = yAxisTitle;
             chart.YAxis.Title.Font.Size = 11;
-            chart.Border.Fill.Style = OfficeOpenXml.Drawing.eFillStyle.NoFill;
+            chart.Border.Fill.Style = eFillStyle.NoFill;
             chart.Title.Text = title;
             chart.Title.Font.Size = 12;
             chart.Title.Font.Bold = true;
@@ -2386,7 +2386,7 @@ namespace Insight.CFD.PostProcessing
                     chart.YAxis.Title.Text = dt.Columns[chartColumn].ColumnName;
                     chart.XAxis.Title.Font.SetFromFont(new Font("Calibri", 11));
                     chart.YAxis.Title.Font.SetFromFont(new Font("Calibri", 11));
-                    chart.Border.Fill.Style = OfficeOpenXml.Drawing.eFillStyle.NoFill;
+                    chart.Border.Fill.Style = eFillStyle.NoFill;
                     chart.Legend.Remove();
                     // The series assumes table column k sits in sheet column k + 2 and that data
                     // starts on row 3. So n profile entries fill rows 3 to 2 + n, and 50 entries

@@ -61,7 +61,7 @@ namespace Insight.CFD.PostProcessing
                 {
                     return Map.GetColorForValue(IsoValue);
                 }
-                else if (this.ColorMethod == ColorStyle.Auto)
+                else if (this.ColorMethod == ColorStyle.DefaultColorMap)
                 {
                     return CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap.GetColorForValue(IsoValue);
                 }

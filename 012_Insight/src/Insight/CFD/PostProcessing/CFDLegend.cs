@@ -295,7 +295,7 @@ namespace Insight.CFD.PostProcessing
                         titleString = "Exceedance of " + (visual.ExceedanceType == ExceedanceType.GreaterThan ? "> " : "< ") +
                             visual.Exceedance.ToString() + " " + visual.Variable.UnitString;
 
-                        if (visual.DataType == RiskDataType.ScenarioCount)
+                        if (visual.DataType == RiskDataType.Scenario)
                             subtitleString = "Scenario Count";
                         else if (visual.DataType == RiskDataType.Frequency)
                             subtitleString = "Frequency, [ 1/yr ]";

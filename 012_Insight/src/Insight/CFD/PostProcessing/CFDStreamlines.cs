@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 using Insight.Common;
 using Insight.Maths;
 using Insight.Octrees;
@@ -427,7 +426,7 @@ namespace Insight.CFD.PostProcessing
 				delegate(){
 			        // With the default style the project's default colour map is used instead of
 			        // this visual's own Map.
-			        ColorMap map = (ColorMethod == ColorStyle.Default) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map;
+			        ColorMap map = (ColorMethod == ColorStyle.DefaultColorMap) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map;
 					map.Regen();
 					if (Streamlines != null) 
                     {

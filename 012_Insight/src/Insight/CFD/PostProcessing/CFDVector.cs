@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
-using devDept.Graphics;
 using Insight.Common;
 using Insight.Maths;
 using Insight.Octrees;
@@ -310,7 +309,7 @@ namespace Insight.CFD.PostProcessing
 			// which ColorByColorMap relies on.
 			InsightMesh[] partMeshes = new InsightMesh[points.Count];
 			Map.SetVariableRange(SimulationWrapper, Variable);
-			ColorMap map = new ColorMap((ColorMethod == ColorStyle.Default) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map);
+			ColorMap map = new ColorMap((ColorMethod == ColorStyle.DefaultColorMap) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map);
 
             if (points.Count > 0)
             {
@@ -367,7 +366,7 @@ namespace Insight.CFD.PostProcessing
 
                         switch (EntityType)
                         {
-                            case VectorEntityType.Arrowhead:
+                            case VectorEntityType.Triangle:
                                 // The triangle's base sits 0.2·size behind the point and its tip
                                 // 0.8·size ahead. The base is 0.5·size wide, e.g. size 0.1 gives a
                                 // base width of 0.05.
@@ -423,7 +422,7 @@ namespace Insight.CFD.PostProcessing
 			InsightApp.InUIThread(
 				delegate()
 				{
-			        ColorMap map = (ColorMethod == ColorStyle.Default) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map;
+			        ColorMap map = (ColorMethod == ColorStyle.DefaultColorMap) ? CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap : Map;
 					map.Regen();
 					if (Entities != null)
 					{

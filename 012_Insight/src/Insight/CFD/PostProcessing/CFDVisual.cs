@@ -9,7 +9,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Graphics;
 
 using Insight.Common.Interfaces;
 using Insight.Maths;

@@ -115,7 +115,7 @@ namespace Insight.CFD.PostProcessing
         /// <summary>
         /// The way in which the monitor is colored.
         /// </summary>
-        protected MonitorColorSystem monitorColorMethod = MonitorColorSystem.Individual;
+        protected MonitorColorSystem monitorColorMethod = MonitorColorSystem.Default;
 
         /// <summary>
         /// Gets or sets whether the pick point is visible.
@@ -232,7 +232,7 @@ namespace Insight.CFD.PostProcessing
                 NotifyChanged("Color");
                 // Entities are repainted only under individual coloring. Under group coloring,
                 // only this color's alpha reaches the entities.
-                if (MonitorColorMethod == MonitorColorSystem.Individual)
+                if (MonitorColorMethod == MonitorColorSystem.Default)
                 {
                     SetEntityColor();
                 }
@@ -250,7 +250,7 @@ namespace Insight.CFD.PostProcessing
                 // Under group coloring the hue comes from the group and the alpha from the
                 // monitor's own Color. For example, Color = ARGB(128, 0, 255, 0) in a red group
                 // draws as ARGB(128, 255, 0, 0).
-                if (MonitorColorMethod != MonitorColorSystem.Individual && Group != null)
+                if (MonitorColorMethod != MonitorColorSystem.Default && Group != null)
                 {
                     return System.Drawing.Color.FromArgb(Color.A, Group.Color);
                 }
@@ -354,7 +354,7 @@ namespace Insight.CFD.PostProcessing
         /// <summary>
         /// The purpose of the monitor.
         /// </summary>
-        protected MonitorPurpose purpose = MonitorPurpose.Informational;
+        protected MonitorPurpose purpose = MonitorPurpose.DataCollection;
 
         /// <summary>
         /// Gets or sets the purpose of the monitor.

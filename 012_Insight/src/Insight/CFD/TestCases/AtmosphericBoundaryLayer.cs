@@ -27,7 +27,7 @@ namespace Insight.CFD.TestCases
         internal AtmosphericBoundaryLayer(ABLTestSetup setup)
         {
             Setup = setup;
-            if (Setup == ABLTestSetup.Richards1993)
+            if (Setup == ABLTestSetup.Laminar)
             {
                 ReferenceSpeed = new Speed(0.1);
                 CFDSettings flowSettings = WindSimulation.StandardWindSimulationSettings();
@@ -45,7 +45,7 @@ namespace Insight.CFD.TestCases
                 // thin, to suit the 2D XZ octree.
                 SimulationWrapper = new WindSimulation(ReferenceSpeed, WindDirection.W, Temperature.NTP, new LengthPoint(6), new LengthPoint(0.01), new Point3D(0, -5, 0), new Point3D(5000, 5, 500), GetSettings(), flowSettings, InletProfile.ABL);
             }
-            // Setup must be Richards1993 or HargreavesWright2006. Any other value leaves
+            // Setup must be Laminar or HargreavesWright2006. Any other value leaves
             // SimulationWrapper null at this point.
             SimulationWrapper.Settings.SmoothInitialConditions = false;
             SimulationWrapper.Settings.ConvergenceResidual = 0.000000001f;
@@ -109,7 +109,7 @@ namespace Insight.CFD.TestCases
         /// </summary>
         void SimulationWrapper_BoundaryConditionsSet(object sender, EventArgs e)
         {
-            if (Setup == ABLTestSetup.Richards1993)
+            if (Setup == ABLTestSetup.Laminar)
             {
                 ReplaceTopWithSymmetry();
             }
@@ -148,7 +148,7 @@ namespace Insight.CFD.TestCases
             // Auto-adjust is switched off so the fixed voxel sizes below take effect.
             octreeSettings.AutoAdjustVoxelMaxSize = false;
             octreeSettings.AutoAdjustVoxelMinSize = false;
-            if (Setup == ABLTestSetup.Richards1993)
+            if (Setup == ABLTestSetup.Laminar)
             {
                 octreeSettings.VoxelMaxSize = 0.5f;
                 // Wall layers grow by 1.1 each: 0.01, 0.011, 0.0121 and so on.
@@ -304,7 +304,7 @@ namespace Insight.CFD.TestCases
                     Clipboard.SetText(sb.ToString(), TextDataFormat.CommaSeparatedValue);
                 });
             }
-            else if (Setup == ABLTestSetup.Richards1993)
+            else if (Setup == ABLTestSetup.Laminar)
             {
                 //Output as CSV
                 BoundaryCondition bc = SimulationWrapper.Simulation.BoundaryConditions.First(b => b is Wall);

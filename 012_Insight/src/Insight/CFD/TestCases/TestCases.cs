@@ -39,7 +39,7 @@ namespace Insight.CFD.TestCases
 		internal Transformation Transformation { get; set; }
 		internal Geometry.Geometry Geometry { get; set; }
 		internal float ReynoldsNumber { get; set; }
-		internal bool Is2D { get { return DimType == DimensionType.TwoDimensional || DimType == DimensionType.TwoDimensionalXZ; } }
+		internal bool Is2D { get { return DimType == DimensionType.TwoDimensionalXY || DimType == DimensionType.TwoDimensionalXZ; } }
 		internal DimensionType DimType { get; set; }
 		internal CFDSettings Settings { get; set; }
 		internal int NumVoxelsAcrossCube { get; set; }
@@ -360,7 +360,7 @@ namespace Insight.CFD.TestCases
 		internal Transformation Transformation { get; set; }
 		internal Geometry.Geometry Geometry { get; set; }
 		internal float ReynoldsNumber { get; set; }
-		internal bool Is2D { get { return DimType == DimensionType.TwoDimensional || DimType == DimensionType.TwoDimensionalXZ; } }
+		internal bool Is2D { get { return DimType == DimensionType.TwoDimensionalXY || DimType == DimensionType.TwoDimensionalXZ; } }
 		internal DimensionType DimType { get; set; }
 		internal CFDSettings Settings { get; set; }
 
@@ -414,7 +414,7 @@ namespace Insight.CFD.TestCases
 			}
 
 			Point3D simMin, simMax;
-			if (DimType == DimensionType.TwoDimensional)
+			if (DimType == DimensionType.TwoDimensionalXY)
 			{
 				// The XY slab is 0.02L thick in z, so L = 1 gives z from -0.01 to 0.01.
 				simMin = new Point3D(xinlet, yy, -0.01 * refer);
@@ -476,7 +476,7 @@ namespace Insight.CFD.TestCases
 				SimulationWrapper.Simulation.BoundaryConditions.Add(plusKBC);
 				SimulationWrapper.Simulation.BoundaryConditions.Add(minusKBC);
 			}
-			else if (DimType == DimensionType.TwoDimensional)
+			else if (DimType == DimensionType.TwoDimensionalXY)
 			{
 				var minusJBCore = SimulationWrapper.Simulation.BoundaryConditions.FirstOrDefault(bc => bc.NormalDirection == BoundaryNormalDirection.MinusJ);
 				var plusJBCore = SimulationWrapper.Simulation.BoundaryConditions.FirstOrDefault(bc => bc.NormalDirection == BoundaryNormalDirection.PlusJ);
@@ -512,7 +512,7 @@ namespace Insight.CFD.TestCases
 			settings.VoxelMaxSize = Shape.ReferenceLength * 0.423F;
 			settings.BoundaryLayerGrading = false;
 			if (Is2D)
-				settings.TwoDimType = DimType == DimensionType.TwoDimensional ? TwoDimensionalType.XY : TwoDimensionalType.XZ;
+				settings.TwoDimType = DimType == DimensionType.TwoDimensionalXY ? TwoDimensionalType.XY : TwoDimensionalType.XZ;
 			settings.Is2D = Is2D;
 			settings.MinimumEdgeLength = Shape.ReferenceLength / 100;
 			settings.MaxLevel = 5;

@@ -350,7 +350,7 @@ namespace Insight.CFD.UserInterface
             Top = physicalMouse.Y;
         }
 
-        public Point GetMousePosition()
+        public System.Windows.Point GetMousePosition()
         {
             System.Drawing.Point position = System.Windows.Forms.Control.MousePosition;
             return new System.Windows.Point(position.X, position.Y);

@@ -230,7 +230,7 @@ namespace Insight.CFD.UserInterface
             else if (riskVisual.Analysis.IncludedSimulations != null && riskVisual.Analysis.IncludedSimulations.Count > 0)
             {
                 variableMinValue = 0;
-                if (riskVisual.DataType == RiskDataType.Count)
+                if (riskVisual.DataType == RiskDataType.Scenario)
                 {
                     variableMaxValue = riskVisual.Analysis.IncludedSimulationIDs.Count;
                 }

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+
+namespace Insight.Common
+{
+    /// <summary>
+    /// The extension-method forms of Utilities helpers.
+    /// </summary>
+    internal static class UtilityExtensions
+    {
+        internal static T GetRandomElement<T>(this IList<T> list) { return Utilities.GetRandomElement(list); }
+
+        internal static void Shuffle<T>(this IList<T> list) { Utilities.Shuffle(list); }
+
+        internal static double deg2rad(this double degrees) { return Utilities.deg2rad(degrees); }
+
+        internal static double rad2deg(this double radians) { return Utilities.rad2deg(radians); }
+
+        internal static double Squared(this double x) { return x * x; }
+
+        internal static float Squared(this float x) { return x * x; }
+
+        /// <summary>
+        /// Major.Minor.Build, without the revision.
+        /// </summary>
+        internal static string ToShortString(this Version version) { return version.ToString(3); }
+    }
+}
