@@ -11,7 +11,7 @@ namespace devDept.Eyeshot.Entities
 {
     public enum colorMethodType { byLayer, byEntity, byParent }
     public enum meshNatureType { Plain, RichPlain, Smooth, RichSmooth, ColorPlain, ColorSmooth, MulticolorPlain, MulticolorSmooth, NonSmooth, NonSmoothFinned, Polysurface, PhongMaterialBackFaceCulling, NURBSSurface }
-    public enum meshEdgeStyleType { None, NoEdges, Free, Sharp, Hidden, All }
+    public enum meshEdgeStyleType { None, NoEdges, Free, Sharp, Hidden, AllEdges }
     public enum textAlignment { TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight, BaselineLeft, CenterBaseline, BaselineRight }
 
     public interface ICurve
@@ -100,22 +100,24 @@ namespace devDept.Eyeshot.Entities
             foreach (var t in Triangles) a += 0.5 * Vector3D.Cross(Vertices[t.V2] - Vertices[t.V1], Vertices[t.V3] - Vertices[t.V1]).Length;
             return a;
         }
-        /// <summary>Even–odd ray count along +X: true when the point is inside a closed mesh.</summary>
+        /// <summary>Even–odd count of crossings of a ray from the point (nearly along +X, skewed off
+        /// edges and corners): true when the point is inside a closed mesh.</summary>
         public bool IsPointInside(Point3D p)
         {
+            var dir = new Vector3D(1, 0.000123, 0.000371); dir.Normalize();
             int hits = 0;
             foreach (var t in Triangles)
             {
                 Point3D a = Vertices[t.V1], b = Vertices[t.V2], c = Vertices[t.V3];
                 var e1 = b - a; var e2 = c - a;
-                var h = Vector3D.Cross(Vector3D.AxisX, e2);
+                var h = Vector3D.Cross(dir, e2);
                 double det = Vector3D.Dot(e1, h);
                 if (Math.Abs(det) < 1e-15) continue;
                 var s = p - a;
                 double u = Vector3D.Dot(s, h) / det;
                 if (u < 0 || u > 1) continue;
                 var q = Vector3D.Cross(s, e1);
-                double v = Vector3D.Dot(Vector3D.AxisX, q) / det;
+                double v = Vector3D.Dot(dir, q) / det;
                 if (v < 0 || u + v > 1) continue;
                 if (Vector3D.Dot(e2, q) / det > 0) hits++;
             }
@@ -476,6 +478,22 @@ namespace devDept.Eyeshot.Entities
         }
         public double StartAngle => Start;
         public double EndAngle => Start + Span;
+    }
+
+    /// <summary>Elliptical arc in a plane between two angles; Vertices hold its points.</summary>
+    [Serializable]
+    public class EllipticalArc : Curve
+    {
+        public Plane Plane;
+        public double RadiusX, RadiusY;
+        public EllipticalArc(Plane plane, Point3D center, double radiusX, double radiusY, double startAngle, double endAngle) : base(new Point3D[0])
+        {
+            Plane = new Plane(center, plane.AxisX, plane.AxisY); RadiusX = radiusX; RadiusY = radiusY;
+            double span = endAngle - startAngle; while (span <= 0) span += 2 * Math.PI;
+            int n = Math.Max(2, (int)Math.Ceiling(64 * span / (2 * Math.PI)));
+            Vertices = Enumerable.Range(0, n + 1).Select(i => Plane.PointAt(radiusX * Math.Cos(startAngle + span * i / n), radiusY * Math.Sin(startAngle + span * i / n))).ToArray();
+        }
+        public Point3D Center => Plane.Origin;
     }
 
     [Serializable]

@@ -32,13 +32,14 @@ namespace devDept.Eyeshot.Labels
         public Vector2D Offset = new Vector2D();
         public ContentAlignment Alignment = ContentAlignment.TopLeft;
         public Size Size = new Size(100, 20);
-        public Point2D OnScreenPosition = new Point2D();
+        public System.Drawing.Point OnScreenPosition;
         protected Label(Point3D anchor, string text) { AnchorPoint = anchor; Text = text; }
     }
 
     public class TextOnly : Label
     {
-        public TextOnly(Point3D anchor, string text, Font font, Color color) : base(anchor, text) { Color = color; }
+        public Font Font;
+        public TextOnly(Point3D anchor, string text, Font font, Color color) : base(anchor, text) { Font = font; Color = color; }
         public TextOnly(Point3D anchor, string text, Font font, Color color, Vector2D offset) : this(anchor, text, font, color) { Offset = offset; }
     }
 

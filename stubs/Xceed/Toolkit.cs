@@ -98,7 +98,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     public class ExpandableObjectAttribute : Attribute { }
 
     /// <summary>Names the IItemsSource type whose values a property's drop-down offers.</summary>
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Class | AttributeTargets.Enum)]
     public class ItemsSourceAttribute : Attribute
     {
         public Type Type { get; }
