@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using devDept.Graphics;
 using Insight;
 using Insight.Common;
 using Insight.Common.Interfaces;

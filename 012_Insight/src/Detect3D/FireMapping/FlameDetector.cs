@@ -12,7 +12,6 @@ using System.Windows.Input;
 using devDept.Eyeshot.Entities;
 using DEEntities = devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 
 using Insight;

@@ -1,5 +1,6 @@
 using Detect3D.FireMapping;
 using Detect3D.ViewModels;
+using AppViewModel = Detect3D.ViewModels.AppViewModel;
 using Insight;
 using Insight.UserInterface;
 using Insight.ViewModels;

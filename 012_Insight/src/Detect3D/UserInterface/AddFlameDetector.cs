@@ -1,5 +1,6 @@
 namespace Detect3D.UserInterface {
     using Detect3D.FireMapping;
+    using Project = Detect3D.Project;
     using Insight;
     using Insight.Common;
     using Insight.Maths;

@@ -9,6 +9,7 @@ using Insight.Maths;
 using Insight.Common;
 using Insight.ViewModels;
 using Detect3D.ViewModels;
+using AppViewModel = Detect3D.ViewModels.AppViewModel;
 using static Detect3D.ViewModels.AddItemViewModel;
 
 namespace Detect3D.UserInterface

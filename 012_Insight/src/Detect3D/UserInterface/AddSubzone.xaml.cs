@@ -21,6 +21,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Detect3D.ViewModels;
+using AppViewModel = Detect3D.ViewModels.AppViewModel;
 
 namespace Detect3D.UserInterface
 {

@@ -2,6 +2,7 @@ using Detect3D.FireMapping;
 using Detect3D.GasMapping;
 using Detect3D.UserInterface;
 using Detect3D.ViewModels;
+using AppViewModel = Detect3D.ViewModels.AppViewModel;
 
 using Insight.Common;
 using Insight.UserInterface;

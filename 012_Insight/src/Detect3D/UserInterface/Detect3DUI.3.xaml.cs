@@ -12,6 +12,7 @@ using Insight.CreateGeometry;
 using Insight.Geometry;
 using Insight.Maths;
 using Insight.UserInterface;
+using MessageBox = Insight.UserInterface.MessageBox;
 using Insight.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -20,6 +20,7 @@ namespace Detect3D.UserInterface
     using Insight.UserInterface;
     using Detect3D.AutoUpdating;
     using Detect3D.ViewModels;
+    using AppViewModel = Detect3D.ViewModels.AppViewModel;
     using System.ServiceModel;
     using System.Windows.Forms.Integration;
     using System.Windows.Forms;

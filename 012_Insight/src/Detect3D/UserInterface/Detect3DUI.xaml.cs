@@ -13,14 +13,13 @@ using Insight;
 using Insight.Common.Interfaces;
 using Insight.Geometry;
 using Insight.UserInterface;
+using MessageBox = Insight.UserInterface.MessageBox;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 
-using devDept.Eyeshot.Translators;
-using devDept.Graphics;
 using devDept.Geometry;
 
 using Ookii.Dialogs.Wpf;
@@ -38,6 +37,7 @@ using MIConvexHull;
 using MoreLinq;
 
 using Detect3D.ViewModels;
+using AppViewModel = Detect3D.ViewModels.AppViewModel;
 using System.Windows.Media.Animation;
 using Image = System.Windows.Controls.Image;
 
