@@ -15,7 +15,6 @@ using System.Windows;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
 using Entity = devDept.Eyeshot.Entities.Entity;
 
 using Ookii.Dialogs.Wpf;

@@ -616,7 +616,7 @@ namespace Insight.CFD
                 timeStep = value;
                 // Raised after the field is stored so listeners read the new value. In steady mode
                 // listeners are told of a change even though the getter still reports 0.
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(TimeStep));
             }
         }
 
@@ -634,7 +634,7 @@ namespace Insight.CFD
             set
             {
                 maxTimeStep = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(MaxTimeStep));
             }
         }
 
@@ -652,7 +652,7 @@ namespace Insight.CFD
             set
             {
                 timeStepIncreaseRatio = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(TimeStepIncreaseRatio));
             }
         }
 
@@ -673,7 +673,7 @@ namespace Insight.CFD
             set
             {
                 maxTime = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(MaxTime));
             }
         }
 
@@ -696,7 +696,7 @@ namespace Insight.CFD
             set
             {
                 saveTransientData = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SaveTransientData));
             }
         }
 
@@ -716,7 +716,7 @@ namespace Insight.CFD
             set
             {
                 saveTimeIncrement = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SaveTimeIncrement));
             }
         }
 
@@ -738,7 +738,7 @@ namespace Insight.CFD
             set
             {
                 saveStepIncrement = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SaveStepIncrement));
             }
         }
 
@@ -759,7 +759,7 @@ namespace Insight.CFD
             set
             {
                 transientSaveScalars = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(TransientSaveScalars));
             }
         }
 
@@ -841,7 +841,7 @@ namespace Insight.CFD
             set
             {
                 mergeFactor = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(MergeFactor));
             }
         }
 
@@ -863,7 +863,7 @@ namespace Insight.CFD
             set
             {
                 divideFactor = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(DivideFactor));
             }
         }
 
@@ -881,7 +881,7 @@ namespace Insight.CFD
             set
             {
                 lengthNormalizationFactor = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(LengthNormalizationFactor));
             }
         }
 

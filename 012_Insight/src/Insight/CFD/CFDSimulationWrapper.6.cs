@@ -387,7 +387,7 @@ namespace Insight.CFD
 
             if (wrappers.Count > 0)
             {
-                using (var con = project.GetMonitorDbConnection())
+                using (var con = project.GetMonitorDbConnection(true))
                 {
                     con.Open();
 
@@ -499,7 +499,7 @@ namespace Insight.CFD
             AddToDb(project);
 
             int monitorSimulationID = -1;
-            using (var con = project.GetMonitorDbConnection())
+            using (var con = project.GetMonitorDbConnection(false))
             {
                 con.Open();
 
@@ -527,7 +527,7 @@ namespace Insight.CFD
             List<string> guids = wrappers.Select(w => w.ID.ToString()).ToList();
             List<int> monitorSimulationIDs = new List<int>(wrappers.Count);
 
-            using (var con = project.GetMonitorDbConnection())
+            using (var con = project.GetMonitorDbConnection(false))
             {
                 con.Open();
 
@@ -589,7 +589,7 @@ namespace Insight.CFD
             if (dcMonitors.Count == 0)
                 return false;
 
-            using (var con = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+            using (var con = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
             {
                 con.Open();
                 string gasCloudString = "";
@@ -652,7 +652,7 @@ namespace Insight.CFD
                     gasCloudString = " AND " + String.Join(" AND ", CFDProject.CurrentCFDProject.CustomGasClouds.Select(c => c.DbColumnName() + " IS NOT NULL").ToList());
                 }
 
-                using (var con = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (var con = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     con.Open();
                     // Groups the distinct rows by time and keeps a time only when every

@@ -57,7 +57,7 @@ namespace Insight.CFD
 
             if (monitors.Count > 0)
             {
-                using (SQLiteConnection monitorDb = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection monitorDb = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     monitorDb.Open();
                     var simMap = CFDSimulationWrapper.GetMap(wrappers);
@@ -229,7 +229,7 @@ namespace Insight.CFD
 
             if (monitors.Count > 0)
             {
-                using (SQLiteConnection monitorDb = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection monitorDb = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     monitorDb.Open();
                     var simMap = CFDSimulationWrapper.GetMap(wrappers);
@@ -285,7 +285,7 @@ namespace Insight.CFD
             {
                 PostVariable baseVariable = baseVariables[0];
 
-                using (SQLiteConnection monitorDb = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection monitorDb = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     monitorDb.Open();
 

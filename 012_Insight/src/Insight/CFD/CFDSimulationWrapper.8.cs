@@ -306,7 +306,7 @@ namespace Insight.CFD
             float?[,] output = new float?[wrappers.Count, 7];
             if (wrappers.Count > 0 && region != null)
             {
-                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     conn.Open();
                     // Item1 maps a database simulation ID to the wrapper's index in the list.
@@ -441,7 +441,7 @@ namespace Insight.CFD
             float?[,] output = new float?[wrappers.Count, 7];
             if (wrappers.Count > 0 && region != null)
             {
-                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     conn.Open();
                     var wrapperMap = GetMap(wrappers);
@@ -486,7 +486,7 @@ namespace Insight.CFD
             // columns.
             if (wrappers.Count > 0 && CFDProject.CurrentCFDProject.CustomGasClouds.Count > 0 && region != null)
             {
-                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     conn.Open();
                     var wrapperMap = GetMap(wrappers);

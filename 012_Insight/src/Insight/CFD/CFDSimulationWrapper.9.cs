@@ -108,7 +108,7 @@ namespace Insight.CFD
             var result = new float?[wrappers.Count, CFDProject.CurrentCFDProject.CustomGasClouds.Count];
             if (wrappers.Count > 0 && CFDProject.CurrentCFDProject.CustomGasClouds.Count > 0 && region != null)
             {
-                using (SQLiteConnection conn2 = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection conn2 = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     conn2.Open();
 
@@ -172,7 +172,7 @@ namespace Insight.CFD
             
             if (wrappers.Count > 0 && region != null && wrappers.Count > 0 && region != null)
             {
-                using (SQLiteConnection conn2 = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection conn2 = CFDProject.CurrentCFDProject.GetMonitorDbConnection(false))
                 {
                     conn2.Open();
                     var map = GetMap(wrappers);

@@ -10,7 +10,6 @@ using Insight.Octrees;
 using Insight.Maths;
 using Insight.Common;
 using devDept.Geometry;
-using devDept.Eyeshot.Translators;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using Insight.Octrees;
 using Insight.CFD.FlowProfiles;
 using devDept.Geometry;
 using Insight.Maths;
-using devDept.Eyeshot.Translators;
 
 namespace Insight.CFD
 {

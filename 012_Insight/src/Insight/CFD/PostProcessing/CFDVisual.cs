@@ -7,7 +7,6 @@ using System.Windows;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 
 using Insight.Common.Interfaces;

@@ -1043,7 +1043,7 @@ namespace Insight.CFD.PostProcessing
         {
             try
             {
-                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(true))
                 {
                     conn.Open();
 
@@ -1073,7 +1073,7 @@ namespace Insight.CFD.PostProcessing
                     // monitor has an id to mark. The data table comes from the first monitor, so
                     // all must be of one kind.
                     List<int> ids = GetMonitorDbIDs(monitors);
-                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(true))
                     {
                         conn.Open();
 
@@ -1103,7 +1103,7 @@ namespace Insight.CFD.PostProcessing
                     // IN(), which SQLite treats as matching nothing.
                     List<int> sids = CFDSimulationWrapper.GetMonitorDbIDs(wrappers);
                     List<int> ids = GetMonitorDbIDs(monitors);
-                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(true))
                     {
                         conn.Open();
 
@@ -1167,7 +1167,7 @@ namespace Insight.CFD.PostProcessing
 
                 try
                 {
-                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(true))
                     {
                         conn.Open();
 
@@ -1213,7 +1213,7 @@ namespace Insight.CFD.PostProcessing
             {
                 try
                 {
-                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection())
+                    using (SQLiteConnection conn = CFDProject.CurrentCFDProject.GetMonitorDbConnection(true))
                     {
                         conn.Open();
 

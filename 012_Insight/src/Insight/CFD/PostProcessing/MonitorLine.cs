@@ -15,7 +15,6 @@ using InFlux.ViewModels;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 

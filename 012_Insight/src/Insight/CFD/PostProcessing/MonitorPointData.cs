@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using devDept.Eyeshot.Entities;
 using System.Runtime.CompilerServices;
 using Point = System.Windows.Point;
-using devDept.Eyeshot.Translators;
 using System.Data.SQLite;
 
 namespace Insight.CFD.PostProcessing

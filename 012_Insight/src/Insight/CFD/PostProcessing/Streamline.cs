@@ -3,7 +3,6 @@ using Insight.Maths;
 using Insight.Octrees;
 using Insight.UserInterface;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using Insight.CFD.PostProcessing;
 using Insight.Common;
@@ -55,7 +54,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 showGhost = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(ShowGhost));
                 // Ghost edges are redrawn only while the octree is visible; the flag itself is
                 // always stored.
                 if (SimulationWrapper.OctreeVisible)
@@ -71,7 +70,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 showVectors = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(ShowVectors));
                 DisplayVectors(value);
             }
         }
@@ -89,7 +88,7 @@ namespace Insight.CFD.UserInterface
             {
                 selectedIsolatedRegion = value;
                 UpdateIsolatedRegionPointCloud();
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedIsolatedRegion));
             }
         }
 
@@ -107,7 +106,7 @@ namespace Insight.CFD.UserInterface
                 selectedBoundaryCondition = value;
                 bool contains = Simulation.BoundaryConditions.Contains(value);
                 UpdateBoundaryPointCloud();
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedBoundaryCondition));
             }
         }
 
@@ -122,7 +121,7 @@ namespace Insight.CFD.UserInterface
                 // KVP, whose Value is null, which unsubscribes the old equation.
                 SelectedTransportEquation = value.Value;
 
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedTransportKVP));
             }
         }
 
@@ -134,7 +133,7 @@ namespace Insight.CFD.UserInterface
                 selectedTransportResidualKVP = value;
                 SelectedTransportEquationResidual = value.Value;
 
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedTransportResidualKVP));
             }
         }
 
@@ -151,7 +150,7 @@ namespace Insight.CFD.UserInterface
                     selectedTransportEquationResidual.ValuesUpdated -= selectedTransportEquation_Solved;
                 }
                 selectedTransportEquationResidual = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedTransportEquationResidual));
 
                 if (SelectedTransportEquationResidual != null)
                 {
@@ -189,7 +188,7 @@ namespace Insight.CFD.UserInterface
                 }
 
                 selectedTransportEquation = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedTransportEquation));
 
                 if (SelectedTransportEquation != null)
                 {
@@ -223,7 +222,7 @@ namespace Insight.CFD.UserInterface
                 }
 
                 selectedNonTransportScalar = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedNonTransportScalar));
                 if (selectedNonTransportScalar != null)
                 {
                     selectedNonTransportScalar.ValuesUpdated += selectedNonTransportScalar_ValuesUpdated;
@@ -245,7 +244,7 @@ namespace Insight.CFD.UserInterface
                 {
                     RefreshOctreeEntities(1);
                 }
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedVoxel));
             }
         }
 
@@ -256,7 +255,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 adaptiveDirections = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(AdaptiveDirections));
             }
         }
 
@@ -297,7 +296,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 contourMinValue = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(ContourMinValue));
             }
         }
 
@@ -307,7 +306,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 contourMaxValue = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(ContourMaxValue));
             }
         }
 
@@ -321,7 +320,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 contourPlaneOffset = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(ContourPlaneOffset));
                 UpdateContour();
             }
         }
@@ -332,7 +331,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 adaptiveIterations = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(AdaptiveIterations));
             }
         }
         #endregion
@@ -345,7 +344,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 operation = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(Operation));
             }
         }
 
@@ -355,7 +354,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 divideOperations = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(DivideOperations));
             }
         }
 
@@ -365,7 +364,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 mergeOperations = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(MergeOperations));
             }
         }
 
@@ -375,7 +374,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 octreeColor = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(OctreeColor));
                 if (SimulationWrapper.OctreeEntities != null)
                 {
                     // Existing octree entities are recoloured in place rather than rebuilt.
@@ -391,7 +390,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 ghostEdgeColor = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(GhostEdgeColor));
                 // Rebuilding with the new colour also hides ghost edges when the octree is hidden
                 // or ShowGhost is off.
                 DisplayGhostEdges(SimulationWrapper.OctreeVisible && ShowGhost);
@@ -405,7 +404,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 selectedVoxelLevel = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedVoxelLevel));
                 if (selectedVoxelLevel != null)
                 {
                     RefreshOctreeEntities(0); // Show all in level

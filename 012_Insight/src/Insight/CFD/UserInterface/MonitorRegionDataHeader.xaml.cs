@@ -46,7 +46,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 selectedRegion = value;
-                NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this);
+                NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, nameof(SelectedRegion));
                 GenerateData();
             }
         }
@@ -87,7 +87,7 @@ namespace Insight.CFD.UserInterface
             set
             {
                 selectAllRegions = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectAllRegions));
 
                 // Clearing first makes SelectAll raise SelectionChanged even when every item was
                 // already selected, so the handler still refreshes the text and data. Setting
@@ -122,7 +122,7 @@ namespace Insight.CFD.UserInterface
                 // only while At time is selected.
                 var changed = selectedTime != value;
                 selectedTime = value;
-                NotifyPropertyChanged.Raise(PropertyChanged, this);
+                NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(SelectedTime));
 
                 if (comboboxitemAtTime.IsSelected && changed)
                     GenerateData();

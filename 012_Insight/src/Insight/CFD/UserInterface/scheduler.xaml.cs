@@ -15,7 +15,7 @@ namespace Insight.CFD.UserInterface
         /// Null whenever the DataContext is not a CFDProject, so handlers check it before reaching
         /// the scheduler.
         /// </summary>
-        internal Insight.CFDProject project { get { return DataContext as Insight.CFDProject; } }
+        internal CFDProject project { get { return DataContext as CFDProject; } }
         public Scheduler() { InitializeComponent(); }
         private void buttonSchedule_Click(object sender, RoutedEventArgs e)
         {
