@@ -14,40 +14,33 @@ namespace LogicNP.CryptoLicensing
     public class CryptoLicense
     {
         readonly Dictionary<string, string> customInfo = new Dictionary<string, string>();
-        public string ValidationKey { get; set; }
+        readonly string validationKey;
+        readonly LicenseStorageMode storageMode;
         public string LicenseCode { get; set; } = "";
         public string LicenseServiceURL { get; set; }
-        public LicenseStorageMode StorageMode { get; set; }
         public LicenseStatus Status { get; private set; } = LicenseStatus.NotValidated;
         public int CurrentExecutions { get; set; }
         public int MaxExecutions { get; set; }
         public bool HasMaxUsageDays => false;
         public int CurrentUsageDays { get; set; }
-        public int MaxUsageDays => 0;
         public int RemainingUsageDays => 0;
-        public DateTime DateExpires => DateTime.MinValue;
-        public bool HasDateExpires => false;
 
         public CryptoLicense() { }
-        public CryptoLicense(string validationKey) { ValidationKey = validationKey; }
+        public CryptoLicense(string validationKey) { this.validationKey = validationKey; }
         public CryptoLicense(string licenseCode, string validationKey) : this(validationKey) { LicenseCode = licenseCode ?? ""; }
-        public CryptoLicense(LicenseStorageMode storageMode, string validationKey) : this(validationKey) { StorageMode = storageMode; }
+        public CryptoLicense(LicenseStorageMode storageMode, string validationKey) : this(validationKey) { this.storageMode = storageMode; }
 
         /// <summary>No serial is accepted without the licence service.</summary>
         public static bool IsSerial(string serial) => false;
         public bool ValidateSignature() { Status = LicenseStatus.SignatureInvalid; return false; }
         public bool IsEvaluationLicense() => false;
-        public bool Load() { Status = LicenseStatus.NotValidated; return false; }
         public bool Save() => false;
         public void Refresh() { Status = ValidateSignature() ? LicenseStatus.Valid : LicenseStatus.SignatureInvalid; }
-        public bool Remove() { LicenseCode = ""; return true; }
         public void ClearCurrentApplicationLicenses() { }
         public void DeleteDeactivationRecord() { }
-        public void Dispose() { }
 
         public void SetCustomInfo(string key, string value) => customInfo[key] = value;
         public bool TryGetCustomInfo(string key, out string value) => customInfo.TryGetValue(key, out value);
-        public string GetCustomInfo(string key) => customInfo.TryGetValue(key, out var v) ? v : null;
 
         /// <summary>The licence service is never reached: the query fails.</summary>
         public string QueryWebService(string methodName, string[] paramNames, string[] paramValues)

@@ -31,7 +31,6 @@ namespace devDept.Eyeshot.Entities
         public Color Color = Color.Black;
         public colorMethodType ColorMethod = colorMethodType.byLayer;
         public int LayerIndex;
-        public string LayerName = "";
         public string MaterialName;
         public colorMethodType LineTypeMethod;
         public float[] LineTypePattern;
@@ -39,7 +38,6 @@ namespace devDept.Eyeshot.Entities
         public colorMethodType LineWeightMethod;
         public Point3D[] Vertices = new Point3D[0];
         public bool Visible = true, Selectable = true, Selected;
-        public object EntityData;
         public Point3D BoxMin, BoxMax;
         protected Entity() { }
         protected Entity(SerializationInfo info, StreamingContext context) { }
@@ -143,8 +141,6 @@ namespace devDept.Eyeshot.Entities
         }
         public static Mesh CreateCylinder(double radius, Point3D start, Point3D end, int slices) => CreateCone(radius, radius, start, end, slices);
         public static Mesh CreateCylinder(double radius, Point3D start, Point3D end, int slices, meshNatureType nature) => CreateCone(radius, radius, start, end, slices, nature);
-        public static Mesh CreateCylinder(double radius, double height, int slices) => CreateCone(radius, radius, new Point3D(), new Point3D(0, 0, height), slices);
-        public static Mesh CreateCylinder(double radius, double height, int slices, meshNatureType nature) => CreateCone(radius, radius, new Point3D(), new Point3D(0, 0, height), slices, nature);
         public static Mesh CreateCone(double r1, double r2, Point3D start, Point3D end, int slices) => CreateCone(r1, r2, start, end, slices, meshNatureType.Smooth);
         public static Mesh CreateCone(double r1, double r2, Point3D start, Point3D end, int slices, meshNatureType nature) => CreateCone(r1, r2, start, end, slices, nature, meshEdgeStyleType.Free);
         /// <summary>Closed frustum from start (radius r1) to end (radius r2), capped at both ends.</summary>
@@ -317,14 +313,10 @@ namespace devDept.Eyeshot.Entities
         public static Solid CreateBox(double width, double depth, double height) => new Solid(Mesh.CreateBox(width, depth, height));
         public static Solid CreateSphere(double radius, int slices, int stacks) => new Solid(Mesh.CreateSphere(radius, slices, stacks));
         public static Solid CreateCone(double r1, double r2, Point3D start, Point3D end, int slices) => new Solid(Mesh.CreateCone(r1, r2, start, end, slices));
-        public static Solid CreateCylinder(double radius, double height, int slices) => new Solid(Mesh.CreateCylinder(radius, height, slices));
-        public static Solid FromMesh(Mesh m) => new Solid(m);
         /// <summary>Plain: without a CSG kernel the first operand comes back unchanged.</summary>
         public static Solid[] Difference(Solid a, Solid b) => new[] { (Solid)a.Clone() };
         /// <summary>Plain: without a CSG kernel the first operand comes back unchanged.</summary>
         public static Solid[] Intersection(Solid a, Solid b) => new[] { (Solid)a.Clone() };
-        /// <summary>Plain: without a CSG kernel both operands come back as they are.</summary>
-        public static Solid[] Union(Solid a, Solid b) => new[] { (Solid)a.Clone(), (Solid)b.Clone() };
     }
 
     [Serializable]
@@ -354,9 +346,8 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class PointCloud : Entity
     {
-        public float PointSize = 1;
         public PointCloud(IEnumerable<Point3D> points) { Vertices = points.ToArray(); }
-        public PointCloud(IEnumerable<Point3D> points, float size) : this(points) { PointSize = size; }
+        public PointCloud(IEnumerable<Point3D> points, float size) : this(points) { LineWeight = size; }
     }
 
     /// <summary>Open or closed polyline through Vertices; the base of the curve entities here.</summary>
@@ -485,10 +476,9 @@ namespace devDept.Eyeshot.Entities
     public class EllipticalArc : Curve
     {
         public Plane Plane;
-        public double RadiusX, RadiusY;
         public EllipticalArc(Plane plane, Point3D center, double radiusX, double radiusY, double startAngle, double endAngle) : base(new Point3D[0])
         {
-            Plane = new Plane(center, plane.AxisX, plane.AxisY); RadiusX = radiusX; RadiusY = radiusY;
+            Plane = new Plane(center, plane.AxisX, plane.AxisY);
             double span = endAngle - startAngle; while (span <= 0) span += 2 * Math.PI;
             int n = Math.Max(2, (int)Math.Ceiling(64 * span / (2 * Math.PI)));
             Vertices = Enumerable.Range(0, n + 1).Select(i => Plane.PointAt(radiusX * Math.Cos(startAngle + span * i / n), radiusY * Math.Sin(startAngle + span * i / n))).ToArray();

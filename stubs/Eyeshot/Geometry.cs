@@ -35,7 +35,6 @@ namespace devDept.Geometry
         public static double Distance(Point3D a, Point3D b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y) + (a.Z - b.Z) * (a.Z - b.Z));
         public static Point3D MidPoint(Point3D a, Point3D b) => new Point3D((a.X + b.X) / 2, (a.Y + b.Y) / 2, (a.Z + b.Z) / 2);
         public virtual void TransformBy(Transformation t) { var p = t * this; X = p.X; Y = p.Y; Z = p.Z; }
-        public Point3D TransformedBy(Transformation t) { var c = (Point3D)Clone(); c.TransformBy(t); return c; }
         public override object Clone() => new Point3D(X, Y, Z);
         public double[] ToArray() => new[] { X, Y, Z };
         public virtual int CompareTo(Point3D other)
@@ -69,9 +68,6 @@ namespace devDept.Geometry
         public static Vector3D AxisX => new Vector3D(1, 0, 0);
         public static Vector3D AxisY => new Vector3D(0, 1, 0);
         public static Vector3D AxisZ => new Vector3D(0, 0, 1);
-        public static Vector3D AxisMinusX => new Vector3D(-1, 0, 0);
-        public static Vector3D AxisMinusY => new Vector3D(0, -1, 0);
-        public static Vector3D AxisMinusZ => new Vector3D(0, 0, -1);
         /// <summary>Setting it scales the vector to that length.</summary>
         public double Length { get => Math.Sqrt(X * X + Y * Y + Z * Z); set { double l = Length; if (l > 0) { X *= value / l; Y *= value / l; Z *= value / l; } } }
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
@@ -82,7 +78,6 @@ namespace devDept.Geometry
             X /= l; Y /= l; Z /= l;
             return true;
         }
-        public Vector3D AsNormalized { get { var v = new Vector3D(X, Y, Z); v.Normalize(); return v; } }
         public void Negate() { X = -X; Y = -Y; Z = -Z; }
         public void Reverse() => Negate();
         public Vector3D Reversed() => new Vector3D(-X, -Y, -Z);
@@ -105,8 +100,6 @@ namespace devDept.Geometry
             double d = Dot(a, b) / (a.Length * b.Length);
             return Math.Acos(Math.Max(-1, Math.Min(1, d)));
         }
-        public static bool AreParallel(Vector3D a, Vector3D b, double tol = 1e-9) => Cross(a, b).Length <= tol * a.Length * b.Length;
-        public static bool AreOrthogonal(Vector3D a, Vector3D b, double tol = 1e-9) => Math.Abs(Dot(a, b)) <= tol * a.Length * b.Length;
         public static Vector3D operator +(Vector3D a, Vector3D b) => Add(a, b);
         public static Vector3D operator -(Vector3D a, Vector3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3D operator -(Vector3D a) => a.Reversed();
@@ -186,10 +179,9 @@ namespace devDept.Geometry
         /// <summary>a, b, c, d of a·x + b·y + c·z + d = 0.</summary>
         public double[] Equation => new[] { AxisZ.X, AxisZ.Y, AxisZ.Z, -(AxisZ.X * Origin.X + AxisZ.Y * Origin.Y + AxisZ.Z * Origin.Z) };
         public double DistanceTo(Point3D p) => AxisZ.X * (p.X - Origin.X) + AxisZ.Y * (p.Y - Origin.Y) + AxisZ.Z * (p.Z - Origin.Z);
-        public Point3D PointAt(double u, double v) => Origin + u * AxisX + v * AxisY;
-        public Point3D PointAt(Point2D uv) => PointAt(uv.X, uv.Y);
-        public Point2D Project(Point3D p) { var d = p - Origin; return new Point2D(Vector3D.Dot(d, AxisX), Vector3D.Dot(d, AxisY)); }
-        public Point3D ProjectAt(Point3D p) => p - DistanceTo(p) * AxisZ;
+        internal Point3D PointAt(double u, double v) => Origin + u * AxisX + v * AxisY;
+        internal Point3D PointAt(Point2D uv) => PointAt(uv.X, uv.Y);
+        internal Point2D Project(Point3D p) { var d = p - Origin; return new Point2D(Vector3D.Dot(d, AxisX), Vector3D.Dot(d, AxisY)); }
         public void Translate(double dx, double dy, double dz) { Origin = new Point3D(Origin.X + dx, Origin.Y + dy, Origin.Z + dz); }
         public void Translate(Vector3D v) => Translate(v.X, v.Y, v.Z);
         public Plane Offset(double d) { var p = (Plane)Clone(); p.Translate(d * AxisZ); return p; }
@@ -368,6 +360,5 @@ namespace devDept.Geometry
     public static class Utility
     {
         public static double DegToRad(double deg) => deg * Math.PI / 180.0;
-        public static double RadToDeg(double rad) => rad * 180.0 / Math.PI;
     }
 }

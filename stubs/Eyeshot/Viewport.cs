@@ -55,7 +55,6 @@ namespace devDept.Eyeshot
         public CoordinateSystemIcon CoordinateSystemIcon { get; set; }
         public OriginSymbol OriginSymbol { get; set; } = new OriginSymbol();
         public Background Background { get; set; } = new Background();
-        public Legend[] Legends { get; set; } = { new Legend() };
         public void SetView(viewType view) { }
         public void ZoomFit() { }
         internal Func<System.Drawing.Size> Size = () => new System.Drawing.Size(1, 1);
@@ -79,8 +78,6 @@ namespace devDept.Eyeshot
             z = Camera.Target.Z + depth;
         }
     }
-
-    public class Legend { public bool Visible; public string Title = ""; }
 
     public class Background
     {
@@ -109,7 +106,7 @@ namespace devDept.Eyeshot
         public bool Visible = true, FitAfterViewChange = true, AnimateCamera;
         public int AnimateCameraDuration;
         public coordinateSystemPositionType Position;
-        public Color FrontFaceColor, BackFaceColor, RightFaceColor, LeftFaceColor, TopFaceColor, BottomFaceColor;
+        public Color FrontFaceColor, BackFaceColor, RightFaceColor, LeftFaceColor;
         public int Size;
         public ViewCubeIcon(coordinateSystemPositionType position, bool visible, Color color, bool showRing, double ringRatio,
             string front, string back, string right, string left, string bottom, string top,
@@ -155,14 +152,11 @@ namespace devDept.Eyeshot
     public class LayerKeyedCollection : Collection<Layer>
     {
         public LayerKeyedCollection() { Add(new Layer("Default")); }
-        public Layer this[string name] => this.FirstOrDefault(l => l.Name == name);
         public int IndexOf(string name) { for (int i = 0; i < Count; i++) if (this[i].Name == name) return i; return -1; }
         public bool Contains(string name) => IndexOf(name) >= 0;
         public void AddRange(IEnumerable<Layer> layers) { foreach (var l in layers) Add(l); }
         /// <summary>Removes the entities of the named layer from the owner's entity list.</summary>
         public void Empty(string name) { int i = IndexOf(name); if (i >= 0) Owner?.Entities.RemoveAll(e => e.LayerIndex == i); }
-        public void TurnOn(string name) { var l = this[name]; if (l != null) l.Visible = true; }
-        public void TurnOff(string name) { var l = this[name]; if (l != null) l.Visible = false; }
         internal ViewportLayout Owner;
     }
 
@@ -203,7 +197,7 @@ namespace devDept.Eyeshot
         public EntityList Entities { get; }
         public LabelList Labels { get; } = new LabelList();
         public List<Viewport> Viewports { get; }
-        public Viewport ActiveViewport => Viewports[0];
+        Viewport ActiveViewport => Viewports[0];
         public Camera Camera { get => ActiveViewport.Camera; set => ActiveViewport.Camera = value; }
         public displayType DisplayMode { get => ActiveViewport.DisplayMode; set => ActiveViewport.DisplayMode = value; }
         public ViewCubeIcon ViewCubeIcon { get => ActiveViewport.ViewCubeIcon; set => ActiveViewport.ViewCubeIcon = value; }
@@ -248,9 +242,7 @@ namespace devDept.Eyeshot
         public Point3D ScreenToWorld(Point2D p) => ActiveViewport.ScreenToWorld(p);
         public Point3D WorldToScreen(Point3D p) => ActiveViewport.WorldToScreen(p);
         public Point3D WorldToScreen(double x, double y, double z) => ActiveViewport.WorldToScreen(x, y, z);
-        /// <summary>Plain: nothing is rendered, so no entity is ever under the mouse.</summary>
-        public int GetEntityUnderMouseCursor(System.Drawing.Point p) => -1;
-        public int[] GetAllEntitiesUnderMouseCursor(System.Drawing.Point p) => new int[0];
+        /// <summary>Plain: nothing is rendered, so no entity is ever crossed.</summary>
         public int[] GetAllCrossingEntities(Rectangle selection) => new int[0];
         public void Clear() { Entities.Clear(); Labels.Clear(); Layers.Clear(); Layers.Add(new Layer("Default")); }
 
@@ -259,7 +251,7 @@ namespace devDept.Eyeshot
         {
             using (var bmp = RenderToBitmap(scale)) bmp.Save(fileName, format);
         }
-        public Bitmap RenderToBitmap(int scale)
+        Bitmap RenderToBitmap(int scale)
         {
             var bmp = new Bitmap(Math.Max(1, Width * Math.Max(1, scale)), Math.Max(1, Height * Math.Max(1, scale)));
             using (var g = Graphics.FromImage(bmp)) g.Clear(Background.TopColor);

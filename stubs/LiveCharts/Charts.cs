@@ -23,9 +23,9 @@ namespace LiveCharts
 
     public class SeriesCollection : ObservableCollection<Wpf.Series>
     {
-        public object Configuration { get; }
         public SeriesCollection() { }
-        public SeriesCollection(object configuration) { Configuration = configuration; }
+        /// <summary>The mapper says how points are read; nothing is drawn here, so it is not kept.</summary>
+        public SeriesCollection(object configuration) { }
     }
 }
 
@@ -35,7 +35,6 @@ namespace LiveCharts.Defaults
     {
         public double X { get; set; }
         public double Y { get; set; }
-        public ObservablePoint() { }
         public ObservablePoint(double x, double y) { X = x; Y = y; }
     }
 }
@@ -65,21 +64,12 @@ namespace LiveCharts.Wpf
         public string Title { get; set; }
         public Brush Fill { get; set; }
         public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; } = 2;
         public Geometry PointGeometry { get; set; }
-        public double PointGeometrySize { get; set; } = 8;
     }
 
     public class LineSeries : Series
     {
         public double LineSmoothness { get; set; } = 0.7;
-    }
-
-    public static class DefaultGeometries
-    {
-        public static readonly Geometry None = null;
-        public static readonly Geometry Circle = new EllipseGeometry(new Point(0, 0), 1, 1);
-        public static readonly Geometry Square = new RectangleGeometry(new Rect(0, 0, 1, 1));
     }
 
     public class Axis : FrameworkElement
@@ -90,7 +80,6 @@ namespace LiveCharts.Wpf
         public double MinValue { get => (double)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
         public double MaxValue { get => (double)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public Func<double, string> LabelFormatter { get; set; }
     }
 
     public class AxesCollection : ObservableCollection<Axis> { }
@@ -104,6 +93,5 @@ namespace LiveCharts.Wpf
         public LegendLocation LegendLocation { get; set; }
         public bool DisableAnimations { get; set; }
         public bool Hoverable { get; set; } = true;
-        public void Update(bool restartView = false, bool force = false) { }
     }
 }

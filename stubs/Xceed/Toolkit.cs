@@ -24,7 +24,6 @@ namespace Xceed.Wpf.Toolkit
     public class ButtonSpinner : ContentControl
     {
         public event EventHandler<SpinEventArgs> Spin;
-        public void OnSpin(SpinEventArgs e) => Spin?.Invoke(this, e);
     }
 
     public class DoubleUpDown : Control
@@ -33,8 +32,6 @@ namespace Xceed.Wpf.Toolkit
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DoubleUpDown)d).ValueChanged?.Invoke(d, new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue))));
         public double? Value { get => (double?)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
         public bool ShowButtonSpinner { get; set; } = true;
-        public double? Increment { get; set; } = 1;
-        public string FormatString { get; set; }
         public event RoutedPropertyChangedEventHandler<object> ValueChanged;
     }
 
@@ -48,11 +45,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
     {
         public bool IsReadOnly { get; set; }
         public object Value { get; set; }
-        public object Instance { get; set; }
         public string DisplayName { get; set; }
-        public string Description { get; set; }
-        public Type PropertyType { get; set; }
-        public PropertyDescriptor PropertyDescriptor { get; set; }
     }
 
     public class PropertyValueChangedEventArgs : RoutedEventArgs
@@ -75,13 +68,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         public bool ShowSearchBox { get; set; } = true;
         public bool ShowSortOptions { get; set; } = true;
         public bool ShowTitle { get; set; } = true;
-        public bool ShowSummary { get; set; } = true;
-        public bool ShowAdvancedOptions { get; set; }
-        public bool AutoGenerateProperties { get; set; } = true;
-        public string SelectedObjectName { get; set; }
-        public PropertyItem SelectedPropertyItem { get; set; }
         public event PropertyValueChangedEventHandler PropertyValueChanged { add => AddHandler(PropertyValueChangedEvent, value); remove => RemoveHandler(PropertyValueChangedEvent, value); }
-        public void Update() { }
     }
 }
 
@@ -115,7 +102,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
 
     public class ItemCollection : List<Item>
     {
-        public void Add(object value) => Add(value, value?.ToString());
         public void Add(object value, string displayName) => Add(new Item { Value = value, DisplayName = displayName });
     }
 }
