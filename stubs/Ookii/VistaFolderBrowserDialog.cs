@@ -1,7 +1,6 @@
 // Stand-in for Ookii.Dialogs.Wpf's VistaFolderBrowserDialog: hands on to the framework's
 // Windows Forms folder browser, which shows the same choice.
 using System;
-using System.Windows;
 
 namespace Ookii.Dialogs.Wpf
 {
@@ -13,8 +12,7 @@ namespace Ookii.Dialogs.Wpf
         public Environment.SpecialFolder RootFolder { get; set; } = Environment.SpecialFolder.Desktop;
         public string SelectedPath { get; set; } = "";
 
-        public bool? ShowDialog() => ShowDialog(null);
-        public bool? ShowDialog(Window owner)
+        public bool? ShowDialog()
         {
             using (var d = new System.Windows.Forms.FolderBrowserDialog { Description = Description, ShowNewFolderButton = ShowNewFolderButton, RootFolder = RootFolder, SelectedPath = SelectedPath })
             {
