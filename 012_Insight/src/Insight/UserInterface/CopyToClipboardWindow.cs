@@ -135,7 +135,7 @@ namespace Insight.UserInterface
 
                 if (swapLegendTextColorWB) CFDProject.CurrentCFDProject.Legend.TextColor = Color.White;
 
-                InsightApp.NewPunchyNotificationWindow("Copy to Clipboard", "Image successfully copied to clipboard",notificationTime:PunchyNotificationWindow.NotificationTime.Medium);
+                InsightApp.NewPunchyNotificationWindow("Copy to Clipboard", "Image successfully copied to clipboard");
             }
             catch (Exception ex)
             {

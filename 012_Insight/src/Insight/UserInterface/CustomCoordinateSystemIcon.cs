@@ -4,7 +4,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
-using devDept.Graphics;
 using Insight.Common;
 using Color = System.Drawing.Color;
 using Font = System.Drawing.Font;

@@ -247,7 +247,7 @@ namespace Insight.UserInterface
                     newTriangles.AddRange(FilterInWindow(SelectedTriangles));
                 }
             }
-            else if (mouseMode == EquipmentSelectionMouseMode.Element || mouseMode == EquipmentSelectionMouseMode.Entity)
+            else if (mouseMode == EquipmentSelectionMouseMode.Surface || mouseMode == EquipmentSelectionMouseMode.Entity)
             {
                 //Get the near point (xn, yn, zn)
                 AppViewModel.Viewport.Viewports[0].UnProject(AppViewModel.Viewport.Height, OnScreenStartPoint.X, OnScreenStartPoint.Y, 0, out double xn, out double yn, out double zn);
@@ -309,7 +309,7 @@ namespace Insight.UserInterface
                     Geometry.Geometry associatedGeo = Project.Current.Geometry.First((Geometry.Geometry g) => g.Entities.Contains(associatedEntity));
                     if (mouseMode == EquipmentSelectionMouseMode.Entity)
                     {
-                        // Entity mode takes every triangle of the hit mesh. Element mode takes
+                        // Entity mode takes every triangle of the hit mesh. Surface mode takes
                         // only the triangles connected to the hit.
                         newTriangles = associatedGeo.GetAllTriangles().Where((InsightTriangle t) => t.Mesh == newTriangles[0].Mesh).ToList();
                     }

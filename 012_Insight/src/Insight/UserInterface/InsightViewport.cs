@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
@@ -24,6 +23,7 @@ using Insight.CreateGeometry;
 using Label = devDept.Eyeshot.Labels.Label;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using KeyEventArgs = System.Windows.Forms.KeyEventArgs;
+using Point = System.Drawing.Point;
 
 namespace Insight.UserInterface
 {
@@ -1486,7 +1486,7 @@ namespace Insight.UserInterface
 			CanvasPoint3D startPoint;
 			Common.Units.LengthUnit unit;
 
-			if (this.CreateSolidMode == CreateSolidMode.Canvas)
+			if (this.CreateSolidMode == CreateSolidMode.None)
 			{
 				if (CanvasPickTool == null)
 				{
@@ -1509,7 +1509,7 @@ namespace Insight.UserInterface
 				// same tool's Mode; the result is null for other tool types.
 				cylinderTool = CreateSolidTool as CreateCylinderTool;
 
-				if (cylinderTool == null || cylinderTool.BasePoint == null || cylinderTool.Mode == CreateCylinderMode.None)
+				if (cylinderTool == null || cylinderTool.BasePoint == null)
 				{
 					return;
 				}
@@ -1521,7 +1521,7 @@ namespace Insight.UserInterface
 			{
 				boxTool = CreateSolidTool as CreateBoxTool;
 
-				if (boxTool == null || boxTool.FirstPoint == null || boxTool.Mode == CreateBoxMode.None)
+				if (boxTool == null || boxTool.FirstPoint == null)
 				{
 					return;
 				}
@@ -1533,7 +1533,7 @@ namespace Insight.UserInterface
 			{
 				sphereTool = CreateSolidTool as CreateSphereTool;
 
-				if (sphereTool == null || sphereTool.BasePoint == null || sphereTool.Mode == CreateSphereMode.None)
+				if (sphereTool == null || sphereTool.BasePoint == null)
 				{
 					return;
 				}

@@ -5,7 +5,6 @@ using Insight.Common;
 using Insight.Common.Units;
 using devDept.Geometry;
 using devDept.Eyeshot;
-using devDept.Graphics;
 
 namespace Insight.UserInterface
 {

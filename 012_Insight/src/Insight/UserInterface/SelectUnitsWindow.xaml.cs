@@ -12,7 +12,6 @@ using System.Windows.Media.Imaging;
 
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 
 using Insight.Common.Units;
 using Insight.Maths;
@@ -139,8 +138,8 @@ namespace Insight.UserInterface
                 comboBoxSimplification.SelectedIndex = 4;
             }
 
-            // Make mixed not selectable:
-            if (initialUnit == LengthUnit.mixed)
+            // Make mixed not selectable: mixed is the value 2 that LengthUnit skips, no member of it.
+            if (initialUnit == (LengthUnit)2)
             {
                 // Mixed cannot be selected, so it falls back to meters with the exclamation icon
                 // in place of the tick.

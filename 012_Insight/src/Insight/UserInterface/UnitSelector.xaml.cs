@@ -9,7 +9,6 @@ using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 
 using Insight.Common.Units;
 using Insight.Maths;

@@ -1,6 +1,5 @@
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 
 namespace Insight.UserInterface
 {

@@ -159,7 +159,7 @@ namespace Insight.ViewModels
         {
             get
             {
-                return new DelegateCommand(this.CopyToClipboard);
+                return new DelegateCommand(CopyToClipboard);
             }
         }
 

@@ -17,6 +17,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
+using Pressure = Insight.Common.Units.Pressure;
 
 namespace Insight.UserInterface.RiskAnalysis
 {
@@ -922,7 +923,7 @@ namespace Insight.UserInterface.RiskAnalysis
             // A clicked row wins over the grid's current selection.
             Inflow leak = lastClicked != null ? lastClicked : ActiveDataGrid.SelectedItem as Inflow;
             if (leak != null)
-                leak.LookAt();
+                leak.LookAt(null);
         }
 
         private void MenuViewTransient_Click(object sender, RoutedEventArgs e)
@@ -938,7 +939,7 @@ namespace Insight.UserInterface.RiskAnalysis
                     return;
                 }
 
-                hpLeak.ViewTransientProfile();
+                hpLeak.ViewTransientProfile(null);
             }
         }
 

@@ -170,25 +170,25 @@ namespace Insight.UserInterface.RiskAnalysis
             bool somethingWrong = false;
 
             // These checks test exact zero, so a tiny non-zero probability passes.
-            if (CurrentWindRose.Any(wp => wp == (Probability)0))
+            if (CurrentWindRose.Any(wp => wp == 0))
             {
                 sb.AppendLine("Some wind directions have zero probability.");
                 somethingWrong = true;
             }
 
-            if (CurrentWindRose.Any(wp => wp.WindSpeedProbability.Any(ws => ws == (Probability)0)))
+            if (CurrentWindRose.Any(wp => wp.WindSpeedProbability.Any(ws => ws == 0)))
             {
                 sb.AppendLine("Some wind speeds have zero probability.");
                 somethingWrong = true;
             }
 
-            if (CurrentWindRose.Any(wp => wp > (Probability)1))
+            if (CurrentWindRose.Any(wp => wp > 1))
             {
                 sb.AppendLine("Some wind directions have probabilities greater than one.");
                 somethingWrong = true;
             }
 
-            if (CurrentWindRose.Any(wp => wp.WindSpeedProbability.Any(ws => ws > (Probability)1)))
+            if (CurrentWindRose.Any(wp => wp.WindSpeedProbability.Any(ws => ws > 1)))
             {
                 sb.AppendLine("Some wind speeds have probabilities greater than one.");
                 somethingWrong = true;
