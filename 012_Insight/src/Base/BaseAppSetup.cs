@@ -1,7 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Windows;
 using System.Xml.Serialization;
+using Insight;
 
 namespace Base
 {
@@ -19,6 +22,29 @@ namespace Base
                 singleton = value; 
                 InsightAppSetup.Singleton = Singleton;
             }
+        }
+
+        /// <summary>
+        /// Starts the Base product as the other products start: settings load in startup mode,
+        /// licensing chooses the mode, the first existing file argument is kept to open, then a new
+        /// project is made current and the common start runs.
+        /// </summary>
+        public static void StartApp(StartupEventArgs e)
+        {
+            ViewModels.AppViewModel.Current = new ViewModels.AppViewModel();
+
+            Singleton = Deserialize<BaseAppSetup>();
+            Singleton.InStartupMode = true;
+
+            Singleton.RecordData("START", 0);
+            Singleton.HandleStartUpLicensing();
+
+            Singleton.OpenPath = e.Args.Length > 0 ? e.Args.FirstOrDefault(p => File.Exists(p)) : "";
+            Singleton.InStartupMode = false;
+
+            Project.Current = new Project();
+
+            InsightAppSetup.StartAppCommon(e);
         }
 
         internal override void NotifyPropertyChanged(string property)

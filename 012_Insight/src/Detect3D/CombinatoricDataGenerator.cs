@@ -40,7 +40,7 @@ namespace Detect3D
         /// <summary>
         /// Fire zones default to the project's flame detectors, and gas zones to all gas detectors.
         /// </summary>
-        internal CombinatoricDataGenerator(CommonZone zone, bool useRiskGrades = false, bool includeSubZones = false, int numLevels = 1) : this (zone, zone.IsFireZone ? Project.Current.FireProject.FlameDetectors.ToList() : Project.Current.GasProject.AllGasDetectors, useRiskGrades, includeSubZones, numLevels)
+        internal CombinatoricDataGenerator(CommonZone zone, bool useRiskGrades = false, bool includeSubZones = false, int numLevels = 1) : this (zone, zone.IsFireZone ? Project.Current.FireProject.FlameDetectors.ToList<Detector>() : Project.Current.GasProject.AllGasDetectors, useRiskGrades, includeSubZones, numLevels)
         {
         }
 

@@ -253,7 +253,7 @@ namespace Detect3D
                 int numPointsBackward = backwardPointVisibility.Length;
 
                 PointVisibility = new Dictionary<CoverageReference, sbyte[]>();
-                var upperReference = new CoverageReference(IsFireZone ? CoverageType.Flame : CoverageType.CombustibleGas, IsFireZone ? 1 : 5, 100.0, IsFireZone ? 0 : 5);
+                var upperReference = new CoverageReference(IsFireZone ? CoverageType.Fire : CoverageType.CombustibleGas, IsFireZone ? 1 : 5, 100.0, IsFireZone ? 0 : 5);
 
                 PointVisibility.Add(upperReference, new sbyte[numPointsBackward]);
                 for (int ii = 0; ii < numPointsBackward; ii++)
@@ -287,7 +287,7 @@ namespace Detect3D
                     try
                     {
                         var keyBackupDouble = (List<double>)info.GetValue("pointVisibilityKeys", typeof(List<double>));
-                        var type = IsFireZone ? CoverageType.Flame : CoverageType.CombustibleGas;
+                        var type = IsFireZone ? CoverageType.Fire : CoverageType.CombustibleGas;
                         foreach (var value in keyBackupDouble)
                         {
                             keyBackup.Add(new CoverageReference(type, value, 100.0, IsFireZone ? 0 : value));
@@ -1224,7 +1224,7 @@ namespace Detect3D
         /// <summary>
         /// Same steps as Regen, minus the project notification.
         /// </summary>
-        internal void RegenWithoutProjectNotify(object param)
+        internal void RegenWithoutProjectNotify(object param = null)
         {
             if (!IsUpToDate)
             {
@@ -1243,7 +1243,7 @@ namespace Detect3D
             }
         }
 
-        internal void RegenInBackground(object param)
+        internal void RegenInBackground(object param = null)
         {
             if (!IsUpToDate)
             {

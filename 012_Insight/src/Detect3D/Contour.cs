@@ -703,7 +703,7 @@ namespace Detect3D
 			return ((Plane.IsZXPlane) ? Zone.Origin.Y : Zone.Origin.X);
 		}
 
-		public void Remove(object param)
+		public void Remove(object param = null)
 		{
 			if (isReportingProgress)
 			{
@@ -888,14 +888,14 @@ namespace Detect3D
 				if (!Zone.IsUpToDate)
 				{
 					Zone.RegenInBackground();
-					if (Project.Current.ProjectSettings.UpdateSetting == UpdateSettings.Single)
+					if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
 						return;
 				}
 
 				if (!CommonZone.IsUpToDate)
 				{
 					CommonZone.RegenInBackground();
-					if (Project.Current.ProjectSettings.UpdateSetting == UpdateSettings.Single)
+					if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
 						return;
 				}
 			}

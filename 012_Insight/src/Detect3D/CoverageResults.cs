@@ -87,7 +87,7 @@ namespace Detect3D
 
                 if (AssociatedZone != null) {
 
-                    if (Type == CoverageResultsType.OverallAnalysis) {
+                    if (Type == CoverageResultsType.Overall) {
                         return (AssociatedZone as CommonZone).BaseZone.Name;
                     } else if (Type == CoverageResultsType.RiskGrade) {
                         return "   " + AssociatedRiskGrade.Name;

@@ -33,7 +33,7 @@ namespace Detect3D
     /// part flags are kept when Visible turns off, so Visible can restore them later.
     /// </summary>
     [Serializable]
-    public abstract class Detector : IDeserializationCallback, ITranslate, IHighlight, IInfoLabel
+    public abstract class Detector : IDeserializationCallback, ITranslate, IHighlight, IInfoLabel, INotifyPropertyChanged
 	{
         internal bool fovVisible = true;
 
@@ -271,9 +271,9 @@ namespace Detect3D
 		{
 			get
 			{
-				// ByGroup with no group falls back to the type's default colour, so a detector is
+				// Group with no group falls back to the type's default colour, so a detector is
 				// never left without one.
-				if (DeviceColorMethod == DeviceColorSystem.ByGroup)
+				if (DeviceColorMethod == DeviceColorSystem.Group)
 				{
 					if (Group != null) return Group.Color;
 				}
@@ -286,7 +286,7 @@ namespace Detect3D
 		{
 			get
 			{
-				if (DeviceColorMethod == DeviceColorSystem.ByGroup)
+				if (DeviceColorMethod == DeviceColorSystem.Group)
 				{
 					if (Group != null) return Group.Color;
 				}
@@ -982,7 +982,7 @@ namespace Detect3D
 		/// Removes from project, removing the entity from viewport.
 		/// </summary>
 		/// <param name="param">The param.</param>
-		public virtual void Remove(object param)
+		public virtual void Remove(object param = null)
 		{
             if (RemoveWithoutNotify())
                 NotifyProject();
@@ -1172,7 +1172,7 @@ namespace Detect3D
 			Vector3D offset = new Vector3D(0, 0, 0.01);
 			Plane plane = new Plane(Origin + offset, Vector3D.AxisZ);
 
-			if (Project.Current.ProjectSettings.AzimuthSystem == AzimuthClockSystem.HeadingClock)
+			if (Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
 			{
 				return GenerateCompassEntities(plane, color, 0, 359); 
 			}
@@ -1354,6 +1354,8 @@ namespace Detect3D
         }
 
         internal abstract void NotifyPropertyChanged(string propertyName);
+
+        public abstract event PropertyChangedEventHandler PropertyChanged;
         
 		/// <summary>
 		/// Groups the action.
@@ -1494,7 +1496,7 @@ namespace Detect3D
 			}
         }
 
-        internal virtual void RegenWithoutProjectNotify(object param)
+        internal virtual void RegenWithoutProjectNotify(object param = null)
         {
             if (!IsUpToDate)
             {
@@ -1506,7 +1508,7 @@ namespace Detect3D
         }
 
 
-        internal abstract void RegenWithoutProjectNotifyInBackground(object param);
+        internal abstract void RegenWithoutProjectNotifyInBackground(object param = null);
 
 		/// <summary>
 		/// Handlers are not serialized and are null after loading.

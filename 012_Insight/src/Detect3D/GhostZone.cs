@@ -14,7 +14,7 @@ namespace Detect3D
         /// Marked up to date at construction so no visibility recalculation is ever scheduled for
         /// this zone.
         /// </summary>
-        public GhostZone(Zone zone, bool isFireZone) : base(zone, isFireZone) {
+        public GhostZone(Zone zone, bool isFireZone = false) : base(zone, isFireZone) {
             isUpToDate = true;
         }
 

@@ -571,7 +571,7 @@ namespace Detect3D
         /// Deletes the isovolume from the project.
         /// </summary>
         /// <param name="param"></param>
-        public void Remove(object param)
+        public void Remove(object param = null)
         {
             // Removal is refused while a regeneration is running.
             if (isReportingProgress)

@@ -119,9 +119,9 @@ namespace Detect3D {
 				bool fireIsNull = FireProject.FireZones == null;
 				bool gasIsNull = GasProject.GasZones == null;
 				if (fireIsNull && gasIsNull) return null;
-				if (!fireIsNull && gasIsNull) return FireProject.FireZones.ToList();
-				if (fireIsNull && !gasIsNull) return GasProject.GasZones.ToList();
-				return FireProject.FireZones.ToList().Concat(GasProject.GasZones).ToList();
+				if (!fireIsNull && gasIsNull) return FireProject.FireZones.ToList<CommonZone>();
+				if (fireIsNull && !gasIsNull) return GasProject.GasZones.ToList<CommonZone>();
+				return FireProject.FireZones.ToList<CommonZone>().Concat(GasProject.GasZones).ToList();
 			}
 		}
 
@@ -131,9 +131,9 @@ namespace Detect3D {
 				bool fireIsNull = FireProject.AllFireZones == null;
 				bool gasIsNull = GasProject.AllGasZones == null;
 				if (fireIsNull && gasIsNull) return null;
-				if (!fireIsNull && gasIsNull) return FireProject.AllFireZones.ToList();
-				if (fireIsNull && !gasIsNull) return GasProject.AllGasZones.ToList();
-				return FireProject.AllFireZones.ToList().Concat(GasProject.AllGasZones).ToList();
+				if (!fireIsNull && gasIsNull) return FireProject.AllFireZones.ToList<CommonZone>();
+				if (fireIsNull && !gasIsNull) return GasProject.AllGasZones.ToList<CommonZone>();
+				return FireProject.AllFireZones.ToList<CommonZone>().Concat(GasProject.AllGasZones).ToList();
 			}
 		}
 
@@ -476,7 +476,7 @@ namespace Detect3D {
 		}
 
 		//Callback from a zone changing
-		internal void NotifyZoneChanged(Zone zone, object param) {
+		internal void NotifyZoneChanged(Zone zone, object param = null) {
 			if (FireAndGasZones != null && Project.Current.ProjectSettings.AutoUpdate) foreach (var z in Project.Current.FireAndGasZones) if (z.BaseZone == zone) z.RegenInBackground(); //Regenerate zone if auto updates on
 		}
 
@@ -1158,7 +1158,7 @@ namespace Detect3D {
 					MergeProject.AllZones.ToList().ForEach(z => { z.ForceFullUpdate = true; z.IsUpToDate = false; });//Any time new Geom is introduced, the files require updating
 
 					if (Current.FireProject.FlameDetectors.Count > 0) {
-						MergeProject.FireProject.FireZones.ToList().ForEach(cz => {
+						MergeProject.FireProject.FireZones.ToList<CommonZone>().ForEach(cz => {
 							cz.SetUpToDateStealth(false);
 							MergeProject.FireProject.Isovolumes.ToList().ForEach(iso => { if (iso.CommonZone.Equals(cz)) iso.IsUpToDate = false; });
 							MergeProject.FireProject.Contours.ToList().ForEach(cntr => { if (cntr.CommonZone.Equals(cz)) cntr.IsUpToDate = false; });
@@ -1210,7 +1210,7 @@ namespace Detect3D {
 						//We are only adding flame detectors if there is new geometry
 						MergeProject.FireProject.FlameDetectors.ToList().ForEach(fd => fd.IsUpToDate = false);
 					}
-					Current.FireProject.FireZones.ToList().ForEach(cz => cz.IsUpToDate = false);
+					Current.FireProject.FireZones.ToList<CommonZone>().ForEach(cz => cz.IsUpToDate = false);
 					Current.FireProject.Targets.ToList().ForEach(t => t.IsUpToDate = false);//Ensures all flame checks are re-run
 				}
 			}
@@ -1285,7 +1285,7 @@ namespace Detect3D {
 			AppViewModel.Viewport.ZoomFit();
 			AppViewModel.Viewport.ZoomFit();// It takes a double zoom fit to get the right pan to center.
 			AppViewModel.InvalidateViewport(false);
-			if (Current.ProjectSettings.UpdateSetting == AutoUpdateOptions.Auto) {
+			if (Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic) {
 				InsightApp.Current.NotificationWindow.UpdateText("Updating Project...");
 				Current.UpdateAllExceptGeometry(null);
 			}
@@ -1365,7 +1365,7 @@ namespace Detect3D {
 				AppViewModel.Viewport.ZoomFit();
 				AppViewModel.Viewport.ZoomFit();// It takes a double zoom fit to get the right pan to center.
 				AppViewModel.InvalidateViewport(false);
-				if (Current.ProjectSettings.UpdateSetting == AutoUpdateOptions.Auto) {
+				if (Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic) {
 					InsightApp.Current.NotificationWindow.UpdateText("Updating Project...");
 					Current.UpdateAllExceptGeometry(null);
 				}

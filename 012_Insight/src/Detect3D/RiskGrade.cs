@@ -469,7 +469,7 @@ namespace Detect3D
         /// <summary>
         /// Remove this risk grade from the project.
         /// </summary>
-        internal void Remove(object obj)
+        internal void Remove(object obj = null)
         {
             // Do not proceed if in zone locking mode
             if (Detect3DAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
@@ -819,12 +819,12 @@ namespace Detect3D
             if (forFire) return new CoverageReference(CoverageType.Fire, FOVMultiplier, 0, 0);
 
             // The gas key packs type, two diameters and concentration, chosen by voting. With low
-            // 5 m, high 3 m and 100: HiHi gives (3, 100, 3), OneOutOfTwo gives (5, 100, 5), any
+            // 5 m, high 3 m and 100: HiHi gives (3, 100, 3), LoLo gives (5, 100, 5), any
             // other voting gives (5, 100, 3). Grades with equal values share one key, and so share
             // one results table.
-            return new CoverageReference((GasType == GasType.Combustible) ? CoverageType.FlammableGasses : CoverageType.ToxicGasses,
+            return new CoverageReference((GasType == GasType.Combustible) ? CoverageType.CombustibleGas : CoverageType.ToxicGas,
                 Voting == VotingLogic.HiHi ? GasCloudDiameterHiAlarm.Value : GasCloudDiameterLoAlarm.Value, GasCloudConcentration.Value,
-                Voting == VotingLogic.OneOutOfTwo ? GasCloudDiameterLoAlarm.Value : GasCloudDiameterHiAlarm.Value);
+                Voting == VotingLogic.LoLo ? GasCloudDiameterLoAlarm.Value : GasCloudDiameterHiAlarm.Value);
         }
 
         /// <summary>

@@ -1470,7 +1470,7 @@ namespace Detect3D
             IsUpToDate = true;
         }
 
-        internal void Recalculate(object param)
+        internal void Recalculate(object param = null)
         {
             // Same parameter rule as Regen: only an explicit false restricts the update to
             // flagging fire/gas zones out of date.

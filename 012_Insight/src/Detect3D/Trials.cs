@@ -26,7 +26,7 @@ namespace Detect3D
         /// <summary>
         /// Fire zones rank flame detectors; all other zones rank gas detectors.
         /// </summary>
-        internal DetectorRanking(CommonZone zone, SubZone subzone, double weighting = 0.5) : this(zone, subzone, (!zone.IsFireZone ? Project.Current.GasProject.AllGasDetectors : Project.Current.FireProject.FlameDetectors.ToList()), weighting) { }
+        internal DetectorRanking(CommonZone zone, SubZone subzone, double weighting = 0.5) : this(zone, subzone, (!zone.IsFireZone ? Project.Current.GasProject.AllGasDetectors : Project.Current.FireProject.FlameDetectors.ToList<Detector>()), weighting) { }
 
         internal DetectorRanking(CommonZone zone, SubZone subzone, List<Detector> detectors, double weighting = 0.5, int decimalPlaces = 1) {
             Zone = zone;
@@ -218,6 +218,33 @@ namespace Detect3D
             // Always one decimal place, independent of DecimalPlaces.
             Deficit1 = Math.Round(def1, 1);
             Deficit2 = Math.Round(def2, 1);
+        }
+    }
+}
+
+namespace Detect3D
+{
+    /// <summary>
+    /// Ranking used by DetectorRanking: equal keys share a rank and the next key takes the next
+    /// rank (keys 5, 3, 3, 1 descending give 1, 2, 2, 3).
+    /// </summary>
+    internal static class RankingExtensions
+    {
+        internal static IEnumerable<TResult> RankBy<TSource, TKey, TResult>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, int, TResult> resultSelector)
+        {
+            return Ranked(source, keySelector, resultSelector, Comparer<TKey>.Default);
+        }
+
+        internal static IEnumerable<TResult> RankByDescending<TSource, TKey, TResult>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, int, TResult> resultSelector)
+        {
+            return Ranked(source, keySelector, resultSelector, Comparer<TKey>.Create((a, b) => Comparer<TKey>.Default.Compare(b, a)));
+        }
+
+        private static IEnumerable<TResult> Ranked<TSource, TKey, TResult>(IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, int, TResult> resultSelector, IComparer<TKey> comparer)
+        {
+            var items = source.ToList();
+            var keys = items.Select(keySelector).Distinct().OrderBy(k => k, comparer).ToList();
+            return items.Select(item => resultSelector(item, keys.IndexOf(keySelector(item)) + 1)).ToList();
         }
     }
 }

@@ -1450,7 +1450,7 @@ namespace Detect3D
         }
 
         #region Background Methods
-        internal void RegenInBackground(object param)
+        internal void RegenInBackground(object param = null)
         {
             if (!IsUpToDate)
             {
@@ -1465,7 +1465,7 @@ namespace Detect3D
             }
         }
 
-        internal void FullRegenInBackground(object param)
+        internal void FullRegenInBackground(object param = null)
         {
             if (!IsUpToDate)
             {
@@ -1500,7 +1500,7 @@ namespace Detect3D
                 if (fz.BaseZone.Equals(this))
                     fz.IsUpToDate = false;
             }
-            if (Project.Current.ProjectSettings.UpdateSetting == FireZoneUpdateSetting.AutoUpdate)
+            if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
             {
                 Project.Current.NotifyZoneChanged(this);
             }
@@ -2964,7 +2964,7 @@ namespace Detect3D
             }
             Locked = false;
             IsUpToDate = false;
-            if (Project.Current.ProjectSettings.UpdateSetting == FireZoneUpdateSetting.AutoUpdate)
+            if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
             {
                 FullRegenInBackgroundWithAddProject(null);
             }

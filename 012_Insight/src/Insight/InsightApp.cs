@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using System.Media;
 using Insight.UserInterface;
 using MoreLinq;
-using static Detect3DCore.Diagnostics.Logging;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;

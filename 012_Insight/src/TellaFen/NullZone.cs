@@ -102,7 +102,7 @@ namespace Detect3D
                 // IsolatePoints returns start and end pairs in i, j, k order. Math.Max keeps each
                 // end at or above its start before the range is clamped to the parent's in-zone
                 // indices.
-                int[] indices = TellaFen.Utilities.IsolatePoints(Zone, Origin, Origin + Extents);
+                int[] indices = Utilities.IsolatePoints(Zone, Origin, Origin + Extents);
                 istart = indices[0];
                 iend = Math.Max(istart, indices[1]);
                 jstart = indices[2];
@@ -512,7 +512,7 @@ namespace Detect3D
         /// The 3D entity layer to which this Nullzone's entities belong
         /// </summary>
         [Browsable(false)]
-        internal devDept.Eyeshot.Layer Layer { get { return TellaFen.ViewModels.AppViewModel.Viewport.ZoneLayer; } }
+        internal devDept.Eyeshot.Layer Layer { get { return Detect3D.ViewModels.AppViewModel.Viewport.ZoneLayer; } }
 
         /// <summary>
         /// The opacity of the null-zone being displayed in the main viewport (transparent, 0, to solid 255)
@@ -623,7 +623,7 @@ namespace Detect3D
                     foreach (CommonZone c in Project.Current.FireAndGasZones)
                         if (c.BaseZone.Equals(Zone))
                             c.IsUpToDate = false;
-                    if (Project.Current.ProjectSettings.UpdateSetting == UpdateWhen.OnAdd)
+                    if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
                         Zone.RegenInBackground();
                 }
             }
@@ -858,7 +858,7 @@ namespace Detect3D
                 foreach (CommonZone c in Project.Current.FireAndGasZones)
                     if (c.BaseZone.Equals(Zone))
                         c.IsUpToDate = false;
-                if (Project.Current.ProjectSettings.UpdateSetting == UpdateWhen.OnAdd)
+                if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
                     Zone.FullRegenInBackground();
             }
         }
@@ -866,7 +866,7 @@ namespace Detect3D
         /// <summary>
         /// Recalculates the nullzone entities and indicies concerning which points lie within the zone
         /// </summary>
-        internal void Regen(object param)
+        internal void Regen(object param = null)
         {
             // Old entities are taken off the viewport before the list is replaced, or they would
             // remain drawn.

@@ -367,13 +367,13 @@ namespace Detect3D.FireMapping
                 }
                 return result;
             }
-            else if (BaseZone.FireCoverageMethod == FireCoverageMethod.None)
+            else if (BaseZone.FireCoverageMethod == FireCoverageMethod.Point)
             {
                 return base.EvaluateCoverageFromPointData(backingCoverage, detector, reference);
             }
             else
             {
-                // Any method other than Box, VariableBox or None reaches this and throws.
+                // Any method other than Box, VariableBox or Point reaches this and throws.
                 throw new NotImplementedException("Fire coverage method evaluation not yet implemented");
             }
 
@@ -385,7 +385,7 @@ namespace Detect3D.FireMapping
         /// </summary>
         internal override Point3D IterateToVertexForAll(double isolevel, Point3DLite p1, Point3DLite p2, int valp1, int valp2)
         {
-                if (BaseZone.FireCoverageMethod == FireCoverageMethod.None)
+                if (BaseZone.FireCoverageMethod == FireCoverageMethod.Point)
                 {
                     return base.IterateToVertexForAll(isolevel, p1, p2,valp1,valp2);
                 }

@@ -32,7 +32,7 @@ namespace Detect3D.FireMapping
     [Serializable()]
     [Obfuscation(Feature = "encryptmethod", Exclude = false)]
     [DisplayName("Flame Detector")]
-    public class FlameDetector : Detector, IDataErrorInfo, ISerializable
+    public class FlameDetector : Detector, IDataErrorInfo, ISerializable, IViewModel
     {
         #region Static Fields
 
@@ -1429,7 +1429,7 @@ namespace Detect3D.FireMapping
         /// The same as RegenWithoutProjectNotify except it doesn't touch the UI
         /// </summary>
         /// <param name="param"></param>
-        internal void RegenWithoutProjectNotifySilent(object param)
+        internal void RegenWithoutProjectNotifySilent(object param = null)
         {
             if (!IsUpToDate)
             {
@@ -1552,7 +1552,7 @@ namespace Detect3D.FireMapping
         {
             // The vertical plane containing the aim azimuth and the Z axis.
             Plane P = new Plane(Origin, Origin + new Vector3D(CosAz, SinAz, 0), Origin + new Vector3D(0, 0, 1));
-            return GenerateCompassEntities(P, color, azMin: -90, azMax: 90, lockedAtMinimum: true, rangeRefLevel: 0, rangeRefDirection: 0);
+            return GenerateCompassEntities(P, color, -90, 90, true, 0, 0);
         }
 
 
@@ -3505,7 +3505,7 @@ namespace Detect3D.FireMapping
         /// Occurs when PropertyChanged event is invoked.
         /// </summary>
         [field: NonSerialized()]
-        public event PropertyChangedEventHandler PropertyChanged;
+        public override event PropertyChangedEventHandler PropertyChanged;
 
         #endregion
     }

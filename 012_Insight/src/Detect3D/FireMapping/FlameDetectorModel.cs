@@ -649,7 +649,7 @@ namespace Detect3D.FireMapping
             else
             {
                 double h;
-                if (EdgeBlending == EdgeBlendingType.Taper3D)
+                if (EdgeBlending == EdgeBlendingType.Bezier)
                 {
                     // h runs from 0 at the outer edge to 1 at the full-range edge, giving
                     // EdgeEfficiency·MaxRange and MaxRange at the two ends. Example: efficiency
@@ -700,7 +700,7 @@ namespace Detect3D.FireMapping
         #endregion
         internal InsightMesh GetFOVMesh(double az = 0, double el = 0, double multiplier = 1)
         {
-            var mesh = new RayMesh(this);
+            var mesh = new RayMesh(this, 100, 30);
             // Scaled rays must recompute their Cartesian points, or the mesh keeps the unscaled
             // geometry.
             if (multiplier != 1)

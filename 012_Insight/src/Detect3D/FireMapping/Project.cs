@@ -179,7 +179,7 @@ namespace Detect3D.FireMapping
         /// contours and isovolumes built on zones. breakChain is true only while queuing, so change
         /// notifications raised during that span skip their own auto-update.
         /// </summary>
-        internal void UpdateAll(object param)
+        internal void UpdateAll(object param = null)
         {
             //Break the chain for tag notifications
             breakChain = true;
@@ -205,7 +205,7 @@ namespace Detect3D.FireMapping
         /// Zones are always marked stale. With auto-update on, the zones and visuals are queued,
         /// but detectors are not.
         /// </summary>
-        internal void NotifyFlameDetectorsChanged(object param)
+        internal void NotifyFlameDetectorsChanged(object param = null)
         {
             foreach (FireZone zone in FireZones)
                 zone.IsUpToDate = false;

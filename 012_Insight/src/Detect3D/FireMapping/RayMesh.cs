@@ -155,10 +155,10 @@ namespace Detect3D.FireMapping
 			// One elevation step per azimuth column, since the span can vary with azimuth.
 			DeltaEl = new double[naz];
 			FOVType type = (FOVType)Model.FOVType;
-			double t = type == FOVType.Port ? 0 : -Model.HorizAngle;
+			double t = type == FOVType.Rotated ? 0 : -Model.HorizAngle;
 			// Type Port covers 0 to 2π. Other types cover -HorizAngle to +HorizAngle. Example:
 			// HorizAngle = π/4 spans π/2, and with naz = 100, DeltaAz = (π/2)/99.
-			double HorzFOV = (type == FOVType.Port ? 2 * Math.PI : Model.HorizAngle) - t;
+			double HorzFOV = (type == FOVType.Rotated ? 2 * Math.PI : Model.HorizAngle) - t;
 			// Azimuthal angular interval needs nothing special
 			DeltaAz = HorzFOV * nazInv;
 
@@ -174,7 +174,7 @@ namespace Detect3D.FireMapping
 			{
 				azimuthAngle = t + i * DeltaAz;
 				// Calculate elevation angles relative to down half-angle and spatial shifts
-				if (type == FOVType.Port)
+				if (type == FOVType.Rotated)
 				{
 					// For port direction, halfAngleLower is always 0, and the XY plane provides the port direction
 					// limiting ray
@@ -273,7 +273,7 @@ namespace Detect3D.FireMapping
 
 			// We track whether this quad is part of the azimuthal seam and the center
 			// of the mesh for special handling at triangulation.
-			if (Model.FOVType == FOVType.Port)
+			if (Model.FOVType == FOVType.Rotated)
 			{
 				// The flags are set only for type Port here.
 				Quads[Quads.Count - 1].ContainedQuads[0].IsSeam = (i == ni - 1);

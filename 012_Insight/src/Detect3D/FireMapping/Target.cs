@@ -545,7 +545,7 @@ namespace Detect3D.FireMapping
             Insight.ViewModels.AppViewModel.InvalidateViewport();
         }
 
-        public void Remove(object param)
+        public void Remove(object param = null)
         {
             // Once off the project list, later setter calls on this instance no longer rebuild
             // geometry.

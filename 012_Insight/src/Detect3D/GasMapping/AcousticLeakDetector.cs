@@ -24,7 +24,7 @@ namespace Detect3D.GasMapping
     [Obfuscation(Feature = "encryptmethod", Exclude = false)]
     [DisplayName("Acoustic Leak Detector")]
     [Serializable]
-    public class AcousticLeakDetector : Detector, IAnalysisObject
+    public class AcousticLeakDetector : Detector, IAnalysisObject, IViewModel
     {
         internal AcousticLeakDetector() : this(new LengthPoint3D(0, 0, 0), 0, 0, null) {}
 
@@ -731,7 +731,7 @@ namespace Detect3D.GasMapping
         /// <returns>Intersection status of the voxel with the detector's range.</returns>
         internal override VoxelType VoxelFOVIntersection(ZoneVoxel voxel, CoverageReference reference)
         {
-            if (reference.Type == StandoffReferenceType.Outside)
+            if (reference.Type == CoverageType.Fire)
             {
                 return Outside;
             }
@@ -763,7 +763,7 @@ namespace Detect3D.GasMapping
             if (!Enabled)
             { return 0; }
 
-            if (reference.Type == StandoffReferenceType.Outside)
+            if (reference.Type == CoverageType.Fire)
             {
                 return 0;
             }
@@ -865,7 +865,7 @@ namespace Detect3D.GasMapping
         }
 
         [field:NonSerialized]
-        public event PropertyChangedEventHandler PropertyChanged;
+        public override event PropertyChangedEventHandler PropertyChanged;
 
         internal override void NotifyPropertyChanged(string propertyName)
         {

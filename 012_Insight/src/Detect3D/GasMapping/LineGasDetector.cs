@@ -31,7 +31,7 @@ namespace Detect3D.GasMapping
     [Serializable]
     [Obfuscation(Feature = "encryptmethod", Exclude = false)]
     [DisplayName(@"Open-Path Gas Detector")]
-    public class LineGasDetector : Detector, INotifyPropertyChanged, IDataErrorInfo, IDeserializationCallback, ICopy, IRotate
+    public class LineGasDetector : Detector, INotifyPropertyChanged, IDataErrorInfo, IDeserializationCallback, ICopy, IRotate, IViewModel
     {
         #region Members
 
@@ -1377,7 +1377,7 @@ namespace Detect3D.GasMapping
         /// Member implementation of a property changed Event
         /// </summary>
         [field: NonSerialized]
-        public event PropertyChangedEventHandler PropertyChanged;
+        public override event PropertyChangedEventHandler PropertyChanged;
 
         #endregion
 

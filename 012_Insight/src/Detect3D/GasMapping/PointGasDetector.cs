@@ -26,7 +26,7 @@ namespace Detect3D.GasMapping
 	[Serializable]
 	[Obfuscation(Feature = "encryptmethod", Exclude = false)]
 	[DisplayName("Point Gas Detector")]
-	public class PointGasDetector : Detector, INotifyPropertyChanged, IDataErrorInfo
+	public class PointGasDetector : Detector, INotifyPropertyChanged, IDataErrorInfo, IViewModel
 	{
 		#region Member Variables
 
@@ -644,7 +644,7 @@ namespace Detect3D.GasMapping
 
 		#region IDataErrorInfo Interface
 		[field: NonSerialized]
-		public event PropertyChangedEventHandler PropertyChanged;
+		public override event PropertyChangedEventHandler PropertyChanged;
 
 		#region Private Member Variables
 		internal CloudDiameterMode cloudDiameterSource;

@@ -160,7 +160,7 @@ namespace Detect3D.GasMapping
         /// make their contours and isovolumes stale, so detectors come first, then zones, then
         /// visuals.
         /// </summary>
-        internal void UpdateAll(object param)
+        internal void UpdateAll(object param = null)
         {
             breakChain = true;
             InsightApp.Current.AddWorkUnit(PointGasDetector.UpdateAllAction, null, "Updating Point Gas Detectors");
@@ -190,7 +190,7 @@ namespace Detect3D.GasMapping
         /// Any detector change marks every gas zone out of date. With AutoUpdate on, zones and then
         /// visuals are queued in that order.
         /// </summary>
-        internal void NotifyGasDetectorsChanged(object param)
+        internal void NotifyGasDetectorsChanged(object param = null)
         {
             foreach (GasZone z in GasZones)
             {

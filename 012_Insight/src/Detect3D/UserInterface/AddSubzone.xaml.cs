@@ -76,7 +76,7 @@ namespace Detect3D.UserInterface
 				if(SubZone != null && selectedBaseSubzone != null)
 				{
 					// A cuboid base has no hull of its own; its first entity is used as the mesh.
-					if (selectedBaseSubzone.Type == SubzoneType.Cuboid)
+					if (selectedBaseSubzone.Type == SubzoneType.Spatial)
 					{
 						SubZone.BaseConvexHull = selectedBaseSubzone.Entities[0] as InsightMesh;
 					}
@@ -405,7 +405,7 @@ namespace Detect3D.UserInterface
 			{
 				// Both Around Equipment and Around Subzone use the Equipment type; only index 0 is
 				// a cuboid.
-				SubZone.Type = CuboidTypeVisibility == Visibility.Visible ? SubzoneType.Cuboid : SubzoneType.Equipment;
+				SubZone.Type = CuboidTypeVisibility == Visibility.Visible ? SubzoneType.Spatial : SubzoneType.Equipment;
 				if (AroundSubzoneVisibility == Visibility.Visible)
 				{
 					if (SelectedBaseSubzone == null)
@@ -427,7 +427,7 @@ namespace Detect3D.UserInterface
 				{
 					// Other modes drop any hull taken from a base subzone.
 					SubZone.BaseConvexHull = new InsightMesh();
-					if (SubZone.Type == SubzoneType.Cuboid)
+					if (SubZone.Type == SubzoneType.Spatial)
 					{
 						SetDefaultSpatialBounds();
 					}

@@ -818,7 +818,7 @@ namespace Detect3D.UserInterface
                 if (hasHadCalculationsPerformed)
                 {
                     sz.Regen(false);
-                    if (Project.Current.ProjectSettings.UpdateSetting == ZoneUpdateSetting.Automatic)
+                    if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
                     {
                         InsightApp.Current.AddWorkUnit(FireZone.UpdateAllAction, null, "Updating Fire Zones");
                         InsightApp.Current.AddWorkUnit(GasZone.UpdateAllAction, null, "Updating Gas Zones");

@@ -409,7 +409,7 @@ namespace Detect3D.UserInterface
         }
 
 
-        private void ExitApplication(object param) { InsightApp.Current.Quit(); }
+        private void ExitApplication(object param = null) { InsightApp.Current.Quit(); }
 
         internal void ClearVertices()
         {

@@ -517,7 +517,7 @@ namespace Detect3D.UserInterface
         private void AdjustPointDetectors()
         {
             // Index 0 of the gas type combo is Flammable. Any other index is Toxic.
-            GasType gasDetectorType = this.comboBoxPointGasDetectorType.SelectedIndex == 0 ? GasType.Flammable : GasType.Toxic;
+            GasType gasDetectorType = this.comboBoxPointGasDetectorType.SelectedIndex == 0 ? GasType.Combustible : GasType.Toxic;
             this.PointDetectors = new List<PointGasDetector>();
             if (this.PointDetectorsInFile != null && this.PointDetectorsInFile.Count > 0)
             {
@@ -555,7 +555,7 @@ namespace Detect3D.UserInterface
         }
         private void AdjustOpenPathDetectors()
         {
-            GasType gasDetectorType = this.comboBoxOpenPathGasDetectorType.SelectedIndex == 0 ? GasType.Flammable : GasType.Toxic;
+            GasType gasDetectorType = this.comboBoxOpenPathGasDetectorType.SelectedIndex == 0 ? GasType.Combustible : GasType.Toxic;
             this.OpenPathDetectors = new List<LineGasDetector>();
             if (this.OpenPathDetectorsInFile != null && this.OpenPathDetectorsInFile.Count > 0)
             {

@@ -275,7 +275,7 @@ namespace Detect3D.UserInterface
             // must be rebuilt whenever SetTransforms changes those.
             double dimHeightAdj = planOffset.Y - (GetMinY(planFOV, planTransformations) - dimHeight);
             planDims.AddRange(LinearDim(origin, p1, dimHeightAdj, planDimText, Model.DisplayMaxRangeWithUnit));
-            if (Model.FOVType == FOVType.Flat)
+            if (Model.FOVType == FOVType.Rotated)
             {
                 // These are screen coordinates. The sine term is subtracted because canvas Y grows
                 // downward.
@@ -458,7 +458,7 @@ namespace Detect3D.UserInterface
             PointCollection points = new PointCollection() { new Point(0, 0), new Point(PlanEdgeEfficiency * Model.MaxRange * Math.Cos(Model.HorizAngle), PlanEdgeEfficiency * Model.MaxRange * Math.Sin(Model.HorizAngle)) };
 
             // The two FOV types pass the azimuth in different argument positions of CalcFOVRadius.
-            if (Model.FOVType == FOVType.Flat)
+            if (Model.FOVType == FOVType.Rotated)
             {
                 for (double azimuth = Model.HorizAngle - incr; azimuth > 0; azimuth -= incr)
                 {
@@ -509,7 +509,7 @@ namespace Detect3D.UserInterface
             FOVType fov = Model.FOVType;
             for (; el < Model.DownAngle; el += incr)
             {
-                double r = fov == FOVType.Flat ? Model.CalcFOVRadius(az, el) : Model.CalcFOVRadius(az, -el);
+                double r = fov == FOVType.Rotated ? Model.CalcFOVRadius(az, el) : Model.CalcFOVRadius(az, -el);
                 points.Add(new Point(r * Math.Cos(el), -r * Math.Sin(el)));
             }
             // This is the lower edge point at DownAngle. The polygon then closes back to the apex.

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.ComponentModel;
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Labels;
 using devDept.Eyeshot.Entities;

@@ -10,7 +10,6 @@ using Insight.CFD;
 using Insight.CFD.PostProcessing;
 using Insight.Common;
 using devDept.Geometry;
-using devDept.Graphics;
 using Insight.Maths;
 
 namespace InFlux.UserInterface

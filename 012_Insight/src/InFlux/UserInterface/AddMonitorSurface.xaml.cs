@@ -13,7 +13,6 @@ using System.Windows.Media;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using Insight.Maths;
 using Insight.Common;

@@ -9,7 +9,6 @@ using Insight.ViewModels;
 using Insight.CFD;
 using Insight.Common;
 using devDept.Geometry;
-using devDept.Graphics;
 using Insight.Maths;
 
 using InFlux.ViewModels;

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
-using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using Insight;
 using Insight.Maths;

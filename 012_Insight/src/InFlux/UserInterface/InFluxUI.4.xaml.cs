@@ -6,7 +6,6 @@ using System;
  using System.Runtime.Serialization.Json;
  using System.Windows;
  using System.Windows.Controls;
- using System.Windows.Interactivity;
  using System.Windows.Media;
  using System.Windows.Threading;
  using System.Xml.Serialization;

@@ -27,7 +27,6 @@ using System.Windows.Forms.Integration;
 using devDept.Geometry;
 using Insight.Common;
 using Insight.Common.Interfaces;
-using ScaleItemUserControl = InFlux.UserInterface.ScaleItemUserControl;
 using System.Windows.Threading;
 
 namespace InFlux.UserInterface

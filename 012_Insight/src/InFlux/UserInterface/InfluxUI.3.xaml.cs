@@ -1,9 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Headers;
 using devDept.Eyeshot.Labels;
-using devDept.Eyeshot.Translators;
-using devDept.Eyeshot.Trimming;
 using devDept.Geometry;
 using Ookii.Dialogs.Wpf;
 using System;
@@ -33,15 +30,6 @@ namespace InFlux.UserInterface
     /// </summary>
     public partial class InfluxUI : UserControl, INotifyPropertyChanged
     {
-        /// <summary>
-        /// The viewport is read from the singleton on every access rather than stored in a field.
-        /// </summary>
-        public CFDViewport EyeshotViewport { get { return CFDAppSetup.Singleton.Viewport; } }
-
-        public RenderingViewModel RenderingViewModel { get; set; }
-        public AddItemViewModel AddItemViewModel { get; set; }
-        public object SelectedObject { get; set; }
-
         private void Current_ActiveCanvasChanged(object sender, EventArgs e)
         {
             // The canvas is shown only while the geometry control exists and is active, and a

@@ -29,7 +29,6 @@ using InFlux.ViewModels;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Labels;
 
 using Xceed.Wpf.Toolkit.PropertyGrid;

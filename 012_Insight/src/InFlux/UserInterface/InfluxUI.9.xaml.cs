@@ -17,8 +17,6 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using Insight.Risk;
-using ValueType = InFlux.DataModel.ValueType;
-using static Insight.CFD.CFDProjectBase;
 
 namespace InFlux.UserInterface
 {
@@ -27,8 +25,6 @@ namespace InFlux.UserInterface
     /// </summary>
     public partial class InfluxUI : UserControl, INotifyPropertyChanged
     {
-        public AddItemViewModel AddItemViewModel { get; set; } = new AddItemViewModel();
-
         #region Data Sets
 
         #region Data Sets Context Menu
@@ -387,11 +383,6 @@ namespace InFlux.UserInterface
         #endregion
 
         #region Filter Property Changed
-        /// <summary>
-        /// Raised by every filter property setter so bound item lists can refilter.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
-
         /// <summary>
         /// Filters start as empty strings rather than null. The setters below raise PropertyChanged
         /// on every assignment, even when the value is unchanged, and store null as given.

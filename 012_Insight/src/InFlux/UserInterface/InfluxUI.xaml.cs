@@ -74,19 +74,6 @@ namespace InFlux.UserInterface
 		}
 
 		private bool firstLoaded = true;
-	
-		private string filterTextVentilation = "";
-		private string filterTextDispersion = "";
-		private string filterTextFire = "";
-		private string filterTextGeometry = "";
-		private string filterTextPorous = "";
-		private string filterTextInflow = "";
-		private string filterTextHVAC = "";
-		private string filterTextGroups = "";
-		private string filterTextMonitorPoints = "";
-		private string filterTextMonitorLines = "";
-		private string filterTextMonitorSurfaces = "";
-		private string filterTextMonitorRegions = "";
 
 		public InfluxUI()
 		{

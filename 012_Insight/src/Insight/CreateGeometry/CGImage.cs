@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Insight.Common;
 using devDept.Geometry;
-using devDept.Serialization;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using Insight.Geometry;

@@ -1,6 +1,5 @@
 using System;
 using devDept.Geometry;
-using devDept.Serialization;
 using System.ComponentModel;
 using Insight.UserInterface;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Insight.Common.Interfaces;
-using devDept.Eyeshot.Translators;
 
 namespace Insight.CreateGeometry
 {

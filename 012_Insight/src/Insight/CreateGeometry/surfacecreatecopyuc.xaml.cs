@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Insight.Maths;
 using devDept.Eyeshot;
-using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.ComponentModel;

@@ -18,13 +18,9 @@ using Xceed.Wpf.Toolkit;
 using Expander = Xceed.Wpf.Toolkit.Expander;
 using LiveCharts.Wpf;
 
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
-using devDept.Eyeshot.Control;
-using devDept.Serialization;
 
 using Insight.Common;
 using Insight.Common.Units;

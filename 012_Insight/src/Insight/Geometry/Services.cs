@@ -1,7 +1,5 @@
 // Registering Open Design Naive Services
-using Teigha.Runtime;
 using Teigha.Core;
-using Teigha.GS;
 using Teigha.TD;
 using Teigha.TG;
 

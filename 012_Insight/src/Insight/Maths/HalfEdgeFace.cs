@@ -6,7 +6,6 @@ using Insight.Common;
 using Insight.ViewModels;
 using devDept.Eyeshot.Entities;
 using System.Drawing;
-using devDept.Graphics;
 
 namespace Insight.Maths
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using devDept.Graphics;
 
 using System.Drawing;
 

@@ -1,6 +1,5 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics.WPF;
 using devDept.Geometry;
 using System;
 using System.Collections.Generic;

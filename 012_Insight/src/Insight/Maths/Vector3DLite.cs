@@ -1,4 +1,3 @@
-using devDept.Serialization;
 using System;
 
 namespace Insight.Maths

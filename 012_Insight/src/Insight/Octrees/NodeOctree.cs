@@ -7,12 +7,9 @@ using System.ServiceModel;
 
 using MIConvexHull;
 
-using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Eyeshot.Control;
 
 using Insight.Maths;
 using Insight.Common;

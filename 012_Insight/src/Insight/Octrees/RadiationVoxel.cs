@@ -10,7 +10,6 @@ using Insight.Common;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Graphics;
 
 namespace Insight.Octrees
 {

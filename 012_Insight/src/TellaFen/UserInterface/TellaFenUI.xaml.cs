@@ -8,7 +8,6 @@ using System.Windows.Controls;
 
 using devDept.Eyeshot;
 using devDept.Geometry;
-using devDept.Graphics;
 using Insight;
 using Insight.Export;
 using Insight.Geometry;

@@ -15,7 +15,6 @@ namespace Insight.Risk.PostProcessing
     using UserInterface;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
-    using devDept.Graphics;
 
     using Point = System.Windows.Point;
     using System.Windows.Threading;

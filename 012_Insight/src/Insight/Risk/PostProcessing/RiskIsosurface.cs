@@ -13,7 +13,6 @@ using System.IO.Compression;
 using LiveCharts;
 using Insight.ViewModels;
 using Insight.UserInterface;
-using devDept.Graphics;
 using Insight.Common;
 using devDept.Geometry;
 using devDept.Eyeshot;

@@ -16,8 +16,6 @@ using System.Windows;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators;
-using devDept.Graphics;
 using devDept.Geometry;
 
 namespace Insight.Risk.PostProcessing
