@@ -73,7 +73,7 @@ namespace LogicPlugin
 
             string tmpDir = Path.Combine(Path.GetTempPath(), "SAPR-Alpha", "pluginTMP", Path.GetRandomFileName());
             // Make sure no existing files or directories have the same name
-            while (File.Exists(this.tmpDir) || Directory.Exists(this.tmpDir))
+            while (File.Exists(tmpDir) || Directory.Exists(tmpDir))
                 tmpDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
             // Creates "SAPR-Alpha\pluginTMP" under the temp path as well if they are missing.

@@ -81,6 +81,16 @@ namespace LogicPlugin
             fileTreeView.AfterSelect += new TreeViewEventHandler(fileTreeView_AfterSelect);
             fileTreeView.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(fileTreeView_NodeMouseDoubleClick);
             fileTreeView.afterCheckedEvent += new CommonRecognizeTreeView.AfterCheckedEventHandler(afterNodeCheked);
+            fileTreeView.ContextMenuStrip = dwgContextMenu;
+            fileTreeView.NodeMouseClick += (s, e) => { if (e.Button == MouseButtons.Right) TreeNodeContextMenu = e.Node; };
+            dwgContextMenu.Opening += (s, e) =>
+            {
+                List<bool> actions = EvalLogicAction(TreeNodeContextMenu);
+                saveMenuItem.Enabled = actions[0];
+                recognizeMenuItem.Enabled = actions[1];
+                publicationMenuItem.Enabled = actions[2];
+                exportMenuItem.Enabled = actions[3];
+            };
             splitContainer3.Panel2.Controls.Add(fileTreeView);
 
             tempDirectoryXPS = new TempDirectory();
@@ -1446,6 +1456,7 @@ namespace LogicPlugin
             Settings.Default.CurrentPrinter = formPrintSettings.currentPrinter;
             Settings.Default.PrintColor = formPrintSettings.printColor;
             Settings.Default.PrintToFile = formPrintSettings.printToFile;
+            Settings.Default.Save();
         }
 
         private void MenuItemExpotDocPdf_Click(object sender, EventArgs e)
@@ -1893,7 +1904,7 @@ namespace LogicPlugin
                 }
 
                 // A StampScale of 0 or less is printed at scale 1.
-                printing.Print(viewControl, plugin2DocumentTreeNode.Area, plugin2DocumentTreeNode.StampScale > 0 ? plugin2DocumentTreeNode.StampScale : 1, false, prnFile, formPrintSettings.printColor, formPrintSettings.currentPrinter, visibleRecognizeError: true, renderSuccess:true, thickness: plugin2DocumentTreeNode.pluginDocument.Thickness);
+                printing.Print(viewControl, plugin2DocumentTreeNode.Area, plugin2DocumentTreeNode.StampScale > 0 ? plugin2DocumentTreeNode.StampScale : 1, false, prnFile, formPrintSettings.printColor, formPrintSettings.currentPrinter, _isVector: true, _showPrint: true, _thickness: plugin2DocumentTreeNode.pluginDocument.Thickness);
             }
         }
 

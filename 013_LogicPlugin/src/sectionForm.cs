@@ -24,7 +24,7 @@ namespace LogicPlugin
         public sectionForm(CommonPlugin.AbstractPlugin _plugin, bool autoSection)
         {
             Plugin = _plugin;
-            autoSectionChoice = false;
+            autoSectionChoice = autoSection;
             InitializeComponent();
         }
 
@@ -32,7 +32,6 @@ namespace LogicPlugin
         {
             projectTreeView.Nodes.Add((TreeNode)Plugin.LoadProject());
             LoadAutoTree();
-            autoSectionChoice = false;
             if (!autoSectionChoice)
             {
                 isCurrentFolder();

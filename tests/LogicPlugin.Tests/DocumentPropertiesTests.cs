@@ -1,0 +1,46 @@
+using System.ComponentModel;
+using System.Linq;
+using LogicPlugin;
+using Xunit;
+
+namespace LogicPlugin.Tests
+{
+    public class DocumentPropertiesTests
+    {
+        [Fact]
+        public void RecognisedFieldsShowAsGridPropertiesBesideTheDocumentsOwn()
+        {
+            PluginDocument doc = new PluginDocument();
+            PluginTreeBuilder.FillDocument("Обозначение документа", "123-АБ-КЖ", doc);
+            PluginTreeBuilder.FillDocument("Лист", "3", doc);
+            PluginTreeBuilder.FillDocument("Лист", "4", doc);
+            doc.Props.Add("Примечание", new CustomProperty { Name = "Примечание", Category = "Дополнительная информация", DefaultValue = "нет", Desc = "Свободный текст" });
+
+            PropertyDescriptorCollection props = TypeDescriptor.GetConverter(doc).GetProperties(doc);
+
+            Assert.Contains(props.Cast<PropertyDescriptor>(), p => p.Name == "Section");
+            PropertyDescriptor code = props.Find("Обозначение документа", false);
+            Assert.Equal("Распознанные поля", code.Category);
+            Assert.True(code.IsReadOnly);
+            Assert.Equal("123-АБ-КЖ", code.GetValue(doc));
+            Assert.Equal(new[] { "3", "4" }, props.Cast<PropertyDescriptor>().Where(p => p.Name == "Лист").Select(p => p.GetValue(doc)));
+            Assert.Equal("123-АБ-КЖ", doc.Code);
+            Assert.Equal(4, doc.Page);
+
+            PropertyDescriptor note = props.Find("Примечание", false);
+            Assert.False(note.IsReadOnly);
+            Assert.Equal("Свободный текст", note.Description);
+            Assert.Equal("нет", note.GetValue(doc));
+            Assert.False(note.CanResetValue(doc));
+            note.SetValue(doc, "см. лист 2");
+            Assert.Equal("см. лист 2", doc.Props["Примечание"].Value);
+            Assert.True(note.CanResetValue(doc));
+            note.ResetValue(doc);
+            Assert.Equal("нет", doc.Props["Примечание"].Value);
+
+            PluginDocument copy = new PluginDocument(doc);
+            copy.Props["Примечание"].Value = "копия";
+            Assert.Equal("нет", doc.Props["Примечание"].Value);
+        }
+    }
+}
