@@ -26,7 +26,7 @@ namespace Detect3D.GasMapping
 	[Serializable]
 	[Obfuscation(Feature = "encryptmethod", Exclude = false)]
 	[DisplayName("Point Gas Detector")]
-	public class PointGasDetector : Detector, INotifyPropertyChanged, IDataErrorInfo, IViewModel
+	public class PointGasDetector : Detector, INotifyPropertyChanged, IDataErrorInfo, Insight.Common.Interfaces.IViewModel
 	{
 		#region Member Variables
 
