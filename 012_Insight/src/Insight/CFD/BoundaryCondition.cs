@@ -897,9 +897,9 @@ namespace Insight.CFD
                 lin.LineWeight = 3f;
             }
 
-            AppViewModel.Viewport.AddRemoveEntities(positionCloud, addToVisible: true, isTracked: false);
-            AppViewModel.Viewport.AddRemoveEntities(adjacentCloud, addToVisible: true, isTracked: false);
-            AppViewModel.Viewport.AddRemoveEntities(lines, addToVisible: true, isTracked: true);
+            AppViewModel.Viewport.AddRemoveEntities(positionCloud, true);
+            AppViewModel.Viewport.AddRemoveEntities(adjacentCloud, true);
+            AppViewModel.Viewport.AddRemoveEntities(lines, true);
         }
 
         /// <summary>
@@ -941,8 +941,8 @@ namespace Insight.CFD
                 arrow.LineWeight = 2f;
             }
 
-            AppViewModel.Viewport.AddRemoveEntities(lines, addToVisible: true, isTracked: true);
-            AppViewModel.Viewport.AddRemoveEntities(arrows, addToVisible: true, isTracked: true);
+            AppViewModel.Viewport.AddRemoveEntities(lines, true);
+            AppViewModel.Viewport.AddRemoveEntities(arrows, true);
         }
 
         #endregion

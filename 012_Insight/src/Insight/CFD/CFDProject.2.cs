@@ -37,7 +37,7 @@ namespace Insight.CFD
             InsightApp.Current.NotificationWindow.UpdateText("Processing geometry...");
 
             // Update the octree and distance query for all relevant entities
-            Geometry.Geometry.UpdateAllOctree();
+            Insight.Geometry.Geometry.UpdateAllOctree();
 
             InsightApp.Current.NotificationWindow.UpdateText("Creating simulations...");
 

@@ -158,7 +158,7 @@ namespace Insight.CFD
 
             if (exception != null)
             {
-                InsightApp.IssueError(exception);
+                InsightApp.IssueError(exception, "Project Save");
             }
             
             return exception;
@@ -252,7 +252,7 @@ namespace Insight.CFD
             data.Add(FireSimulations.Count.ToString());
 
             data.Add("NCRASHED");
-            data.Add(AllSimulations.Count(s => s.Simulation != null && s.Simulation.Status.HasFlag(Insight.Common.SimulationStatus.Crashed)).ToString());
+            data.Add(AllSimulations.Count(s => s.Simulation != null && s.Simulation.Status.HasFlag(SimulationStatus.Crashed)).ToString());
 
             data.Add("NINTERNAL");
             data.Add(VentilationSimulations.Count(w => w is VentilationSimulation).ToString());
@@ -294,19 +294,19 @@ namespace Insight.CFD
         {
             if(AllSimulations.Except(AllCompletedSimulations).Count() == 0)
             {
-                InsightApp.IssueInfo("There are not enough incomplete simulations in the project to create distributed solver files.", title: "Solver Files");
+                InsightApp.IssueInfo("There are not enough incomplete simulations in the project to create distributed solver files.", caption: "Solver Files");
                 return;
             }
 
             if(Scheduler.InProgress)
             {
-                InsightApp.IssueInfo("Solver files cannot be created while there are simulations in progress.", title: "Solver Files");
+                InsightApp.IssueInfo("Solver files cannot be created while there are simulations in progress.", caption: "Solver Files");
                 return;
             }
 
             if (string.IsNullOrEmpty(ProjectPath))
             {
-                if(InsightApp.IssueYesNoQuestion("The project must be saved before solver files can be created.\n\nSave now?", title: "Solver Files") == MessageBoxResult.Yes)
+                if(InsightApp.IssueYesNoQuestion("The project must be saved before solver files can be created.\n\nSave now?", caption: "Solver Files") == MessageBoxResult.Yes)
                 {
                     Current.SerializationComplete += ShowSolverFilesWindow;
                     SaveProject(null);

@@ -301,7 +301,7 @@ namespace Insight.CFD
                         InFlux.Project.Current.Geometry.AddRange(MergeProject.Geometry);
                         AppViewModel.CurrentBase.FireGeometryChanged(null, null);
                     });
-                    Geometry.Geometry.UpdateAllOctree(MergeProject);
+                    Insight.Geometry.Geometry.UpdateAllOctree(MergeProject);
                 }
                 InsightApp.InUIThread(() =>
                 {

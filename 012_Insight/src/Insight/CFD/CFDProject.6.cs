@@ -185,7 +185,7 @@ namespace Insight.CFD
                         // Run after adding, so each merged monitor ends up in a current group of
                         // the same name where one exists.
                         MergeGroups(mergeProj.MonitorPoints.ToList<Monitor>());
-                        Monitor.UpdateActiveWindows(mergeProj.MonitorPoints.ToList<Monitor>(), equipNeedsUpdate: true);
+                        Monitor.UpdateActiveWindows(mergeProj.MonitorPoints.ToList<Monitor>(), add: true);
                     }
                 }
 
@@ -208,7 +208,7 @@ namespace Insight.CFD
                         Monitor.AddToDb(mergeProj.MonitorLines.ToList());
                         mergeProj.MonitorLines.ForEach(m => { m.CompleteDeserialization(); m.HandleChangeToPoint(); });
                         MergeGroups(mergeProj.MonitorLines.ToList<Monitor>());
-                        Monitor.UpdateActiveWindows(mergeProj.MonitorLines.ToList<Monitor>(), equipNeedsUpdate: true);
+                        Monitor.UpdateActiveWindows(mergeProj.MonitorLines.ToList<Monitor>(), add: true);
                     }
                 }
 
@@ -231,7 +231,7 @@ namespace Insight.CFD
                         Monitor.AddToDb(mergeProj.MonitorRegions.ToList());
                         mergeProj.MonitorRegions.ForEach(m => { m.CompleteDeserialization(); m.HandleChangeToPoint(); });
                         MergeGroups(mergeProj.MonitorRegions.ToList<Monitor>());
-                        Monitor.UpdateActiveWindows(mergeProj.MonitorRegions.ToList<Monitor>(), equipNeedsUpdate: true);
+                        Monitor.UpdateActiveWindows(mergeProj.MonitorRegions.ToList<Monitor>(), add: true);
                     }
                 }
 
@@ -276,7 +276,7 @@ namespace Insight.CFD
                         MonitorSurface.AddAllEntitiesAfterDeserialization(mergeProj.MonitorSurfaces.ToList());
                         mergeProj.MonitorSurfaces.ForEach(m => { m.HandleChangeToPoint(); });
                         MergeGroups(mergeProj.MonitorSurfaces.ToList<Monitor>());
-                        Monitor.UpdateActiveWindows(mergeProj.MonitorSurfaces.ToList<Monitor>(), equipNeedsUpdate: true);
+                        Monitor.UpdateActiveWindows(mergeProj.MonitorSurfaces.ToList<Monitor>(), add: true);
                     }
                 }
                 #endregion
@@ -386,8 +386,8 @@ namespace Insight.CFD
 
             AppViewModel.Viewport.ZoomFit();
             AppViewModel.Viewport.ZoomFit();
-            NotifyDisplayObjectsChanged(total: true);
-            AppViewModel.InvalidateViewport(regenerateTessellation: false);
+            NotifyDisplayObjectsChanged(true);
+            AppViewModel.InvalidateViewport(false);
         }
 
         #endregion

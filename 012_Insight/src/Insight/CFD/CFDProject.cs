@@ -508,7 +508,7 @@ namespace Insight.CFD
 
             SavedGasDetectorLayouts = new ObservableCollection<DetectorSet>();
             // This setting is static, so it is cleared for every project, not just this one.
-            UserInterface.RiskAnalysis.GasDetectorOptimization.publicSettings = null;
+            Insight.UserInterface.RiskAnalysis.GasDetectorOptimization.publicSettings = null;
 
             // Timers are stopped before the list is dropped, because nothing else holds these
             // DataFile instances afterwards.

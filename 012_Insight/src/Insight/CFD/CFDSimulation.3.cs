@@ -361,12 +361,12 @@ namespace Insight.CFD
         {
             if(this.NonTransportScalarFields.Any(f => f.ThisScalar == s))
             {
-                this.NonTransportScalarFields.First(f => f.ThisScalar == s).RefreshStats(refreshDisplay: true);
+                this.NonTransportScalarFields.First(f => f.ThisScalar == s).RefreshStats(true);
                 return;
             }
 
             if(TransportEquations.ContainsKey(s))
-                this.TransportEquations[s].RefreshStats(refreshDisplay: true);
+                this.TransportEquations[s].RefreshStats(true);
         }
 
             internal void StoreOldValues(Scalar s)

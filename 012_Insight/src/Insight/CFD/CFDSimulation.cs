@@ -310,7 +310,7 @@ namespace Insight.CFD
             {
                 // Returns false when there is no octree or no octree settings.
                 if (Octree != null && Octree.Settings != null)
-                    return Octree.Settings.Inflows.ExpandList().Any(inf => inf is HVAC);
+                    return Inflow.ExpandList(Octree.Settings.Inflows).Any(inf => inf is HVAC);
                 else
                     return false;
             }

@@ -501,7 +501,7 @@ namespace Insight.CFD
                 BoundingBox tightDomain = SetInnerDomain();
                 // The ray-cast box sets the margin sizes. The tight box anchors the domain
                 // corners.
-                BoundingBox plumeHighCoverageDomain = GetBoundingBoxFromRayCasting(tightDomain, 0.05);
+                BoundingBox plumeHighCoverageDomain = GetBoundingBoxFromRayCasting(tightDomain, 0.05, 1000);
                 Domain = new BoundingBox();
 
                 double groundyz = plumeHighCoverageDomain.Size.Y / plumeHighCoverageDomain.Size.Z;

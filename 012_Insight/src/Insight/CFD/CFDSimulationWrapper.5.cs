@@ -691,7 +691,7 @@ namespace Insight.CFD
                     Simulation.CalcDensity();
                     if (Simulation.SpectralModel != null)
                         Simulation.SpectralModel.CalcAbsorptionCoefficient();
-                    Simulation.SetAdaptionTransportScalars();
+                    Simulation.SetAdaptionTransportScalars(false);
                     Simulation.SetBoundaryValues(helper.SavedScalars);
                     // If the velocity magnitude is required but was not saved, update it.
                     if (MinimumScalarPostVariables.Except(helper.SavedScalars).Contains(Scalar.UMag))

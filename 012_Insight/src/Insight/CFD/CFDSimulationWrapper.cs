@@ -103,7 +103,7 @@ namespace Insight.CFD
                 simulationName = value;
                 NotifyChanged(nameof(SimulationName));
                 // Name is raised as well so that anything bound to it refreshes with the new name.
-                NotifyChanged(nameof(Name));
+                NotifyChanged(nameof(IAnalysisObject.Name));
             }
         }
         [Browsable(false)]

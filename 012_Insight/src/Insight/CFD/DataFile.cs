@@ -654,6 +654,14 @@ namespace Insight.CFD
             CFDSimulationWrapper.Reset(CFDProject.CurrentCFDProject.AllSimulations.Where(w => w.ArchivePath == Path).ToList());
         }
 
+        /// <summary>
+        /// Records that the file's data has been taken into the project up to now.
+        /// </summary>
+        internal void Save()
+        {
+            if (Exists) LastRefresh = DateTime.UtcNow;
+        }
+
         internal void Touch(object obj = null)
         {
             if (Exists)

@@ -380,7 +380,7 @@ namespace Insight.CFD
                             Insight.Octrees.CFDVoxel voxel = voxels[i];
                             // The voxel centre is looked up in the other grid. A centre outside
                             // that grid returns null and changes nothing.
-                            Insight.Octrees.CFDVoxel containingVoxel = ventilationOctree.GetContainingVoxel(0.5 * (voxel.MinPoint.X + voxel.MaxPoint.X), 0.5 * (voxel.MinPoint.Y + voxel.MaxPoint.Y), 0.5 * (voxel.MinPoint.Z + voxel.MaxPoint.Z));
+                            Insight.Octrees.CFDVoxel containingVoxel = ventilationOctree.GetContainingVoxel((float)(0.5 * (voxel.MinPoint.X + voxel.MaxPoint.X)), (float)(0.5 * (voxel.MinPoint.Y + voxel.MaxPoint.Y)), (float)(0.5 * (voxel.MinPoint.Z + voxel.MaxPoint.Z)));
                             if (containingVoxel != null)
                             {
                                 for (int j = 0; j < 3; j++)

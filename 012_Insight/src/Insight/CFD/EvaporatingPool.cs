@@ -38,8 +38,8 @@ namespace Insight.CFD
         [PropertyOrder(8)]
         public override InflowShape FlowSurface
         {
-            get { return _eo_flowSurface; }
-            set { _eo_flowSurface = value; NotifyChanged("FlowSurface"); }
+            get { return flowSurface; }
+            set { flowSurface = value; NotifyChanged("FlowSurface"); }
         }
         [Browsable(false)]
         public override Speed ReleaseVelocity { get { return base.ReleaseVelocity; } set { base.ReleaseVelocity = value; } }

@@ -40,8 +40,8 @@ namespace Insight.CFD
     [PropertyOrder(8)]
     public override InflowShape FlowSurface 
     {
-      get { return _flowSurface; }
-      set { _flowSurface = value; NotifyChanged("FlowSurface"); }
+      get { return flowSurface; }
+      set { flowSurface = value; NotifyChanged("FlowSurface"); }
     }
     
     [Category("Release Conditions")]
@@ -106,10 +106,10 @@ namespace Insight.CFD
     [PropertyOrder(4)]
     public override MassFlowRate MassFlowRate
     {
-      get { return _massFlowRate; }
+      get { return massFlowRate; }
       set
       {
-        _massFlowRate = value;
+        massFlowRate = value;
         NotifyPropertyChanged.Raise(PropertyChanged, this, "MassFlowRate");
       }
     }

@@ -857,9 +857,9 @@ namespace Insight.CFD
                 double convergence = 0;                    // covergence metric
 
                 // if we have a blowdown time, and the next time step would jump past the BD time, set the time step to time to BD to get the open BD phase as well
-                if (HasBlowdown && currentTime < BlowdownTime && (currentTime + timeStep) >= BlowdownTime)
+                if (HasBlowdown && currentTime < BlowdownTime.Value && (currentTime + timeStep) >= BlowdownTime.Value)
                 {
-                    timeStep = BlowdownTime - currentTime;
+                    timeStep = BlowdownTime.Value - currentTime;
                 }
 
                 double convergenceCrit = 0.0001;

@@ -305,7 +305,7 @@ namespace Insight.CFD
                 var min = Boundary.BoxMin - tolV;
                 var max = Boundary.BoxMax + tolV;
 
-                var geomOct = new GeometryOctree(Boundary, 5, 10, width: 0.1, min: min, max: max);
+                var geomOct = new GeometryOctree(Boundary, 5, 10, minEdgeLength: 0.1, minPoint: min, maxPoint: max);
 
                 // Node positions are in the octree frame and are turned into global coordinates
                 // with this angle before they are tested against the mesh.

@@ -270,7 +270,7 @@ namespace Insight.CFD
             // away.
             if(CFDProject.CurrentCFDProject.Scheduler.IsInQueue(this))
             {
-                Simulation.SetStatus(SimulationStatus.Scheduled, fireEvents: true);
+                Simulation.SetStatus(SimulationStatus.Scheduled, fireEvent: true);
             }
             UpdateRisk();
         }
@@ -329,7 +329,7 @@ namespace Insight.CFD
             PreInitialized = true;
             if(CFDProject.CurrentCFDProject.Scheduler.IsInQueue(this))
             {
-                Simulation.SetStatus(SimulationStatus.Scheduled, fireEvents: true);
+                Simulation.SetStatus(SimulationStatus.Scheduled, fireEvent: true);
             }
         }
         internal override void SizeDomain()
@@ -348,7 +348,7 @@ namespace Insight.CFD
                 IsUpToDate = false;
                 RemoveAllEntities(true);
                 Simulation = new CFDSimulation(this);
-                Simulation.SetStatus(SimulationStatus.Initializing, fireEvents: true);
+                Simulation.SetStatus(SimulationStatus.Initializing, fireEvent: true);
                 if (asBackgroundTask)
                     InsightApp.Current.AddWorkUnit(Initialize_DoWork, Initialize_WorkCompleted, "Initializing..." + this.ToString());
                 else
@@ -499,7 +499,7 @@ namespace Insight.CFD
             var gradCriteria = scalarsToAdapt.Select(s => new GradientAdaptionCriterion(s, Settings)).ToList<AdaptionCriterion>();
             // Also refines wherever a tracked mass fraction exceeds 0.0001, not just where it has
             // steep gradients.
-            var valueCriteria = scalarsToAdapt.Select(s => new ValueAdaptionCriterion(s, 0.0001f, AdaptionValueLogic.Greater)).ToList<AdaptionCriterion>();
+            var valueCriteria = scalarsToAdapt.Select(s => new ValueAdaptionCriterion(s, 0.0001f, 2)).ToList<AdaptionCriterion>();
             Settings.AdaptionCriteria = gradCriteria.Concat(valueCriteria).ToList();
 
             Settings.AdaptionType = AdaptionType.DivideAndMerge;

@@ -34,7 +34,7 @@ namespace Insight.CFD {
         internal override void Solve() {
             // The reaction rate is refreshed first. Sn is then solved before Soot, whose source
             // terms read node.Xn.
-            this.Simulation.CombustionModel.CalculateReactionRate(solveVariables: true);
+            this.Simulation.CombustionModel.CalculateReactionRate(true);
             this.Simulation.TransportEquations[Scalar.Sn].Solve();
             this.Simulation.TransportEquations[Scalar.Soot].Solve();
         }

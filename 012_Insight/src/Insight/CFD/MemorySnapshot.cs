@@ -35,8 +35,8 @@ namespace Insight.CFD
             // Stats are refreshed first so the two memory figures read below are current.
             InsightAppSetup.Singleton.UpdatePerformanceStats();
 
-            MemoryUsage = InsightAppSetup.Singleton.MemoryUsage;
-            HeapedMemoryUsage = InsightAppSetup.Singleton.HeapedMemoryUsage;
+            MemoryUsage = (long)InsightAppSetup.Singleton.MemoryUsage;
+            HeapedMemoryUsage = (long)InsightAppSetup.Singleton.HeapedMemoryUsage;
             TimeStamp = DateTime.UtcNow;
             MachineName = Environment.MachineName;
         }

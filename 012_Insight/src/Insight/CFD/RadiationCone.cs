@@ -218,7 +218,7 @@ namespace Insight.CFD
         /// </summary>
         internal void Show(Color color, bool includeCone=true, bool includeRays=false)
         {
-            AppViewModel.Viewport.AddRemoveEntities(GetEntities(color,includeCone,includeRays));
+            AppViewModel.Viewport.AddRemoveEntities(GetEntities(color,includeCone,includeRays), true);
         }
 
         /// <summary>

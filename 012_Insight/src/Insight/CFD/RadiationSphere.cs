@@ -249,7 +249,7 @@ namespace Insight.CFD
         /// </summary>
         internal void Show(Color color, bool includeRays = false)
         {
-            AppViewModel.Viewport.AddRemoveEntities(GetEntities(color, includeRays));
+            AppViewModel.Viewport.AddRemoveEntities(GetEntities(color, includeRays), true);
         }
 
         internal List<Entity> GetEntities(Color color, bool includeRays=false)

@@ -97,10 +97,10 @@ namespace Insight.CFD
                     if (CFDProject.CurrentCFDProject.CustomGasClouds.Any(c => c.Variable.BaseScalar == Scalar.G))
                     {
                         //We need to reevaluate monitor stats
-                        Monitor.SetDataOutOfDate(CFDProject.CurrentCFDProject.MonitorRegions.ToList(), CFDProject.CurrentCFDProject.FireSimulations.ToList()); //This forces monitors to check if null
+                        Monitor.SetDataOutOfDate(CFDProject.CurrentCFDProject.MonitorRegions.ToList<Monitor>(), CFDProject.CurrentCFDProject.FireSimulations.ToList<CFDSimulationWrapper>()); //This forces monitors to check if null
                         // Status is evaluated after the data is marked out of date, so the
                         // monitors recompute rather than reuse old values.
-                        Monitor.EvaluateAllStatus(CFDProject.CurrentCFDProject.MonitorRegions.ToList());
+                        Monitor.EvaluateAllStatus(CFDProject.CurrentCFDProject.MonitorRegions.ToList<Monitor>());
                     }
 
                     // Fires only on a real change with a current project, with null event

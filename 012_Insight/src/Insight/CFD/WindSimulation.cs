@@ -612,7 +612,7 @@ namespace Insight.CFD
 				Simulation.BoundaryConditions.Add(new Pressure(simulation, OctreeBoundary.PlusK, "+k Pressure"));
 				// The ground uses the same speed, reference height and z0 as the inlet, so its
 				// friction velocity matches the inlet profile.
-				Simulation.BoundaryConditions.Add(new Wall(simulation, OctreeBoundary.MinusK, "Bottom Wall", (float)SurfaceRoughness.Value, frictionVelocity: RichardsHoxeyABL.GetUStar((float)WindSpeed.Value, (float)ReferenceHeight.Value, (float)SurfaceRoughness.Value)));
+				Simulation.BoundaryConditions.Add(new Wall(simulation, OctreeBoundary.MinusK, "Bottom Wall", (float)SurfaceRoughness.Value, setUstar: RichardsHoxeyABL.GetUStar((float)WindSpeed.Value, (float)ReferenceHeight.Value, (float)SurfaceRoughness.Value)));
 			}
 			// 20160204: Treat 2D sims as symmetric
 			if (OctreeSettings.Is2D && OctreeSettings.TwoDimType == TwoDimensionalType.XZ)
@@ -627,7 +627,7 @@ namespace Insight.CFD
 			}
 
 			// Geometry walls are given zero roughness, unlike the ground.
-			Simulation.BoundaryConditions.Add(new Wall(simulation, OctreeBoundary.Geometry, "Inner Geometry", 0));
+			Simulation.BoundaryConditions.Add(new Wall(simulation, OctreeBoundary.Geometry, "Inner Geometry", 0f));
 			
 			base.SetBoundaryConditions();
 		}

@@ -278,7 +278,7 @@ namespace Insight.CFD.PostProcessing
 
             // Null placeholders are left out of the octree, so an index into the octree does not
             // match an interval index.
-            Octree = new GeometryOctree(Entities.Where(e => e != null).ToList<Mesh>());
+            Octree = new GeometryOctree(Entities.Where(e => e != null).ToList<Mesh>(), 5, 10);
         }
 
         /// <summary>

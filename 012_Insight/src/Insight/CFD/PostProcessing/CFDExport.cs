@@ -238,7 +238,7 @@ namespace Insight.CFD.PostProcessing
                             ")[m3]";
                 }
 
-                List<CFDSimulationWrapper> sims = CFDSimulationWrapper.GetCompletedSimulations<InflowSimulation>(CFDProject.CurrentCFDProject.InflowSimulations).ToList();
+                List<CFDSimulationWrapper> sims = CFDSimulationWrapper.GetCompletedSimulations<InflowSimulation>(CFDProject.CurrentCFDProject.InflowSimulations).ToList<CFDSimulationWrapper>();
 
                 // Eight fixed fields, time plus seven volumes, followed by one field per custom
                 // cloud.

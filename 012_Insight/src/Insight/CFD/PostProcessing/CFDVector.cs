@@ -7,6 +7,7 @@ using devDept.Eyeshot.Labels;
 using Insight.Common;
 using Insight.Maths;
 using Insight.Octrees;
+using Insight.ViewModels;
 using Insight.PostProcessing;
 using Insight.UserInterface;
 using devDept.Geometry;
@@ -251,7 +252,7 @@ namespace Insight.CFD.PostProcessing
 					// node is already flagged, the pair is skipped.
 					if (!plnes[j].Flag && !vlnes[j].Flag)
 					{
-						iNode = new InterpolatedNode(plnes[j], vlnes[j], p, i);
+						iNode = new InterpolatedNode(plnes[j], vlnes[j], p, i, null);
 
 						uMS = iNode.InterpolateValue(getU);
 						vMS = iNode.InterpolateValue(getV);

@@ -167,7 +167,7 @@ namespace Insight.CFD.PostProcessing
 						if (edgePoints[0] != allPoints.Last()) {
 							allPoints.AddRange(edgePoints);
 						} else {
-							allPoints.AddRange(edgePoints.GetRange(start: 1, count: edgePoints.Count - 1));
+							allPoints.AddRange(edgePoints.GetRange(1, edgePoints.Count - 1));
 						}
 					}
 				} else {

@@ -4,6 +4,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using iTextSharp.text;
+using Utilities = Insight.Common.Utilities;
 using Insight.UserInterface.RiskAnalysis;
 using System;
 using System.Collections.Generic;

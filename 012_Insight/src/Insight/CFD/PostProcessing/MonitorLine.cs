@@ -168,8 +168,8 @@ namespace Insight.CFD.PostProcessing
         internal MonitorLine(double x1, double y1, double z1, double x2, double y2, double z2, string name = null) : this(name)
         {
             // Coordinates passed to this constructor are always taken as meters.
-            Point1 = new LengthPoint3D(x1, y1, z1, LengthUnit.meters, LengthPointDisplayUnit.Meters);
-            Point2 = new LengthPoint3D(x2, y2, z2, LengthUnit.meters, LengthPointDisplayUnit.Meters);
+            Point1 = new LengthPoint3D(x1, y1, z1, LengthUnit.meters);
+            Point2 = new LengthPoint3D(x2, y2, z2, LengthUnit.meters);
             // Entities are built only after both points are set, so the line never spans old and
             // new endpoints.
             Entities = GenerateEntities(EntityColor);
@@ -321,7 +321,7 @@ namespace Insight.CFD.PostProcessing
             copy.AddToDb();
 
             //Change tree view by firing the PropertyChanged event
-            NotifyPropertyChanged.Raise(PropertyChanged, Project.Current, "MonitorLines");
+            NotifyPropertyChanged.Raise(PropertyChanged, InFlux.Project.Current, "MonitorLines");
             return copy;
         }
 

@@ -202,7 +202,7 @@ namespace Insight.CFD.PostProcessing
         {
             var previewEntities = GenerateEntities(Color.Red);
             // The preview is drawn in red on the preview layer, apart from the monitor entities.
-            InFlux.ViewModels.AppViewModel.Viewport.AddRemoveEntities(previewEntities, InFlux.ViewModels.AppViewModel.Viewport.PreviewLayer);
+            InFlux.ViewModels.AppViewModel.Viewport.AddRemoveEntities(previewEntities, InFlux.ViewModels.AppViewModel.Viewport.PreviewLayer, true);
 
             if (PreviewLabel != null)
             {
@@ -222,7 +222,7 @@ namespace Insight.CFD.PostProcessing
                 RemoveEntities();
                 MonitorGroup.NotifyGroupChanged();
                 InFlux.ViewModels.AppViewModel.Viewport.RemoveLabel(MonitorLabel);
-                Monitor.UpdateActiveWindows(this);
+                Monitor.UpdateActiveWindows(this, false);
                 AppViewModel.InvalidateViewport();
                 InFlux.Project.Current.NotifyDisplayObjectsChanged();
             }
@@ -503,8 +503,10 @@ namespace Insight.CFD.PostProcessing
 
         internal void CreateInfoLabel()
         {
-            InfoLabel = ProjectOptions.DefaultLabel(AnchorPoint, GetInfoString(), new Vector2D(-30, 0),
-                foreColor: Color.White, backColor: Color.FromArgb(150, Color.Black), fontStyle: FontStyle.Bold);
+            InfoLabel = ProjectOptions.DefaultLabel(AnchorPoint, GetInfoString(), new Vector2D(-30, 0));
+            InfoLabel.Color = Color.White;
+            InfoLabel.FillColor = Color.FromArgb(150, Color.Black);
+            InfoLabel.Font = new Font(InfoLabel.Font, FontStyle.Bold);
             InfoLabel.Alignment = System.Drawing.ContentAlignment.TopRight;
             InfoLabel.Selectable = false;
         }
@@ -629,7 +631,7 @@ namespace Insight.CFD.PostProcessing
             if (fullUpdate)
                 SetDataOutOfDate();
 
-            Regen();
+            Regen(null);
         }
 
         public void Highlight(bool on, bool othersOff = true)

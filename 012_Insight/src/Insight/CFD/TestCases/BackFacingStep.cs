@@ -107,7 +107,7 @@ namespace Insight.CFD.TestCases
       Layer layer = new Layer("Step", Color.FromArgb(150, Color.DarkBlue));
       AppViewModel.Viewport.Layers.Add(layer);
       insightMesh.LayerIndex = AppViewModel.Viewport.Layers.IndexOf(layer);
-      AppViewModel.Viewport.AddRemoveEntities(insightMesh, layer);
+      AppViewModel.Viewport.AddRemoveEntities(insightMesh, layer, true);
 
       Geometry = new Insight.Geometry.Geometry(insightMesh, layer);
       Project.Current.Geometry.Add(Geometry);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using Insight.Common.Units;
+using Insight.Maths;
 using Insight.Octrees;
 using System.ComponentModel;
 using Insight.Common;

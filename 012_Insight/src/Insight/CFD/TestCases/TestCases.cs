@@ -202,7 +202,7 @@ namespace Insight.CFD.TestCases
 				SimulationWrapper.Simulation.BoundaryConditions.Remove(minusKBoundary);
 			
 			}
-			BoundaryCondition plusKWall = new Wall(SimulationWrapper.Simulation, OctreeBoundary.PlusK, "Top Wall", 0);
+			BoundaryCondition plusKWall = new Wall(SimulationWrapper.Simulation, OctreeBoundary.PlusK, "Top Wall", 0f);
 			SimulationWrapper.Simulation.BoundaryConditions.Add(plusKWall);
 
 			// The first condition on each j face is removed before the replacements below are
@@ -216,12 +216,12 @@ namespace Insight.CFD.TestCases
 			BoundaryCondition plusJBC, minusJBC;
 			if (DimType == DimensionType.ThreeDimensional)
 			{
-				plusJBC = new Wall(SimulationWrapper.Simulation, OctreeBoundary.PlusJ, "+j Wall", 0);
-				minusJBC = new Wall(SimulationWrapper.Simulation, OctreeBoundary.MinusJ, "-j Wall", 0);
+				plusJBC = new Wall(SimulationWrapper.Simulation, OctreeBoundary.PlusJ, "+j Wall", 0f);
+				minusJBC = new Wall(SimulationWrapper.Simulation, OctreeBoundary.MinusJ, "-j Wall", 0f);
 			} 
 			else if (DimType == DimensionType.HalfThreeDimensional)
 			{
-				plusJBC = new Wall(SimulationWrapper.Simulation, OctreeBoundary.PlusJ, "+j Wall", 0);
+				plusJBC = new Wall(SimulationWrapper.Simulation, OctreeBoundary.PlusJ, "+j Wall", 0f);
 				minusJBC = new Symmetry(SimulationWrapper.Simulation, OctreeBoundary.MinusJ, "-j Symmetry");
 			}
 			else if (Is2D)

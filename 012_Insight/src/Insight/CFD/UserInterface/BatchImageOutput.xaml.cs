@@ -294,7 +294,7 @@ using Ookii.Dialogs.Wpf;
                 }
             }
             // show the notification window
-            InsightApp.Current.NewNotificationWindow("Batch Image Output", "Starting Output...", this, useProgressBar: true);
+            InsightApp.Current.NewNotificationWindow("Batch Image Output", "Starting Output...", this, indeterminateProgressBar: false);
             // Removed again in OutputWorkComplete.
             InsightApp.Current.NotificationWindow.CancelButtonClick += BactchOutputCancel_Click;
         }

@@ -1384,7 +1384,7 @@ namespace Insight.CFD.UserInterface
             try
             {
                 Simulation.CopyConvergenceDataToClipboard();
-                InsightApp.NewPunchyNotificationWindow("Copy complete", "Residuals copy successful", autoCloseTime: 2, owner: this);
+                InsightApp.NewPunchyNotificationWindow("Copy complete", "Residuals copy successful", secs: 2, owner: this);
             }
             catch (Exception)
             {

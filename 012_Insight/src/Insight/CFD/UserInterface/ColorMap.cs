@@ -187,6 +187,8 @@ namespace Insight.CFD.UserInterface
         /// </summary>
         internal ColorMap(Insight.UserInterface.ColorMap another) : base(another) { }
 
+        internal ColorMap(Insight.UserInterface.Colormap map, int numIntervals) : base(map, numIntervals) { }
+
         /// <summary>
         /// Falls back to 0..1 when the variable or wrapper is null, or when the variable is not
         /// among the wrapper's observable variables. MinValue and MaxValue are raised only in auto

@@ -40,7 +40,7 @@ namespace Insight.CFD.UserInterface
             Icon = BitmapFrame.Create(new Uri("pack://application:,,," + InsightProductSettings.Icon[InsightAppSetup.ThisProduct]));
 
             // This only warns; nothing is refreshed until the user presses Update.
-            if (!Monitor.EvaluateAllStatus(MonitorRegion.AllInProject(), CFDProject.CurrentCFDProject.FireAndInflowSimulations.ToList()))
+            if (!Monitor.EvaluateAllStatus(MonitorRegion.AllInProject(), CFDProject.CurrentCFDProject.FireAndInflowSimulations.ToList<CFDSimulationWrapper>()))
             {
                 InsightApp.IssueInfo("Some data for the monitor regions is not up to date.\n\nTo update the data, press 'Update'.", "Monitor Region Data");
             }

@@ -211,7 +211,7 @@ namespace Insight.CFD.UserInterface
                 List<CFDSimulationWrapper> lines = CFDProject.CurrentCFDProject.AllCompletedSimulations.ToList();
                 if (AutoHide)
                 {
-                    lines = lines.Where(s => s.HasDataFor(SelectedVariable, includeHidden: false)).ToList();
+                    lines = lines.Where(s => s.HasDataFor(SelectedVariable)).ToList();
                 }
                 return lines;
             }

@@ -222,7 +222,7 @@ namespace Insight.CFD.UserInterface
 			string path = Insight.Export.Export.ExportDialog(new[] { ExportFileTypes.Excel });
 			if (path != null)
 			{
-				InsightApp.Current.NewNotificationWindow("Data Export", "Exporting monitor surface data...", this, doEvents: true);
+				InsightApp.Current.NewNotificationWindow("Data Export", "Exporting monitor surface data...", this);
 				InsightApp.Current.NotificationWindow.SetProgressBarIndeterminate(true);
 
 				// Kept in a field because both worker handlers read it.
@@ -389,8 +389,8 @@ namespace Insight.CFD.UserInterface
 
 		private void buttonExceedance_Click(object sender, RoutedEventArgs e)
 		{
-			// Opens on the resultant variable.
-			var exceedanceWindow = new MonitorExceedanceWindow((int)MonitorSurface.Variables.Resultant);
+			// Opens on the surfaces tab with this window's selection.
+			var exceedanceWindow = new MonitorExceedanceWindow(dataHeader);
 			exceedanceWindow.Show();
 		}
 

@@ -319,7 +319,7 @@ namespace Insight.CFD.UserInterface
         }
         private void buttonImport_Click(object sender, RoutedEventArgs e)
         {
-            CFDProject.CurrentCFDProject.ImportFluidDatabase();
+            CFDProject.CurrentCFDProject.ImportFluidDatabase(null);
         }
         private void buttonExport_Click(object sender, RoutedEventArgs e)
         {

@@ -69,7 +69,7 @@ namespace Insight.CFD.UserInterface
             {
                 try
                 {
-                    SimulationWrapper.ViewInController();
+                    SimulationWrapper.ViewInController(null);
                 }
                 catch (System.Exception)
                 {
