@@ -27,7 +27,7 @@ namespace PilotIcePlugin
     /// </summary>
     [Export(typeof(IDataPlugin))]
     [Export(typeof(IStorageContextMenu))]
-    public class ModifyObjectsPlugin : IStorageContextMenu, IHandle<UnloadedEventArgs>
+    public class ModifyObjectsPlugin : IDataPlugin, IStorageContextMenu, IHandle<UnloadedEventArgs>
     {
         #region Private fields
 
@@ -195,11 +195,6 @@ namespace PilotIcePlugin
 
         public void BuildContextMenu(IMenuHost menuHost, IEnumerable<IStorageDataObject> selection)
         {
-            if (!existsSAPublicationSettings)
-            {
-                return;
-            }
-
             var selectionObject = selection.FirstOrDefault();
             if (selectionObject == null)
                 return;
@@ -276,7 +271,7 @@ namespace PilotIcePlugin
             if (form != null)
             {
                 form.ShowInTaskbar = true;
-                form.Show(new WindowWrapper(ptr));
+                form.Show(ptr == IntPtr.Zero ? null : new WindowWrapper(ptr));
             }
             Dispatcher.Run();
         }

@@ -1,5 +1,4 @@
 using Ascon.Pilot.SDK;
-using Ascon.Pilot.SDK.Menu;
 using System;
 
 namespace PilotIcePlugin

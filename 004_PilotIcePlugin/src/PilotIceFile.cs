@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using CommonPlugin;
 using Ascon.Pilot.SDK;
 using System.IO;
-using Ascon.Pilot.SDK.Menu;
+using IDataObject = Ascon.Pilot.SDK.IDataObject;
 
 namespace PilotIcePlugin
 {

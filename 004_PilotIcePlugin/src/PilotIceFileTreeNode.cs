@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Ascon.Pilot.SDK.Menu;
 using CommonPlugin;
 
 namespace PilotIcePlugin
