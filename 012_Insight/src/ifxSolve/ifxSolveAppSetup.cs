@@ -4,6 +4,7 @@ using Insight;
 using Insight.CFD;
 using ifxSolve.ViewModels;
 using InFlux;
+using Project = InFlux.Project;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using System.IO;

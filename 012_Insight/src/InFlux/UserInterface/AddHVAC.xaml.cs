@@ -244,7 +244,7 @@ namespace InFlux.UserInterface
                     Temperature = new Temperature(template.Temperature);
                 }
                 // Index 0 is Wall Exhaust and 1 is Set Value, matching the XAML order.
-                cboxTemperature.SelectedIndex = Inflow.TemperatureType == TemperatureOptions.WallExhaust ? 0 : 1;
+                cboxTemperature.SelectedIndex = Inflow.TemperatureType == TemperatureOptions.Ambient ? 0 : 1;
 
                 if (template.FlowSurface is CircularInflow)
                 {

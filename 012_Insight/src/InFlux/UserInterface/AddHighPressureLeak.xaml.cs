@@ -12,6 +12,7 @@ using Insight.Common.Units;
 using Insight.CFD;
 using Insight.Maths;
 using Insight.ViewModels;
+using Pressure = Insight.Common.Units.Pressure;
 
 namespace InFlux.UserInterface
 {

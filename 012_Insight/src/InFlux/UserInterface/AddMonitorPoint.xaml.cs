@@ -325,7 +325,7 @@ namespace InFlux.UserInterface
                 : Utilities.MakeNameUnique(
                     "Group " + (CFDProject.CurrentCFDProject.MonitorGroups.Count + 1),
                     CFDProject.CurrentCFDProject.MonitorGroups.Select(g => g.Name).ToList()),
-                true, Utilities.GetRandomColor(ColorScheme.Bright, 128));
+                Utilities.GetRandomColor(ColorScheme.Bright, 128));
             CFDProject.CurrentCFDProject.MonitorGroups.Add(newGroup);
             MonitorGroup.UpdateActiveWindows(newGroup, true);
             CFDProject.CurrentCFDProject.NotifyDisplayObjectsChanged();

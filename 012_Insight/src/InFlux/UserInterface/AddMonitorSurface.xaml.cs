@@ -49,7 +49,7 @@ namespace InFlux.UserInterface
             set
             {
                 selectedEmissivity = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(SelectedEmissivity) );
                 // NaN marks "User-Defined". Picking it leaves Emissivity at its current value so
                 // the user can type their own.
                 if ( !Double.IsNaN( SelectedEmissivity.Value ) )
@@ -107,7 +107,7 @@ namespace InFlux.UserInterface
             set 
             { 
                 color = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(Color) );
             }
         }
         MonitorGroup group;
@@ -117,7 +117,7 @@ namespace InFlux.UserInterface
             set
             {
                 group = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(Group) );
             }
         }
         public MonitorPurpose Purpose { get => MonitorPurpose.DataCollection; }
@@ -149,8 +149,8 @@ namespace InFlux.UserInterface
             if (MonitorSurface != null)
             {
                 // Repaint is skipped because the context is replaced immediately afterwards.
-                AppViewModel.Viewport.RemoveLabel(MonitorSurface.MonitorLabel, repaint: false);
-                AppViewModel.Viewport.RemoveLabel(MonitorSurface.PreviewLabel, repaint: false);
+                AppViewModel.Viewport.RemoveLabel(MonitorSurface.MonitorLabel, autoInvalidateViewport: false);
+                AppViewModel.Viewport.RemoveLabel(MonitorSurface.PreviewLabel, autoInvalidateViewport: false);
                 lastName = MonitorSurface.Name;
             }
 
@@ -177,14 +177,14 @@ namespace InFlux.UserInterface
             // MakeNameUnique covers a collision such as "Group 01" and "Group 03" remaining after
             // a deletion.
             var newGroup = new MonitorGroup(
-                name: Utilities.MakeNameUnique(
+                groupName: Utilities.MakeNameUnique(
                     "Group " + (CFDProject.CurrentCFDProject.MonitorGroups.Count + 1).ToString("00"),
                     CFDProject.CurrentCFDProject.MonitorGroups.Select(g => g.Name).ToList()
                     ),
-                color: Utilities.GetRandomColor( ColorScheme.Bright, 128 ) );
+                groupColor: Utilities.GetRandomColor( ColorScheme.Bright, 128 ) );
             CFDProject.CurrentCFDProject.MonitorGroups.Add( newGroup );
             MonitorGroup.UpdateActiveWindows( newGroup, true );
-            CFDProject.CurrentCFDProject.NotifyDisplayObjectsChanged( force: true);
+            CFDProject.CurrentCFDProject.NotifyDisplayObjectsChanged( fireEvent: true);
             // The group is assigned last, so it is already in the project's list when it becomes
             // the selection.
             Group = newGroup;

@@ -131,9 +131,9 @@ namespace InFlux.UserInterface
 
                 List<PostVariable> workingList = new List<PostVariable>();
                 if (comboBoxAutoInclude.SelectedIndex == 0)
-                    workingList = PostVariable.GetAllPostVariables(CFDProject.CurrentCFDProject.InflowSimulations.ToList());
+                    workingList = PostVariable.GetAllPostVariables(CFDProject.CurrentCFDProject.InflowSimulations.ToList<CFDSimulationWrapper>());
                 else if (comboBoxAutoInclude.SelectedIndex == 1)
-                    workingList = PostVariable.GetAllPostVariables(CFDProject.CurrentCFDProject.FireSimulations.ToList());
+                    workingList = PostVariable.GetAllPostVariables(CFDProject.CurrentCFDProject.FireSimulations.ToList<CFDSimulationWrapper>());
                 else if (comboBoxAutoInclude.SelectedIndex == 2)
                     workingList = PostVariable.GetAllPostVariables(CFDProject.CurrentCFDProject.VentilationSimulations.ToList());
                 else

@@ -31,7 +31,7 @@ namespace InFlux.UserInterface
             set
             {
                 riskContour = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(RiskContour) );
             }
         }
 
@@ -47,7 +47,7 @@ namespace InFlux.UserInterface
                 // because its Plane is overwritten from the chosen plane's normal.
                 RiskContour.Plane = new Insight.Maths.SimplePlane( selectedUserPlane.Plane.AxisZ );
                 CurrentCoordinateString = selectedUserPlane.CoordinateString;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(SelectedUserPlane) );
                 NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, "CurrentCoordinateString" );
             }
         }
@@ -59,7 +59,7 @@ namespace InFlux.UserInterface
             set
             {
                 currentCoordinateString = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(CurrentCoordinateString) );
             }
         }
 
@@ -113,7 +113,7 @@ namespace InFlux.UserInterface
             var lastContour = RiskContour;
             if (lastContour != null)
             {
-                AppViewModel.Viewport.RemoveLabel(lastContour.PreviewLabel, repaint: false);
+                AppViewModel.Viewport.RemoveLabel(lastContour.PreviewLabel, autoInvalidateViewport: false);
             }
 
             // The linked path leaves SelectedUserPlane and CurrentCoordinateString as they were;

@@ -27,7 +27,7 @@ namespace InFlux.UserInterface
             set
             {
                 riskIsosurface = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(RiskIsosurface) );
             }
         }
 
@@ -46,7 +46,7 @@ namespace InFlux.UserInterface
             set
             {
                 minValue = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(MinValue) );
             }
         }
         double maxValue;
@@ -56,7 +56,7 @@ namespace InFlux.UserInterface
             set
             {
                 maxValue = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(MaxValue) );
             }
         }
 
@@ -67,7 +67,7 @@ namespace InFlux.UserInterface
             set
             {
                 color = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(Color) );
             }
         }
 
@@ -78,7 +78,7 @@ namespace InFlux.UserInterface
             set
             {
                 autoColor = value;
-                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this );
+                NotifyPropertyChanged.RaiseFromUI( PropertyChanged, this, nameof(AutoColor) );
             }
         }
 
@@ -106,7 +106,7 @@ namespace InFlux.UserInterface
             var lastIsosurface = RiskIsosurface;
             if (lastIsosurface != null)
             {
-                AppViewModel.Viewport.RemoveLabel(lastIsosurface.PreviewLabel, repaint: false);
+                AppViewModel.Viewport.RemoveLabel(lastIsosurface.PreviewLabel, autoInvalidateViewport: false);
             }
 
             if (linkToPrevious && lastIsosurface != null)

@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using devDept.Geometry;
+using ColorMap = Insight.CFD.UserInterface.ColorMap;
 
 namespace InFlux.UserInterface
 {

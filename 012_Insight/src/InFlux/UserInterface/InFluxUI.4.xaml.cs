@@ -333,7 +333,7 @@ namespace InFlux.UserInterface
             // TemperatureOptions.SetValue. Negative values are rejected and zero is accepted. A
             // new Temperature is built from the form value rather than sharing the form's
             // instance.
-            if (hvac.Type == HVACType.Active && addHVACUserControl.cboxTemperature.SelectedIndex == 1)
+            if (hvac.Type == HVACType.ActiveInlet && addHVACUserControl.cboxTemperature.SelectedIndex == 1)
             {
                 if (addHVACUserControl.Temperature == null || addHVACUserControl.Temperature.Value < 0)
                 {
@@ -417,7 +417,7 @@ namespace InFlux.UserInterface
             }
             else
             {
-                entity.RegenInBackground();
+                entity.RegenInBackground(null);
             }
 
             // The counts are taken after AddToContainer. A count of one hands the legend to this
@@ -535,7 +535,7 @@ namespace InFlux.UserInterface
             }
             else
             {
-                contour.RegenInBackground();
+                contour.RegenInBackground(null);
             }
 
             if (Project.Current.AllCFDVisuals.Count == 1)
@@ -625,7 +625,7 @@ namespace InFlux.UserInterface
             }
             else
             {
-                iso.RegenInBackground();
+                iso.RegenInBackground(null);
             }
 
             if (Project.Current.AllCFDVisuals.Count == 1)
@@ -704,7 +704,7 @@ namespace InFlux.UserInterface
             }
             else
             {
-                iso.RegenInBackground();
+                iso.RegenInBackground(null);
             }
 
             addIsosurfaceUserControl.CreateNewDataContext();
@@ -752,7 +752,7 @@ namespace InFlux.UserInterface
             }
             else
             {
-                lines.RegenInBackground();
+                lines.RegenInBackground(null);
             }
 
             addStreamlinesUserControl.CreateNewDataContext();

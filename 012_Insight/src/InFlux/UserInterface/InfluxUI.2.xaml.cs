@@ -723,7 +723,7 @@ namespace InFlux.UserInterface
 
             AppViewModel.InvalidateViewport();
             AppViewModel.InvalidateViewport();
-            RenderingViewModel.ToggleOrigin();
+            RenderingViewModel.ToggleOrigin(null);
             
             inflowExpander.IsExpanded = false;
 
@@ -755,20 +755,20 @@ namespace InFlux.UserInterface
             var scount = simulation.Simulation.Octree;
             simulation.InitializationComplete -= this.InfluxUI_InitializationComplete;
 
-            simulation.ViewInController();
+            simulation.ViewInController(null);
             simulation.OctreeVisible = true;
         }
 
         /// <summary>
         /// Stays subscribed through other states and detaches only when the simulation reaches
-        /// Complete.
+        /// AwakeForPost, solved and open for post-processing.
         /// </summary>
         private void InfluxUI_StateChanged(object sender, EventArgs e)
         {
             var simulation = sender as CFDSimulationWrapper;
             switch (simulation.State)
             {
-                case SimulationState.Complete:
+                case SimulationState.AwakeForPost:
                     simulation.StateChanged -= this.InfluxUI_StateChanged;
                     var scount = simulation.Simulation.Octree;
                     break;
@@ -825,19 +825,19 @@ namespace InFlux.UserInterface
             {
                 var simulation = sender as FlowAroundBluffBody;
 
-                simulation.SimulationWrapper.Initialize(waitForCompletion: true);
+                simulation.SimulationWrapper.Initialize(asBackgroundTask: false);
 
                 simulation.SimulationWrapper.InitializationComplete += SimulationWrapper_InitializationComplete;
 
-                if (simulation.DimType == DimensionType.Thin2D)
+                if (simulation.DimType == DimensionType.TwoDimensionalXY)
                     cameraIndex = 0;
             }
 
             RenderingViewModel.ProjectionChange(projectionType.Orthographic);
 
             // Two toggles leave the origin display as it was before.
-            RenderingViewModel.ToggleOrigin();
-            RenderingViewModel.ToggleOrigin();
+            RenderingViewModel.ToggleOrigin(null);
+            RenderingViewModel.ToggleOrigin(null);
 
             Project.Current.SelectedCamera = Project.Current.CameraList[cameraIndex];
         }
@@ -856,19 +856,19 @@ namespace InFlux.UserInterface
             {
                 var simulation = sender as FlowAroundBluffBody;
 
-                simulation.SimulationWrapper.Initialize(waitForCompletion: true);
+                simulation.SimulationWrapper.Initialize(asBackgroundTask: false);
 
                 simulation.SimulationWrapper.InitializationComplete += SimulationWrapper_InitializationComplete;
 
-                if (simulation.DimType == DimensionType.Thin2D)
+                if (simulation.DimType == DimensionType.TwoDimensionalXY)
                     cameraIndex = 0;
             }
 
             RenderingViewModel.ProjectionChange(projectionType.Orthographic);
 
             // Two toggles leave the origin display as it was before.
-            RenderingViewModel.ToggleOrigin();
-            RenderingViewModel.ToggleOrigin();
+            RenderingViewModel.ToggleOrigin(null);
+            RenderingViewModel.ToggleOrigin(null);
 
             Project.Current.SelectedCamera = Project.Current.CameraList[cameraIndex];
             ZoomFit();

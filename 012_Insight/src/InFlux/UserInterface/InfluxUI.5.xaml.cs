@@ -60,7 +60,7 @@ namespace InFlux.UserInterface
             newMonitor.Group = addMonitorLineUserControl.Group;
             newMonitor.Purpose = addMonitorPointUserControl.Purpose;
             MonitorGroup.NotifyGroupChanged();
-            Monitor.UpdateActiveWindows(newMonitor);
+            Monitor.UpdateActiveWindows(newMonitor, true);
 
             // Re-set data context
             addMonitorLineUserControl.CreateNewDataContext();
@@ -96,7 +96,7 @@ namespace InFlux.UserInterface
             newMonitorSurface.AddToContainer();
             newMonitorSurface.Group = addMonitorSurfaceUserControl.Group;
             MonitorGroup.NotifyGroupChanged();
-            Monitor.UpdateActiveWindows(newMonitorSurface);
+            Monitor.UpdateActiveWindows(newMonitorSurface, true);
 
             // Re-set data context
             addMonitorSurfaceUserControl.CreateNewDataContext();
@@ -127,7 +127,7 @@ namespace InFlux.UserInterface
             newMonitor.AddToContainer();
             newMonitor.Group = addAddMonitorRegionUserControl.Group;
             MonitorGroup.NotifyGroupChanged();
-            Monitor.UpdateActiveWindows(newMonitor);
+            Monitor.UpdateActiveWindows(newMonitor, true);
 
             // Re-set data context
             addAddMonitorRegionUserControl.CreateNewDataContext();
@@ -166,7 +166,7 @@ namespace InFlux.UserInterface
 
             // Add group to the project
             Project.Current.MonitorGroups.Add(newGroup);
-            MonitorGroup.UpdateActiveWindows(newGroup);
+            MonitorGroup.UpdateActiveWindows(newGroup, true);
 
             // Re-set data context
             addMonitorGroupUserControl.CreateNewDataContext();
@@ -266,11 +266,11 @@ namespace InFlux.UserInterface
             }
             else if (newRisk.IncludeDispersionSimulations)
             {
-                simulations = Project.Current.InflowSimulations.ToList();
+                simulations = Project.Current.InflowSimulations.ToList<CFDSimulationWrapper>();
             }
             else if (newRisk.IncludeFireSimulations)
             {
-                simulations = Project.Current.FireSimulations.ToList();
+                simulations = Project.Current.FireSimulations.ToList<CFDSimulationWrapper>();
             }
             else
             {

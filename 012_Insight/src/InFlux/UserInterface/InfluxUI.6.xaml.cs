@@ -22,6 +22,8 @@ using Microsoft.Win32;
 
 using System.Windows.Shell;
 using InFlux.ViewModels;
+using AppViewModel = InFlux.ViewModels.AppViewModel;
+using Monitor = Insight.CFD.PostProcessing.Monitor;
 using System.Collections.ObjectModel;
 
 namespace InFlux.UserInterface 
@@ -158,7 +160,7 @@ namespace InFlux.UserInterface
         private void menuItemSetProjectDefaults_Click(object sender, RoutedEventArgs e)
         {
             // Settings revert at once, with no confirmation.
-            Project.Current.ProjectSettings.RevertToDefaults();
+            Project.Current.ProjectSettings.RevertToDefaults(null);
         }
 
 
@@ -316,7 +318,7 @@ namespace InFlux.UserInterface
         {
             for (int i = 0; i < Project.Current.Geometry.Count; i++)
             {
-                Project.Current.Geometry[i].Lighten();
+                Project.Current.Geometry[i].Lighten(null);
             }
         }
 
@@ -327,7 +329,7 @@ namespace InFlux.UserInterface
         {
             for (int i = 0; i < Project.Current.Geometry.Count; i++)
             {
-                Project.Current.Geometry[i].Darken();
+                Project.Current.Geometry[i].Darken(null);
             }
         }
 
@@ -692,7 +694,7 @@ namespace InFlux.UserInterface
                 // item out of this same list. Counting up would skip every other item.
                 for (int i = Project.Current.Contours.Count - 1; i >= 0; i--)
                 {
-                    Project.Current.Contours[i].Remove();
+                    Project.Current.Contours[i].Remove(null);
                 }
             }
             AppViewModel.HoldViewportInvalidate = false;
@@ -712,7 +714,7 @@ namespace InFlux.UserInterface
                 // Counting down keeps lower indices valid while each Remove may shrink this list.
                 for (int i = Project.Current.RiskContours.Count - 1; i >= 0; i--)
                 {
-                    Project.Current.RiskContours[i].Remove();
+                    Project.Current.RiskContours[i].Remove(null);
                 }
             }
             AppViewModel.HoldViewportInvalidate = false;
@@ -732,7 +734,7 @@ namespace InFlux.UserInterface
                 // Counting down keeps lower indices valid while each Remove may shrink this list.
                 for (int i = Project.Current.RiskIsosurfaces.Count - 1; i >= 0; i--)
                 {
-                    Project.Current.RiskIsosurfaces[i].Remove();
+                    Project.Current.RiskIsosurfaces[i].Remove(null);
                 }
             }
             AppViewModel.HoldViewportInvalidate = false;
@@ -752,7 +754,7 @@ namespace InFlux.UserInterface
                 // Counting down keeps lower indices valid while each Remove may shrink this list.
                 for (int i = Project.Current.Vectors.Count - 1; i >= 0; i--)
                 {
-                    Project.Current.Vectors[i].Remove();
+                    Project.Current.Vectors[i].Remove(null);
                 }
             }
             AppViewModel.HoldViewportInvalidate = false;
@@ -772,7 +774,7 @@ namespace InFlux.UserInterface
                 // Counting down keeps lower indices valid while each Remove may shrink this list.
                 for (int i = Project.Current.Isosurfaces.Count - 1; i >= 0; i--)
                 {
-                    Project.Current.Isosurfaces[i].Remove();
+                    Project.Current.Isosurfaces[i].Remove(null);
                 }
             }
             AppViewModel.HoldViewportInvalidate = false;
@@ -791,7 +793,7 @@ namespace InFlux.UserInterface
                 // Counting down keeps lower indices valid while each Remove may shrink this list.
                 for (int i = Project.Current.Streamlines.Count - 1; i >= 0; i--)
                 {
-                    Project.Current.Streamlines[i].Remove();
+                    Project.Current.Streamlines[i].Remove(null);
                 }
             }
             AppViewModel.HoldViewportInvalidate = false;

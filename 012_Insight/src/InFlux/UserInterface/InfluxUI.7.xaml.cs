@@ -60,7 +60,7 @@ namespace InFlux.UserInterface
             AppViewModel.HoldViewportInvalidate = true;
             // ToList passes a copy, so Monitor.Remove never walks the live MonitorSurfaces
             // collection while items leave it.
-            if (ok) Monitor.Remove(Project.Current.MonitorSurfaces.ToList());
+            if (ok) Monitor.Remove(Project.Current.MonitorSurfaces.ToList<Monitor>());
             AppViewModel.HoldViewportInvalidate = false;
             AppViewModel.InvalidateViewport();
         }
@@ -70,7 +70,7 @@ namespace InFlux.UserInterface
             bool ok = CheckRemoveAll("monitor regions");
 
             AppViewModel.HoldViewportInvalidate = true;
-            if (ok) Monitor.Remove(Project.Current.MonitorRegions.ToList());
+            if (ok) Monitor.Remove(Project.Current.MonitorRegions.ToList<Monitor>());
             AppViewModel.HoldViewportInvalidate = false;
             AppViewModel.InvalidateViewport();
         }

@@ -4,6 +4,8 @@ using Insight.CFD.PostProcessing;
 using Insight.CFD.UserInterface;
 using Insight.ViewModels;
 using InFlux.ViewModels;
+using AppViewModel = InFlux.ViewModels.AppViewModel;
+using Monitor = Insight.CFD.PostProcessing.Monitor;
 using Microsoft.Win32;
 using Ookii.Dialogs.Wpf;
 using System;

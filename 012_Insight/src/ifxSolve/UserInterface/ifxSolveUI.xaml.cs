@@ -526,7 +526,7 @@ namespace ifxSolve.UserInterface
             // Opens the scheduler's current simulation, not the row that was double-clicked.
             if (scheduler.CurrentSimulationWrapper != null)
             {
-                scheduler.CurrentSimulationWrapper.ViewInController();
+                scheduler.CurrentSimulationWrapper.ViewInController(null);
             }
         }
 
