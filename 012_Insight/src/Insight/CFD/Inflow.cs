@@ -1048,7 +1048,7 @@ namespace Insight.CFD
 			var normalInOctree = Utilities.FromGlobalToOctree(this.FlowSurface.Normal, angleFromX);
 			// The inlet velocity vector is the normal rotated into the octree frame, scaled by the
 			// boundary speed.
-			var inflowInlet = new Inlet(simulation, reference, Name + " Inlet Boundary", normalInOctree * (float)this.BoundaryConditionVelocity.Value, (float)this.BoundaryConditionTemperature.Value, this.Fluid);
+			var inflowInlet = new Inlet(simulation, reference, Name + " Inlet Boundary", new Maths.Vector3F(normalInOctree * (float)this.BoundaryConditionVelocity.Value), (float)this.BoundaryConditionTemperature.Value, this.Fluid);
 			return new List<BoundaryCondition>() { inflowInlet };
 		}
 

@@ -588,7 +588,7 @@ namespace Insight.CFD.PostProcessing
 
             for (int i = 0; i < 4; i++)
             {
-                vertices.Add(v.GetFaceNode(face, i).Position);
+                vertices.Add((Point3D)v.GetFaceNode(face, i).Position);
                 if (normalDirection == 0)
                     vertices[start + i].X = PlaneOffset.Value;
                 if (normalDirection == 1)

@@ -273,7 +273,7 @@ namespace Insight.CFD.PostProcessing
 						}
 
 						// Point and vector are added together so the two lists stay index-aligned.
-						points.Add(iNode.Position);
+						points.Add((Point3D)iNode.Position);
 						vectors.Add(new Vector3D(uMS, vMS, wMS));
 						plnes[j].Flag = true;
 						vlnes[j].Flag = true;

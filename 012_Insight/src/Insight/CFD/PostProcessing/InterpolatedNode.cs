@@ -15,7 +15,7 @@ namespace Insight.CFD.PostProcessing
         {
             // Handle the case of internal boundary cells
             CFDNode nextNode = Node1.Stencil.GetPlusNode(direction);
-            while (nextNode != null && nextNode != Node1 && nextNode != Node2 && plane.DistanceTo(nextNode.Position) < 0)
+            while (nextNode != null && nextNode != Node1 && nextNode != Node2 && plane.DistanceTo((Point3D)nextNode.Position) < 0)
             {
                 // Handle the case of internal boundary cells
                 if (nextNode.IsInternalBoundary && !nextNode.IsExternal)
@@ -41,7 +41,7 @@ namespace Insight.CFD.PostProcessing
             }
 
             nextNode = Node2.Stencil.GetMinusNode(direction);
-            while (nextNode != null && nextNode != Node2 && nextNode != Node1 && plane.DistanceTo(nextNode.Position) > 0)
+            while (nextNode != null && nextNode != Node2 && nextNode != Node1 && plane.DistanceTo((Point3D)nextNode.Position) > 0)
             {
                 // Handle the case of internal boundary cells
                 if (nextNode.IsInternalBoundary && !nextNode.IsExternal)

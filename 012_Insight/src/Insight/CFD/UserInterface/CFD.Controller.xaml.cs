@@ -762,7 +762,7 @@ namespace Insight.CFD.UserInterface
                     {
                         // The line runs from the node along 0.1 times its wall normal, in local
                         // coordinates, before the transform below.
-                        BoundaryNormals.Add(new Line(bn.Node.Position, bn.Node.Position + 0.1 * bn.Node.WallNormal));
+                        BoundaryNormals.Add(new Line((Point3D)bn.Node.Position, (Point3D)(bn.Node.Position + 0.1 * bn.Node.WallNormal)));
                     }
 
                     SimulationWrapper.TransformEntitiesToGlobalSystem(BoundaryNormals);
