@@ -12,6 +12,7 @@ using devDept.Geometry;
 using Insight.Maths;
 
 using InFlux.ViewModels;
+using AppViewModel = InFlux.ViewModels.AppViewModel;
 
 namespace InFlux.UserInterface
 {

@@ -831,8 +831,8 @@ namespace InFlux.UserInterface
                         vector.ColorMethod = colorMethodType.byEntity;
                         sphere = null;
 
-                        AppViewModel.Viewport.AddRemoveEntitiesSync(box, AppViewModel.Viewport.UtilityLayer);
-                        AppViewModel.Viewport.AddRemoveEntitiesSync(vector, AppViewModel.Viewport.UtilityLayer);
+                        AppViewModel.Viewport.AddRemoveEntitiesSync(box, AppViewModel.Viewport.UtilityLayer, true);
+                        AppViewModel.Viewport.AddRemoveEntitiesSync(vector, AppViewModel.Viewport.UtilityLayer, true);
                     }
                     else
                     {
@@ -843,7 +843,7 @@ namespace InFlux.UserInterface
                         box = Utilities.SharpBox(midPoint - (0.5 * domainProportions), domainProportions);
                         box.Color = System.Drawing.Color.FromArgb(100, System.Drawing.Color.Yellow);
                         box.ColorMethod = colorMethodType.byEntity;
-                        AppViewModel.Viewport.AddRemoveEntitiesSync(box, AppViewModel.Viewport.UtilityLayer);
+                        AppViewModel.Viewport.AddRemoveEntitiesSync(box, AppViewModel.Viewport.UtilityLayer, true);
 
                         vector = null;
                         // The sphere marking InternalPoint has radius min(0.5, 10% of the domain
@@ -856,7 +856,7 @@ namespace InFlux.UserInterface
                             sphere.Translate(InternalPoint.X, InternalPoint.Y, InternalPoint.Z);
                             sphere.Color = box.Color;
                             sphere.ColorMethod = colorMethodType.byEntity;
-                            AppViewModel.Viewport.AddRemoveEntitiesSync(sphere, AppViewModel.Viewport.UtilityLayer);
+                            AppViewModel.Viewport.AddRemoveEntitiesSync(sphere, AppViewModel.Viewport.UtilityLayer, true);
                         }
                         else
                         {

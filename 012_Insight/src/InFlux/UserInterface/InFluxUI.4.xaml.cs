@@ -807,7 +807,7 @@ namespace InFlux.UserInterface
                     // The colour is set after AddToContainer, and Regen is then called so the
                     // entities pick it up.
                     monPoint.Color = addMonitorPointUserControl.Color.ColorConversion();
-                    monPoint.Regen();
+                    monPoint.Regen(null);
 
                     monPoint.Visible = true;
 

@@ -16,12 +16,14 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Insight;
 using Insight.ViewModels;
+using Insight.Common;
 using Insight.CFD;
 using Insight.CFD.PostProcessing;
 using Insight.Common.Units;
 using Insight.CreateGeometry;
 using Insight.Risk;
 using InFlux.ViewModels;
+using AppViewModel = InFlux.ViewModels.AppViewModel;
 
 namespace InFlux.UserInterface
 {
