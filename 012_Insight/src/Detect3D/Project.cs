@@ -575,7 +575,7 @@ namespace Detect3D {
 		}
 
 		//Exports an XML
-		internal void ExportPerformanceStandard(object obj) {
+		internal void ExportPerformanceStandard(object obj = null) {
 			ExportPerformanceStandard(Export.ExportDialog(ExportFileTypes.XML), true);
 		}
 

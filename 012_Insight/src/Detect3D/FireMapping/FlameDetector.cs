@@ -3015,7 +3015,7 @@ namespace Detect3D.FireMapping
             Utilities.fromWorldToDetector(this, ref X, ref Y, ref Z);           
             if (Model.FOVType == FOVType.Rotated)
             {
-                Insight.Common.Utilities.cart2sph(ref X, ref Y, ref Z, ref Az, ref El, ref R);
+                Insight.Common.Utilities.cart2sph(X, Y, Z, out Az, out El, out R);
             }
             else
             {

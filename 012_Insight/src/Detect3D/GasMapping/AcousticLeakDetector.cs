@@ -594,7 +594,7 @@ namespace Detect3D.GasMapping
             }
         }
 
-        internal override void RegenWithoutProjectNotifyInBackground(object param)
+        internal override void RegenWithoutProjectNotifyInBackground(object param = null)
         {
             if (!IsUpToDate)
             {

@@ -478,7 +478,7 @@ namespace Detect3D.GasMapping
 				InsightApp.Current.AddWorkUnit(DoWork, WorkCompleted, "Updating Point Gas Detector '" + Name + "'");
 		}
 
-		internal override void RegenWithoutProjectNotifyInBackground(object param)
+		internal override void RegenWithoutProjectNotifyInBackground(object param = null)
 		{
 			if (IsUpToDate == false)
 				InsightApp.Current.AddWorkUnit(DoWork, WorkCompletedWithoutProjectNotify, "Updating Point Detector '" + Name + "'");

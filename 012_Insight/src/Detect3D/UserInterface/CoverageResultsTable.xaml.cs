@@ -257,7 +257,7 @@ namespace Detect3D.UserInterface
         /// </summary>
         private void HandleCycling(CoverageResults selectedCoverage)
         {
-            if (selectedCoverage.Type == CoverageHeirarchy.Zone)
+            if (selectedCoverage.Type == CoverageResultsType.Overall)
             {
                 bool licensingSupportsSubzones = Detect3DAppSetup.Singleton.AppMode != AppMode.ZoneLicensing
                     && !AppViewModel.Current.IsViewingFireZoneProject();

@@ -24,7 +24,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using static Detect3D.UserInterface.UserInterfaceUtilities;
 using static Insight.Common.Utilities;
 using static Insight.ViewModels.AppViewModel;
 

@@ -29,13 +29,15 @@ namespace Detect3D.UserInterface
         /// </summary>
         private void InvalidateMainViewport(object sender, EventArgs e)
         {
-            this.viewport.Invalidate();
+            this.EyeshotViewport.Invalidate();
         }
 
         #endregion
 
         #region Manual Optimization Controls
 
+        private double visibleConesNumericContribution, colouredOpacityTransparentContribution, colouredConesNumericContribution,
+            fullConeAverageContribution, visibleConesAverageContribution, colouredConesAverageContribution, colouredOpacityTransparentAverageContribution;
         
         /// <summary>
         /// Each weighting setter raises a change notification under its own property name on every
@@ -48,7 +50,7 @@ namespace Detect3D.UserInterface
             set
             {
                 visibleConesNumericContribution = value;
-                NotifyPropertyChanged("VisibleConesNumericContribution");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "VisibleConesNumericContribution");
             }
         }
         public double ColouredOpacityTransparentContribution
@@ -57,7 +59,7 @@ namespace Detect3D.UserInterface
             set
             {
                 colouredOpacityTransparentContribution = value;
-                NotifyPropertyChanged("ColouredOpacityTransparentContribution");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "ColouredOpacityTransparentContribution");
             }
         }
         public double ColouredConesNumericContribution
@@ -66,7 +68,7 @@ namespace Detect3D.UserInterface
             set
             {
                 colouredConesNumericContribution = value;
-                NotifyPropertyChanged("ColouredConesNumericContribution");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "ColouredConesNumericContribution");
             }
         }
         public double FullConeAverageContribution
@@ -75,7 +77,7 @@ namespace Detect3D.UserInterface
             set
             {
                 fullConeAverageContribution = value;
-                NotifyPropertyChanged("FullConeAverageContribution");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "FullConeAverageContribution");
             }
         }
         public double VisibleConesAverageContribution
@@ -84,7 +86,7 @@ namespace Detect3D.UserInterface
             set
             {
                 visibleConesAverageContribution = value;
-                NotifyPropertyChanged("VisibleConesAverageContribution");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "VisibleConesAverageContribution");
             }
         }
         public double ColouredConesAverageContribution
@@ -93,7 +95,7 @@ namespace Detect3D.UserInterface
             set
             {
                 colouredConesAverageContribution = value;
-                NotifyPropertyChanged("ColouredConesAverageContribution");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "ColouredConesAverageContribution");
             }
         }
         public double ColouredOpacityTransparentAverageContribution
@@ -102,30 +104,10 @@ namespace Detect3D.UserInterface
             set
             {
                 colouredOpacityTransparentAverageContribution = value;
-                NotifyPropertyChanged("ColouredOpacityTransparentAverageContribution");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "ColouredOpacityTransparentAverageContribution");
             }
         }
 
-        /// <summary>
-        /// The layer check box is mirrored only when the project has geometry layers. Setting
-        /// IsChecked from code does not raise Click, so checkBoxGeometryLayer_Click does not run
-        /// from here.
-        /// </summary>
-        private void checkBoxGeometry_Click(object sender, RoutedEventArgs e)
-        {
-            if(project.GeometryLayers.Count>0)
-            checkBoxGeometryLayer.IsChecked = checkBoxGeometry.IsChecked;
-
-            project.VisibleForOptimization = (bool)checkBoxGeometry.IsChecked;
-        }
-        /// <summary>
-        /// Applies the project's VisibleForOptimization flag, not this check box's own state, so it
-        /// relies on checkBoxGeometry having set that flag first.
-        /// </summary>
-        private void checkBoxGeometryLayer_Click(object sender, RoutedEventArgs e)
-        {
-            project.LayersVisibility(project.VisibleForOptimization);
-        }
         #endregion
 
         #region Context Menus

@@ -619,7 +619,7 @@ namespace Detect3D.UserInterface
                 FlameDetectors.ForEach(d => Project.Current.FireProject.FlameDetectors.Add(d));
                 // The recalculation is queued only when the project updates immediately. Otherwise
                 // it waits for the project's own calculation phase.
-                if (Project.Current.ProjectSettings.UpdateSetting == ProjectSettings.CalculationsPhase.Immediate)
+                if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
                     InsightApp.Current.AddWorkUnit(() => FlameDetector.UpdateAll(), null, "Updating Flame Detectors");
                 // Listeners are told about the new detectors after they have been added.
                 Project.Current.FireProject.NotifyFlameDetectorsChanged();
@@ -628,7 +628,7 @@ namespace Detect3D.UserInterface
             {
                 AdjustPointDetectors();
                 PointDetectors.ForEach(d => Project.Current.GasProject.PointGasDetectors.Add(d));
-                if (Project.Current.ProjectSettings.UpdateSetting == ProjectSettings.CalculationsPhase.Immediate)
+                if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
                     InsightApp.Current.AddWorkUnit(() => PointGasDetector.UpdateAll(), null, "Updating Gas Detectors");
                 Project.Current.GasProject.NotifyGasDetectorsChanged();
             }
@@ -636,7 +636,7 @@ namespace Detect3D.UserInterface
             {
                 AdjustOpenPathDetectors();
                 OpenPathDetectors.ForEach(d => Project.Current.GasProject.LineGasDetectors.Add(d));
-                if (Project.Current.ProjectSettings.UpdateSetting == ProjectSettings.CalculationsPhase.Immediate)
+                if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
                     InsightApp.Current.AddWorkUnit(() => LineGasDetector.UpdateAll(), null, "Updating Gas Detectors");
                 Project.Current.GasProject.NotifyGasDetectorsChanged();
             }
@@ -644,7 +644,7 @@ namespace Detect3D.UserInterface
             {
                 AdjustAcousticLeakDetectors();
                 AcousticLeakDetectors.ForEach(d => Project.Current.GasProject.AcousticDetectors.Add(d));
-                if (Project.Current.ProjectSettings.UpdateSetting == ProjectSettings.CalculationsPhase.Immediate)
+                if (Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
                     InsightApp.Current.AddWorkUnit(() => AcousticLeakDetector.UpdateAll(), null, "Updating Acoustic Leak Detectors");
                 Project.Current.GasProject.NotifyGasDetectorsChanged();
             }

@@ -124,6 +124,11 @@ namespace Insight.Common
             max = new Point3D(list.Max(p => p.X), list.Max(p => p.Y), list.Max(p => p.Z));
         }
 
+        internal static Point3D GetMidPoint(Point3D p1, Point3D p2)
+        {
+            return new Point3D(0.5 * (p1.X + p2.X), 0.5 * (p1.Y + p2.Y), 0.5 * (p1.Z + p2.Z));
+        }
+
         internal static Point3D Rounded(Point3D p, int decimals)
         {
             return new Point3D(Math.Round(p.X, decimals), Math.Round(p.Y, decimals), Math.Round(p.Z, decimals));
@@ -305,6 +310,28 @@ namespace Insight.Common
         #region Strings and colours
 
         /// <summary>
+        /// True when the text ends in a digit, e.g. "Zone 01".
+        /// </summary>
+        internal static bool StringHasNumbersAtEnd(string text)
+        {
+            return !string.IsNullOrEmpty(text) && char.IsDigit(text[text.Length - 1]);
+        }
+
+        /// <summary>
+        /// Adds one to the number the text ends in, keeping its zero padding: "Zone 01" gives
+        /// "Zone 02", "Zone 9" gives "Zone 10". Text without a number at the end comes back as it is.
+        /// </summary>
+        internal static string AutoIncrementNumberedString(string text)
+        {
+            if (!StringHasNumbersAtEnd(text)) return text;
+            int start = text.Length;
+            while (start > 0 && char.IsDigit(text[start - 1])) start--;
+            string digits = text.Substring(start);
+            long next = long.Parse(digits) + 1;
+            return text.Substring(0, start) + next.ToString().PadLeft(digits.Length, '0');
+        }
+
+        /// <summary>
         /// The text after the first start and before the next end; "" when either is missing.
         /// </summary>
         internal static string GetStringBetween(string text, string start, string end)
@@ -358,5 +385,17 @@ namespace Insight.Common
             V0 = v0;
             V1 = v1;
         }
+    }
+
+    /// <summary>
+    /// Extension forms of the helpers above that the detector-mapping product calls.
+    /// </summary>
+    internal static class Detect3DUtilityExtensions
+    {
+        internal static double IntegerPower(this double x, int n) { return Utilities.IntegerPower(x, n); }
+
+        internal static bool StringHasNumbersAtEnd(this string text) { return Utilities.StringHasNumbersAtEnd(text); }
+
+        internal static string AutoIncrementNumberedString(this string text) { return Utilities.AutoIncrementNumberedString(text); }
     }
 }
