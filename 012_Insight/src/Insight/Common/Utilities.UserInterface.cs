@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Microsoft.Win32;
 
@@ -15,6 +18,31 @@ namespace Insight.Common
         internal static int Max3(int a, int b, int c) { return Math.Max(a, Math.Max(b, c)); }
 
         internal static double DotProduct(Vector3D v, double x, double y, double z) { return v.X * x + v.Y * y + v.Z * z; }
+
+        /// <summary>A box solid from the corner origin spanning extents.</summary>
+        internal static Solid SharpBox(Point3D origin, Vector3D extents)
+        {
+            return SharpBox(origin.X, origin.Y, origin.Z, extents.X, extents.Y, extents.Z);
+        }
+
+        /// <summary>
+        /// The grey of the same brightness (ITU-R BT.601 weights), alpha kept.
+        /// </summary>
+        internal static System.Drawing.Color MakeGrayscale(System.Drawing.Color color)
+        {
+            int grey = (int)Math.Round(0.299 * color.R + 0.587 * color.G + 0.114 * color.B);
+            return System.Drawing.Color.FromArgb(color.A, grey, grey, grey);
+        }
+
+        /// <summary>
+        /// For each item, its index in source; items not in source are left out when skipMissing,
+        /// else given as -1.
+        /// </summary>
+        internal static List<int> GetMap<T>(IList<T> source, IEnumerable<T> items, bool skipMissing)
+        {
+            var map = items.Select(item => source.IndexOf(item));
+            return (skipMissing ? map.Where(i => i >= 0) : map).ToList();
+        }
 
         /// <summary>
         /// Whether two screen rectangles, each given by its min and max corner, overlap (touching

@@ -1,4 +1,5 @@
 using System.Linq;
+using Insight.Common;
 using Insight.CFD.PostProcessing;
 using Insight.Risk;
 using System.Windows;
