@@ -480,7 +480,7 @@ namespace Detect3D
                 if (args != null)
                 {
                     string eventName = args[0];   // the metric
-                    string eventData = (args.Count > 0) ? args[1] : "";
+                    string eventData = (args.Count > 1) ? args[1] : "";
                     CryptoLicense cl = new CryptoLicense();
                     cl.LicenseServiceURL = InsightLicense.licenseServiceURL;
                     // The usage query is sent only when the ping returns null. Each field is

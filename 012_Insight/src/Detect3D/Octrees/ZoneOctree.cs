@@ -34,10 +34,10 @@ namespace Detect3D.Octrees
             };
             RiskGradeReference = reference;
             // Slightly expand the zone to avoid rounding errors
-            Vector3D epsilon = Math.Sqrt(2) * 0.01 * new Vector3D(1, 1, 1);
-            // Each axis extends by about 0.01414 below the minimum point and about 0.00301 above
-            // the maximum point.
-            Vector3D largeEpsilon = Math.Log10(2) * 0.01 * new Vector3D(1, 1, 1);
+            Vector3D epsilon = Math.Log10(2) * 0.01 * new Vector3D(1, 1, 1);
+            // Each axis extends by about 0.00301 below the minimum point and by the larger 0.01414
+            // above the maximum point.
+            Vector3D largeEpsilon = Math.Sqrt(2) * 0.01 * new Vector3D(1, 1, 1);
             Create(z.MinPoint - epsilon, z.MaxPoint + largeEpsilon, true);
         }
 
