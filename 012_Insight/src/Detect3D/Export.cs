@@ -221,7 +221,7 @@ namespace Detect3D
                 var cell = new PdfPCell(new Phrase(headerNames[i]))
                 {
                     Border = PdfPCell.BOTTOM_BORDER + PdfPCell.TOP_BORDER,
-                    BorderColor = BaseColor.BLACK,
+                    BorderColor = BaseColor.Black,
                     VerticalAlignment = Element.ALIGN_MIDDLE,
                     HorizontalAlignment = Element.ALIGN_CENTER,
                     Padding = 10,
@@ -390,7 +390,7 @@ namespace Detect3D
                 var cell = new PdfPCell(new Phrase(headerNames[i]))
                 {
                     Border = PdfPCell.BOTTOM_BORDER + PdfPCell.TOP_BORDER,
-                    BorderColor = BaseColor.BLACK,
+                    BorderColor = BaseColor.Black,
                     VerticalAlignment = Element.ALIGN_MIDDLE,
                     HorizontalAlignment = Element.ALIGN_CENTER,
                     Padding = 10
@@ -428,7 +428,7 @@ namespace Detect3D
                 table.AddCell(cell);
                 
             }
-            BaseColor color = BaseColor.BLACK;
+            BaseColor color = BaseColor.Black;
             int i2 = 0;
             // Project risk-grade order decides the order of the indented rows.
             foreach(var rg in Project.Current.RiskGrades)
@@ -444,7 +444,7 @@ namespace Detect3D
                 // i2 counts only the rows actually emitted. The black closing border goes on the
                 // row where that count equals RiskGradeCoverage.Count; all other rows use
                 // BorderColor.
-                color = i2 == zone.RiskGradeCoverage.Count ? BaseColor.BLACK : BorderColor;
+                color = i2 == zone.RiskGradeCoverage.Count ? BaseColor.Black : BorderColor;
                 cell = new PdfPCell(new Phrase("       " + gradedCoverage.AssociatedRiskGrade.Name, TableTextFont))
                 {
                     BorderColor = color,
@@ -495,12 +495,12 @@ namespace Detect3D
                 table.AddCell(cell);
             }
 
-            BaseColor color = BaseColor.BLACK;
+            BaseColor color = BaseColor.Black;
 
             for(int i = 0; i < zone.BaseZone.Subzones.Count; i++)
             {
                 var subzone = zone.BaseZone.Subzones[i];
-                color = i == zone.BaseZone.Subzones.Count - 1 ? BaseColor.BLACK : BorderColor;
+                color = i == zone.BaseZone.Subzones.Count - 1 ? BaseColor.Black : BorderColor;
                 cell = new PdfPCell(new Phrase("       " + subzone.FireMappingCoverage.Name, TableTextFont))
                 {
                     BorderColor = color,
@@ -673,7 +673,7 @@ namespace Detect3D
                 // Step back to the last written row so the border encloses exactly this block. row
                 // += 2 then leaves one empty row before the next block.
                 row--;
-                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
                 row += 2;
             }
 
@@ -694,7 +694,7 @@ namespace Detect3D
                 var tables = new List<DataTable>();
                 foreach (var z in Project.Current.FireProject.FireZones)
                     tables.Add(GetCoverageData(z));
-                CreateMultiDataWorksheet(p, "Flame Coverage by Risk Grade", tables, "0.0%", autoFit: true);
+                CreateMultiDataWorksheet(p, "Flame Coverage by Risk Grade", tables, "0.0%");
 
                 bool hasLicenses = Detect3DAppSetup.Singleton.AppMode == AppMode.Viewing && Project.Current.Zones.Any(z => z.License != null);
                 if (!(Detect3DAppSetup.Singleton.AppMode == AppMode.ZoneLicensing || hasLicenses))
@@ -702,7 +702,7 @@ namespace Detect3D
                     var tables2 = new List<DataTable>();
                     foreach (var z in Project.Current.FireProject.FireZones)
                         tables2.Add(GetSubzoneCoverageData(z));
-                    CreateMultiDataWorksheet(p, "Flame Coverage by Subzone", tables2, "0.0%", autoFit: true);
+                    CreateMultiDataWorksheet(p, "Flame Coverage by Subzone", tables2, "0.0%");
                 }
             }
         }
@@ -717,7 +717,7 @@ namespace Detect3D
                 var tables = new List<DataTable>();
                 foreach (var z in Project.Current.GasProject.GasZones)
                     tables.Add(GetCoverageData(z));
-                CreateMultiDataWorksheet(p, "Gas Coverage by Risk Grade", tables, "0.0%", autoFit: true);
+                CreateMultiDataWorksheet(p, "Gas Coverage by Risk Grade", tables, "0.0%");
 
                 bool hasLicenses = Detect3DAppSetup.Singleton.AppMode == AppMode.Viewing && Project.Current.Zones.Any(z => z.License != null);
                 if (!(Detect3DAppSetup.Singleton.AppMode == AppMode.ZoneLicensing || hasLicenses))
@@ -725,7 +725,7 @@ namespace Detect3D
                     var tables2 = new List<DataTable>();
                     foreach (var z in Project.Current.GasProject.GasZones)
                         tables2.Add(GetSubzoneCoverageData(z));
-                    CreateMultiDataWorksheet(p, "Gas Coverage by Subzone", tables2, "0.0%", autoFit: true);
+                    CreateMultiDataWorksheet(p, "Gas Coverage by Subzone", tables2, "0.0%");
                 }
             }
         }
@@ -1313,7 +1313,7 @@ namespace Detect3D
                 SetRowInfo(ws, "Declination : ", Math.Round(d.DisplayDeclinationInDegrees), "°", ref row, col);
 
                 row--;
-                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
                 row += 2;
             }
 
@@ -1366,9 +1366,9 @@ namespace Detect3D
                     d.Name,
                     d.Notes,
                     d.Group != null? d.Group.Name : "",
-                     d.GasDetectorType == GasDetectorType.Combustible? "Combustible" : "Toxic",
-                     d.HighAlarm.Value.ToString() + (d.GasDetectorType == GasDetectorType.Combustible? " %LEL" : " ppm"),
-                     d.LowAlarm.Value.ToString() + (d.GasDetectorType == GasDetectorType.Combustible? " %LEL" : " ppm"),
+                     d.GasDetectorType == GasType.Combustible? "Combustible" : "Toxic",
+                     d.HighAlarm.Value.ToString() + (d.GasDetectorType == GasType.Combustible? " %LEL" : " ppm"),
+                     d.LowAlarm.Value.ToString() + (d.GasDetectorType == GasType.Combustible? " %LEL" : " ppm"),
                     d.Origin.DisplayXInDefaultUnit.StringFormat(2),
                     d.Origin.DisplayYInDefaultUnit.StringFormat(2),
                     d.Origin.DisplayZInDefaultUnit.StringFormat(2),
@@ -1406,9 +1406,9 @@ namespace Detect3D
                     d.Name,
                     d.Notes,
                     d.Group != null? d.Group.Name : "",
-                    d.GasDetectorType == GasDetectorType.Combustible? "Combustible" : "Toxic",
-                    d.HighAlarm.Value.ToString() + (d.GasDetectorType == GasDetectorType.Combustible? " LEL.m" : " ppm.m"),
-                     d.LowAlarm.Value.ToString() + (d.GasDetectorType == GasDetectorType.Combustible? " LEL.m" : " ppm.m"),
+                    d.GasDetectorType == GasType.Combustible? "Combustible" : "Toxic",
+                    d.HighAlarm.Value.ToString() + (d.GasDetectorType == GasType.Combustible? " LEL.m" : " ppm.m"),
+                     d.LowAlarm.Value.ToString() + (d.GasDetectorType == GasType.Combustible? " LEL.m" : " ppm.m"),
                     d.Point1.DisplayXInDefaultUnit.StringFormat(2),
                     d.Point1.DisplayYInDefaultUnit.StringFormat(2),
                     d.Point1.DisplayZInDefaultUnit.StringFormat(2),
@@ -1490,7 +1490,7 @@ namespace Detect3D
                 }
 
                 SetSubHeader(ws, "Setup", ref row, col);
-                SetRowInfo(ws, "Type : ", d.GasDetectorType == GasDetectorType.Combustible? "Combustible" : "Toxic", ref row, col);
+                SetRowInfo(ws, "Type : ", d.GasDetectorType == GasType.Combustible? "Combustible" : "Toxic", ref row, col);
                 SetRowInfo(ws, "High Alarm Setting : " , d.HighAlarm, ref row, col);
                 SetRowInfo(ws, "Low Alarm Setting : ", d.LowAlarm, ref row, col);
 
@@ -1500,7 +1500,7 @@ namespace Detect3D
                 SetRowInfo(ws, "Z : ", d.Origin.DisplayZ, d.Origin.Unit, ref row, col);
 
                 row--;
-                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
                 row += 2;
             }
 
@@ -1522,7 +1522,7 @@ namespace Detect3D
                 }
 
                 SetSubHeader(ws, "Setup", ref row, col);
-                SetRowInfo(ws, "Type : ", d.GasDetectorType == GasDetectorType.Combustible? "Combustible" : "Toxic", ref row, col);
+                SetRowInfo(ws, "Type : ", d.GasDetectorType == GasType.Combustible? "Combustible" : "Toxic", ref row, col);
                 SetRowInfo(ws, "High Alarm Setting : ", d.HighAlarm, ref row, col);
                 SetRowInfo(ws, "Low Alarm Setting : ", d.LowAlarm, ref row, col);
 
@@ -1537,7 +1537,7 @@ namespace Detect3D
                 SetRowInfo(ws, "Z : ", d.Point2.DisplayZ, d.Point2.Unit, ref row, col);
 
                 row--;
-                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
                 row += 2;
             }
 
@@ -1568,7 +1568,7 @@ namespace Detect3D
                 SetRowInfo(ws, "Elevation : ", Math.Round(d.DisplayElevationInDegrees), "°", ref row, col);
 
                 row--;
-                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+                ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
                 row += 2;
             }
 
@@ -1605,7 +1605,7 @@ namespace Detect3D
             ws.Cells[row, col].Style.Font.Bold = true;
             ws.Cells[row, col].Style.Font.Size = TableSubTitleFont.Size;
             ws.Cells[row, col, row, col + 1].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col, row, col + 1].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col, row, col + 1].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             row++;
         }
 
@@ -2529,7 +2529,7 @@ namespace Detect3D
                     for (var g = 0; g < oneCoverageCollection[i].Count; g++)
                         SetCoverageRowInfo(ws, oneCoverageCollection[i][g].Generation, oneCoverageCollection[i][g].Value, twoCoverageCollection[i][g].Value, ref row, col);
 
-                    ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+                    ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
                 }
                 else
                 {
@@ -2547,7 +2547,7 @@ namespace Detect3D
                     for (var g = 0; g < oneCoverageCollection[i].Count; g++)
                         SetCoverageRowInfo(ws, oneCoverageCollection[i][g].Generation, oneCoverageCollection[i][g].Value, twoCoverageCollection[i][g].Value, ref row, col);
 
-                    ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+                    ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
                 }
             }
         }
@@ -2573,7 +2573,7 @@ namespace Detect3D
             for (var g = 0; g < maxFitnessCollection.Count; g++)
                 SetFitnessRowInfo(ws, maxFitnessCollection[g].Generation, maxFitnessCollection[g].Value, meanFitnessCollection[g].Value, diversity[g].Value, ref row, col);
 
-            ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+            ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
 
             var chart = ws.Drawings.AddChart("Fitness History", eChartType.XYScatterLinesNoMarkers);
             // EPPlus positions drawings with 0-based row and column indices. Column index lineCol
@@ -2595,7 +2595,7 @@ namespace Detect3D
             chart.XAxis.Title.Font.Size = ChartAxisTitleFont.Size;
             chart.YAxis.Title.Text = "Fitness";
             chart.YAxis.Title.Font.Size = ChartAxisTitleFont.Size;
-            chart.Border.Fill.Style = OfficeOpenXml.Drawing.eFillStyle.NoFill;
+            chart.Border.Fill.Style = eFillStyle.NoFill;
 
             // Data starts two rows below chartRow, after the title and sub-header. row has already
             // moved one past the last data row, hence row - 1. The first range is the Y series and
@@ -2626,7 +2626,7 @@ namespace Detect3D
             foreach(GeneticAlgorithmDataBit d in numDetectorsCollection)
                 SetDetectorRowInfo(ws, d.Generation, d.Value, ref row, col);
 
-            ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.RGB));
+            ws.Cells[chartRow, col, row, lineCol].Style.Border.BorderAround(ExcelBorderStyle.Thin, System.Drawing.Color.FromArgb(BorderColor.ToArgb()));
 
             var chart = ws.Drawings.AddChart("Detector Count", eChartType.XYScatterLinesNoMarkers);
             // lineCol + 3 = 6 is a 0-based column index, so the chart starts in the seventh
@@ -2646,7 +2646,7 @@ namespace Detect3D
             chart.XAxis.Title.Font.Size = ChartAxisTitleFont.Size;
             chart.YAxis.Title.Text = "Number of Detectors";
             chart.YAxis.Title.Font.Size = ChartAxisTitleFont.Size;
-            chart.Border.Fill.Style = OfficeOpenXml.Drawing.eFillStyle.NoFill;
+            chart.Border.Fill.Style = eFillStyle.NoFill;
 
             chart.Series.Add(ws.Cells[chartRow + 2, col + 1, row - 1, col + 1], ws.Cells[chartRow + 2, col, row - 1, col]);
             // The legend is removed because the chart holds only one series.
@@ -2683,10 +2683,10 @@ namespace Detect3D
             ws.Column(col).AutoFit();
             ws.Cells[row, col, row, col + 2].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
             ws.Cells[row, col].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col, row, col + 2].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.RGB));
-            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col, row, col + 2].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
+            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col + 1].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             row++;
         }
         internal static void SetCoverageRowInfo(ExcelWorksheet ws, int generation, double oneCoverage, double twoCoverage, ref int row, int col)
@@ -2695,13 +2695,13 @@ namespace Detect3D
             ws.Cells[row, col].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             ws.Cells[row, col].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
             ws.Cells[row, col].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             // Coverage is rounded to two decimals and stored as a number, not as text.
             ws.Cells[row, col + 1].Value = (Math.Round(oneCoverage, 2));
             ws.Cells[row, col + 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             ws.Cells[row, col + 1].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
             ws.Cells[row, col + 1].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col + 1].Style.WrapText = true;
             ws.Cells[row, col + 2].Value = (Math.Round(twoCoverage, 2));
             ws.Cells[row, col + 2].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
@@ -2741,13 +2741,13 @@ namespace Detect3D
             ws.Column(col + 2).AutoFit();
             ws.Column(col + 3).AutoFit();
             ws.Cells[row, col, row, col + 3].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col, row, col + 3].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col, row, col + 3].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col + 1].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col + 2].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col + 2].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col + 2].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             row++;
         }
         internal static void SetFitnessRowInfo(ExcelWorksheet ws, int generation, double maxFitness, double meanFitness, double diversity, ref int row, int col)
@@ -2756,19 +2756,19 @@ namespace Detect3D
             ws.Cells[row, col].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             ws.Cells[row, col].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
             ws.Cells[row, col].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             // Fitness and diversity are rounded to three decimals.
             ws.Cells[row, col + 1].Value = (Math.Round(maxFitness, 3));
             ws.Cells[row, col + 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             ws.Cells[row, col + 1].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
             ws.Cells[row, col + 1].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col + 1].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col + 1].Style.WrapText = true;
             ws.Cells[row, col + 2].Value = (Math.Round(meanFitness, 3));
             ws.Cells[row, col + 2].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             ws.Cells[row, col + 2].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
             ws.Cells[row, col + 2].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col + 2].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col + 2].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col + 2].Style.WrapText = true;
             ws.Cells[row, col + 3].Value = (Math.Round(diversity, 3));
             ws.Cells[row, col + 3].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
@@ -2792,9 +2792,9 @@ namespace Detect3D
             ws.Column(col).AutoFit();
             ws.Column(col + 1).AutoFit();
             ws.Cells[row, col, row, col + 1].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col, row, col + 1].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col, row, col + 1].Style.Border.Bottom.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             row++;
         }
         internal static void SetDetectorRowInfo(ExcelWorksheet ws, int generation, double value, ref int row, int col)
@@ -2803,7 +2803,7 @@ namespace Detect3D
             ws.Cells[row, col].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             ws.Cells[row, col].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
             ws.Cells[row, col].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.RGB));
+            ws.Cells[row, col].Style.Border.Right.Color.SetColor(Color.FromArgb(BorderColor.ToArgb()));
             ws.Cells[row, col + 1].Value = (value);
             ws.Cells[row, col + 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             ws.Cells[row, col + 1].Style.VerticalAlignment = ExcelVerticalAlignment.Center;

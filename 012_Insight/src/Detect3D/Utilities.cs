@@ -20,6 +20,29 @@ namespace Detect3D
 {
     internal class Utilities : Insight.Common.Utilities
     {
+        /// <summary>
+        /// Tolerance of the convex hulls built around equipment.
+        /// </summary>
+        internal const double SmallNumber = 1e-10;
+
+        /// <summary>
+        /// The angle in radians, 0 to π, between two vectors; NaN when either has zero length.
+        /// </summary>
+        internal static double Angle3D(Vector3D v1, Vector3D v2)
+        {
+            return Math.Acos(Math.Max(-1, Math.Min(1, Vector3D.Dot(v1, v2) / (v1.Length * v2.Length))));
+        }
+
+        internal static Vertex GetMinPoint(Vertex a, Vertex b)
+        {
+            return new Vertex(Math.Min(a.Position[0], b.Position[0]), Math.Min(a.Position[1], b.Position[1]), Math.Min(a.Position[2], b.Position[2]));
+        }
+
+        internal static Vertex GetMaxPoint(Vertex a, Vertex b)
+        {
+            return new Vertex(Math.Max(a.Position[0], b.Position[0]), Math.Max(a.Position[1], b.Position[1]), Math.Max(a.Position[2], b.Position[2]));
+        }
+
         #region Prioritization Algorithm
 
         /// <summary>

@@ -152,7 +152,7 @@ namespace Detect3D.UserInterface {
             Project.Current.ProjectSettings.ResolutionInDegrees = Math.Round(Utilities.rad2deg(FlameDetector.Resolution), 2);
             Project.Current.ProjectSettings.NumRefinements = FlameDetector.NumRefinements;
             InsightApp.NewPunchyNotificationWindow("Defaults Changed",
-                "The default resolution for flame detectors is now " + Utilities.StringFormat(Project.Current.ProjectSettings.ResolutionInDegrees, 2) + "° with " + Project.Current.ProjectSettings.NumRefinements + " adaptive refinements");
+                "The default resolution for flame detectors is now " + Utilities.StringFormat(Project.Current.ProjectSettings.ResolutionInDegrees, 2, false) + "° with " + Project.Current.ProjectSettings.NumRefinements + " adaptive refinements");
         }
 
         private void AzimuthNumTextBox_GotFocus(object sender, RoutedEventArgs e) {

@@ -20,7 +20,7 @@ namespace Detect3D.UserInterface
 
         public Zone InitialZone { get; set; }
 
-        public string DisplayPercentNull { get { return Insight.Common.Utilities.StringFormat(PercentNull, 2) + " %"; } }
+        public string DisplayPercentNull { get { return Insight.Common.Utilities.StringFormat(PercentNull, 2, false) + " %"; } }
 
         private double PercentNull
         {

@@ -394,6 +394,11 @@ namespace Insight.Common
     {
         internal static double IntegerPower(this double x, int n) { return Utilities.IntegerPower(x, n); }
 
+        /// <summary>
+        /// The value with the given number of decimals, trailing zeros kept (12.5 with 2 gives "12.50").
+        /// </summary>
+        internal static string StringFormat(this double value, int accuracy) { return Utilities.StringFormat(value, accuracy, false); }
+
         internal static bool StringHasNumbersAtEnd(this string text) { return Utilities.StringHasNumbersAtEnd(text); }
 
         internal static string AutoIncrementNumberedString(this string text) { return Utilities.AutoIncrementNumberedString(text); }
