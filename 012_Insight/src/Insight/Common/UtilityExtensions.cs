@@ -24,5 +24,15 @@ namespace Insight.Common
         /// Major.Minor.Build, without the revision.
         /// </summary>
         internal static string ToShortString(this Version version) { return version.ToString(3); }
+
+        internal static bool InRange(this double value, double bound1, double bound2) { return Utilities.InRange(value, bound1, bound2); }
+
+        internal static double Limit(this double value, double min, double max) { return Utilities.Limit(value, min, max); }
+
+        internal static float Limit(this float value, float min, float max) { return Utilities.Limit(value, min, max); }
+
+        internal static double LimitAngleToPositiveSingleCycle(this double degrees) { return Utilities.LimitAngleToPositiveSingleCycle(degrees); }
+
+        internal static System.Drawing.Color MakeGrayscale(this System.Drawing.Color color) { return Utilities.MakeGrayscale(color); }
     }
 }

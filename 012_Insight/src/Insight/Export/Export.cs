@@ -195,7 +195,7 @@ namespace Insight.Export
             headerCells.Style.Font.Bold = true;
 
             AddBorder(headerCells,
-                      System.Drawing.Color.FromArgb(BorderColor.Red, BorderColor.Green, BorderColor.Blue));
+                      System.Drawing.Color.FromArgb(BorderColor.R, BorderColor.G, BorderColor.B));
 
             if (addGuidelines)
             {
@@ -239,8 +239,8 @@ namespace Insight.Export
             headerCells.Style.Font.Bold = true;
 
             AddBorder(headerCells,
-                      System.Drawing.Color.FromArgb(BorderColor.Red, BorderColor.Green,
-                                                    BorderColor.Blue));
+                      System.Drawing.Color.FromArgb(BorderColor.R, BorderColor.G,
+                                                    BorderColor.B));
 
             if (addGuidelines)
             {
@@ -301,8 +301,8 @@ namespace Insight.Export
                 var headerCells = ws.Cells[r1, c1, r1, c2];
                 headerCells.Style.Font.Bold = true;
                 headerCells.Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
-                headerCells.Style.Border.Bottom.Color.SetColor(System.Drawing.Color.FromArgb(BorderColor.Red,
-                                                               BorderColor.Green, BorderColor.Blue));
+                headerCells.Style.Border.Bottom.Color.SetColor(System.Drawing.Color.FromArgb(BorderColor.R,
+                                                               BorderColor.G, BorderColor.B));
 
                 // An empty format leaves the loaded cells with their default number format;
                 // otherwise the format applies to body rows only, not the header.
@@ -794,12 +794,12 @@ namespace Insight.Export
 
         internal static void ShowFileSaveConfirmation(string path)
         {
-            InsightApp.NewPunchyNotificationWindow("Save confirmation", path + " saved successfully.", 2.0);
+            InsightApp.NewPunchyNotificationWindow("Save confirmation", path + " saved successfully.", 2);
         }
 
         internal static void ShowFileImportConfirmation(string path)
         {
-            InsightApp.NewPunchyNotificationWindow("Import confirmation", path + " imported successfully.", 2.0);
+            InsightApp.NewPunchyNotificationWindow("Import confirmation", path + " imported successfully.", 2);
         }
 
         #endregion
@@ -818,13 +818,13 @@ namespace Insight.Export
         internal static Font TableTitleFont = new Font(BaseFont, 12, Font.BOLD);
         internal static Font TableSubTitleFont = new Font(BaseFont, 11, Font.BOLD);
         internal static Font TableTextFont = new Font(BaseFont, 11);
-        internal static Font FooterFont = new Font(BaseFont, 9, Font.NORMAL, BaseColor.DARK_GRAY);
+        internal static Font FooterFont = new Font(BaseFont, 9, Font.NORMAL, BaseColor.DarkGray);
         internal static float TableSpacingAfter = 20;
         /// <summary>
         /// Used for the Excel header border too, by taking its red, green and blue parts.
         /// </summary>
-        internal static BaseColor BorderColor = BaseColor.LIGHT_GRAY;
-        internal static Rectangle pageSize = PageSize.LETTER;
+        internal static BaseColor BorderColor = BaseColor.LightGray;
+        internal static Rectangle pageSize = PageSize.Letter;
 
         #endregion
 
@@ -864,14 +864,14 @@ namespace Insight.Export
                 var userCell = new PdfPCell(new Phrase("Auto-generated report from " + InsightProductSettings.ProductNames[InsightAppSetup.ThisProduct] + System.Environment.NewLine + "www.vendor.example", FooterFont));
                 userCell.Border = 0;
                 userCell.PaddingTop = 15;
-                userCell.BorderColor = BaseColor.BLACK;
+                userCell.BorderColor = BaseColor.Black;
                 userCell.HorizontalAlignment = Element.ALIGN_LEFT;
                 footerTable.AddCell(userCell);
 
                 var pageCell = new PdfPCell(new Phrase("Page " + pageNumber, FooterFont));
                 pageCell.Border = 0;
                 pageCell.PaddingTop = 15;
-                pageCell.BorderColor = BaseColor.BLACK;
+                pageCell.BorderColor = BaseColor.Black;
                 pageCell.HorizontalAlignment = Element.ALIGN_RIGHT;
 
                 footerTable.AddCell(pageCell);

@@ -591,27 +591,27 @@ namespace Insight.Common.Units
         internal static bool ConvertBetweenSystems(Eyeshot.unitSystemType eyeshotUnit, out LengthUnit d3dUnit)
         {
             bool result = false;
-            if (eyeshotUnit == Eyeshot.unitSystemType.unitSystemMeters)
+            if (eyeshotUnit == Eyeshot.unitSystemType.unitMeters)
             {
                 d3dUnit = LengthUnit.meters;
                 result = true;
             }
-            else if (eyeshotUnit == Eyeshot.unitSystemType.unitSystemCentimeters)
+            else if (eyeshotUnit == Eyeshot.unitSystemType.unitCentimeters)
             {
                 d3dUnit = LengthUnit.cm;
                 result = true;
             }
-            else if (eyeshotUnit == Eyeshot.unitSystemType.unitSystemMillimeters)
+            else if (eyeshotUnit == Eyeshot.unitSystemType.unitMillimeters)
             {
                 d3dUnit = LengthUnit.mm;
                 result = true;
             }
-            else if (eyeshotUnit == Eyeshot.unitSystemType.unitSystemFeet)
+            else if (eyeshotUnit == Eyeshot.unitSystemType.unitFeet)
             {
                 d3dUnit = LengthUnit.feet;
                 result = true;
             }
-            else if (eyeshotUnit == Eyeshot.unitSystemType.unitSystemInches)
+            else if (eyeshotUnit == Eyeshot.unitSystemType.unitInches)
             {
                 d3dUnit = LengthUnit.inches;
                 result = true;

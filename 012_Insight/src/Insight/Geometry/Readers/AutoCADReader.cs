@@ -98,7 +98,7 @@ namespace Insight.Geometry.Readers
                 MinBoundingPoint = new Point3D(EXTMIN.x, EXTMIN.y, EXTMIN.z);
                 MaxBoundingPoint = new Point3D(EXTMAX.x, EXTMAX.y, EXTMAX.z);
                 // Units are always reported as millimetres; the drawing's own units are not read.
-                Units = unitSystemType.millimeters;
+                Units = unitSystemType.unitMillimeters;
 
                 GetLayers(database);
                 GetEntities(database);

@@ -55,7 +55,7 @@ namespace Insight.Geometry.Readers
         /// File lengths are given in millimetres and divided by 1000 on reading, so the result is
         /// always reported in metres.
         /// </summary>
-        private unitSystemType units = unitSystemType.unitSystemMeters;
+        private unitSystemType units = unitSystemType.unitMeters;
 
         private List<LiteEntity> currentPartEntities;
         private List<PorousRegion> currentPorousRegions;

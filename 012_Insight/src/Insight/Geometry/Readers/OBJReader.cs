@@ -23,7 +23,7 @@ namespace Insight.Geometry.Readers
         /// <summary>
         /// The setter discards its value, so Units stays meters whatever a caller assigns.
         /// </summary>
-        public unitSystemType Units { get => unitSystemType.unitSystemMeters; set { } }
+        public unitSystemType Units { get => unitSystemType.unitMeters; set { } }
         public Point3D MinBoundingPoint { get; set; }
         public Point3D MaxBoundingPoint { get; set; }
 

@@ -205,7 +205,7 @@ namespace Insight.Geometry.Readers
         internal static unitSystemType ConvertUnits(UnitsValue tUnits)
         {
             // Any unit not listed here maps to meters.
-            unitSystemType output = unitSystemType.unitSystemMeters; // Current implementation assumes meters
+            unitSystemType output = unitSystemType.unitMeters; // Current implementation assumes meters
             if (tUnits == UnitsValue.Feet)
             {
                 // Feet maps to the feet-and-inches system.
@@ -213,7 +213,7 @@ namespace Insight.Geometry.Readers
             }
             else if (tUnits == UnitsValue.Inch)
             {
-                output = unitSystemType.unitSystemInches;
+                output = unitSystemType.unitInches;
             }
             else if (tUnits == UnitsValue.Yard)
             {
@@ -221,11 +221,11 @@ namespace Insight.Geometry.Readers
             }
             else if (tUnits == UnitsValue.Millimeter)
             {
-                output = unitSystemType.unitSystemMillimeters;
+                output = unitSystemType.unitMillimeters;
             }
             else if (tUnits == UnitsValue.Centimeter)
             {
-                output = unitSystemType.unitSystemCentimeters;
+                output = unitSystemType.unitCentimeters;
             }
             return output;
         }
