@@ -10,6 +10,7 @@ using System.ComponentModel;
 
 
 using Insight;
+using Insight.Common;
 using Insight.Common.Interfaces;
 using Insight.Geometry;
 using Insight.UserInterface;

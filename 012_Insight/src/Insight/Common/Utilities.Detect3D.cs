@@ -402,5 +402,7 @@ namespace Insight.Common
         internal static bool StringHasNumbersAtEnd(this string text) { return Utilities.StringHasNumbersAtEnd(text); }
 
         internal static string AutoIncrementNumberedString(this string text) { return Utilities.AutoIncrementNumberedString(text); }
+
+        internal static bool Validate(this Interfaces.IViewModel viewModel) { return Validation.Validate(viewModel); }
     }
 }
