@@ -76,6 +76,25 @@ namespace Detect3D
             }
         }
 
+        bool showGettingStartedWindow = true;
+        /// <summary>
+        /// Cleared when the getting-started window is closed, so it opens on the first start only.
+        /// </summary>
+        [Browsable(false)]
+        public bool ShowGettingStartedWindow
+        {
+            get { return showGettingStartedWindow; }
+            set
+            {
+                bool changed = showGettingStartedWindow != value;
+                showGettingStartedWindow = value;
+                if (changed)
+                {
+                    Save();
+                }
+            }
+        }
+
         int defaultOpacity = 180;
         [Category("Preferences"), DisplayName("Default Opacity"), Description("Set the default opacity for contours and isovolumes (0-255).")]
         public int DefaultOpacity
