@@ -35,7 +35,6 @@ namespace Insight
             {
                 Title = InsightProductSettings.ProductNames[InsightAppSetup.ThisProduct],
                 Icon = BitmapFrame.Create(new Uri("pack://application:,,," + InsightProductSettings.Icon[InsightAppSetup.ThisProduct])),
-                WindowState = WindowState.Maximized,
                 Content = mainScreen
             };
             MainWindow.Show();
