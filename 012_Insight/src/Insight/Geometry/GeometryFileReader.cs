@@ -422,7 +422,7 @@ namespace Insight.Geometry
 
                 // units is what the file declares, while Units is what the import uses. When
                 // UnitOverride was set by an earlier reader in the chain, its Units are kept.
-                if (!UnitOverride) Units = units;
+                if (!UnitOverride) { Common.Units.Units.ConvertBetweenSystems(units, out LengthUnit declared); Units = declared; }
             }
             catch (Exception e)
             {
@@ -539,7 +539,7 @@ namespace Insight.Geometry
 
                 if (!UnitOverride)
                 {
-                    Units = units;
+                    Common.Units.Units.ConvertBetweenSystems(units, out LengthUnit declared); Units = declared;
                     // If the user cancels the dialog, nothing further runs. The scaling worker is
                     // not started, FinalizeReader is not reached, and later files in the chain are
                     // not read.

@@ -1,3 +1,4 @@
+using Insight.Common;
 using Insight.Maths;
 using System;
 
