@@ -25,13 +25,16 @@ namespace Insight
         public static InsightAppSetup Singleton { get; set; }
 
         /// <summary>
-        /// The running product, told by its setup class (Detect3D, ifxSolve, Base); in:Flux has
-        /// none of its own.
+        /// The running product: the application setting "Product" (Detect3D, Base, inFlux or
+        /// ifxSolve), else the one its setup class belongs to (Detect3D, ifxSolve, Base); in:Flux
+        /// otherwise.
         /// </summary>
         public static Products ThisProduct
         {
             get
             {
+                if (Enum.TryParse(System.Configuration.ConfigurationManager.AppSettings["Product"], true, out Products product))
+                    return product;
                 switch (Singleton?.GetType().Namespace)
                 {
                     case "Detect3D": return Products.Detect3D;
@@ -101,6 +104,18 @@ namespace Insight
         internal AppMode AppMode { get; set; } = AppMode.Viewing;
 
         internal virtual void Save() { }
+
+        /// <summary>
+        /// What every product's start does last: tidies the app directory, reads the memory
+        /// figures and, except for Base, which does not update, starts the update check.
+        /// </summary>
+        internal static void StartAppCommon(System.Windows.StartupEventArgs e)
+        {
+            Singleton.CleanAppDirectory();
+            Singleton.UpdatePerformanceStats();
+            if (ThisProduct != Products.Base)
+                AutoUpdating.Updater.Singleton.CheckForUpdates();
+        }
 
         internal virtual void NotifyPropertyChanged(string property) { }
 

@@ -263,7 +263,7 @@ namespace Insight.CreateGeometry
                 Project.Current.Geometry.Add(Geometry);
                 // The colour method is fixed from the link setting only when the geometry is first
                 // added.
-                Geometry.ColorMethod = LinkDefaultColorToLayer ? GeometryColorMethod.byLayer : GeometryColorMethod.byEntity;
+                Geometry.ColorMethod = LinkDefaultColorToLayer ? GeometryColorMethod.Layer : GeometryColorMethod.Entity;
                 Project.Current.NotifyPropertyChanged("Geometry");
                 InsightApp.NewPunchyNotificationWindow("Create Geometry", "The Geometry has been successfully added to the project.");
             }

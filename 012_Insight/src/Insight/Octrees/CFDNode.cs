@@ -671,27 +671,27 @@ namespace Insight.Octrees
             switch (boundary)
             {
                 case OctreeBoundary.MinusI:
-                    Type = Type & (~NodeType.OnMinusI);
+                    Type = Type & (~NodeType.MinusIBoundary);
                     break;
 
                 case OctreeBoundary.PlusI:
-                    Type = Type & (~NodeType.OnPlusI);
+                    Type = Type & (~NodeType.PlusIBoundary);
                     break;
 
                 case OctreeBoundary.MinusJ:
-                    Type = Type & (~NodeType.OnMinusJ);
+                    Type = Type & (~NodeType.MinusJBoundary);
                     break;
 
                 case OctreeBoundary.PlusJ:
-                    Type = Type & (~NodeType.OnPlusJ);
+                    Type = Type & (~NodeType.PlusJBoundary);
                     break;
 
                 case OctreeBoundary.MinusK:
-                    Type = Type & (~NodeType.OnMinusK);
+                    Type = Type & (~NodeType.MinusKBoundary);
                     break;
 
                 case OctreeBoundary.PlusK:
-                    Type = Type & (~NodeType.OnPlusK);
+                    Type = Type & (~NodeType.PlusKBoundary);
                     break;
             }
         }

@@ -57,6 +57,8 @@ namespace Insight.Octrees
         internal List<float> yPositions;               // graded y positions
         [NonSerialized]
         internal static int[,] otherAxes = new int[,] { { 1, 2 }, { 0, 2 }, { 0, 1 } };  // array for obtaining the other two directions to a given direction.
+        // The nodes on a voxel's minus and plus face along each axis, as NodeVoxel numbers them.
+        static readonly int[,] minusNodes = NodeVoxel<CFDNode, CFDEdge, CFDFace, CFDVoxel, InsightTriangle, CFDOctree>.minusNodes, plusNodes = NodeVoxel<CFDNode, CFDEdge, CFDFace, CFDVoxel, InsightTriangle, CFDOctree>.plusNodes;
                                                                                          // eg. direction 0(x) will give j (1) and k (2)
         internal int[] expansionLevel0n;                                // n array for expanded octrees
         private CFDOctreeSettings settings;                       // cfd specific settings
@@ -2669,11 +2671,11 @@ namespace Insight.Octrees
         /// </summary>
         internal Point3D MinimumBounds()
         {
-            Point3D min = FromOctreeToGlobal(Voxel.Nodes[0].Position);
+            Point3D min = (Point3D)FromOctreeToGlobal(Voxel.Nodes[0].Position);
 
             foreach (CFDNode node in Voxel.Nodes)
             {
-                min = Utilities.GetMinPoint(min, FromOctreeToGlobal(node.Position));
+                min = Utilities.GetMinPoint(min, (Point3D)FromOctreeToGlobal(node.Position));
             }
 
             return min;
@@ -2681,11 +2683,11 @@ namespace Insight.Octrees
 
         internal Point3D MaximumBounds()
         {
-            Point3D max = FromOctreeToGlobal(Voxel.Nodes[0].Position);
+            Point3D max = (Point3D)FromOctreeToGlobal(Voxel.Nodes[0].Position);
 
             foreach (CFDNode node in Voxel.Nodes)
             {
-                max = Utilities.GetMaxPoint(max, FromOctreeToGlobal(node.Position));
+                max = Utilities.GetMaxPoint(max, (Point3D)FromOctreeToGlobal(node.Position));
             }
 
             return max;

@@ -140,7 +140,7 @@ namespace Insight.Octrees
         /// Construct an instance of a CFDOctreeSerializationHelper for solving, adding refinement regions, and radiation
         /// </summary>
         /// <param name="wrapper"></param>
-        internal CFDOctreeSerializationHelper(CFDSimulationWrapper wrapper) : this(wrapper.Simulation.Octree, wrapper.MinimumScalarInfo, wrapper.Simulation.Settings.TemporalDiscretization != CFDTemporalDiscretization.Steady)
+        internal CFDOctreeSerializationHelper(CFDSimulationWrapper wrapper) : this(wrapper.Simulation.Octree, wrapper.MinimumScalarInfo, wrapper.Simulation.Settings.TemporalDiscretization != TemporalDiscretization.Steady)
         {
         }
 

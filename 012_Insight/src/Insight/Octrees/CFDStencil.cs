@@ -1541,7 +1541,7 @@ namespace Insight.Octrees
             for (int i = 0; i < NumberOfNodesPerVoxel; i++)
             {
                 stencilNode = GetNode(i);
-                if (NodeIsGood(stencilNode) && stencilNode.Type == Maths.Point3FType.Regular)
+                if (NodeIsGood(stencilNode) && stencilNode.Type == NodeType.Internal)
                 {
                     Isolated[i] = true;
                 }

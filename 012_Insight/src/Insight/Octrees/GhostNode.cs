@@ -60,7 +60,7 @@ namespace Insight.Octrees
 
             // Only an external node with a shared cell type gets its own value; otherwise it keeps
             // interpolating.
-            if (allowActiveConversion && IsExternal && Type != CellType.NONE)
+            if (allowActiveConversion && IsExternal && Type != NodeType.Internal)
             {
                 MakeActive();
             }
@@ -410,14 +410,14 @@ namespace Insight.Octrees
             List<Entity> output = new List<Entity>();
             if (IsActive)
             {
-                output.Add(new Line(baseNode.Position, Position));
+                output.Add(new Line((Point3D)baseNode.Position, (Point3D)Position));
             }
             else
             {
                 // One line per value node; an active node draws a single line to itself.
                 for (int i = 0; i < ValueNodes.Length; i++)
                 {
-                    output.Add(new Line(baseNode.Position, ValueNodes[i].Position));
+                    output.Add(new Line((Point3D)baseNode.Position, (Point3D)ValueNodes[i].Position));
                 }
             }
             foreach (Entity entity in output)

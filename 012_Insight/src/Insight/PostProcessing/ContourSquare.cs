@@ -225,7 +225,7 @@ namespace Insight.PostProcessing
 
                 for (int i = 0; i < nPoints; i++)
                 {
-                    points[i] = positions[i];
+                    points[i] = (Point3D)positions[i];
                 }
             }
 

@@ -93,7 +93,7 @@ namespace Insight.PostProcessing
         {
             // t is the fraction at which segment Node1→Node2 meets the plane. With Node1 1 above
             // the plane and Node2 3 below, t = 1/(1+3) = 0.25.
-            t = (float)(Vector3D.Dot(Node1.Position - plane.Origin, plane.AxisZ) / Vector3D.Dot(Node1.Position - Node2.Position, plane.AxisZ));
+            t = (float)(Vector3D.Dot((Point3D)Node1.Position - plane.Origin, plane.AxisZ) / Vector3D.Dot((Point3D)Node1.Position - (Point3D)Node2.Position, plane.AxisZ));
         }
 
         protected virtual void SetPosition()

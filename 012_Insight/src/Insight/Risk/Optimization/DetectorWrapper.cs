@@ -141,7 +141,7 @@ namespace Insight.Risk.Optimization
             float multiplier = analysis.Variable.Multiplier;
 
             // use a different multiplier for flammable gas
-            if (lo.Unit == Common.Units.GasConcentrationUnit.PercentLFL)
+            if (lo.Unit == Common.Units.GasConcentrationUnit.percentLEL)
             {
                 float lfl = 0.05f;
                 if (analysis.Variable is CFD.VolumeFractionPostVariable)
@@ -273,7 +273,7 @@ namespace Insight.Risk.Optimization
             float multiplier = analysis.Variable.Multiplier;
 
             // use a different multiplier for flammable gas
-            if (lo.Unit == Common.Units.GasConcentrationUnit.PercentLFL)
+            if (lo.Unit == Common.Units.GasConcentrationUnit.percentLEL)
             {
                 float lfl = 0.05f;
                 if(analysis.Variable is CFD.VolumeFractionPostVariable)

@@ -134,7 +134,7 @@ namespace Insight.Risk.Optimization
                             // looking for pockets of single detection then add in the new detector
                                                     wrapperDetectionHi.Where(kvp => kvp.Value.Count == 1).Select(kvp => kvp.Key).Intersect(detectionHi)).ToList();
                         }
-                        else if (settings.ControlVoting == ControlVoting.Lo)
+                        else if (settings.ControlVoting == ControlVoting.LoLo)
                         {
                             wideDetections = wrapperDetectionLo.Where(kvp => kvp.Value.Count >= 2).Select(kvp => kvp.Key).Union(
                             wrapperDetectionLo.Where(kvp => kvp.Value.Count == 1).Select(kvp => kvp.Key).Intersect(detectionLo)).ToList();
@@ -255,7 +255,7 @@ namespace Insight.Risk.Optimization
 
             Func<InflowSimulation, double> getValue = null;
 
-            if (settings.Type == RiskDataType.Count)
+            if (settings.Type == RiskDataType.Scenario)
                 getValue = w => 1d;
             else if (settings.Type == RiskDataType.Frequency)
                 getValue = w => w.ScenarioFrequency.Value;
@@ -404,7 +404,7 @@ namespace Insight.Risk.Optimization
             float alarm = 0f;
             float multiplier = Analysis.Variable.Multiplier;
 
-            if (settings.DetectionLevelLo.Unit == GasConcentrationUnit.PercentLFL)
+            if (settings.DetectionLevelLo.Unit == GasConcentrationUnit.percentLEL)
             {
                 // 0.05 is used when the variable provides no LFL or its LFL is 0.
                 float lfl = 0.05f;

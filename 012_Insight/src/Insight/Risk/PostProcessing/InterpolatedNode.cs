@@ -26,13 +26,13 @@ namespace Insight.Risk.PostProcessing
         internal override void SetInterpolatingNodes()
         {
             var testNode = this.Node1.GetPlusEdge(this.direction).EndNode;
-            while (testNode != null && testNode != this.Node1 && testNode != this.Node2 && this.plane.DistanceTo(testNode.Position) < 0)
+            while (testNode != null && testNode != this.Node1 && testNode != this.Node2 && this.plane.DistanceTo((Point3D)testNode.Position) < 0)
             {
                 this.Node1 = testNode;
                 testNode = this.Node1.GetPlusEdge(this.direction).EndNode;
             }
             testNode = this.Node2.GetMinusEdge(this.direction).StartNode;
-            while (testNode != null && testNode != this.Node2 && testNode != this.Node1 && this.plane.DistanceTo(testNode.Position) > 0)
+            while (testNode != null && testNode != this.Node2 && testNode != this.Node1 && this.plane.DistanceTo((Point3D)testNode.Position) > 0)
             {
                 this.Node2 = testNode;
                 testNode = this.Node2.GetMinusEdge(this.direction).StartNode;

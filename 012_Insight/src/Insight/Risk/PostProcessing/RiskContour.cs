@@ -99,7 +99,7 @@ namespace Insight.Risk.PostProcessing
         protected override void SetAutoName()
         {
             if (Analysis != null)
-                Name = "Exceedance of " + (ExceedanceType == ExceedanceType.Above ? ">" : "<") + Exceedance.ToString() + " " +
+                Name = "Exceedance of " + (ExceedanceType == ExceedanceType.GreaterThan ? ">" : "<") + Exceedance.ToString() + " " +
                     Analysis.Variable.UnitString + " at " + GetPlaneString();
             else
                 Name = "Contour";

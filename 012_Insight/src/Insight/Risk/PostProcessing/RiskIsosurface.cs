@@ -18,7 +18,6 @@ using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
-using FaceType = devDept.Eyeshot.Entities.FaceType;
 
 namespace Insight.Risk.PostProcessing
 {
@@ -68,7 +67,7 @@ namespace Insight.Risk.PostProcessing
                 {
                     return Map.GetColorForValue(IsoValue);
                 }
-                else if (ColorMethod == ColorStyle.ProjectMap)
+                else if (ColorMethod == ColorStyle.DefaultColorMap)
                 {
                     return CFDProject.CurrentCFDProject.ProjectSettings.DefaultColorMap.GetColorForValue(IsoValue);
                 }
@@ -194,7 +193,7 @@ namespace Insight.Risk.PostProcessing
             if (Analysis != null && Variable != null)
             {
                 string name = "";
-                if (DataType == RiskDataType.ScenarioCount)
+                if (DataType == RiskDataType.Scenario)
                 {
                     name = "Scenario Count";
                 }

@@ -301,7 +301,7 @@ namespace Insight.Risk.PostProcessing
             set { }
         }
 
-        private RiskDataType dataType = RiskDataType.ScenarioCount;
+        private RiskDataType dataType = RiskDataType.Scenario;
         [Category("Risk Parameters"), DisplayName("Data Type"), Description("The data type of the visual.")]
         [PropertyOrder(2)]
         public RiskDataType DataType
@@ -509,7 +509,7 @@ namespace Insight.Risk.PostProcessing
             var simulations = Analysis.OctreeSimulations;
             switch (DataType)
             {
-                case RiskDataType.ScenarioCount:
+                case RiskDataType.Scenario:
                     // Counts the exceeding simulations. Example: values 10, 60 and 80 against
                     // GreaterThan 50 give 2.
                     return node.SimulationValues.Count(v => isGreaterThan ? ((v + add) > Exceedance) : ((v + add) < Exceedance));
