@@ -62,7 +62,7 @@ namespace Insight
     /// Serializable container for storing information about a particular CFD simulation project.
     /// </summary>
     [Serializable, System.ComponentModel.DisplayName("Project Settings")]
-    public class CFDProjectOptions : ProjectOptions
+    public class CFDProjectOptions : ProjectOptions, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// Default color map of the application. Additional color maps are stored here.
@@ -95,7 +95,7 @@ namespace Insight
     }
 
     [Serializable]
-    public class RadiationProjectOptions : ProjectOptions
+    public class RadiationProjectOptions : ProjectOptions, System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// Default color map of the application. Additional color maps are stored here.

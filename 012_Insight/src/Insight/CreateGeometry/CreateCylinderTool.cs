@@ -1,6 +1,7 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Insight;
+using Insight.ViewModels;
 using Insight.Common.Units;
 using Insight.Geometry;
 using System;

@@ -268,8 +268,8 @@ namespace Insight.CreateGeometry
                 InsightApp.NewPunchyNotificationWindow("Create Geometry", "The Geometry has been successfully added to the project.");
             }
             else Geometry.ColorMethod = Geometry.ColorMethod; //Force entity regen to regard new canvasses.
-            if(Project.Current.ProjectSettings.UpdateSetting == ProjectSettings.GeometryUpdateSettings.UpdateInBackground)
-                Project.Current.GeometryProject.Geometry.RegenInBackground();
+            if(Project.Current.ProjectSettings.UpdateSetting == UpdateOptions.Automatic)
+                Project.Current.GeometryProject.Geometry.RegenInBackground(null);
             else Project.Current.NotifyGeometryChanged(Geometry, false);
             // Runs while Geometry is still set and already in the project, so RemoveEntities
             // leaves it visible. Canvases are kept for the next geometry.

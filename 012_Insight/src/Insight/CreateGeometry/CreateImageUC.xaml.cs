@@ -185,7 +185,7 @@ namespace Insight.CreateGeometry
             currentPicture.Scale(Canvas.Plane.Origin, Scale);
 
             // Rotate around the canvas origin
-            Rotation r3d = new Rotation(Common.Utilities.deg2rad(RotationInDegrees), Canvas.Plane.AxisZ, Canvas.Plane.Origin);
+            devDept.Geometry.Rotation r3d = new devDept.Geometry.Rotation(Common.Utilities.deg2rad(RotationInDegrees), Canvas.Plane.AxisZ, Canvas.Plane.Origin);
             currentPicture.TransformBy(r3d);
 
             // Set Vector Translation

@@ -404,7 +404,7 @@ namespace Insight.CreateGeometry
             Line = null;
             Line = new CGLine(Type);
 
-            NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GeometryProject, nameof(Project.Current.GeometryProject.Lines));
+            NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GeometryProject, nameof(Project.Current.GeometryProject.Geometry.Lines));
             NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(Line));
         }
 

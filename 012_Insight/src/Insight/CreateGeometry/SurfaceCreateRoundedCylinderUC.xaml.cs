@@ -336,7 +336,7 @@ namespace Insight.CreateGeometry
                 surface = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(Surface));
                 // Also notifies the project so that bindings to its surface list refresh.
-                NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GeometryProject, nameof(Project.Current.GeometryProject.Surfaces));
+                NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GeometryProject, nameof(Project.Current.GeometryProject.Geometry.Surfaces));
             }
         }
         #endregion

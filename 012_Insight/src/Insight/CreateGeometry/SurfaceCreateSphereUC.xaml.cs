@@ -99,7 +99,7 @@ namespace Insight.CreateGeometry
             {
                 surface = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, nameof(Surface));
-                NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GeometryProject, nameof(Project.Current.GeometryProject.Surfaces));
+                NotifyPropertyChanged.Raise(PropertyChanged, Project.Current.GeometryProject, nameof(Project.Current.GeometryProject.Geometry.Surfaces));
             }
         }
         #endregion

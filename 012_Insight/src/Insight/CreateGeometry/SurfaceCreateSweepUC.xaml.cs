@@ -156,7 +156,7 @@ namespace Insight.CreateGeometry
                 arc.Translate(devDept.Geometry.Vector3D.Subtract(DrivingLine.Line.StartPoint, arc.Center));
                 retEnt = arc;
             }
-            else if (cgLine.Type == AddLineViewModel.LineType.Polyline)
+            else if (cgLine.Type == AddLineViewModel.LineType.PolyLine)
             {
                 var poly = (curve as LinearPath).DeepClone();
                 poly.Translate(devDept.Geometry.Vector3D.Subtract(DrivingLine.Line.StartPoint, poly.StartPoint));

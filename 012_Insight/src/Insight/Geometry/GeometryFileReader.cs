@@ -512,7 +512,7 @@ namespace Insight.Geometry
         }
         private void ReadFile_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
-            Insight.Geometry.Readers.TeighaServices.RefreshDWFImporter();
+            Insight.Geometry.TeighaServices.RefreshDWFImporter();
             if (!Result)
             {
                 //Notify the user of the error, close the notification window

@@ -1887,17 +1887,17 @@ namespace Insight.Octrees
         }
         internal void Show(double domainAngleFromX = 0d)
         {
-            Viewport.AddRemoveEntities(GetEntities(domainAngleFromX), true, true);
+            Insight.ViewModels.AppViewModel.Viewport.AddRemoveEntities(GetEntities(domainAngleFromX), true, true);
         }
 
         internal void ShowBox(Color color, double domainAngleFromX = 0d)
         {
-            Viewport.AddRemoveEntities(GetVolumeBox(color, domainAngleFromX), true, true);
+            Insight.ViewModels.AppViewModel.Viewport.AddRemoveEntities(GetVolumeBox(color, domainAngleFromX), true, true);
         }
 
         internal void ShowSolverBox(Color color, double domainAngleFromX = 0d)
         {
-            Viewport.AddRemoveEntities(GetSolverVolumeBox(color, domainAngleFromX), true, true);
+            Insight.ViewModels.AppViewModel.Viewport.AddRemoveEntities(GetSolverVolumeBox(color, domainAngleFromX), true, true);
         }
 
         internal static Color[] StencilEdgeColors = new Color[]

@@ -61,7 +61,7 @@ namespace Insight.Octrees
             var lengths = ray.OverlapLengths;
             double t = 0;
             // The trace walks backwards from the ray end; with a cached EndVoxel, t stays 0.
-            RadiationVoxel activeVoxel = ray.EndVoxel ?? FindStartingVoxel(ray.End, ray.DirectionReversed, out t, false, levelLimit: levelLimit);
+            RadiationVoxel activeVoxel = ray.EndVoxel ?? FindStartingVoxel(ray.End, ray.DirectionReversed, out t, false, maxLevel: levelLimit);
             int pos = 0;
             if (activeVoxel == null) return null;
             voxels[0] = activeVoxel;
