@@ -10,8 +10,8 @@ using devDept.Geometry;
 namespace devDept.Eyeshot.Entities
 {
     public enum colorMethodType { byLayer, byEntity, byParent }
-    public enum meshNatureType { Plain, RichPlain, Smooth, RichSmooth, ColorPlain, ColorSmooth, MulticolorPlain, MulticolorSmooth, NonSmooth, NonSmoothFinned, Polysurface, PhongMaterialBackFaceCulling, NURBSSurface }
-    public enum meshEdgeStyleType { None, NoEdges, Free, Sharp, Hidden, AllEdges }
+    public enum meshNatureType { Plain, RichPlain, Smooth, RichSmooth, ColorPlain, ColorSmooth, MulticolorPlain, MulticolorSmooth, NonSmooth, NonSmoothFinned, Polysurface, PhongMaterialBackFaceCulling, NURBSSurface, NoSmoothWithAngleThreshold, NoSmoothThresholdAngle, NoSharing }
+    public enum meshEdgeStyleType { None, NoEdges, Free, Sharp, Hidden, AllEdges, HiddenSharp }
     public enum textAlignment { TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight, BaselineLeft, CenterBaseline, BaselineRight }
 
     public interface ICurve
@@ -53,6 +53,7 @@ namespace devDept.Eyeshot.Entities
         public void Rotate(double angle, Point3D axisStart, Point3D axisEnd) => TransformBy(new Rotation(angle, axisEnd - axisStart, axisStart));
         public void Scale(double s) => TransformBy(new Scaling(s));
         public void Scale(double sx, double sy, double sz) => TransformBy(new Scaling(sx, sy, sz));
+        public void Scale(Point3D fixedPoint, double s) => TransformBy(new Scaling(fixedPoint, s));
         public virtual void UpdateBoundingBox()
         {
             var pts = Points().ToList();
@@ -291,6 +292,7 @@ namespace devDept.Eyeshot.Entities
             Vertices = nv.ToArray();
             Triangles = Triangles.Select(t => new IndexTriangle(idx[t.V1], idx[t.V2], idx[t.V3])).Where(t => t.V1 != t.V2 && t.V2 != t.V3 && t.V1 != t.V3).ToArray();
         }
+        public void MergeWith(Mesh other, bool weld) { MergeWith(other); if (weld) Weld(); }
         public void MergeWith(Mesh other)
         {
             int n = Vertices.Length;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace devDept.Geometry
 {
-    public enum unitSystemType { unitless, unitMicroinches, unitMils, unitInches, unitFeet, unitMiles, unitMillimeters, unitCentimeters, unitMeters, unitKilometers }
+    public enum unitSystemType { unitless, unitMicroinches, unitMils, unitInches, unitFeet, unitMiles, unitMillimeters, unitCentimeters, unitMeters, unitKilometers, unitYards, unitFeetInches }
 
     [Serializable]
     public class Point3D : Point2D, IComparable<Point3D>

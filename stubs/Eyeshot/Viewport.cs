@@ -12,6 +12,17 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 
+namespace devDept.Geometry
+{
+    [Serializable]
+    public class Quaternion
+    {
+        public double X, Y, Z, W = 1;
+        public Quaternion() { }
+        public Quaternion(double x, double y, double z, double w) { X = x; Y = y; Z = z; W = w; }
+    }
+}
+
 namespace devDept.Eyeshot
 {
     public enum actionType { None, SelectByPick, SelectByBox, SelectVisibleByPick, SelectVisibleByBox, Zoom, Pan, Rotate, ZoomWindow }
@@ -26,14 +37,6 @@ namespace devDept.Eyeshot
     public class RotateSettings { public rotationType RotationStyle; }
     public class ButtonStyleSettings { public int Size = 24, Gap = 4; }
     public class ViewportGrid { public bool Visible; }
-
-    [Serializable]
-    public class Quaternion
-    {
-        public double X, Y, Z, W = 1;
-        public Quaternion() { }
-        public Quaternion(double x, double y, double z, double w) { X = x; Y = y; Z = z; W = w; }
-    }
 
     [Serializable]
     public class Camera
@@ -157,6 +160,7 @@ namespace devDept.Eyeshot
         public void AddRange(IEnumerable<Layer> layers) { foreach (var l in layers) Add(l); }
         /// <summary>Removes the entities of the named layer from the owner's entity list.</summary>
         public void Empty(string name) { int i = IndexOf(name); if (i >= 0) Owner?.Entities.RemoveAll(e => e.LayerIndex == i); }
+        public void Empty(int index) { if (index >= 0 && index < Count) Empty(this[index].Name); }
         internal ViewportLayout Owner;
     }
 
@@ -240,6 +244,19 @@ namespace devDept.Eyeshot
 
         public Point3D ScreenToWorld(System.Drawing.Point p) => ActiveViewport.ScreenToWorld(p);
         public Point3D ScreenToWorld(Point2D p) => ActiveViewport.ScreenToWorld(p);
+        /// <summary>Where the view ray through the screen point meets the plane; false when the ray runs
+        /// along the plane. The ray is the camera's: through the point on its target plane, along -Z.</summary>
+        public bool ScreenToWorld(System.Drawing.Point p, Plane plane, out Point3D point)
+        {
+            Point3D o = ActiveViewport.ScreenToWorld(p);
+            var d = new Vector3D(0, 0, -1);
+            double den = Vector3D.Dot(d, plane.AxisZ);
+            point = null;
+            if (Math.Abs(den) < 1e-12) return false;
+            double t = Vector3D.Dot(plane.Origin - o, plane.AxisZ) / den;
+            point = o + t * d;
+            return true;
+        }
         public Point3D WorldToScreen(Point3D p) => ActiveViewport.WorldToScreen(p);
         public Point3D WorldToScreen(double x, double y, double z) => ActiveViewport.WorldToScreen(x, y, z);
         /// <summary>Plain: nothing is rendered, so no entity is ever crossed.</summary>

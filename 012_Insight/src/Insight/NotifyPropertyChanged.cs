@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Insight.Common.Interfaces;
 using Insight.ViewModels;
 
@@ -18,7 +19,7 @@ namespace Insight
         /// Nothing reaches subscribers until setup exists and startup has ended. After that, the
         /// project is marked modified before handlers run, even when there are no subscribers.
         /// </summary>
-        public static void Raise(this PropertyChangedEventHandler obj, INotifyPropertyChanged sender, string propertyName)
+        public static void Raise(this PropertyChangedEventHandler obj, INotifyPropertyChanged sender, [CallerMemberName] string propertyName = null)
         {
             if (InsightAppSetup.Singleton == null || InsightAppSetup.Singleton.InStartupMode)
             {
@@ -40,7 +41,7 @@ namespace Insight
         /// Ignores startup mode and never marks the project modified, so this fires even during
         /// startup.
         /// </summary>
-        public static void RaiseSimple(this PropertyChangedEventHandler obj, INotifyPropertyChanged sender, string propertyName)
+        public static void RaiseSimple(this PropertyChangedEventHandler obj, INotifyPropertyChanged sender, [CallerMemberName] string propertyName = null)
         {
             if (obj != null)
             {
@@ -52,7 +53,7 @@ namespace Insight
         /// Validation runs after the handlers, so it sees any state they changed. It is skipped
         /// entirely during startup.
         /// </summary>
-        public static void RaiseAndValidate(this PropertyChangedEventHandler obj, IViewModel sender, string propertyName)
+        public static void RaiseAndValidate(this PropertyChangedEventHandler obj, IViewModel sender, [CallerMemberName] string propertyName = null)
         {
             if (InsightAppSetup.Singleton == null || InsightAppSetup.Singleton.InStartupMode)
             {
@@ -78,7 +79,7 @@ namespace Insight
         /// however there are only a few of these left and it does not break
         /// anything if we allow it to proceed.
         /// </summary>
-        public static void RaiseFromUI(this PropertyChangedEventHandler obj, INotifyPropertyChanged sender, string propertyName)
+        public static void RaiseFromUI(this PropertyChangedEventHandler obj, INotifyPropertyChanged sender, [CallerMemberName] string propertyName = null)
         {
             // Unlike Raise, this leaves ChangeSinceSaved untouched, so binding round-trips do not
             // mark the project modified.
@@ -97,7 +98,7 @@ namespace Insight
         /// Same startup rule as RaiseFromUI. Validation follows the handlers, and the project is
         /// never marked modified.
         /// </summary>
-        public static void RaiseAndValidateFromUI(this PropertyChangedEventHandler obj, IViewModel sender, string propertyName)
+        public static void RaiseAndValidateFromUI(this PropertyChangedEventHandler obj, IViewModel sender, [CallerMemberName] string propertyName = null)
         {
             if (InsightAppSetup.Singleton == null || InsightAppSetup.Singleton.InStartupMode)
             {

@@ -732,7 +732,7 @@ namespace Insight.CreateGeometry
                 {
                     // Projects the cursor onto the active canvas plane. When that fails, the base
                     // point keeps its last value and a click will not confirm it.
-                    basePointConfirmed = AppViewModel.Viewport.ScreenToWorld(mouseLoc, activeCanvas.Plane, ref canvasPoint);
+                    basePointConfirmed = AppViewModel.Viewport.ScreenToWorld(mouseLoc, activeCanvas.Plane, out canvasPoint);
                     if (!basePointConfirmed) { return; }
 
                     if (SnapToGrid)
@@ -746,14 +746,14 @@ namespace Insight.CreateGeometry
                 }
                 else if (Mode == CreateSphereMode.Radius)
                 {
-                    radiusConfirmed = AppViewModel.Viewport.ScreenToWorld(mouseLoc, activeCanvas.Plane, ref canvasPoint);
+                    radiusConfirmed = AppViewModel.Viewport.ScreenToWorld(mouseLoc, activeCanvas.Plane, out canvasPoint);
                     if (!radiusConfirmed) { return; }
 
                     canvasPoint = SnapPointToGrid(canvasPoint);
 
                     HighlightPreviewPoint(canvasPoint, Unit, DisplaySystem == SystemType.Global);
 
-                    AppViewModel.Viewport.ScreenToWorld(mouseLoc, activeCanvas.Plane, ref canvasPoint);
+                    AppViewModel.Viewport.ScreenToWorld(mouseLoc, activeCanvas.Plane, out canvasPoint);
 
                     if (SnapToGrid)
                     {

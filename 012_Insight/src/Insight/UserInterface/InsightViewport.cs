@@ -678,7 +678,7 @@ namespace Insight.UserInterface
 			AddRemoveEntities(ent, this.PreviewLayer, add, autoInvalidateViewport);
 		}
 
-		internal void AddRemoveEntities(Entity entity, Layer layer, bool add, bool autoInvalidateViewport = true)
+		internal void AddRemoveEntities(Entity entity, Layer layer, bool add = true, bool autoInvalidateViewport = true)
 		{
 			List<Entity> ent = new List<Entity>(1) { entity };
 			AddRemoveEntities(ent, layer, add, autoInvalidateViewport);
@@ -689,7 +689,7 @@ namespace Insight.UserInterface
 			AddRemoveEntities(entities, this.PreviewLayer, add, autoInvalidateViewport);
 		}
 
-		internal void AddRemoveEntities<T>(List<T> entities, Layer layer, bool add, bool autoInvalidateViewport = true) where T : Entity
+		internal void AddRemoveEntities<T>(List<T> entities, Layer layer, bool add = true, bool autoInvalidateViewport = true) where T : Entity
 		{
 			// The work is run on the UI thread, so callers on other threads can use these methods.
 			InsightApp.InUIThread(() =>

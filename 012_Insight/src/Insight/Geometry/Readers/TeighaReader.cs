@@ -209,7 +209,7 @@ namespace Insight.Geometry.Readers
             if (tUnits == UnitsValue.Feet)
             {
                 // Feet maps to the feet-and-inches system.
-                output = unitSystemType.unitSystemFeetInches;
+                output = unitSystemType.unitFeetInches;
             }
             else if (tUnits == UnitsValue.Inch)
             {
@@ -217,7 +217,7 @@ namespace Insight.Geometry.Readers
             }
             else if (tUnits == UnitsValue.Yard)
             {
-                output = unitSystemType.unitSystemYards;
+                output = unitSystemType.unitYards;
             }
             else if (tUnits == UnitsValue.Millimeter)
             {
