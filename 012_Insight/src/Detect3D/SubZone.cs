@@ -1125,7 +1125,7 @@ namespace Detect3D
             foreach (Entity e in returnEntities)
             {
                 e.Color = outOfBounds ? Color.FromArgb(0, color) : color;
-                e.ColorMethod = devDept.Eyeshot.colorMethodType.byEntity;
+                e.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
             }
             // A spatial sub-zone that extends past the zone also gets its full rounded box with
             // alpha 0, so the box is in the entity list but not shown.
@@ -1133,7 +1133,7 @@ namespace Detect3D
             {
                 Solid box = Insight.Common.Utilities.RoundedBox(Origin, Extents, EdgeFilleting, FilletRadius);
                 box.Color = Color.FromArgb(0, color);
-                box.ColorMethod = devDept.Eyeshot.colorMethodType.byEntity;
+                box.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
                 returnEntities.Add(box);
             }
             return returnEntities;
@@ -1193,9 +1193,9 @@ namespace Detect3D
             }
             return new PointCloud(pts)
             {
-                ColorMethod = devDept.Eyeshot.colorMethodType.byEntity,
+                ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity,
                 Color = color,
-                LineWeightMethod = devDept.Eyeshot.colorMethodType.byEntity,
+                LineWeightMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity,
                 LineWeight = 5
             };
 
