@@ -1016,7 +1016,7 @@ namespace Detect3D
             }
             if (boundingMesh != null)
             {
-                bm = new GeometryOctree(boundingMesh);
+                bm = new GeometryOctree(boundingMesh, 5, 10);
                 // Row index = (j - jstart) + (k - kstart) × nj. Example: nj = 3, j - jstart = 1, k
                 // - kstart = 2 gives row 7.
                 convexBound = new double[nj * nk][];

@@ -129,6 +129,14 @@ namespace Insight.Common
             return new Point3D(0.5 * (p1.X + p2.X), 0.5 * (p1.Y + p2.Y), 0.5 * (p1.Z + p2.Z));
         }
 
+        /// <summary>
+        /// True when p lies in the box that starts at origin and spans extents, faces included.
+        /// </summary>
+        internal static bool IsPointInBox(Point3D origin, Vector3D extents, Point3D p)
+        {
+            return IsPointInBox(origin, origin + extents, p.X, p.Y, p.Z);
+        }
+
         internal static Point3D Rounded(Point3D p, int decimals)
         {
             return new Point3D(Math.Round(p.X, decimals), Math.Round(p.Y, decimals), Math.Round(p.Z, decimals));
