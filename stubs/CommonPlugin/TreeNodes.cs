@@ -40,6 +40,7 @@ namespace CommonPlugin
         public static int offsetImageIndex;
 
         public StateRecognize State = StateRecognize.NOT;
+        public long dbId;
 
         public string GetSection()
         {

@@ -21,6 +21,9 @@ namespace RecognizeLib
 
     public static class ReaderFileFormat
     {
+        /// <summary>Extensions (without the dot) of the drawing files to look for.</summary>
+        public static readonly string[] DwgExtents = { "dwg" };
+
         /// <summary>A DWG file starts with its version tag "AC10nn".</summary>
         public static bool isFormatDWG(string _fileName)
         {
@@ -56,6 +59,32 @@ namespace RecognizeLib
                     foreach (double z in new[] { a.z, b.z })
                         result.addPoint(new OdGePoint3d(x, y, z).transformBy(matrix));
             return result;
+        }
+    }
+}
+
+namespace RecognizeLib
+{
+    /// <summary>The content hash of a file, as hex text ("x2") and as bytes.</summary>
+    public static class WrapperMD5
+    {
+        public static string GetMd5Hash(string _fileName)
+        {
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            using (FileStream f = File.OpenRead(_fileName))
+            {
+                StringBuilder hex = new StringBuilder();
+                foreach (byte b in md5.ComputeHash(f)) hex.Append(b.ToString("x2"));
+                return hex.ToString();
+            }
+        }
+
+        /// <summary>The bytes of a hash written as hex text.</summary>
+        public static byte[] ConvetFromX2(string _hex)
+        {
+            byte[] bytes = new byte[_hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++) bytes[i] = System.Convert.ToByte(_hex.Substring(i * 2, 2), 16);
+            return bytes;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace TeighaUtils.Tests
             return Encoding.UTF8.GetString(bytes.ToArray());
         }
 
-        /// <summary>Closes each message box that opens while the action runs; returns their captions.</summary>
+        /// <summary>Closes each dialog that opens while the action runs; returns their captions.</summary>
         internal static List<string> DismissDialogs(Action action)
         {
             List<string> captions = new List<string>();
