@@ -358,7 +358,7 @@ namespace devDept.Eyeshot.Entities
     {
         public Curve(IEnumerable<Point3D> points) { Vertices = points.ToArray(); }
         /// <summary>Spline of a degree through control points: kept as the polyline of its control points.</summary>
-        public Curve(int degree, IList<Point3D> controlPoints) : this(controlPoints) { }
+        public Curve(int degree, IEnumerable<Point3D> controlPoints) : this(controlPoints) { }
         public Point3D StartPoint => Vertices[0];
         public Point3D EndPoint => Vertices[Vertices.Length - 1];
         public Vector3D StartTangent { get { var v = Vertices[1] - Vertices[0]; v.Normalize(); return v; } }
@@ -404,6 +404,8 @@ namespace devDept.Eyeshot.Entities
         public Line(double x1, double y1, double x2, double y2) : this(new Point3D(x1, y1, 0), new Point3D(x2, y2, 0)) { }
         public Line(Point3D start, Point3D end) : base(new[] { start, end }) { }
         public Line(Plane plane, Point2D start, Point2D end) : this(plane.PointAt(start), plane.PointAt(end)) { }
+        /// <summary>The line from (x1, y1) to (x2, y2) in the plane's coordinates.</summary>
+        public Line(Plane plane, double x1, double y1, double x2, double y2) : this(plane, new Point2D(x1, y1), new Point2D(x2, y2)) { }
         public new Point3D StartPoint { get => Vertices[0]; set => Vertices[0] = value; }
         public new Point3D EndPoint { get => Vertices[1]; set => Vertices[1] = value; }
     }

@@ -276,6 +276,15 @@ namespace devDept.Eyeshot
         }
         public void CopyToClipboardRaster() { }
         public void CopyToClipboardRaster(int scale) { }
+        /// <summary>Puts a blank image of the size on the clipboard: there is no rendered scene.</summary>
+        public void CopyToClipboardRaster(Size size, bool transparentBackground)
+        {
+            using (var bmp = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height)))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.Clear(transparentBackground ? Color.Transparent : Background.TopColor);
+                Clipboard.SetImage(bmp);
+            }
+        }
 
         protected virtual void DrawOverlay(float drawScale, RectangleF zoomRect) { }
         protected void DrawText(int x, int y, string text, Font font, Color textColor, Color fillColor, ContentAlignment textAlign) { }

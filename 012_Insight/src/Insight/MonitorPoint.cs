@@ -196,7 +196,7 @@ namespace Insight.CFD.PostProcessing
                 this.RemoveEntities(false);
                 MonitorGroup.NotifyGroupChanged(); // We have to do this because the count on MonitorGroupsCVS is different
 
-                InFlux.ViewModels.AppViewModel.Viewport.RemoveLabel(this.MonitorLabel, regenOnExit: false);
+                InFlux.ViewModels.AppViewModel.Viewport.RemoveLabel(this.MonitorLabel, autoInvalidateViewport: false);
                 Monitor.UpdateActiveWindows(this, false);
                 Insight.ViewModels.AppViewModel.InvalidateViewport(false);
                 Project.Current.NotifyDisplayObjectsChanged(true);

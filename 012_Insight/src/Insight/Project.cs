@@ -685,7 +685,7 @@ namespace Insight
         {
             if (!InsightAppSetup.Singleton.DontShow2DCADInformationWindow)
             {
-                var infoWindow = new InformationWindow("2D CAD import allows you to create 3D geometries from 2D DWG files.\n\nNote that the lines in the 2D CAD file will not present any obstruction to the detectors. The 3D geometry must be created by right-clicking on the 2D CAD in the project tree and selecting 'Edit', or by creating and entirely new geometry by right-clicking on 'Geometry' and selecting 'Create New Geometry'.\n\nThe Line Pick Tool can be used to extrude and revolve lines in the 2D CAD file, to create the solid 3D surfaces.", "2D CAD Import Information", "", Visibility.Visible);
+                var infoWindow = new CFD.UserInterface.InformationWindow("2D CAD import allows you to create 3D geometries from 2D DWG files.\n\nNote that the lines in the 2D CAD file will not present any obstruction to the detectors. The 3D geometry must be created by right-clicking on the 2D CAD in the project tree and selecting 'Edit', or by creating and entirely new geometry by right-clicking on 'Geometry' and selecting 'Create New Geometry'.\n\nThe Line Pick Tool can be used to extrude and revolve lines in the 2D CAD file, to create the solid 3D surfaces.", "", "2D CAD Import Information", Visibility.Visible);
                 infoWindow.ShowDialog();
 
                 InsightAppSetup.Singleton.DontShow2DCADInformationWindow = infoWindow.DontShowAgain;

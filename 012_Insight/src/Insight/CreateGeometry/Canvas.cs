@@ -334,7 +334,7 @@ namespace Insight.CreateGeometry
                 if (visible != value)
                 {
                     visible = value;
-                    if (Entities != null) AppViewModel.Viewport.AddRemoveEntities<Entity>(Entities, Project.Current.GeometryProject.UtilityLayer, visible, triggerRegen: true);
+                    if (Entities != null) AppViewModel.Viewport.AddRemoveEntities<Entity>(Entities, Project.Current.GeometryProject.UtilityLayer, visible, autoInvalidateViewport: true);
                 }
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Visible");
             }
@@ -361,9 +361,9 @@ namespace Insight.CreateGeometry
         {
             // The old list must leave the viewport before Entities is reassigned. Otherwise the
             // previous quad and axes stay on the utility layer with nothing holding them.
-            if (Visible) AppViewModel.Viewport.AddRemoveEntities<Entity>(Entities, Project.Current.GeometryProject.UtilityLayer, visible: false, triggerRegen: true);
+            if (Visible) AppViewModel.Viewport.AddRemoveEntities<Entity>(Entities, Project.Current.GeometryProject.UtilityLayer, add: false, autoInvalidateViewport: true);
             Entities = GenerateEntities(EntityColor);
-            if (Visible) AppViewModel.Viewport.AddRemoveEntities<Entity>(Entities, Project.Current.GeometryProject.UtilityLayer, visible: true, triggerRegen: true);
+            if (Visible) AppViewModel.Viewport.AddRemoveEntities<Entity>(Entities, Project.Current.GeometryProject.UtilityLayer, add: true, autoInvalidateViewport: true);
             if(Project.Current.GeometryProject.ActiveGrid != null)
             Project.Current.GeometryProject.ActiveGrid.Regen();
             AppViewModel.InvalidateViewport(false);

@@ -670,7 +670,7 @@ namespace Insight.Geometry
 
                 Project.Current.NotifyDisplayObjectsChanged(true);
                 if (!Is2D)
-                    Project.Current.NotifyGeometryChanged(null, refreshOctrees: true);
+                    Project.Current.NotifyGeometryChanged(null, forceUpdate: true);
                 ResizeCanvases();
 
                 InsightApp.Current.NotificationWindow.HideWindow("Geometry Import Complete.", true);

@@ -187,7 +187,7 @@ namespace Insight.UserInterface
                 Point screenPoint = e.MouseArgs.Location;
                 // Returns false when the mouse ray misses the base plane, and then no point is
                 // returned.
-                secondPointConfirmed = AppViewModel.Viewport.ScreenToWorld(screenPoint, basePlane, ref tempPoint);
+                secondPointConfirmed = AppViewModel.Viewport.ScreenToWorld(screenPoint, basePlane, out tempPoint);
                 tempPoint = SnapPointToGrid(tempPoint, basePlane, gridSpacing);
                 if (!secondPointConfirmed) { return null; }
 
@@ -215,7 +215,7 @@ namespace Insight.UserInterface
                 Point screenHeightPoint = new Point((int)Math.Round(P0.X + n.X * dot), (int)Math.Round(P0.Y + n.Y * dot));
 
                 // X and Y are forced back onto basisPoint, so only Z follows the mouse.
-                heightConfirmed = AppViewModel.Viewport.ScreenToWorld(screenHeightPoint, upPlane, ref tempPoint);
+                heightConfirmed = AppViewModel.Viewport.ScreenToWorld(screenHeightPoint, upPlane, out tempPoint);
                 if (heightConfirmed)
                 {
                     tempPoint.X = basisPoint.X;
