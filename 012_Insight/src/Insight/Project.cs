@@ -390,7 +390,7 @@ namespace Insight
 
         #region Command Methods
 
-        internal virtual void UpdateAll(object param)
+        internal virtual void UpdateAll(object param = null)
         {
             InsightApp.Current.AddWorkUnit(Insight.Geometry.Geometry.UpdateAllAction, null, "Updating Geometry");
             UpdateAllExceptGeometry(param);

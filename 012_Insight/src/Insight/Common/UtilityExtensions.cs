@@ -34,5 +34,9 @@ namespace Insight.Common
         internal static double LimitAngleToPositiveSingleCycle(this double degrees) { return Utilities.LimitAngleToPositiveSingleCycle(degrees); }
 
         internal static System.Drawing.Color MakeGrayscale(this System.Drawing.Color color) { return Utilities.MakeGrayscale(color); }
+
+        internal static System.Drawing.Color Lighten(this System.Drawing.Color color, double fraction = 0.5) { return Utilities.Lighten(color, fraction); }
+
+        internal static System.Drawing.Color Darken(this System.Drawing.Color color, double fraction = 0.5) { return Utilities.Darken(color, fraction); }
     }
 }

@@ -2091,7 +2091,7 @@ namespace Insight.Geometry
 		/// <summary>
 		/// Makes the color of all of the entities and layers lighter.
 		/// </summary>
-		internal void Lighten(object obj)
+		internal void Lighten(object obj = null)
 		{
 			foreach (LayerViewModel lvm in LayerViewModels)
 			{
@@ -2107,7 +2107,7 @@ namespace Insight.Geometry
 		/// <summary>
 		/// Makes the color of all of the entities and layers darker.
 		/// </summary>
-		internal void Darken(object obj)
+		internal void Darken(object obj = null)
 		{
 			foreach (LayerViewModel lvm in LayerViewModels)
 			{
