@@ -84,7 +84,7 @@ namespace Insight.Octrees
                     // An entity must exist before it can be a key; it is generated here without a
                     // polyhedron.
                     if (inflow.InflowEntity == null)
-                        inflow.GenerateInflowEntity(generatePolyhedron: false);
+                        inflow.GenerateInflowEntity(false);
                     // Add throws on a repeated entity, leaving inflows already replaced and the
                     // lookup only partly filled.
                     InflowMeshDictionary.Add(inflow.InflowEntity, inflow);

@@ -90,7 +90,7 @@ namespace Insight.Risk
                 if (RegionLabel != null)
                 {
                     ((devDept.Eyeshot.Labels.TextOnly)RegionLabel).Text = Name;
-                    AppViewModel.InvalidateViewport(doRegen: false);
+                    AppViewModel.InvalidateViewport(false);
                 }
             }
         }
@@ -267,7 +267,7 @@ namespace Insight.Risk
                 if (OctreeEntities != null)
                 {
                     OctreeEntities.ForEach(e => e.Color = octreeColor);
-                    AppViewModel.InvalidateViewport(doRegen: false);
+                    AppViewModel.InvalidateViewport(false);
                 }
             }
         }
