@@ -722,7 +722,7 @@ namespace Detect3D
 				if (Project.Current.AllContours.Count == 0 || Project.Current.AllContours.All(c => !c.Visible))
 					Project.Current.ProjectSettings.LegendVisible = false;
 
-			AppViewModel.InvalidateViewport(regen: false);
+			AppViewModel.InvalidateViewport(false);
 
 			Project.Current.NotifyDisplayObjectsChanged(true);
 		}
@@ -914,7 +914,7 @@ namespace Detect3D
 			currentProgress = 0;
 			isReportingProgress = true;
 			if (Visible)
-				AppViewModel.Viewport.AddRemoveEntities(Entities, Layer, false, regen: false);
+				AppViewModel.Viewport.AddRemoveEntities(Entities, Layer, false, false);
 			SetVisibilityField();
 			Entities = GenerateEntities();
 		}
@@ -1428,7 +1428,7 @@ namespace Detect3D
 			Entities = GenerateEntities();
 			if (Visible)
 			{
-				AppViewModel.Viewport.AddRemoveEntities(Entities, Layer, true, regen: false);
+				AppViewModel.Viewport.AddRemoveEntities(Entities, Layer, true, false);
 			}
 		}
 

@@ -7,6 +7,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Windows;
 using Insight;
+using Insight.Common;
 
 namespace Detect3D.FireMapping
 {

@@ -128,12 +128,12 @@ namespace Detect3D.UserInterface
             if (SelectedLocations != null && SelectedLocations.Count > 0)
                 foreach (Location l in SelectedLocations)
                 {
-                    AppViewModel.Viewport.RemoveLabel(l.LocationLabel, dontCleanup: false);
+                    AppViewModel.Viewport.RemoveLabel(l.LocationLabel, false);
                     AppViewModel.Viewport.RemoveLabel(l.PreviewLabel);
                 }
             if (SelectedPoint != null)
             {
-                AppViewModel.Viewport.RemoveLabel(SelectedPoint.LocationLabel, dontCleanup: false);
+                AppViewModel.Viewport.RemoveLabel(SelectedPoint.LocationLabel, false);
                 AppViewModel.Viewport.RemoveLabel(SelectedPoint.PreviewLabel);
             }
 
@@ -266,7 +266,7 @@ namespace Detect3D.UserInterface
             if (SelectedLocations != null && SelectedLocations.Count > 0)
                 foreach (Location l in SelectedLocations)
                 {
-                    AppViewModel.Viewport.RemoveLabel(l.LocationLabel, dontCleanup: false);
+                    AppViewModel.Viewport.RemoveLabel(l.LocationLabel, false);
                     AppViewModel.Viewport.RemoveLabel(l.PreviewLabel);
                 }
             // This repeats the reset in CreateNewDataContext but keeps the current name and

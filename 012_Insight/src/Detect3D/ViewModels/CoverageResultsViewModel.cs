@@ -1,5 +1,6 @@
 using Detect3D.FireMapping;
 using Insight;
+using Insight.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
