@@ -23,6 +23,8 @@ namespace devDept.Eyeshot.Entities
         bool IsClosed { get; }
         double Length();
         Point3D[] GetPointsByLength(double length);
+        /// <summary>Runs the curve the other way.</summary>
+        void Reverse();
     }
 
     [Serializable]
@@ -367,6 +369,7 @@ namespace devDept.Eyeshot.Entities
         public Point3D MidPoint => GetPointsAt(0.5);
         public double Length() { double l = 0; for (int i = 1; i < Vertices.Length; i++) l += Point3D.Distance(Vertices[i - 1], Vertices[i]); return l; }
         public Point3D[] GetPointsByLength(double length) => ByLength(Vertices, length);
+        public virtual void Reverse() => Vertices = Vertices.Reverse().ToArray();
         /// <summary>Point at a fraction of the length.</summary>
         Point3D GetPointsAt(double f)
         {

@@ -268,6 +268,17 @@ namespace devDept.Eyeshot
         {
             using (var bmp = RenderToBitmap(scale)) bmp.Save(fileName, format);
         }
+        /// <summary>As above; with a transparent background the blank image is clear instead of the
+        /// background colour. Smoothing changes nothing in a blank image.</summary>
+        public void WriteToFileRaster(int scale, string fileName, System.Drawing.Imaging.ImageFormat format, bool smooth, bool transparentBackground = false)
+        {
+            using (var bmp = RenderToBitmap(scale))
+            {
+                if (transparentBackground)
+                    using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Transparent);
+                bmp.Save(fileName, format);
+            }
+        }
         Bitmap RenderToBitmap(int scale)
         {
             var bmp = new Bitmap(Math.Max(1, Width * Math.Max(1, scale)), Math.Max(1, Height * Math.Max(1, scale)));

@@ -69,6 +69,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         public bool ShowSortOptions { get; set; } = true;
         public bool ShowTitle { get; set; } = true;
         public event PropertyValueChangedEventHandler PropertyValueChanged { add => AddHandler(PropertyValueChangedEvent, value); remove => RemoveHandler(PropertyValueChangedEvent, value); }
+        /// <summary>Reads the selected object's properties again: the grid holds no copy of them, so
+        /// only a redraw is asked for.</summary>
+        public void Update() { InvalidateVisual(); }
     }
 }
 
