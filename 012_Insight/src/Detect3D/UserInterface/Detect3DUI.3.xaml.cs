@@ -12,6 +12,7 @@ using Insight.CreateGeometry;
 using Insight.Geometry;
 using Insight.Maths;
 using Insight.UserInterface;
+using Insight.UserInterface.Licensing;
 using MessageBox = Insight.UserInterface.MessageBox;
 using Insight.ViewModels;
 using System;
