@@ -259,6 +259,28 @@ namespace devDept.Eyeshot
         }
         public Point3D WorldToScreen(Point3D p) => ActiveViewport.WorldToScreen(p);
         public Point3D WorldToScreen(double x, double y, double z) => ActiveViewport.WorldToScreen(x, y, z);
+        /// <summary>The vertex of a visible entity of the type that lies nearest the screen point, within
+        /// maxDistance pixels; the entity's index, or -1 (and null) when there is none.</summary>
+        public int FindClosestVertex(System.Drawing.Point mousePosition, double maxDistance, Type entityType, out Point3D closest)
+        {
+            closest = null;
+            int index = -1;
+            double best = maxDistance * maxDistance;
+            for (int i = 0; i < Entities.Count; i++)
+            {
+                var e = Entities[i];
+                if (!entityType.IsInstanceOfType(e) || !e.Visible || e.Vertices == null) continue;
+                foreach (var v in e.Vertices)
+                {
+                    var s = WorldToScreen(v);
+                    double d2 = (s.X - mousePosition.X) * (s.X - mousePosition.X) + (s.Y - mousePosition.Y) * (s.Y - mousePosition.Y);
+                    if (d2 <= best) { best = d2; closest = v; index = i; }
+                }
+            }
+            return index;
+        }
+        /// <summary>Whether overlapping labels are hidden when drawn; kept for the renderer.</summary>
+        public bool AutoHideLabels { get; set; }
         /// <summary>Plain: nothing is rendered, so no entity is ever crossed.</summary>
         public int[] GetAllCrossingEntities(Rectangle selection) => new int[0];
         public void Clear() { Entities.Clear(); Labels.Clear(); Layers.Clear(); Layers.Add(new Layer("Default")); }

@@ -2124,7 +2124,7 @@ namespace Insight.UserInterface
 			}
 		}
 
-		internal void SetPickHighlight(bool on, bool autoInvalidate = true)
+		internal void SetPickHighlight(bool on = true, bool autoInvalidate = true)
 		{
 			ShowPickHighlight = on;
 
