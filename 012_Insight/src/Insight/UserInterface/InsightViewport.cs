@@ -127,6 +127,10 @@ namespace Insight.UserInterface
 		protected Point3D closest;
 
 		internal bool firstClickFlag;
+		/// <summary>
+		/// Set by the product screens while the splitter beside the viewport is dragged.
+		/// </summary>
+		internal bool SplitterMoving { get; set; }
 		internal Point dragStartPoint { get; set; }
 		internal Point dragEndPoint { get; set; }
 
