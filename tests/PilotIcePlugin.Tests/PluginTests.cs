@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CommonPlugin;
+using LogicPlugin;
+using Xunit;
+
+namespace PilotIcePlugin.Tests
+{
+    /// <summary>The plug-in as its host runs it: composed by MEF, asked for menu items, clicked.</summary>
+    public class PluginTests
+    {
+        const string Publish = "CreatePublicationItemName", Settings = "SettingsPublicationItemName", Absent = "SettingsSAPAbsentItemName";
+
+        [Fact]
+        public void Composes_as_data_plugin_and_storage_menu_takes_its_licence_and_creates_its_settings_object()
+        {
+            using (var t = new TestHost(new string[0]))
+            {
+                Assert.Same(t.Host.Plugins.Single(), t.Host.ContextMenus.Single());
+                Assert.Equal(new[] { 611 }, t.Host.LicenseManager.Requested);
+                Assert.NotNull(t.SettingsObject);
+            }
+        }
+
+        [Fact]
+        public void Unload_releases_the_licence()
+        {
+            using (var t = new TestHost(new string[0]))
+            {
+                t.Host.Unload();
+                Assert.Equal(new[] { 611 }, t.Host.LicenseManager.Released);
+            }
+        }
+
+        [Fact]
+        public void Menu_items_for_drawings_and_for_a_folder()
+        {
+            using (var t = new TestHost(TestHost.SettingValues))
+            {
+                var expected = new[] { Publish, Settings };
+                Assert.Equal(expected, t.MenuNames(Path.Combine(t.DrawingsPath, "A-01.dwg"), Path.Combine(t.DrawingsPath, "A-02.dwg")));
+                Assert.Equal(expected, t.MenuNames(t.DrawingsPath));
+                File.WriteAllText(Path.Combine(t.Storage, "Project", "notes.txt"), "");
+                t.Repository.AddStorageContent(t.ProjectObject, t.Folder, t.File);
+                Assert.Empty(t.MenuNames(Path.Combine(t.Storage, "Project", "notes.txt")));
+            }
+        }
+
+        [Fact]
+        public void Menu_without_filled_settings_offers_only_the_settings()
+        {
+            using (var t = new TestHost(new string[0]))
+                Assert.Equal(new[] { Settings }, t.MenuNames(t.DrawingsPath));
+        }
+
+        [Fact]
+        public void Menu_without_the_settings_type_says_it_is_absent()
+        {
+            using (var t = new TestHost(null))
+            {
+                Assert.Equal(new[] { Absent }, t.MenuNames(t.DrawingsPath));
+                Assert.Null(t.SettingsObject);
+            }
+        }
+
+        [Fact]
+        public void Settings_filled_by_default_names_are_saved_and_read_back()
+        {
+            using (var t = new TestHost(new string[0]))
+            {
+                var form = t.Click<FormSAPSettings>(Settings, t.DrawingsPath);
+                form.Invoke((MethodInvoker)(() =>
+                {
+                    ((Button)form.Controls.Find("buttonAutoFill", true).Single()).PerformClick();
+                    ((Button)form.Controls.Find("buttonClose", true).Single()).PerformClick();
+                }));
+                Assert.Equal(TestHost.SettingValues.OrderBy(s => s), t.SettingsObject.Attributes.Select(a => a.Key + "=" + a.Value).OrderBy(s => s));
+
+                t.Host.LoadPlugins(typeof(ModifyObjectsPlugin).Assembly.Location);
+                Assert.Equal(new[] { Publish, Settings }, t.MenuNames(t.DrawingsPath));
+            }
+        }
+
+        [Fact]
+        public void Walk_up_to_the_project_finds_it_or_stops_at_the_root()
+        {
+            using (var t = new TestHost(TestHost.SettingValues))
+            {
+                var found = new PilotIcePluginCreateParam { repository = t.Repository, checkFolder = "Project" };
+                new ReadProjectCommand(found, t.Drawings.Id);
+                Assert.Equal(t.ProjectObject.Id, found.projectGuid);
+                Assert.Equal(t.ProjectObject.Id, found.topFolderGuid);
+
+                var loose = t.Repository.Add(t.Repository.Root, t.Folder, "Loose");
+                var notFound = new PilotIcePluginCreateParam { repository = t.Repository, checkFolder = "Loose" };
+                new ReadProjectCommand(notFound, t.Repository.Add(loose, t.Folder, "Sub").Id);
+                Assert.Equal(Guid.Empty, notFound.projectGuid);
+                Assert.Null(notFound.projectName);
+            }
+        }
+    
+        [Fact]
+        public void Export_creates_the_document_in_its_section_then_updates_the_one_it_names()
+        {
+            using (var t = new TestHost(TestHost.SettingValues))
+            {
+                var document = new PluginDocument { Section = "Architecture", FilePath = Path.Combine(t.Storage, "tmp1.xps") };
+                PluginTreeBuilder.FillDocument("Обозначение документа", "12-01-АР", document);
+                PluginTreeBuilder.FillDocument("Лист", "3", document);
+                var param = new PilotIcePluginCreateParam { repository = t.Repository, modifier = t.Host.Modifier, projectGuid = t.ProjectObject.Id };
+                Exception error = new Exception("not exported");
+                OnExported done = (e, n) => error = e;
+
+                File.WriteAllText(document.FilePath, "first");
+                new CommandSaveDocumentInPlugin(param, new PluginDocumentTreeNode { DBItem = document }, done);
+                Assert.Null(error);
+                var created = t.Repository.GetChildren(t.SectionObject.Id).Single();
+                Assert.Equal(created.Id.ToString("N"), document.ProductID);
+                Assert.Equal("12-01-АР", created.Attributes["code"]);
+                Assert.Equal(3, created.Attributes["sheet_number"]);
+                Assert.Equal("Рабочий чертеж", created.Attributes["document_type"]);
+                Assert.Equal("tmp1.xps", created.Files.Single().Name);
+
+                File.WriteAllText(document.FilePath, "second");
+                t.Repository.Add(t.SectionObject, t.Document, "other");
+                new CommandSaveDocumentInPlugin(param, new PluginDocumentTreeNode { DBItem = document }, done);
+                Assert.Null(error);
+                var updated = t.Repository.Get(created.Id);
+                Assert.Equal(2, t.Repository.GetChildren(t.SectionObject.Id).Count);
+                Assert.Equal("first", System.Text.Encoding.UTF8.GetString(((InMemoryHost.HostFile)updated.Snapshots.Single().Single()).Body));
+                Assert.Equal("second", System.Text.Encoding.UTF8.GetString(((InMemoryHost.HostFile)updated.Files.Single()).Body));
+            }
+        }
+    }
+}
