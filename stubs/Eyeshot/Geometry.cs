@@ -146,6 +146,20 @@ namespace devDept.Geometry
         public static Vector2D operator +(Vector2D a, Vector2D b) => new Vector2D(a.X + b.X, a.Y + b.Y);
     }
 
+    public class PlaneEquation
+    {
+        readonly Plane plane;
+        public PlaneEquation(Plane plane) { this.plane = plane; }
+        public double A => plane.AxisZ.X;
+        public double B => plane.AxisZ.Y;
+        public double C => plane.AxisZ.Z;
+        public double D
+        {
+            get => -(A * plane.Origin.X + B * plane.Origin.Y + C * plane.Origin.Z);
+            set { double t = D - value; plane.Origin = new Point3D(plane.Origin.X + t * A, plane.Origin.Y + t * B, plane.Origin.Z + t * C); }
+        }
+    }
+
     /// <summary>A frame: origin and three axes; AxisZ is the normal.</summary>
     [Serializable]
     public class Plane : ICloneable
@@ -177,7 +191,8 @@ namespace devDept.Geometry
         public static Plane ZX => new Plane(new Point3D(), Vector3D.AxisZ, Vector3D.AxisX);
         public Vector3D Normal => AxisZ;
         /// <summary>a, b, c, d of a·x + b·y + c·z + d = 0.</summary>
-        public double[] Equation => new[] { AxisZ.X, AxisZ.Y, AxisZ.Z, -(AxisZ.X * Origin.X + AxisZ.Y * Origin.Y + AxisZ.Z * Origin.Z) };
+        /// <summary>The plane as A·x + B·y + C·z + D = 0 (A, B, C its unit normal); setting D moves the plane along its normal.</summary>
+        public PlaneEquation Equation => new PlaneEquation(this);
         public double DistanceTo(Point3D p) => AxisZ.X * (p.X - Origin.X) + AxisZ.Y * (p.Y - Origin.Y) + AxisZ.Z * (p.Z - Origin.Z);
         internal Point3D PointAt(double u, double v) => Origin + u * AxisX + v * AxisY;
         internal Point3D PointAt(Point2D uv) => PointAt(uv.X, uv.Y);
