@@ -1,0 +1,26 @@
+using Insight.Common.Units;
+using Xunit;
+
+namespace Insight.Tests
+{
+    /// <summary>
+    /// The unit conversions every quantity goes through.
+    /// </summary>
+    public class UnitsTests
+    {
+        [Fact]
+        public void Conversions_GaugePressureAndTemperatureOffsetsAndRoundTrips()
+        {
+            // Gauge pressure adds one atmosphere; absolute bar does not.
+            Assert.Equal(301325, Units.ConvertToStandard(2, PressureUnit.barg), 6);
+            Assert.Equal(200000, Units.ConvertToStandard(2, PressureUnit.bara), 6);
+            Assert.Equal(2, Units.ConvertFromStandard(301325, PressureUnit.barg), 9);
+
+            Assert.Equal(293.15, Units.ConvertToStandard(68, TemperatureUnit.fahrenheit), 9);
+            Assert.Equal(20, Units.ConvertFromStandard(293.15, TemperatureUnit.centigrade), 9);
+
+            Assert.Equal(1.5, Units.ConvertFromStandard(Units.ConvertToStandard(1.5, LengthUnit.feet), LengthUnit.feet), 12);
+            Assert.Equal(3600, Units.ConvertFromStandard(1, MassFlowRateUnit.kghr), 9);
+        }
+    }
+}
