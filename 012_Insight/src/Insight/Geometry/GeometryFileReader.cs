@@ -625,8 +625,8 @@ namespace Insight.Geometry
                 var meshEntities = Entities.Select(e => e.ToInsightMesh()).ToList();
                 // Entities is null from here on, so nothing after this point may read it.
                 Entities = null;
-                AppViewModel.Viewport.AddRemoveEntities(meshEntities);
-                AppViewModel.Viewport.AddRemoveEntities(OtherEntities, removeFromLayers: true);
+                AppViewModel.Viewport.AddRemoveEntities(meshEntities, true);
+                AppViewModel.Viewport.AddRemoveEntities(OtherEntities, null, true);
 
                 InsightApp.Current.NotificationWindow.UpdateText("Adding Geometry to the project.");
 

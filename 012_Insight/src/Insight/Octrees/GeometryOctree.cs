@@ -304,10 +304,10 @@ namespace Insight.Octrees
         tris.Add(new IndexTriangle(pts.Count - 3, pts.Count - 2, pts.Count - 1));
       }
       Mesh mesh = new Mesh(meshNatureType.Smooth) { Vertices = pts.ToArray(), Triangles = tris.ToArray(), ColorMethod = colorMethodType.byEntity, Color = Color.FromArgb(50, Color.Red) };
-      AppViewModel.Viewport.AddRemoveEntities(mesh, AppViewModel.Viewport.PreviewLayer, removeFromEntitiesList: true);
+      AppViewModel.Viewport.AddRemoveEntities(mesh, AppViewModel.Viewport.PreviewLayer, add: true);
 
       Line traversalVector = new Line(new Point3D(P0.X, P0.Y, P0.Z), P0 + D) { ColorMethod = colorMethodType.byEntity, Color = Color.Blue, LineWeightMethod = colorMethodType.byEntity, LineWeight = 2 };
-      AppViewModel.Viewport.AddRemoveEntities(traversalVector, AppViewModel.Viewport.PreviewLayer, removeFromEntitiesList: true);
+      AppViewModel.Viewport.AddRemoveEntities(traversalVector, AppViewModel.Viewport.PreviewLayer, add: true);
     }
 
     /// <summary>

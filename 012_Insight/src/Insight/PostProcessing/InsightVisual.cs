@@ -237,7 +237,7 @@ namespace Insight.PostProcessing
             // The label creation and the redraw both run on the UI thread.
             InsightApp.InUIThread(() =>
             {
-                PreviewLabel = ProjectOptions.DefaultLabel(new devDept.Geometry.Point3D(0, 0, 0), name, useBox: true, useLines: false);
+                PreviewLabel = ProjectOptions.DefaultLabel(new devDept.Geometry.Point3D(0, 0, 0), name);
                 AppViewModel.InvalidateViewport(false);
             });
         }

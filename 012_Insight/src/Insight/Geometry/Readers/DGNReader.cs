@@ -131,7 +131,7 @@ namespace Insight.Geometry.Readers
             double r = 0;
             double lastValue = 0;
 
-            InsightApp.Current.NotificationWindow.SetProgressBar(0, progressMarquee: true);
+            InsightApp.Current.NotificationWindow.SetProgressBar(0, includeText: true);
 
             using (OdDgModelTable table = database.getModelTable())
             {
@@ -180,7 +180,7 @@ namespace Insight.Geometry.Readers
                                                 if (r - lastValue > 1)
                                                 {
                                                     lastValue = Math.Floor(r);
-                                                    InsightApp.Current.NotificationWindow.SetProgressBar(lastValue, progressMarquee: true);
+                                                    InsightApp.Current.NotificationWindow.SetProgressBar(lastValue, includeText: true);
                                                 }
                                                     
                                             }
