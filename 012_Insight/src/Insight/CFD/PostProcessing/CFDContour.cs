@@ -357,7 +357,7 @@ namespace Insight.CFD.PostProcessing
                 intervalMaxValue[i] = levels[i + 1];
             }
 
-            Vector3D normVector = Plane.NormalCoordinate;
+            Vector3D normVector = Plane.AxisZ;
 
             // Capture offset as a point near a wrapper face at which plane will search through
             Plane wrapperOffsetPlane = GetPlaneWithWrapperOffset;

@@ -234,7 +234,7 @@ namespace Insight.CFD.UserInterface
                     Plane trianglePlane = new Plane(pickedPoints[0], pickedPoints[1], pickedPoints[2]);
 
                     // remove the points that are not on the plane
-                    pickedPoints.RemoveAll(pt => Math.Abs(pt.DistanceTo(trianglePlane)) > 0.01);
+                    pickedPoints.RemoveAll(pt => Math.Abs(trianglePlane.DistanceTo(pt)) > 0.01);
                     // if valid still (3+ points) then close out if needed and attempt triangulation
                     if (pickedPoints.Count >= 3)
                     {
