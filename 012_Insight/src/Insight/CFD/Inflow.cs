@@ -975,7 +975,7 @@ namespace Insight.CFD
 
 			// Selected nodes lose the directionless flag, so the inflow's directed condition
 			// applies to them. The octree entry is then replaced by the filtered list.
-			result.ForEach(n => n.Type &= ~Octrees.NodeType.DIRECTIONLESS_BOUNDARYCONDITION);
+			result.ForEach(n => n.Type &= ~Octrees.NodeType.InternalBoundary);
 			octree.InflowNodes[this] = result;
 		}
 

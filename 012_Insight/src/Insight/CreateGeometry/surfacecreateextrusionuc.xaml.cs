@@ -118,7 +118,7 @@ namespace Insight.CreateGeometry
                 return null;
 
             // no unit selected
-            if (VectorLengthUnit == LengthUnit.None)
+            if (!Enum.IsDefined(typeof(LengthUnit), VectorLengthUnit))
                 return null;
 
             // no lines selected

@@ -20,6 +20,12 @@ namespace Insight.Common.Units
         internal Area(double s, AreaUnit unit, int displayAccuracy = 2)
             : base(s, unit, displayAccuracy)
         { }
+        /// <summary>
+        /// Shown in the square of the length unit (feet give ft²).
+        /// </summary>
+        internal Area(double s, LengthUnit lengthUnit)
+            : this(s, lengthUnit == LengthUnit.inches ? AreaUnit.in2 : lengthUnit == LengthUnit.feet ? AreaUnit.ft2 : lengthUnit == LengthUnit.mm ? AreaUnit.mm2 : lengthUnit == LengthUnit.cm ? AreaUnit.cm2 : AreaUnit.m2, 2)
+        { }
 
         protected override double ToStandard(double value, AreaUnit from) { return Units.ConvertToStandard(value, from); }
         protected override double FromStandard(double value, AreaUnit to) { return Units.ConvertFromStandard(value, to); }
