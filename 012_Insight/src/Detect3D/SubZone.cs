@@ -220,7 +220,7 @@ namespace Detect3D
                     m1 = Insight.Common.Utilities.GetMaxPoint(m1, Insight.Common.Utilities.GetMinPoint(Zone.Point1, Zone.Point2));
                     m2 = Insight.Common.Utilities.GetMinPoint(m2, Insight.Common.Utilities.GetMaxPoint(Zone.Point1, Zone.Point2));
                 }
-                return Utilities.GetMidPoint(m1, m2);
+                return Insight.Common.Utilities.GetMidPoint(m1, m2);
             }
         }
 

@@ -33,14 +33,6 @@ namespace Detect3D
             return Math.Acos(Math.Max(-1, Math.Min(1, Vector3D.Dot(v1, v2) / (v1.Length * v2.Length))));
         }
 
-        /// <summary>
-        /// The midpoint of two length points, in the first point's unit.
-        /// </summary>
-        internal static LengthPoint3D GetMidPoint(LengthPoint3D p1, LengthPoint3D p2)
-        {
-            return new LengthPoint3D(Insight.Common.Utilities.GetMidPoint(p1, p2), p1.Unit);
-        }
-
         internal static Vertex GetMinPoint(Vertex a, Vertex b)
         {
             return new Vertex(Math.Min(a.Position[0], b.Position[0]), Math.Min(a.Position[1], b.Position[1]), Math.Min(a.Position[2], b.Position[2]));

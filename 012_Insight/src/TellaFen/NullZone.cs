@@ -408,7 +408,7 @@ namespace Detect3D
                     p1 = Insight.Common.Utilities.GetMaxPoint(p1, Insight.Common.Utilities.GetMinPoint(Zone.Point1, Zone.Point2));
                     p2 = Insight.Common.Utilities.GetMinPoint(p2, Insight.Common.Utilities.GetMaxPoint(Zone.Point1, Zone.Point2));
                 }
-                return Utilities.GetMidPoint(p1, p2);
+                return Insight.Common.Utilities.GetMidPoint(p1, p2);
             }
         }
 
