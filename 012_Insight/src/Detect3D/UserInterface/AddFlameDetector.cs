@@ -271,7 +271,7 @@ namespace Detect3D.UserInterface {
                     declination = Utilities.RoundSpecific( Utilities.rad2deg( declination ), roundAngleDegrees );
 
                     azimuth = Utilities.LimitAngleToPositiveSingleCycle(azimuth);
-                    // A normal pointing downward has its declination clamped to 0 before it is
+                    // A normal pointing upward has its declination clamped to 0 before it is
                     // wrapped.
                     if (declination < 0) {
                         declination = 0;
