@@ -26,6 +26,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Forms.Integration;
 using devDept.Geometry;
 using Insight.Common;
+using Insight.UserInterface.Licensing;
 using Insight.Common.Interfaces;
 using System.Windows.Threading;
 

@@ -11,6 +11,7 @@ using System.Windows.Media;
  
 using Insight;
 using Insight.Common;
+using Insight.UserInterface.Licensing;
 using Insight.Geometry;
 using Insight.CFD;
 using Insight.CFD.PostProcessing;

@@ -11,6 +11,7 @@ using Insight;
 using Insight.AutoUpdating;
 using Insight.CFD;
 using Insight.Common;
+using Insight.UserInterface.Licensing;
 using Insight.UserInterface;
 
 using ifxSolve.ViewModels;
