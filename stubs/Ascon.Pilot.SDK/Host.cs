@@ -472,11 +472,18 @@ namespace InMemoryHost
         /// <summary>Runs the item a plug-in added, and gives the window thread it may start a message loop.</summary>
         public void Click(MenuItem item)
         {
+            // Mono's Dispatcher.Run pushes one frame for the whole process, so the Run of a second
+            // window thread fails ("already running on a different dispatcher"); each click gets a
+            // fresh one, as each thread has its own on Windows.
+            var frame = typeof(Dispatcher).GetField("main_execution_frame", BindingFlags.NonPublic | BindingFlags.Static);
+            if (frame != null)
+                frame.SetValue(null, new DispatcherFrame());
             item.Owner.OnMenuItemClick(item.Name);
             PumpWindowThreads(TimeSpan.FromSeconds(5));
         }
 
-        private readonly HashSet<Thread> pumped = new HashSet<Thread> { Thread.CurrentThread };
+        // Like the dispatchers, for the whole process: a window thread of an earlier click keeps its loop.
+        private static readonly HashSet<Thread> pumped = new HashSet<Thread> { Thread.CurrentThread };
 
         /// <summary>
         /// A plug-in shows its window on a thread of its own and runs the WPF dispatcher loop there.

@@ -24,10 +24,15 @@ namespace RecognizeLib
         /// <summary>Extensions (without the dot) of the drawing files to look for.</summary>
         public static readonly string[] DwgExtents = { "dwg" };
 
-        /// <summary>A DWG file starts with its version tag "AC10nn".</summary>
+        /// <summary>
+        /// A DWG file starts with its version tag "AC10nn"; a name with no file behind it (a
+        /// storage object's name) is judged by its extension.
+        /// </summary>
         public static bool isFormatDWG(string _fileName)
         {
-            if (string.IsNullOrEmpty(_fileName) || !File.Exists(_fileName)) return false;
+            if (string.IsNullOrEmpty(_fileName)) return false;
+            if (!File.Exists(_fileName))
+                return System.Array.IndexOf(DwgExtents, Path.GetExtension(_fileName).TrimStart('.').ToLowerInvariant()) >= 0;
             byte[] head = new byte[4];
             using (FileStream f = File.OpenRead(_fileName))
             {

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using CommonPlugin;
 using LogicPlugin;
+using RecognizeInterface;
+using RecognizeLib;
 using Xunit;
 
 namespace PilotIcePlugin.Tests
@@ -81,6 +84,48 @@ namespace PilotIcePlugin.Tests
                 t.Host.LoadPlugins(typeof(ModifyObjectsPlugin).Assembly.Location);
                 Assert.Equal(new[] { Publish, Settings }, t.MenuNames(t.DrawingsPath));
             }
+        }
+
+        /// <summary>
+        /// Publish opens the window over the folder's drawings, their documents as an earlier
+        /// session recognised them, checked, and publishing enabled. (Pressing it prints through
+        /// 016, whose print Mono's printing ends in an error: see the README.)
+        /// </summary>
+        [Fact]
+        public void Publish_opens_the_window_with_the_folder_drawings_and_their_checked_documents()
+        {
+            using (var t = new TestHost(TestHost.SettingValues))
+            {
+                var drawings = t.Repository.GetChildren(t.Drawings.Id);
+                SaveResults(t, drawings[0], "12-01-АР");
+                SaveResults(t, drawings[1], "12-02-АР");
+                var form = t.Click<fileTreeForm>(Publish, t.DrawingsPath);
+                var tree = (TreeView)form.Controls.Find("fileTreeView", true).Single();
+                var publish = form.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.Find("tbPublication", true)).Single();
+                var listed = TestHost.WaitFor(() => (string[])form.Invoke((Func<string[]>)(() => publish.Enabled ? Documents(tree.Nodes).ToArray() : null)));
+                Assert.Equal(new[] { "A-01.dwg: 12-01-АР [Лист - 1] True", "A-02.dwg: 12-02-АР [Лист - 1] True" }, listed);
+            }
+        }
+
+        static IEnumerable<string> Documents(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => n is DocumentTreeNode ? new[] { n.Parent.Parent.Text + ": " + n.Text + " " + n.Checked } : Documents(n.Nodes));
+        }
+
+        /// <summary>Gives the drawing the recognition results of an earlier session: one checked sheet of the code, in the section.</summary>
+        static void SaveResults(TestHost t, InMemoryHost.HostObject drawing, string code)
+        {
+            var file = new PluginFileTreeNode();
+            var layout = new LayoutTreeNode(1, "Model");
+            layout.AddDocumentArea(1, new AreaInfo(0, 420, 0, 297), true);
+            file.Nodes.Add(layout);
+            var document = new Plugin2DocumentTreeNode(DocumentTreeNode.EvalName(code, "1"), 1, new AreaInfo(0, 420, 0, 297), 1, 1, 0, 0) { state = StateDTN.CheckedColor };
+            PluginTreeBuilder.FillDocument("Обозначение документа", code, document.pluginDocument);
+            PluginTreeBuilder.FillDocument("Лист", "1", document.pluginDocument);
+            document.pluginDocument.Section = "Architecture";
+            layout.Nodes.Add(document);
+            t.Host.Modifier.Edit(drawing).SetAttribute("SAP_RecognizedSettings", new FileSerializeNode(file).Serialize());
+            t.Host.Modifier.Apply();
         }
 
         [Fact]
