@@ -19,7 +19,12 @@ namespace InFlux
         public static new Project Current
         {
             get { return StaticBindingsContainer.Instance.Project as Project; }
-            set { StaticBindingsContainer.Instance.Project = value; }
+            set
+            {
+                StaticBindingsContainer.Instance.Project = value;
+                // Shared code reads the settings through the base project (units, labels).
+                if (value != null) Insight.Project.Current.ProjectSettings = value.ProjectSettings;
+            }
         }
 
         public Project() : base() { }
