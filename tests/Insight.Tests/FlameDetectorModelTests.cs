@@ -1,0 +1,33 @@
+using System;
+using Detect3D.FireMapping;
+using Insight.Common.Units;
+using Xunit;
+
+namespace Insight.Tests
+{
+    /// <summary>
+    /// The field-of-view model of a flame detector (Detect3D): the range in a direction, full
+    /// inside the full-range cone, the edge efficiency outside the outer cone, blended between.
+    /// </summary>
+    public class FlameDetectorModelTests
+    {
+        static double Deg(double d) => d * Math.PI / 180;
+
+        [Theory]
+        [InlineData(EdgeBlendingType.Bezier, 17.5)]
+        [InlineData(EdgeBlendingType.Blend, 12.5)]
+        public void FovRadius_IsFullInsideTheFullConeAndBlendsToTheEdgeEfficiency(EdgeBlendingType blending, double halfWayRange)
+        {
+            // 20 m range, half at the edge; a swept field: full up to 20° up or down, nothing past 40°.
+            var model = new FlameDetectorModel("M", "Swept", "", 20, 0.5, Deg(40), Deg(40), Deg(180), Deg(20), Deg(20), Deg(180),
+                1, LengthUnit.meters, blending, false, 0, 0);
+            Assert.Equal(FOVType.Swept, model.FOVType);
+
+            Assert.Equal(20, model.CalcFOVRadius(0, Deg(10)), 9);
+            Assert.Equal(10, model.CalcFOVRadius(0, Deg(-45)), 9);
+            // A quarter of the way into the blend from the outer edge (35°): the curved blend keeps
+            // more range than the straight one.
+            Assert.Equal(halfWayRange, model.CalcFOVRadius(0, Deg(35)), 6);
+        }
+    }
+}
