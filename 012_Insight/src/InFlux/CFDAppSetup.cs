@@ -57,9 +57,6 @@ namespace InFlux
         }
         string tutorialDirectory = "";
 
-        public SilhoutteMode SilhouetteMode { get; set; } = SilhoutteMode.LastFrame;
-        public float SmallTriangleSize { get; set; } = 0;
-
         /// <summary>The viewport of the inFlux screen.</summary>
         [XmlIgnore]
         internal CFDViewport Viewport => AppViewModel.Viewport;
@@ -79,16 +76,6 @@ namespace InFlux
         }
 
         internal bool CheckFileInTutorialDirectory(string fileName) => File.Exists(Path.Combine(TutorialDirectory, fileName));
-
-        internal devDept.Eyeshot.silhouettesDrawingType ConvertSilhouetteTypes(SilhoutteMode mode)
-        {
-            switch (mode)
-            {
-                case SilhoutteMode.Always: return devDept.Eyeshot.silhouettesDrawingType.Always;
-                case SilhoutteMode.LastFrame: return devDept.Eyeshot.silhouettesDrawingType.LastFrame;
-                default: return devDept.Eyeshot.silhouettesDrawingType.None;
-            }
-        }
 
         #region StartApp
 
