@@ -23,6 +23,7 @@ using Vector3D = devDept.Geometry.Vector3D;
 using devDept.Geometry;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System.Linq.Expressions;
+using System.ComponentModel.DataAnnotations;
 
 namespace Detect3D
 {

@@ -13,10 +13,13 @@ using Insight.Export;
 using Insight.Geometry;
 using Insight.UserInterface;
 using Insight.ViewModels;
+using Detect3D.FireMapping;
+using Detect3D.GasMapping;
+using MessageBox = Insight.UserInterface.MessageBox;
 
-namespace TellaFen.UserInterface
+namespace Detect3D.UserInterface
 {
-	public partial class TellaFenUI : UserControl, INotifyPropertyChanged
+	public partial class Detect3DUI : UserControl, INotifyPropertyChanged
 	{
 		#region Main Menu Handlers
 
@@ -163,7 +166,7 @@ namespace TellaFen.UserInterface
 			{
 				// In zone-licensing mode the message asks for unlocked zones as well as added
 				// ones.
-				if (TellaFenAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
+				if (Detect3DAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
 				{
 					InsightApp.IssueInfo("There are currently no unlocked zones defined in the project.\n\nTo export the layout, add and unlock some zones.", "Export Information");
 				}
@@ -189,7 +192,7 @@ namespace TellaFen.UserInterface
 			// Project.Current.Zones instead.
 			if (Project.Current.FireProject.FireZones.Count + Project.Current.GasProject.GasZones.Count == 0)
 			{
-				if (TellaFenAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
+				if (Detect3DAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
 				{
 					InsightApp.IssueInfo("There are currently no unlocked zones defined in the project.\n\nTo export the coverage, add and unlock some zones.", "Export Information");
 				}
@@ -272,7 +275,7 @@ namespace TellaFen.UserInterface
 		{
 			if (Project.Current.Zones.Count == 0)
 			{
-				if (TellaFenAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
+				if (Detect3DAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
 				{
 					InsightApp.IssueInfo("There are currently no unlocked zones defined in the project.\n\nTo export the layout and coverage, add and unlock some zones.", "Export Information");
 				}
@@ -413,17 +416,17 @@ namespace TellaFen.UserInterface
 			string fileName = (sender as MenuItem).Tag.ToString();
 			// The load path is formed by plain string concatenation, so this directory must
 			// already end with a separator.
-			string tutorialDirectory = TellaFenAppSetup.Singleton.TutorialDirectory;
+			string tutorialDirectory = Detect3DAppSetup.Singleton.TutorialDirectory;
 
 			// checks that the tutorial directory is valid
-			if (!TellaFenAppSetup.Singleton.CheckTutorialDirectory(true))
+			if (!Detect3DAppSetup.Singleton.CheckTutorialDirectory(true))
 			{
 				InsightApp.IssueError("The tutorial directory is not set correctly.", "Tutorial Load Error", false);
 				return;
 			}
 
 			// checks that the file exists in the tutorial directory
-			if (!TellaFenAppSetup.Singleton.CheckFileInTutorialDirectory(fileName))
+			if (!Detect3DAppSetup.Singleton.CheckFileInTutorialDirectory(fileName))
 			{
 				InsightApp.IssueError("The geometry file does not exist in the tutorial directory.", "Geometry File Load Error", false);
 				return;
@@ -589,7 +592,7 @@ namespace TellaFen.UserInterface
 		{
 			// Zone-licensing mode is checked before any zone state, so optimization is refused
 			// there even when unlocked zones exist.
-			if (TellaFenAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
+			if (Detect3DAppSetup.Singleton.AppMode == AppMode.ZoneLicensing)
 			{
 				InsightApp.IssueInfo("Optimization is not available in Zone Licensing mode.", "Licensing Restriction");
 			}
