@@ -158,22 +158,6 @@ namespace Detect3D
             }
         }
 
-        /// <summary>
-        /// Folder of the tutorial geometry files, ending with a directory separator; with askIfMissing,
-        /// a folder is asked for when it does not exist.
-        /// </summary>
-        public string TutorialDirectory { get; set; } = "";
-        internal bool CheckTutorialDirectory(bool askIfMissing)
-        {
-            if (!Directory.Exists(TutorialDirectory) && askIfMissing)
-            {
-                var dialog = new Ookii.Dialogs.Wpf.VistaFolderBrowserDialog { Description = "Select the tutorial folder", UseDescriptionForTitle = true };
-                if (dialog.ShowDialog() == true) { TutorialDirectory = dialog.SelectedPath + Path.DirectorySeparatorChar; Save(); }
-            }
-            return Directory.Exists(TutorialDirectory);
-        }
-        internal bool CheckFileInTutorialDirectory(string fileName) => File.Exists(TutorialDirectory + fileName);
-
         [Browsable(false), XmlIgnore]
         public FlameDetectorModelDatabase DefaultModelDatabase = new FlameDetectorModelDatabase(DefaultModels);
         

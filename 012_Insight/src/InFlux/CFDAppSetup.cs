@@ -42,40 +42,11 @@ namespace InFlux
         public int MonitorSurfaceWindowSelectedVariableHashCode { get => monitorSurfaceHash; set { monitorSurfaceHash = value; Save(); } }
         int monitorPointHash, monitorLineHash, monitorSurfaceHash;
 
-        /// <summary>
-        /// Folder of the tutorial geometry files, ending with a directory separator.
-        /// </summary>
-        public string TutorialDirectory
-        {
-            get => tutorialDirectory;
-            set
-            {
-                tutorialDirectory = string.IsNullOrEmpty(value) || value.EndsWith(Path.DirectorySeparatorChar.ToString()) ? value : value + Path.DirectorySeparatorChar;
-                NotifyPropertyChanged(nameof(TutorialDirectory));
-                Save();
-            }
-        }
-        string tutorialDirectory = "";
-
         /// <summary>The viewport of the inFlux screen.</summary>
         [XmlIgnore]
         internal CFDViewport Viewport => AppViewModel.Viewport;
 
         #endregion
-
-        /// <summary>
-        /// True when the tutorial folder exists; with askIfMissing, a folder is asked for when it does not.
-        /// </summary>
-        internal bool CheckTutorialDirectory(bool askIfMissing)
-        {
-            if (!string.IsNullOrEmpty(TutorialDirectory) && Directory.Exists(TutorialDirectory)) return true;
-            if (!askIfMissing) return false;
-            var dialog = new Ookii.Dialogs.Wpf.VistaFolderBrowserDialog { Description = "Select the tutorial folder", UseDescriptionForTitle = true };
-            if (dialog.ShowDialog() == true) TutorialDirectory = dialog.SelectedPath;
-            return !string.IsNullOrEmpty(TutorialDirectory) && Directory.Exists(TutorialDirectory);
-        }
-
-        internal bool CheckFileInTutorialDirectory(string fileName) => File.Exists(Path.Combine(TutorialDirectory, fileName));
 
         #region StartApp
 

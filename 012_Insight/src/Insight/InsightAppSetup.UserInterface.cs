@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.IO;
 using System.Drawing;
 using System.Xml.Serialization;
 using devDept.Eyeshot;
@@ -83,5 +84,34 @@ namespace Insight
             get { return turnOffHardwareAcceleration; }
             set { SetAndSave(ref turnOffHardwareAcceleration, value, "TurnOffHardwareAcceleration"); }
         }
+
+        /// <summary>
+        /// Folder of the tutorial geometry files, ending with a directory separator.
+        /// </summary>
+        public string TutorialDirectory
+        {
+            get => tutorialDirectory;
+            set
+            {
+                tutorialDirectory = string.IsNullOrEmpty(value) || value.EndsWith(Path.DirectorySeparatorChar.ToString()) ? value : value + Path.DirectorySeparatorChar;
+                NotifyPropertyChanged(nameof(TutorialDirectory));
+                Save();
+            }
+        }
+        string tutorialDirectory = "";
+
+        /// <summary>
+        /// True when the tutorial folder exists; with askIfMissing, a folder is asked for when it does not.
+        /// </summary>
+        internal bool CheckTutorialDirectory(bool askIfMissing)
+        {
+            if (!string.IsNullOrEmpty(TutorialDirectory) && Directory.Exists(TutorialDirectory)) return true;
+            if (!askIfMissing) return false;
+            var dialog = new Ookii.Dialogs.Wpf.VistaFolderBrowserDialog { Description = "Select the tutorial folder", UseDescriptionForTitle = true };
+            if (dialog.ShowDialog() == true) TutorialDirectory = dialog.SelectedPath;
+            return !string.IsNullOrEmpty(TutorialDirectory) && Directory.Exists(TutorialDirectory);
+        }
+
+        internal bool CheckFileInTutorialDirectory(string fileName) => File.Exists(Path.Combine(TutorialDirectory, fileName));
     }
 }
