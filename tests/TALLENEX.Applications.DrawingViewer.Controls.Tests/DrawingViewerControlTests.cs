@@ -1,4 +1,5 @@
 using System;
+using Tests.Shared;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -22,7 +23,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
 
         static DrawingViewerControlTests()
         {
-            LoopbackPrinter.Start();
+            LoopbackPrinter.Start(Tuple.Create("A4", 827, 1169));
         }
 
         public DrawingViewerControlTests()

@@ -1,4 +1,5 @@
 using System;
+using Tests.Shared;
 using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.IO;
@@ -15,7 +16,7 @@ namespace TeighaUtils.Tests
 
         public PrintingTests()
         {
-            XpsPrinter.Start(Tuple.Create("A3", 1169, 1654), Tuple.Create("A3Rotated", 1654, 1169), Tuple.Create("A4", 827, 1169), Tuple.Create("A2", 1654, 2339));
+            LoopbackPrinter.Start(Tuple.Create("A3", 1169, 1654), Tuple.Create("A3Rotated", 1654, 1169), Tuple.Create("A4", 827, 1169), Tuple.Create("A2", 1654, 2339));
             Directory.CreateDirectory(dir);
             drawing = Path.Combine(dir, "plan.dwg");
             File.WriteAllText(drawing, "AC1027 plan");
@@ -34,7 +35,7 @@ namespace TeighaUtils.Tests
             string paper = null;
             printing.onDocumentPrint = doc => paper = doc.DefaultPageSettings.PaperSize.PaperName;
             bool result = false;
-            List<string> dialogs = MailTests.DismissDialogs(() => result = printing.Print(drawing, 1, area, scale, false, "", true, XpsPrinter.Name, false, true));
+            List<string> dialogs = MailTests.DismissDialogs(() => result = printing.Print(drawing, 1, area, scale, false, "", true, LoopbackPrinter.Name, false, true));
             printing.ClearPrintView();
             return Tuple.Create(result, paper, dialogs);
         }
@@ -42,12 +43,12 @@ namespace TeighaUtils.Tests
         [Fact]
         public void DocumentIsPrintedOnItsSheet()
         {
-            int jobs = XpsPrinter.Jobs;
+            int jobs = LoopbackPrinter.Jobs;
             Tuple<bool, string, List<string>> printed = Print(new AreaInfo(0, 210, 0, 297), 1);
             Assert.True(printed.Item1);
             Assert.Equal("A4", printed.Item2);
             Assert.Empty(printed.Item3);
-            Assert.Equal(jobs + 1, XpsPrinter.Jobs);
+            Assert.Equal(jobs + 1, LoopbackPrinter.Jobs);
         }
 
         [Fact]
@@ -64,12 +65,12 @@ namespace TeighaUtils.Tests
         [Fact]
         public void NoMatchingSheetIsReportedAndNothingPrinted()
         {
-            int jobs = XpsPrinter.Jobs;
+            int jobs = LoopbackPrinter.Jobs;
             Tuple<bool, string, List<string>> printed = Print(new AreaInfo(0, 1000, 0, 1000), 1);
             Assert.False(printed.Item1);
             Assert.Null(printed.Item2);
             Assert.Equal(new[] { "Ошибка печати." }, printed.Item3);
-            Assert.Equal(jobs, XpsPrinter.Jobs);
+            Assert.Equal(jobs, LoopbackPrinter.Jobs);
         }
     }
 }

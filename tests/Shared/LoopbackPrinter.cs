@@ -7,14 +7,15 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-namespace TeighaUtils.Tests
+namespace Tests.Shared
 {
     /// <summary>
-    /// A print server on 127.0.0.1 that the printing system finds through CUPS_SERVER. It offers
-    /// one printer named like the one the code prints to, with the paper sizes given (in 1/100
-    /// inch, as the printing system reports them), and takes every job.
+    /// A print server on 127.0.0.1 that the printing system finds through CUPS_SERVER, for the test
+    /// projects that print (compiled into each). It offers one printer, named like the one 016
+    /// prints to, with the paper sizes given (in 1/100 inch, as the printing system reports them),
+    /// and takes every job.
     /// </summary>
-    internal static class XpsPrinter
+    internal static class LoopbackPrinter
     {
         public const string Name = "Microsoft XPS Document Writer";
         static string ppd;
