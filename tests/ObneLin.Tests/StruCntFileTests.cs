@@ -160,7 +160,7 @@ public class StruCntFileTests
         file.Import(TempFile(Header +
             // 1.0 bolt grid: no bolt designation, rows/columns spacing and Dy/Dx stored swapped
             "BOLTGRID_BEAM_LEFT_WEB\n1.0\nA325\n0.75\n3\n1\n0\n3\n0\n0.8125\n1.25\n1.5\n*\n" +
-            // 1.1 end bolt grid: two column spacing lines, the first one with the end error
+            // 1.1 end bolt grid: two column spacing lines, only the first one kept
             "END_BOLTGRID_BEAM_LEFT\n1.1\nA325\n0.75\n4\n2\n5.75\n5.5\n0\n0.8125\n3\n3.5\n1.5\n1.25\n2\n*\n" +
             // 1.5 plate clearance: grade and thickness instead of a plate block
             "PLATECLR_BEAMLEFTWEB\n1.5\n4\n1\n1\na36\n0.5\n*\n"));
@@ -168,7 +168,7 @@ public class StruCntFileTests
         StruCntBoltgridBmLeftWebRec grid = file.BoltgridBmLeftWeb;
         Assert.Equal("null", grid.Bolt.Designation);
         Assert.Equal(new[] { 3.0, 0.0, 1.5, 1.25 }, new[] { grid.DistRows, grid.DistColumns, grid.Dy, grid.Dx });
-        Assert.Equal(5.5, file.EndBoltgridBmLeft.DistColumns);
+        Assert.Equal(5.75, file.EndBoltgridBmLeft.DistColumns);
         Assert.Equal(2, file.EndBoltgridBmLeft.TypeLayout);
         Assert.Equal("A36", file.PlateClrBeamLeftWeb.Plate.Grade);
         Assert.Equal(0.5, file.PlateClrBeamLeftWeb.Plate.Thickness);

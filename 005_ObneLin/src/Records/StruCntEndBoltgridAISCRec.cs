@@ -96,10 +96,11 @@ namespace ObneLin.Records
                     Bolt.ReadNoDesignation(sr);
                 Rows = StruCntReaderWriter.ReadLineInt(sr);
                 Columns = StruCntReaderWriter.ReadLineInt(sr);
-                // Old files carry two spacing lines. Both must be read to stay aligned; the first
-                // one carries the end error, so the second one is kept.
+                // Old files carry two spacing lines. Both must be read to stay aligned, but only
+                // the first one is kept: the second assignment is overwritten straight away.
                 double DistColumnsWithEndError = StruCntReaderWriter.ReadLineDouble(sr);
                 DistColumns = StruCntReaderWriter.ReadLineDouble(sr);
+                DistColumns = DistColumnsWithEndError;
                 Hole.Read(sr);
                 Pf = StruCntReaderWriter.ReadLineDouble(sr);
                 Pb = StruCntReaderWriter.ReadLineDouble(sr);
