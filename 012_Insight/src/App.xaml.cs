@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
 namespace Insight
@@ -14,29 +13,46 @@ namespace Insight
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            UserControl mainScreen;
             switch (InsightAppSetup.ThisProduct)
             {
                 case Products.Detect3D:
                     Detect3D.Detect3DAppSetup.StartApp(e);
-                    mainScreen = new Detect3D.UserInterface.Detect3DUI();
                     break;
                 case Products.ifxSolve:
                     ifxSolve.ifxSolveAppSetup.StartApp(e);
-                    mainScreen = new ifxSolve.UserInterface.ifxSolveUI();
+                    break;
+                case Products.Base:
+                    Base.BaseAppSetup.StartApp(e);
                     break;
                 default:
                     InFlux.CFDAppSetup.StartApp(e);
-                    mainScreen = new InFlux.UserInterface.InfluxUI();
                     break;
             }
 
+            // The main window exists before the screen: the inFlux and ifxSolve screens follow its
+            // moves from their constructors.
             MainWindow = new Window
             {
                 Title = InsightProductSettings.ProductNames[InsightAppSetup.ThisProduct],
-                Icon = BitmapFrame.Create(new Uri("pack://application:,,," + InsightProductSettings.Icon[InsightAppSetup.ThisProduct])),
-                Content = mainScreen
+                Icon = BitmapFrame.Create(new Uri("pack://application:,,," + InsightProductSettings.Icon[InsightAppSetup.ThisProduct]))
             };
+
+            switch (InsightAppSetup.ThisProduct)
+            {
+                case Products.Detect3D:
+                    MainWindow.Content = new Detect3D.UserInterface.Detect3DUI();
+                    break;
+                case Products.ifxSolve:
+                    MainWindow.Content = new ifxSolve.UserInterface.ifxSolveUI();
+                    break;
+                case Products.Base:
+                    MainWindow.Content = new Base.UserInterface.BaseViewportHost();
+                    break;
+                default:
+                    MainWindow.Content = new InFlux.UserInterface.InfluxUI();
+                    break;
+            }
+
             MainWindow.Show();
             ShutdownMode = ShutdownMode.OnMainWindowClose;
         }
