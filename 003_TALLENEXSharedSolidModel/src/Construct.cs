@@ -63,9 +63,9 @@ namespace TALLENEX.Shared.SolidModel
                 Edge edge = new Edge(vertex, vertex, curve);
                 Coedge coedge = new Coedge(null, edge, Coedge.Direction.Forward);
                 Loop loop = new Loop(new Coedge[] { coedge });
-                // The plane is given by its unit normal and the offset centre % normal. The plane
-                // then passes through the centre.
-                Surface surface = new Plane(normal, centre%normal);
+                // The plane is given by the centre and its unit normal, so it passes through the
+                // centre.
+                Surface surface = new Plane(centre, normal);
                 face = new Face(surface, new Loop[] { loop });
             }
             catch (Exception ex)
@@ -141,7 +141,7 @@ namespace TALLENEX.Shared.SolidModel
                 Coedge coedge2 = new Coedge(null, edge2, Coedge.Direction.Reversed);
                 Loop innerLoop = new Loop(new Coedge[] { coedge2 });
 
-                Surface surface = new Plane(normal, normal%centre);
+                Surface surface = new Plane(centre, normal);
                 face = new Face(surface, new Loop[] { outerLoop, innerLoop });
             }
             catch (Exception ex)

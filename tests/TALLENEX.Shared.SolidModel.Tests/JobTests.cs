@@ -32,6 +32,11 @@ namespace TALLENEX.Shared.SolidModel.Tests
             Assert.Equal(60.0 + (-32.0), hollow.LoopList[0].GetArea() + hollow.LoopList[1].GetArea(), 6);
             Assert.True(Construct.MakeCircleFace(2, out circle));
             Assert.Equal(Math.PI * 4, circle.LoopList[0].GetArea(), 6);
+            Assert.True(Construct.MakeCircleFace(2, new Vector3(0, 0, 5), Vector3.XAxis, Vector3.YAxis, out circle));
+            Assert.True(Construct.MakeCircleHollowFace(3, 2, new Vector3(0, 0, 5), Vector3.XAxis, Vector3.YAxis, out hollow));
+            foreach (Face f in new[] { circle, hollow })
+                foreach (Vector3 p in f.LoopList.SelectMany(l => l.GetLoopFacets()))
+                    Assert.True((f.Surface.EvaluatePosition(f.Surface.NearParameters(p)) - p).Length() < 1e-9);
             Assert.True(Construct.MakeIShapeFace(100, 50, 10, 6, 0, out ishape));
             Assert.Equal(12, ishape.LoopList[0].CoedgeList.Count);
             Loop loop;
@@ -56,8 +61,13 @@ namespace TALLENEX.Shared.SolidModel.Tests
             Face face;
             Construct.MakeRectangleFace(2, 2, out face);
             BrepSolid ring;
-            Assert.True(Sweep.RevolveFace(face, new Vector3(10, 0, 0), Vector3.YAxis, 90, out ring));
+            // The caller turns the face's normal against the turn (as SweepAlongPaths does): +Z against a turn about -Y.
+            Assert.True(Sweep.RevolveFace(face, new Vector3(10, 0, 0), -Vector3.YAxis, 90, out ring));
             Assert.Equal(26, ring.FaceList.Count());
+            // Outward faces give a positive volume: six planar wedges of the 2x2 square at radius 10, 15 degrees each.
+            double volume = ring.FaceList.SelectMany(f => f.LoopList).Select(l => l.GetLoopFacets())
+                .Sum(p => Enumerable.Range(1, p.Count - 2).Sum(i => p[0] % (p[i] * p[i + 1]) / 6));
+            Assert.Equal(240 * Math.Sin(Math.PI / 12), volume, 6);
 
             Loop path;
             Construct.MakePolygonLoop(new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 20), new Vector3(20, 0, 20) }, out path);
