@@ -258,11 +258,12 @@ namespace TeighaUtils
                         m_pPrinterDevice.onSize(rect);
 
                         // The device draws straight into the printer's graphics handle. GetHdc
-                        // locks ev.Graphics until the handle is released.
+                        // locks ev.Graphics, so the handle is released once the device has drawn.
                         m_pPrinterDevice.underlyingDevice().properties().
                             putAt("WindowHDC", new OdRxVariantValue(
                             (int)ev.Graphics.GetHdc()));
                         m_pPrinterDevice.update();
+                        ev.Graphics.ReleaseHdc();
                     }
                     else
                     {
@@ -644,12 +645,13 @@ namespace TeighaUtils
                 {
                     if (m_pPrinterDevice != null)
                     {
-                        // OnEndPrint is called again so the status dialog, if any, closes even
-                        // after an exception.
-                        prDoc.PrintController.OnEndPrint(prDoc, new PrintEventArgs()
-                        {
-                            Cancel = true
-                        });
+                        // The status dialog's controller is ended again so its dialog closes
+                        // even after an exception.
+                        if (prDoc.PrintController is MyPrintControllerWithStatusDialog)
+                            prDoc.PrintController.OnEndPrint(prDoc, new PrintEventArgs()
+                            {
+                                Cancel = true
+                            });
                         // Views are erased only after a successful run; the device is disposed in
                         // every case.
                         if (bRes)

@@ -25,17 +25,17 @@ namespace TeighaUtils.Tests
         public void Dispose() { Directory.Delete(dir, true); }
 
         /// <summary>
-        /// Prints the area of the drawing as a raster with the status dialog; returns the result,
-        /// the paper chosen and the dialogs shown. (Under Mono a vector page holds the page's device
-        /// context, and without the status dialog ending the print twice fails, so neither sends a job.)
+        /// Prints the area of the drawing as a raster with the status dialog, or as publishing
+        /// prints it (vector, no status dialog); returns the result, the paper chosen and the
+        /// dialogs shown.
         /// </summary>
-        Tuple<bool, string, List<string>> Print(AreaInfo area, double scale)
+        Tuple<bool, string, List<string>> Print(AreaInfo area, double scale, bool asPublishing = false)
         {
             Printing printing = new Printing();
             string paper = null;
             printing.onDocumentPrint = doc => paper = doc.DefaultPageSettings.PaperSize.PaperName;
             bool result = false;
-            List<string> dialogs = MailTests.DismissDialogs(() => result = printing.Print(drawing, 1, area, scale, false, "", true, LoopbackPrinter.Name, false, true));
+            List<string> dialogs = MailTests.DismissDialogs(() => result = printing.Print(drawing, 1, area, scale, false, "", true, LoopbackPrinter.Name, asPublishing, !asPublishing));
             printing.ClearPrintView();
             return Tuple.Create(result, paper, dialogs);
         }
@@ -44,7 +44,7 @@ namespace TeighaUtils.Tests
         public void DocumentIsPrintedOnItsSheet()
         {
             int jobs = LoopbackPrinter.Jobs;
-            Tuple<bool, string, List<string>> printed = Print(new AreaInfo(0, 210, 0, 297), 1);
+            Tuple<bool, string, List<string>> printed = Print(new AreaInfo(0, 210, 0, 297), 1, true);
             Assert.True(printed.Item1);
             Assert.Equal("A4", printed.Item2);
             Assert.Empty(printed.Item3);
