@@ -30,17 +30,20 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public abstract class Entity : ISerializable, ICloneable
     {
-        public Color Color = Color.Black;
-        public colorMethodType ColorMethod = colorMethodType.byLayer;
-        public int LayerIndex;
-        public string MaterialName;
-        public colorMethodType LineTypeMethod;
-        public float[] LineTypePattern;
-        public float LineWeight = 1;
-        public colorMethodType LineWeightMethod;
-        public Point3D[] Vertices = new Point3D[0];
-        public bool Visible = true, Selectable = true, Selected;
-        public Point3D BoxMin, BoxMax;
+        public Color Color { get; set; } = Color.Black;
+        public colorMethodType ColorMethod { get; set; } = colorMethodType.byLayer;
+        public int LayerIndex { get; set; }
+        public string MaterialName { get; set; }
+        public colorMethodType LineTypeMethod { get; set; }
+        public float[] LineTypePattern { get; set; }
+        public float LineWeight { get; set; } = 1;
+        public colorMethodType LineWeightMethod { get; set; }
+        public Point3D[] Vertices { get; set; } = new Point3D[0];
+        public bool Visible { get; set; } = true;
+        public bool Selectable { get; set; } = true;
+        public bool Selected { get; set; }
+        public Point3D BoxMin { get; set; }
+        public Point3D BoxMax { get; set; }
         protected Entity() { }
         protected Entity(SerializationInfo info, StreamingContext context) { }
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context) { }
@@ -70,12 +73,12 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Mesh : Entity
     {
-        public IndexTriangle[] Triangles = new IndexTriangle[0];
-        public Vector3D[] Normals = new Vector3D[0];
-        public IndexLine[] Edges = new IndexLine[0];
-        public meshNatureType MeshNature;
-        public meshEdgeStyleType EdgeStyle = meshEdgeStyleType.Free;
-        public double SmoothingAngle = Math.PI / 6;
+        public IndexTriangle[] Triangles { get; set; } = new IndexTriangle[0];
+        public Vector3D[] Normals { get; set; } = new Vector3D[0];
+        public IndexLine[] Edges { get; set; } = new IndexLine[0];
+        public meshNatureType MeshNature { get; set; }
+        public meshEdgeStyleType EdgeStyle { get; set; } = meshEdgeStyleType.Free;
+        public double SmoothingAngle { get; set; } = Math.PI / 6;
         public Mesh() { }
         public Mesh(meshNatureType nature) { MeshNature = nature; }
         public Mesh(meshNatureType nature, meshEdgeStyleType edgeStyle) { MeshNature = nature; EdgeStyle = edgeStyle; }
