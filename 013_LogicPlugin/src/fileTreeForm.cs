@@ -289,7 +289,7 @@ namespace LogicPlugin
                         // nom restarts at 1 on each run, so the files in one run are distinct. For
                         // example, the third document is written to "<temp dir>\tmp3.xps". Later
                         // runs reuse the same names in the same temp directory.
-                        string pathXPS = path + "\\tmp" + nom.ToString() + ".xps";  
+                        string pathXPS = Path.Combine(path, "tmp" + nom.ToString() + ".xps");  
 
                         string docName = (localPublicationNode.mainDocumentTreeNode is MainDocumentTreeNode ? localPublicationNode.mainDocumentTreeNode.Text + " - " : "" ) +
                             localPublicationNode.plugin2DocumentTreeNode.Text;

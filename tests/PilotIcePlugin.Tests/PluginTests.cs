@@ -7,6 +7,7 @@ using CommonPlugin;
 using LogicPlugin;
 using RecognizeInterface;
 using RecognizeLib;
+using Tests.Shared;
 using Xunit;
 
 namespace PilotIcePlugin.Tests
@@ -88,12 +89,13 @@ namespace PilotIcePlugin.Tests
 
         /// <summary>
         /// Publish opens the window over the folder's drawings, their documents as an earlier
-        /// session recognised them, checked, and publishing enabled. (Pressing it prints through
-        /// 016, whose print Mono's printing ends in an error: see the README.)
+        /// session recognised them, checked; pressing "Опубликовать" prints each one and creates
+        /// it in its section, with its attributes, its print as its file and a link to its drawing.
         /// </summary>
         [Fact]
-        public void Publish_opens_the_window_with_the_folder_drawings_and_their_checked_documents()
+        public void Publish_prints_the_checked_documents_and_creates_them_linked_to_their_drawings()
         {
+            LoopbackPrinter.Start(Tuple.Create("A3", 1654, 1169));
             using (var t = new TestHost(TestHost.SettingValues))
             {
                 var drawings = t.Repository.GetChildren(t.Drawings.Id);
@@ -104,6 +106,14 @@ namespace PilotIcePlugin.Tests
                 var publish = form.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.Find("tbPublication", true)).Single();
                 var listed = TestHost.WaitFor(() => (string[])form.Invoke((Func<string[]>)(() => publish.Enabled ? Documents(tree.Nodes).ToArray() : null)));
                 Assert.Equal(new[] { "A-01.dwg: 12-01-АР [Лист - 1] True", "A-02.dwg: 12-02-АР [Лист - 1] True" }, listed);
+
+                form.Invoke((MethodInvoker)publish.PerformClick);
+                var answer = TestHost.WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal), 60);
+                Assert.Equal("Информация", answer.Text);
+                answer.Invoke((MethodInvoker)answer.Close);
+                Assert.Equal(new[] { "12-01-АР 1 Рабочий чертеж tmp1.xps A-01.dwg", "12-02-АР 1 Рабочий чертеж tmp2.xps A-02.dwg" },
+                    t.Repository.GetChildren(t.SectionObject.Id).Select(d => string.Join(" ", d.Attributes["code"], d.Attributes["sheet_number"], d.Attributes["document_type"],
+                        d.Files.Cast<InMemoryHost.HostFile>().Single(f => f.Body.Length > 0).Name, t.Repository.Get(d.Relations.Single().TargetId).DisplayName)).OrderBy(d => d));
             }
         }
 
