@@ -78,6 +78,8 @@ namespace InFlux.UserInterface
                 // Labels of the surface being replaced are removed before the reference is lost.
                 AppViewModel.Viewport.RemoveLabel(this.HotSurface.PreviewLabel, false);
                 AppViewModel.Viewport.RemoveLabel(this.HotSurface.SurfaceLabel, false);
+                // The discarded surface no longer drives the preview.
+                this.HotSurface.BoundaryChanged -= this.PorousRegion_BoundaryChanged;
                 // A new Temperature is built from the old one rather than sharing the instance.
                 tempTemperature = new Temperature(this.HotSurface.Temperature);
                 oldname = this.HotSurface.Name;
@@ -85,6 +87,7 @@ namespace InFlux.UserInterface
             this.LayoutRoot.DataContext = null;
 
             this.LayoutRoot.DataContext = new HotSurface(tempTemperature);
+            this.HotSurface.BoundaryChanged += this.PorousRegion_BoundaryChanged;
 
             if (Utilities.StringHasNumbersAtEnd(oldname))
             {
