@@ -1032,7 +1032,7 @@ namespace Insight.CFD
                 }
                 else
                 {
-                    if (ElapsedTime >= Settings.MaxTime || TimeStep == Settings.NumTimeSteps - 1)
+                    if (ElapsedTime >= Settings.MaxTime || CompletedTimeSteps == Settings.NumTimeSteps - 1)
                     {
                         SetStatus(SimulationStatus.Complete);
                     }
