@@ -24,7 +24,7 @@ namespace LogicPlugin
         public sectionForm(CommonPlugin.AbstractPlugin _plugin, bool autoSection)
         {
             Plugin = _plugin;
-            autoSectionChoice = autoSection;
+            autoSectionChoice = false;
             InitializeComponent();
         }
 
@@ -32,6 +32,7 @@ namespace LogicPlugin
         {
             projectTreeView.Nodes.Add((TreeNode)Plugin.LoadProject());
             LoadAutoTree();
+            autoSectionChoice = false;
             if (!autoSectionChoice)
             {
                 isCurrentFolder();

@@ -108,7 +108,7 @@ namespace LogicPlugin.Tests
         }
 
         [Fact]
-        public void SectionIsChosenFromTheProjectTreeOrTheAutomaticOne()
+        public void SectionIsChosenFromTheProjectTreeEvenForTheAutomaticOne()
         {
             HostPlugin host = new HostPlugin();
             PluginDocument doc = new PluginDocument { Section = "Раздел АР" };
@@ -128,17 +128,22 @@ namespace LogicPlugin.Tests
                 Assert.Equal("", doc.ProductID);
             }
 
-            doc = new PluginDocument { Section = "Архитектурные решения", SectionAuto = "Архитектурные решения", parentUid = "s1" };
+            // The automatic placement stays off (its controls are hidden): a document in the
+            // automatic section is placed in a folder of the project tree too.
+            doc = new PluginDocument { Section = "Архитектурные решения", SectionAuto = "Архитектурные решения" };
             using (sectionForm form = new sectionForm(host, doc.Section == doc.SectionAuto) { pluginDocument = doc })
             {
                 form.Value = doc.Section;
                 form.Show();
                 Application.DoEvents();
-                Assert.True(Find<RadioButton>(form, "radioButtonAuto").Checked);
+                Assert.False(Find<RadioButton>(form, "radioButtonAuto").Checked);
+                TreeView project = Find<TreeView>(form, "projectTreeView");
+                Assert.True(project.Enabled);
 
+                project.SelectedNode = project.Nodes[0].Nodes[0];
                 Find<Button>(form, "buttonOK").PerformClick();
-                Assert.Equal("Архитектурные решения", form.Value);
-                Assert.Equal("", doc.parentUid);
+                Assert.Equal("Раздел АР", form.Value);
+                Assert.Equal("s1", doc.parentUid);
             }
         }
 
