@@ -63,12 +63,14 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         public static readonly DependencyProperty SelectedObjectProperty = DependencyProperty.Register(nameof(SelectedObject), typeof(object), typeof(PropertyGrid));
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(PropertyGrid));
         public static readonly RoutedEvent PropertyValueChangedEvent = EventManager.RegisterRoutedEvent(nameof(PropertyValueChanged), RoutingStrategy.Bubble, typeof(PropertyValueChangedEventHandler), typeof(PropertyGrid));
+        public static readonly RoutedEvent SelectedPropertyItemChangedEvent = EventManager.RegisterRoutedEvent(nameof(SelectedPropertyItemChanged), RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<PropertyItem>), typeof(PropertyGrid));
         public object SelectedObject { get => GetValue(SelectedObjectProperty); set => SetValue(SelectedObjectProperty, value); }
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public bool ShowSearchBox { get; set; } = true;
         public bool ShowSortOptions { get; set; } = true;
         public bool ShowTitle { get; set; } = true;
         public event PropertyValueChangedEventHandler PropertyValueChanged { add => AddHandler(PropertyValueChangedEvent, value); remove => RemoveHandler(PropertyValueChangedEvent, value); }
+        public event RoutedPropertyChangedEventHandler<PropertyItem> SelectedPropertyItemChanged { add => AddHandler(SelectedPropertyItemChangedEvent, value); remove => RemoveHandler(SelectedPropertyItemChangedEvent, value); }
         /// <summary>Reads the selected object's properties again: the grid holds no copy of them, so
         /// only a redraw is asked for.</summary>
         public void Update() { InvalidateVisual(); }
