@@ -33,8 +33,16 @@ namespace Insight
             ApplicationLicense = null;
 
             var dongle = new DongleLicense();
-            if (dongle.Validate(true) && dongle.Use(true))
-                return;
+            if (dongle.Validate(true))
+            {
+                // The serial names the licence's mutex and is what the dongle recheck compares; it
+                // is read from the dongle as the recheck reads it.
+                Keylok.AuthorizeRead();
+                dongle.SetSerial();
+                Keylok.Terminate();
+                if (dongle.Use(true))
+                    return;
+            }
 
             foreach (string serial in LicenseSerialsDatabase.UserLicenses.LicenseSerials.ToList())
             {
