@@ -1686,6 +1686,7 @@ namespace Detect3D
 
             // The database, model space and group dictionary stay open until writeFile has run
             // inside the innermost block.
+            TeighaServices.EnsureInitialized();
             using (OdDbDatabase database = (TeighaServices.DWGHostApp.createDatabase(true, MeasurementValue.kMetric)))
             {
                 using (OdDbBlockTableRecord model = (OdDbBlockTableRecord)database.getModelSpaceId().safeOpenObject(OpenMode.kForWrite))
@@ -2004,6 +2005,7 @@ namespace Detect3D
             var lineGasDetectors = detectors.Where(d => d.Enabled && d is LineGasDetector).Select(d => d as LineGasDetector).ToList();
             var acousticGasDetectors = detectors.Where(d => d.Enabled && d is AcousticLeakDetector).Select(d => d as AcousticLeakDetector).ToList();
 
+            TeighaServices.EnsureInitialized();
             using (OdDgDatabase database = (TeighaServices.DGNHostApp.createDatabase()))
             {
                 using (OdDgModel model = (OdDgModel)database.getDefaultModelId().safeOpenObject(OpenMode.kForWrite))

@@ -107,12 +107,14 @@ namespace Insight
 
         /// <summary>
         /// What every product's start does last: tidies the app directory, reads the memory
-        /// figures and, except for Base, which does not update, starts the update check.
+        /// figures, has the CAD engine's services end with the program and, except for Base,
+        /// which does not update, starts the update check.
         /// </summary>
         internal static void StartAppCommon(System.Windows.StartupEventArgs e)
         {
             Singleton.CleanAppDirectory();
             Singleton.UpdatePerformanceStats();
+            System.Windows.Application.Current.Exit += (sender, args) => Geometry.TeighaServices.UninitializeServices();
             if (ThisProduct != Products.Base)
                 AutoUpdating.Updater.Singleton.CheckForUpdates();
         }

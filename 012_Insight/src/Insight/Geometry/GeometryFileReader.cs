@@ -217,6 +217,7 @@ namespace Insight.Geometry
                 switch (extension)
                 {
                     case ".dgn":
+                        TeighaServices.EnsureInitialized();
                         DGNReader dgnReader = new DGNReader(FilePath);
                         dgnReader.Read(false);
 
@@ -242,6 +243,7 @@ namespace Insight.Geometry
                     case ".dxf":
                     case ".dwf":
 
+                        TeighaServices.EnsureInitialized();
                         TeighaReader tr2;
                         if (Is2D)
                             tr2 = new AutoCADReader2D(FilePath);
@@ -512,7 +514,8 @@ namespace Insight.Geometry
         }
         private void ReadFile_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
-            Insight.Geometry.TeighaServices.RefreshDWFImporter();
+            if (Insight.Geometry.TeighaServices.IsInitialized)
+                Insight.Geometry.TeighaServices.RefreshDWFImporter();
             if (!Result)
             {
                 //Notify the user of the error, close the notification window

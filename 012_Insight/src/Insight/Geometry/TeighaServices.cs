@@ -4,7 +4,8 @@ using Teigha.Core;
 
 namespace Insight.Geometry
 {
-    //This class needs to be initialized, DWG Backend
+    // DWG/DGN/DWF backend: its services start with the first read or write through the engine
+    // (EnsureInitialized) and end with the program (UninitializeServices).
     internal static class TeighaServices
     {
         internal static OdRxModule DGNModule { get; set; }
@@ -17,6 +18,22 @@ namespace Insight.Geometry
 
         internal static MemoryManager TeighaMemoryManager { get; set; }
         internal static MemoryTransaction TeighaMemoryTransaction { get; set; }
+
+        /// <summary>
+        /// True once InitializeServices has run to its end.
+        /// </summary>
+        internal static bool IsInitialized { get; private set; }
+
+        /// <summary>
+        /// Starts the services before the first read or write through the engine. A start that
+        /// failed (at the engine's activation) is tried again by the next such job, which then
+        /// ends with that failure.
+        /// </summary>
+        internal static void EnsureInitialized()
+        {
+            if (!IsInitialized)
+                InitializeServices();
+        }
 
         /// <summary>
         /// The order matters. The memory transaction opens first, system services exist before
@@ -47,6 +64,7 @@ namespace Insight.Geometry
 
             TeighaServices.DWFImportModule = new OdDwfImportModule(OdRxModule.getCPtr(Globals.odrxDynamicLinker().loadModule("TD_Dwf7Import")).Handle, false); //OdDwfImportModule
             TeighaServices.RefreshDWFImporter();
+            IsInitialized = true;
         }
 
         /// <summary>
@@ -76,6 +94,7 @@ namespace Insight.Geometry
                 Globals.odgsUninitialize();
                 TD_Db.odUninitialize();
                 Helpers.odUninit();
+                IsInitialized = false;
             }
             catch (System.Exception)
             {
