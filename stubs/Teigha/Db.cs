@@ -333,13 +333,14 @@ namespace Teigha.TD
         public static OdDbDatabaseSummaryInfo oddbGetSummaryInfo(OdDbDatabase pDb) => new OdDbDatabaseSummaryInfo { db = pDb, title = pDb.title };
         public static void oddbPutSummaryInfo(OdDbDatabaseSummaryInfo pInfo) { pInfo.db.title = pInfo.title; }
 
-        // Gives the device the views of the database's active layout: one view for the layout.
+        // Gives the device the views of the database's active layout: one view showing the layout's entities.
         public static OdGsLayoutHelper setupActiveLayoutViews(OdGsDevice pDevice, OdGiContextForDbDatabase pGiCtx)
         {
             OdDbDatabase db = pGiCtx.getDatabase();
             OdGsLayoutHelper helper = db.getTILEMODE() ? new OdGsModelLayoutHelper(pDevice, db.currentLayoutId()) : new OdGsLayoutHelper(pDevice, db.currentLayoutId());
             helper.setUserGiContext(pGiCtx);
-            helper.addView(new OdGsView());
+            var block = (OdDbBlockTableRecord)db.getActiveLayoutBTRId().openObject();
+            helper.addView(new OdGsView { drawn = extents => { for (OdDbObjectIterator it = block.newIterator(); !it.done(); it.step()) it.entity().getGeomExtents(extents); } });
             return helper;
         }
     }

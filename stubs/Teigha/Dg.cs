@@ -240,14 +240,15 @@ namespace Teigha.TG
         public static OdGiContextForDgDatabase createObject(OdDgDatabase pDb, OdDgView pView) => new OdGiContextForDgDatabase { db = pDb, view = pView };
     }
 
-    // A device with the view of one DGN model.
+    // A device with the view of one DGN model, with the background and palette of the device it is set up on.
     public class OdGsDeviceForDgModel : OdGsDevice
     {
         public static OdGsDeviceForDgModel setupModelView(OdDgElementId modelId, OdDgElementId viewId, OdGsDevice pDevice, OdGiContextForDgDatabase pCtx)
         {
-            var device = new OdGsDeviceForDgModel { props = pDevice.props };
+            var device = new OdGsDeviceForDgModel { props = pDevice.props, background = pDevice.background, palette = pDevice.palette };
+            var model = (OdDgModel)modelId.safeOpenObject();
             device.setUserGiContext(pCtx);
-            device.addView(new OdGsView());
+            device.addView(new OdGsView { drawn = extents => model.getGeomExtents(extents) });
             return device;
         }
     }

@@ -35,6 +35,8 @@ namespace Teigha.Core
         bool borderVisible;
         uint borderColor;
         int borderWeight;
+        // Adds the world extents of the geometry the view shows.
+        internal Action<OdGeExtents3d> drawn = extents => { };
 
         internal OdGePoint3d position() => new OdGePoint3d(pos.x, pos.y, pos.z);
         internal OdGePoint3d target() => new OdGePoint3d(tgt.x, tgt.y, tgt.z);
@@ -86,8 +88,8 @@ namespace Teigha.Core
         internal OdRxDictionary props = new OdRxDictionary();
         internal readonly List<OdGsView> views = new List<OdGsView>();
         internal OdGsDCRect rect = new OdGsDCRect(0, 0, 0, 0);
-        uint background;
-        uint[] palette = new uint[0];
+        internal uint background;
+        internal uint[] palette = new uint[0];
         OdRxObject userContext;
 
         public OdRxDictionary properties() => props;
@@ -123,13 +125,23 @@ namespace Teigha.Core
         public OdGeMatrix3d eyeToWorld(OdRxObject view) => V(view).eyeToWorld();
         public OdGeMatrix3d worldToEye(OdRxObject view) => V(view).eyeToWorld().inverse();
 
-        // A view holds no drawn geometry here, so it has no extents of its own.
-        public bool viewExtents(OdRxObject view, OdGeBoundBlock3d extents) => false;
+        // Extents (eye coordinates) of the geometry the view shows; false when it shows none.
+        public bool viewExtents(OdRxObject view, OdGeBoundBlock3d extents)
+        {
+            OdGeExtents3d world = new OdGeExtents3d(), eye = new OdGeExtents3d();
+            V(view).drawn(world);
+            if (!world.isValidExtents()) return false;
+            OdGePoint3d a = world.minPoint(), b = world.maxPoint();
+            for (int i = 0; i < 8; i++)
+                eye.addPoint(new OdGePoint3d((i & 1) == 0 ? a.x : b.x, (i & 2) == 0 ? a.y : b.y, (i & 4) == 0 ? a.z : b.z).transformBy(worldToEye(view)));
+            extents.set(eye.minPoint(), eye.maxPoint());
+            return true;
+        }
 
-        // Fits the view to the given extents (eye coordinates); without extents there is nothing to fit.
+        // Fits the view to the given extents (eye coordinates), or to those of what it shows.
         public bool zoomExtents(OdRxObject view, OdGeBoundBlock3d extents = null)
         {
-            if (extents == null) return false;
+            if (extents == null && !viewExtents(view, extents = new OdGeBoundBlock3d())) return false;
             OdGePoint3d min = extents.minPoint(), max = extents.maxPoint();
             double w = max.x - min.x, h = max.y - min.y;
             if (w <= 0 && h <= 0) return false;
