@@ -272,7 +272,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                 device.properties().putAt("WindowHDC", new OdRxVariantValue(hdc.ToInt32()));
                 device = SetupViews(device);
                 // White paper takes the palette the view takes for a bright background.
-                uint[] palette = printColour ? AllPalettes.getDarkPalette() : _monoPalette;
+                uint[] palette = printColour ? AllPalettes.getLightPalette() : _monoPalette;
                 palette[0] = _monoPalette[0];
                 device.setBackgroundColor(palette[0]);
                 device.setLogicalPalette(palette, 256);
@@ -296,16 +296,16 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         {
             if (showColours)
             {
-                // A background above mid-brightness gets the dark palette so entities stay
-                // visible. White scores 255 and gets it; black scores 0 and gets the light
-                // palette.
+                // A background above mid-brightness gets the palette for light backgrounds so
+                // entities stay visible. White scores 255 and gets it; black scores 0 and gets
+                // the palette for dark backgrounds.
                 if (CalculateColourBrightness(backgroundColour) > 127)
                 {
-                    _currentPalette = AllPalettes.getDarkPalette();
+                    _currentPalette = AllPalettes.getLightPalette();
                 }
                 else
                 {
-                    _currentPalette = AllPalettes.getLightPalette();
+                    _currentPalette = AllPalettes.getDarkPalette();
                 }
 
                 // Palette entry 0 is the background, so it is overwritten with the chosen colour
@@ -483,8 +483,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                 var new2dCenter = new OdGePoint2d();
                 view.getNumPixelsInUnitSquare(new3dCenter, new2dCenter);
 
-                double xDelta = Cursor.Position.X - (Cursor.Position.X * zoom);
-                double yDelta = Cursor.Position.Y - (Cursor.Position.Y * zoom);
+                double xDelta = (Cursor.Position.X - (Cursor.Position.X * zoom)) / new2dCenter.x;
+                double yDelta = (Cursor.Position.Y - (Cursor.Position.Y * zoom)) / new2dCenter.y;
 
                 view.dolly(-xDelta, yDelta, 0);
 

@@ -162,9 +162,11 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
 
             // add the view control
             _viewer = new DrawingView();
-            // The colour is set before ResetDevice so the new device gets this background and its
+            // The choices are set before ResetDevice so the new device gets this background and its
             // palette.
             _viewer.BackgroundColour = _backgroundColor;
+            _viewer.ShowColours = _showColors;
+            _viewer.MouseMode = _mouseMode;
             _viewer.TDDatabase = _tdDatabase;
             _viewer.TGDatabase = _tgDatabase;
             if (!DWG)
@@ -292,6 +294,14 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                         if (dialog.ShowDialog(this) != DialogResult.OK)
                         {
                             return;
+                        }
+                        // The dialog writes its own "print to file" box into the settings on OK: the
+                        // caller's file is kept, printed without the status controller the dialog
+                        // puts in, which under Mono asks for another file name.
+                        if (!string.IsNullOrEmpty(fileName))
+                        {
+                            _printerSettings.PrintToFile = true;
+                            document.PrintController = new StandardPrintController();
                         }
                     }
                 }

@@ -76,7 +76,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
                 .Invoke(View(), new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, delta) });
         }
 
-        // Answers the dialog that the action opens, if any, and tells whether one opened.
+        // Presses OK or Cancel on the dialog that the action opens, if any (and Cancel on any further
+        // one), and tells whether one opened.
         private bool AnswerDialog(DialogResult answer, Action action)
         {
             bool shown = false;
@@ -87,8 +88,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
                     Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != _form && f.Modal);
                     if (dialog != null)
                     {
+                        (answer == DialogResult.OK && !shown ? dialog.AcceptButton : dialog.CancelButton).PerformClick();
                         shown = true;
-                        dialog.DialogResult = answer;
                     }
                 };
                 timer.Start();
@@ -132,15 +133,34 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
         }
 
         [Fact]
-        public void Zoom_InAndOutScaleTheViewByTheZoomFactor()
+        public void Zoom_InAndOutScaleTheViewByTheZoomFactorAndComeBack()
         {
             _control.LoadDrawing(Drawing("plan.dwg", "AC1027"));
+            Cursor.Position = new Point(300, 200);
             double units = UnitsPerPixel();
+            OdGePoint3d target = Target();
 
             _control.Zoom(DrawingViewerControl.ZoomType.ZoomIn);
             Assert.Equal(units / 1.5, UnitsPerPixel(), 9);
             _control.Zoom(DrawingViewerControl.ZoomType.ZoomOut);
             Assert.Equal(units, UnitsPerPixel(), 9);
+            Assert.Equal(target.x, Target().x, 9);
+            Assert.Equal(target.y, Target().y, 9);
+        }
+
+        [Fact]
+        public void Zoom_ExtentsCentresTheViewOnTheModelsGeometry()
+        {
+            _control.LoadDrawing(Drawing("plan.dgn", "DGN"));
+            OdDgMeshFaceLoops mesh = OdDgMeshFaceLoops.createObject();
+            mesh.addPoint(new OdGePoint3d(10, 20, 0));
+            mesh.addPoint(new OdGePoint3d(30, 60, 0));
+            ((OdDgModel)View().TGVectorisedModelId.safeOpenObject()).addElement(mesh);
+
+            _control.Zoom(DrawingViewerControl.ZoomType.ZoomExtents);
+
+            Assert.Equal(20, Target().x, 9);
+            Assert.Equal(40, Target().y, 9);
         }
 
         [Fact]
@@ -176,6 +196,30 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
             Assert.Equal(0xFFFFFFu, ((OdGsLayoutHelper)Device()).underlyingDevice().getBackgroundColor());
             _control.ShowColors = true;
             Assert.Equal(0x0000FFu, ((OdGsLayoutHelper)Device()).underlyingDevice().getBackgroundColor());
+        }
+
+        [Fact]
+        public void LoadDrawing_OfADgnFileKeepsTheBackgroundAndAPaletteThatStandsOutFromIt()
+        {
+            _control.LoadDrawing(Drawing("plan.dgn", "DGN"));
+
+            uint[] palette = (uint[])typeof(OdGsDevice).GetField("palette", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Device());
+            Assert.Equal(0xFFFFFFu, Device().getBackgroundColor());
+            Assert.Equal(0xFFFFFFu, palette[0]);
+            Assert.NotEqual(palette[0], palette[7]);
+        }
+
+        [Fact]
+        public void LoadDrawing_HandsTheChoicesMadeBeforeToTheNewView()
+        {
+            _control.BackgroundColor = Color.Red;
+            _control.ShowColors = false;
+            _control.MouseMode = DrawingViewerControl.MouseToolMode.Zoom;
+
+            _control.LoadDrawing(Drawing("plan.dwg", "AC1027"));
+
+            Assert.Equal(0xFFFFFFu, ((OdGsLayoutHelper)Device()).underlyingDevice().getBackgroundColor());
+            Assert.Equal(DrawingViewerControl.MouseToolMode.Zoom, View().MouseMode);
         }
 
         [Fact]
