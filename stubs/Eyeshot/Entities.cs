@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using devDept.Geometry;
 
@@ -45,8 +46,20 @@ namespace devDept.Eyeshot.Entities
         public Point3D BoxMin { get; set; }
         public Point3D BoxMax { get; set; }
         protected Entity() { }
-        protected Entity(SerializationInfo info, StreamingContext context) { }
-        public virtual void GetObjectData(SerializationInfo info, StreamingContext context) { }
+        /// <summary>Reads back every serializable field that GetObjectData wrote.</summary>
+        protected Entity(SerializationInfo info, StreamingContext context)
+        {
+            var fields = FormatterServices.GetSerializableMembers(GetType(), context);
+            FormatterServices.PopulateObjectMembers(this, fields, fields.Select(f => info.GetValue(Key(f), ((FieldInfo)f).FieldType)).ToArray());
+        }
+        /// <summary>Writes every serializable field of the entity, its own type's and its bases'.</summary>
+        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            var fields = FormatterServices.GetSerializableMembers(GetType(), context);
+            var values = FormatterServices.GetObjectData(this, fields);
+            for (int i = 0; i < fields.Length; i++) info.AddValue(Key(fields[i]), values[i], ((FieldInfo)fields[i]).FieldType);
+        }
+        static string Key(MemberInfo field) => field.DeclaringType.Name + "." + field.Name;
         public virtual void Regen(double chordalErr) { }
         public virtual IEnumerable<Point3D> Points() => Vertices.Where(v => v != null);
         public virtual void TransformBy(Transformation t) { foreach (var p in Points()) p.TransformBy(t); UpdateBoundingBox(); }
@@ -311,6 +324,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Solid : Entity
     {
+        protected Solid(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public IndexTriangle[] Triangles = new IndexTriangle[0];
         public Solid() { }
         protected Solid(Mesh m) { Vertices = m.Vertices; Triangles = m.Triangles; UpdateBoundingBox(); }
@@ -329,19 +343,30 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Surface : Entity
     {
+        public Surface() { }
+        protected Surface(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public IndexTriangle[] Triangles = new IndexTriangle[0];
         public Mesh ConvertToMesh(double tol = 0, meshNatureType nature = meshNatureType.Smooth) => new Mesh(Vertices.Select(p => new Point3D(p)).ToList(), Triangles.ToList(), nature);
     }
 
     [Serializable]
-    public class SurfaceBase : Surface { }
+    public class SurfaceBase : Surface
+    {
+        public SurfaceBase() { }
+        protected SurfaceBase(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
 
     [Serializable]
-    public class Region : Surface { }
+    public class Region : Surface
+    {
+        public Region() { }
+        protected Region(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
 
     [Serializable]
     public class Point : Entity
     {
+        protected Point(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public float Size = 1;
         public Point(double x, double y, double z) : this(new Point3D(x, y, z)) { }
         public Point(Point3D p) { Vertices = new[] { p }; }
@@ -353,6 +378,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class PointCloud : Entity
     {
+        protected PointCloud(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public PointCloud(IEnumerable<Point3D> points) { Vertices = points.ToArray(); }
         public PointCloud(IEnumerable<Point3D> points, float size) : this(points) { LineWeight = size; }
     }
@@ -361,6 +387,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Curve : Entity, ICurve
     {
+        protected Curve(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Curve(IEnumerable<Point3D> points) { Vertices = points.ToArray(); }
         /// <summary>Spline of a degree through control points: kept as the polyline of its control points.</summary>
         public Curve(int degree, IEnumerable<Point3D> controlPoints) : this(controlPoints) { }
@@ -406,6 +433,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Line : Curve
     {
+        protected Line(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Line(double x1, double y1, double z1, double x2, double y2, double z2) : this(new Point3D(x1, y1, z1), new Point3D(x2, y2, z2)) { }
         public Line(double x1, double y1, double x2, double y2) : this(new Point3D(x1, y1, 0), new Point3D(x2, y2, 0)) { }
         public Line(Point3D start, Point3D end) : base(new[] { start, end }) { }
@@ -419,6 +447,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class LinearPath : Curve
     {
+        protected LinearPath(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public LinearPath(IEnumerable<Point3D> points) : base(points) { }
         public LinearPath(params Point3D[] points) : base(points) { }
         public LinearPath(Plane plane, IEnumerable<Point2D> points) : base(points.Select(p => plane.PointAt(p))) { }
@@ -428,6 +457,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Circle : Curve
     {
+        protected Circle(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Plane Plane;
         public double Radius;
         protected double Start, Span = 2 * Math.PI;
@@ -451,6 +481,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Arc : Circle
     {
+        protected Arc(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Arc(Point3D center, double radius, double span) : this(new Plane(center, Vector3D.AxisZ), center, radius, 0, span) { }
         public Arc(Point3D center, double radius, double startAngle, double endAngle) : this(new Plane(center, Vector3D.AxisZ), center, radius, startAngle, endAngle) { }
         public Arc(Plane plane, Point3D center, double radius, double startAngle, double endAngle) : base(plane, center, radius) { SetAngles(startAngle, endAngle); }
@@ -485,6 +516,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class EllipticalArc : Curve
     {
+        protected EllipticalArc(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Plane Plane;
         public EllipticalArc(Plane plane, Point3D center, double radiusX, double radiusY, double startAngle, double endAngle) : base(new Point3D[0])
         {
@@ -499,6 +531,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class CompositeCurve : Curve
     {
+        protected CompositeCurve(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public List<ICurve> CurveList = new List<ICurve>();
         public CompositeCurve(IEnumerable<ICurve> curves) : base(curves.SelectMany(c => ((Entity)c).Vertices)) { CurveList.AddRange(curves); }
         public CompositeCurve(IEnumerable<ICurve> curves, bool unused) : this(curves) { }
@@ -508,6 +541,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Quad : Entity
     {
+        protected Quad(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Quad(Point3D p1, Point3D p2, Point3D p3, Point3D p4) { Vertices = new[] { p1, p2, p3, p4 }; }
         public Quad(double x1, double y1, double z1, double x2, double y2, double z2, double x3, double y3, double z3, double x4, double y4, double z4) : this(new Point3D(x1, y1, z1), new Point3D(x2, y2, z2), new Point3D(x3, y3, z3), new Point3D(x4, y4, z4)) { }
         public IndexTriangle[] Triangles => new[] { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) };
@@ -516,6 +550,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Triangle : Entity
     {
+        protected Triangle(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Triangle(Point3D p1, Point3D p2, Point3D p3) { Vertices = new[] { p1, p2, p3 }; }
         public Triangle(double x1, double y1, double z1, double x2, double y2, double z2, double x3, double y3, double z3) : this(new Point3D(x1, y1, z1), new Point3D(x2, y2, z2), new Point3D(x3, y3, z3)) { }
         public IndexTriangle[] Triangles => new[] { new IndexTriangle(0, 1, 2) };
@@ -526,6 +561,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Text : Entity
     {
+        protected Text(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public string TextString;
         public double Height;
         public textAlignment Alignment;
@@ -541,6 +577,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class Picture : Entity
     {
+        protected Picture(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public Plane Plane;
         public double Width, Height;
         public Image Image;
@@ -553,6 +590,7 @@ namespace devDept.Eyeshot.Entities
     [Serializable]
     public class BlockReference : Entity
     {
+        protected BlockReference(SerializationInfo info, StreamingContext context) : base(info, context) { }
         public string BlockName;
         public Transformation Transformation = new Transformation();
         public BlockReference(string blockName) { BlockName = blockName; }

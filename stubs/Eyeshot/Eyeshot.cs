@@ -23,6 +23,7 @@ namespace devDept.Eyeshot
 
 namespace devDept.Eyeshot.Labels
 {
+    [Serializable]
     public abstract class Label
     {
         public Point3D AnchorPoint;
@@ -36,6 +37,7 @@ namespace devDept.Eyeshot.Labels
         protected Label(Point3D anchor, string text) { AnchorPoint = anchor; Text = text; }
     }
 
+    [Serializable]
     public class TextOnly : Label
     {
         public Font Font;
@@ -43,6 +45,7 @@ namespace devDept.Eyeshot.Labels
         public TextOnly(Point3D anchor, string text, Font font, Color color, Vector2D offset) : this(anchor, text, font, color) { Offset = offset; }
     }
 
+    [Serializable]
     public class LeaderAndText : TextOnly
     {
         public LeaderAndText(Point3D anchor, string text, Font font, Color color, Vector2D offset) : base(anchor, text, font, color, offset) { }

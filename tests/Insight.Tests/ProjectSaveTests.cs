@@ -1,0 +1,35 @@
+using System.Drawing;
+using System.IO;
+using System.Runtime.Serialization;
+using devDept.Eyeshot.Labels;
+using devDept.Geometry;
+using Insight.CFD;
+using Insight.Common;
+using Xunit;
+
+namespace Insight.Tests
+{
+    /// <summary>
+    /// The meta data of a saved inFlux project (CFDProject.SerializeToFile writes it with the
+    /// project's formatter into the project's zip). Its geometry keeps its label.
+    /// </summary>
+    public class ProjectSaveTests
+    {
+        [Fact]
+        public void MetaData_OfAProjectWithALabelledGeometry_IsWritten()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "labelled.ifx");
+            File.Delete(path);
+            var project = new InFlux.Project();
+            // Geometry's constructor needs the WPF viewport; its label is what the save must carry.
+            var geometry = (Insight.Geometry.Geometry)FormatterServices.GetUninitializedObject(typeof(Insight.Geometry.Geometry));
+            geometry.GeometryLabel = new LeaderAndText(new Point3D(1, 2, 3), "Box", new Font("Tahoma", 8.25f), Color.Black, new Vector2D());
+            project.Geometry.Add(geometry);
+
+            var error = Utilities.WriteData(path, "", CFDProject.MetaDataName, project, System.IO.Compression.CompressionLevel.Fastest, project.GetBinaryFormatter());
+
+            Assert.Null(error);
+            Assert.True(Utilities.HasEntry(path, "", CFDProject.MetaDataName));
+        }
+    }
+}
