@@ -1,5 +1,6 @@
 // Stand-in for devDept.Eyeshot.Entities (Eyeshot's drawable entities). Plain: entities hold their
-// points and triangles; the mesh primitives build real vertices and triangles; nothing is drawn.
+// points and triangles and serialise their fields; the mesh primitives build real vertices and
+// triangles; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
