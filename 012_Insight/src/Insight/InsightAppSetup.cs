@@ -100,8 +100,22 @@ namespace Insight
         [Browsable(false), XmlIgnore]
         internal Guid SessionID { get; } = Guid.NewGuid();
 
+        private AppMode appMode = AppMode.Viewing;
+
+        /// <summary>
+        /// The licensing mode. A change is stored first, then announced to the screens' view model.
+        /// </summary>
         [Browsable(false), XmlIgnore]
-        internal AppMode AppMode { get; set; } = AppMode.Viewing;
+        internal AppMode AppMode
+        {
+            get => appMode;
+            set
+            {
+                AppMode oldValue = appMode;
+                appMode = value;
+                if (oldValue != value) Insight.ViewModels.AppViewModel.CurrentBase?.NotifyModeChanged(oldValue);
+            }
+        }
 
         internal virtual void Save() { }
 
