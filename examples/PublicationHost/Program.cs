@@ -1,13 +1,12 @@
 // The host's part for the publication plug-in (004): an in-memory host with a project folder of
 // drawings loads the plug-in by MEF from its built assembly, asks it for its context-menu items for
-// the folder and runs the items named on the command line, one after the other, doing in each window
-// what its user does. The drawings carry the recognition results an earlier session of the plug-in
+// the folder and runs the items named on the command line, one after the other, each until its user
+// has closed its windows. The drawings carry the recognition results an earlier session of the plug-in
 // saved on them, and the machine's printer is the loopback print server of the tests.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CommonPlugin;
@@ -64,7 +63,7 @@ static class Program
             }
             Console.WriteLine("Running " + name);
             host.Click(item);
-            Use(WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated)));
+            WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated));
             while (Application.OpenForms.Count > 0)
                 Thread.Sleep(200);
         }
@@ -92,41 +91,6 @@ static class Program
         layout.Nodes.Add(sheet);
         host.Modifier.Edit(drawing).SetAttribute("SAP_RecognizedSettings", new FileSerializeNode(file).Serialize());
         host.Modifier.Apply();
-    }
-
-    /// <summary>
-    /// What the user does in the window: in the settings, "Заполнить автоматически" and "Сохранить";
-    /// in the publication window, "Опубликовать" once it is enabled, the answers read and closed,
-    /// then the window closed.
-    /// </summary>
-    static void Use(Form window)
-    {
-        Console.WriteLine("Window: " + window.Text);
-        if (window is PilotIcePlugin.FormSAPSettings)
-        {
-            window.Invoke((MethodInvoker)(() =>
-            {
-                ((Button)window.Controls.Find("buttonAutoFill", true).Single()).PerformClick();
-                ((Button)window.Controls.Find("buttonClose", true).Single()).PerformClick();
-            }));
-            return;
-        }
-        var publish = window.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.Find("tbPublication", true)).Single();
-        WaitFor(() => (bool)window.Invoke((Func<bool>)(() => publish.Enabled)) ? publish : null);
-        Console.WriteLine("Pressing " + publish.Text);
-        window.Invoke((MethodInvoker)publish.PerformClick);
-        for (string caption = null; caption != "Информация" && caption != "Ошибка"; )
-        {
-            Form box = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal), 300);
-            caption = box.Text;
-            FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-            Console.WriteLine("Message: " + caption + (text != null ? ": " + text.GetValue(box) : ""));
-            box.Invoke((MethodInvoker)box.Close);
-            WaitFor(() => Application.OpenForms.Cast<Form>().Contains(box) ? null : box);
-        }
-        var status = window.Controls.OfType<StatusStrip>().SelectMany(s => s.Items.Find("toolStripStatusLabel1", true)).Single();
-        Console.WriteLine("Status: " + window.Invoke((Func<string>)(() => status.Text)));
-        window.Invoke((MethodInvoker)window.Close);
     }
 
     static T WaitFor<T>(Func<T> probe, int seconds = 30) where T : class
