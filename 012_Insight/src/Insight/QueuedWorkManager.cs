@@ -147,7 +147,7 @@ namespace Insight
             InProgress = true;
             if (newWork != null)
             {
-                AddToQueue(newWork);
+                AddToQueue(newWork, asTopPriority);
             }
 
             RunNext();

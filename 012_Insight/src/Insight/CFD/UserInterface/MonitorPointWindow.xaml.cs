@@ -327,8 +327,9 @@ namespace Insight.CFD.UserInterface
             var reqTime = (float)obj[2];
             var peakTransient = (bool)obj[3];
 
-            // This runs on the worker thread. The export's return value becomes e.Result.
-            e.Result = CFDExport.ExportMonitorPointData(exportPath, mpList, vars, CFDProject.CurrentCFDProject.AllCompletedSimulations.ToList(), reqTime, dataHeader.AutoHide, peakTransient);
+            // This runs on the worker thread. The export's return value becomes e.Result. It is
+            // silent: a window cannot be made on this thread, so the completion handler confirms.
+            e.Result = CFDExport.ExportMonitorPointData(exportPath, mpList, vars, CFDProject.CurrentCFDProject.AllCompletedSimulations.ToList(), reqTime, dataHeader.AutoHide, peakTransient, true);
         }
 
         private void ExportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

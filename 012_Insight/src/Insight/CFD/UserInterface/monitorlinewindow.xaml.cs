@@ -312,7 +312,9 @@ namespace Insight.CFD.UserInterface
             var peak = (bool)parameters[3];
             var dbColumn = (string)parameters[4];
 
-            e.Result = CFDExport.ExportMonitorLineData(exportPath, linesToExport, variablesToExport, CFDProject.CurrentCFDProject.AllCompletedSimulations.ToList(), time, dataHeader.AutoHide, peak, dbColumn);
+            // Silent: this is the worker thread, where no window can be made; the completion
+            // handler confirms on the UI thread.
+            e.Result = CFDExport.ExportMonitorLineData(exportPath, linesToExport, variablesToExport, CFDProject.CurrentCFDProject.AllCompletedSimulations.ToList(), time, dataHeader.AutoHide, peak, dbColumn, true);
         }
 
         /// <summary>

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading;
+using Insight.CFD;
+using Xunit;
+
+namespace Insight.Tests
+{
+    /// <summary>
+    /// The simulation queue (SimulationScheduler, one solver). The wrappers' solving needs the
+    /// WPF program, so each queued run's work is replaced by a recorder.
+    /// </summary>
+    public class SimulationQueueTests
+    {
+        private static WindSimulation Wind(string name, SimulationStatus status)
+        {
+            var wrapper = (WindSimulation)FormatterServices.GetUninitializedObject(typeof(WindSimulation));
+            wrapper.SimulationName = name;
+            wrapper.Simulation = new CFDSimulation(wrapper) { Status = status };
+            return wrapper;
+        }
+
+        [Fact]
+        public void RunResumedWhileAnotherRuns_GoesAheadOfTheWaitingOne()
+        {
+            var project = Project.Current;
+            var ran = new List<string>();
+            var release = new ManualResetEventSlim();
+            var emptied = new ManualResetEventSlim();
+            var scheduler = new SimulationScheduler();
+            try
+            {
+                // The scheduler tells the current project that its lists changed.
+                Project.Current = new InFlux.Project();
+                scheduler.ScheduleEmpty += (s, e) => emptied.Set();
+                void Record(SolverWork work) => work.DoWorkAction = _ =>
+                {
+                    lock (ran) ran.Add(work.Wrapper.SimulationName);
+                    if (work.Wrapper.SimulationName == "D") release.Wait();
+                };
+
+                // D runs and E waits; C was stopped (started, incomplete) and is now resumed.
+                scheduler.AddToQueue(Wind("D", SimulationStatus.None), false);
+                scheduler.AddToQueue(Wind("E", SimulationStatus.None), false);
+                scheduler.AllWork.ForEach(Record);
+                scheduler.ForceRun();
+                scheduler.AddToQueue(Wind("C", SimulationStatus.Started | SimulationStatus.Incomplete));
+                var queue = scheduler.AllWork.Select(sw => sw.Wrapper.SimulationName).ToList();
+                Record(scheduler.AllWork.Single(sw => sw.Wrapper.SimulationName == "C"));
+                release.Set();
+
+                Assert.Equal(new[] { "D", "C", "E" }, queue);
+                Assert.True(emptied.Wait(10000));
+                Assert.Equal(new[] { "D", "C", "E" }, ran);
+            }
+            finally
+            {
+                release.Set();
+                scheduler.StopTimer();
+                Project.Current = project;
+            }
+        }
+    }
+}
