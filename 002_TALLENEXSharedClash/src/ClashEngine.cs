@@ -372,7 +372,7 @@ namespace TALLENEX.Shared.Clash
                             v1 = vertexEnumeratorA.Current;
                         }
                     }
-                    if (bIdentical)
+                    if (bIdentical && v1 != null)
                     {
                         intersectionPoint = v1.Position;
                         return true;
