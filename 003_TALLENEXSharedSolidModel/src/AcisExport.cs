@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TALLENEX.Shared.Geometry;
@@ -363,10 +364,10 @@ namespace TALLENEX.Shared.SolidModel
 
                         // an I makes the plane extend infinitely; otherwise, extent
                         // is determined by parent face bounds
-                        writer.WriteLine("plane-surface $-1 {0} {1} {2} {3} {4} {5} {6} {7} {8} forward_v I I I I #",
+                        writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "plane-surface $-1 {0} {1} {2} {3} {4} {5} {6} {7} {8} forward_v I I I I #",
                             centreOfLocalCoordSys.X, centreOfLocalCoordSys.Y, centreOfLocalCoordSys.Z,
                             plane.Normal.X, plane.Normal.Y, plane.Normal.Z,
-                            ref0.X, ref0.Y, ref0.Z);
+                            ref0.X, ref0.Y, ref0.Z));
                     }
                     else if (o is Cone)   // i.e. cylinder
                     {
@@ -386,13 +387,13 @@ namespace TALLENEX.Shared.SolidModel
                         // A ratio of 1 makes the cross-section a circle.
                         double ratio = 1;
 
-                        // Angle is in degrees and converted to radians. Angle 0 writes cos 1 and
-                        // sin 0, which is a cylinder.
-                        writer.WriteLine("cone-surface $-1 {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} I I {10} {11} forward I I I I #",
+                        // Angle is in degrees from the radius and converted to radians. Angle -90 or 90
+                        // writes cos 0 and sin -1 or 1, which is a cylinder.
+                        writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "cone-surface $-1 {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} I I {10} {11} forward I I I I #",
                             cone.Centre[0], cone.Centre[1], cone.Centre[2],
                             cone.Axis[0], cone.Axis[1], cone.Axis[2],
                             ref0[0], ref0[1], ref0[2],
-                            ratio, Math.Cos(cone.Angle * Math.PI / 180.0), Math.Sin(cone.Angle * Math.PI / 180.0));
+                            ratio, Math.Cos(cone.Angle * Math.PI / 180.0), Math.Sin(cone.Angle * Math.PI / 180.0)));
                     }
                     else if (o is Loop)
                     {
@@ -429,9 +430,9 @@ namespace TALLENEX.Shared.SolidModel
                     {
                         Line line = o as Line;
 
-                        writer.WriteLine("straight-curve $-1 {0} {1} {2} {3} {4} {5} I I #",
+                        writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "straight-curve $-1 {0} {1} {2} {3} {4} {5} I I #",
                             line.Position.X, line.Position.Y, line.Position.Z,
-                            line.Direction.X, line.Direction.Y, line.Direction.Z);
+                            line.Direction.X, line.Direction.Y, line.Direction.Z));
                     }
                     else if (o is Arc)
                     {
@@ -449,11 +450,11 @@ namespace TALLENEX.Shared.SolidModel
                         ref0 = (arc.Radius * ref0);
                         double ratio = 1;
 
-                        writer.WriteLine("ellipse-curve $-1 {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} I I #",
+                        writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "ellipse-curve $-1 {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} I I #",
                             arc.Centre[0], arc.Centre[1], arc.Centre[2],
                             arc.Normal[0], arc.Normal[1], arc.Normal[2],
                             ref0[0], ref0[1], ref0[2],
-                            ratio);
+                            ratio));
                     }
                     else if (o is Vertex)
                     {
@@ -470,7 +471,7 @@ namespace TALLENEX.Shared.SolidModel
                         // The point record follows immediately, filling the slot reserved at index
                         // + 1.
                         writer.WriteLine("vertex $-1 ${0} ${1} #", edgePtr, mIndexer[vertex] + 1);
-                        writer.WriteLine("point $-1 {0} {1} {2} #", vertex.Position.X, vertex.Position.Y, vertex.Position.Z);
+                        writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "point $-1 {0} {1} {2} #", vertex.Position.X, vertex.Position.Y, vertex.Position.Z));
                     }
                 }
 
@@ -555,9 +556,8 @@ namespace TALLENEX.Shared.SolidModel
                 int vertexIndex = vertexList.IndexOf(v);
                 int[] edgeIndex = new int[] { -1, -1, -1 };
 
-                // Requires each vertex to have at least three edges. Only the first three are
-                // listed.
-                for (int i = 0; i < 3; i++)
+                // Only the first three edges are listed; missing ones stay -1.
+                for (int i = 0; i < Math.Min(3, v.EdgeList.Count); i++)
                     edgeIndex[i] = edgeList.IndexOf(v.EdgeList[i]);
 
                 Vector3 p = v.Position;
