@@ -175,7 +175,7 @@ namespace TALLENEX.Shared.SolidModel
                 }
             }
             // Look for cone and parallel plane intersection
-            else if (Math.Abs(orth) < Intersect.AngularTolerance && cone.CosAngle < Intersect.AngularTolerance)
+            else if (Math.Abs(orth) < Intersect.AngularTolerance && Math.Abs(cone.CosAngle) < Intersect.AngularTolerance)
             {
                 // Determine intersection of circle with plane
                 // Solution: http://trans4mind.com/personal_development/mathematics/analyticGeometry/cosecPythagoreanTheorem.htm
@@ -194,7 +194,7 @@ namespace TALLENEX.Shared.SolidModel
                 {
                     double cosP, sinP;
                     cosP = -(nc * n2 / (n1 * n1 + n2 * n2));
-                    sinP = -(n2 * cosP + nc) / n1;
+                    sinP = -(nc * n1 / (n1 * n1 + n2 * n2));
                     double theta = Math.Atan2(cosP, sinP);
                     Vector3 point = cone.Centre + cone.Radius * (Math.Cos(theta) * u1 + Math.Sin(theta) * u2);
 
@@ -411,7 +411,7 @@ namespace TALLENEX.Shared.SolidModel
                 }
 
                 // cone can't reach, no intersection
-                if (arc.Radius > cone.Radius + Math.Sqrt(dot2))
+                if (Math.Abs(arc.Normal % cone.Axis) > 1 - Intersect.AngularTolerance && arc.Radius > cone.Radius + Math.Sqrt(dot2))
                 {
                     return null;
                 }
