@@ -227,7 +227,7 @@ namespace TALLENEX.Shared.SolidModel
 				{
 					// Recursion stops as soon as a conflict is found, so the facetsDone flags may
 					// still hold false on return.
-					CheckFacetOrientation(facetsDone, edgeList, numDone == newNumDone);
+					orientated = CheckFacetOrientation(facetsDone, edgeList, numDone == newNumDone);
 				}
 			}
 			
@@ -768,7 +768,7 @@ namespace TALLENEX.Shared.SolidModel
 												}
 												else
 												{
-													otherVertex = flip ? inEdge.EndVertex : inEdge.StartVertex;
+													otherVertex = flip ? inEdge.StartVertex : inEdge.EndVertex;
 												}
 												
 												if (otherVertex.EdgeList.Contains(outEdge))
@@ -784,12 +784,12 @@ namespace TALLENEX.Shared.SolidModel
 														
 														if (nextEdge.StartVertex == prevEnd)
 														{
-															nextEdge.StartVertex = flip ? inEdge.EndVertex : inEdge.StartVertex;
+															nextEdge.StartVertex = otherVertex;
 															vertex = nextEdge.StartVertex;
 														}
 														else
 														{
-															nextEdge.EndVertex = flip ? inEdge.EndVertex : inEdge.StartVertex;
+															nextEdge.EndVertex = otherVertex;
 															vertex = nextEdge.EndVertex;
 														}
 														
@@ -805,7 +805,7 @@ namespace TALLENEX.Shared.SolidModel
 												// Fix vertices
 												if (outEdge.StartVertex == nextStart)
 												{
-													otherVertex = flip ? inEdge.StartVertex : inEdge.EndVertex;
+													otherVertex = flip ? inEdge.EndVertex : inEdge.StartVertex;
 												}
 												else
 												{
@@ -825,12 +825,12 @@ namespace TALLENEX.Shared.SolidModel
 														
 														if (nextEdge.StartVertex == nextStart)
 														{
-															nextEdge.StartVertex = flip ? inEdge.StartVertex : inEdge.EndVertex;
+															nextEdge.StartVertex = otherVertex;
 															vertex = nextEdge.StartVertex;
 														}
 														else
 														{
-															nextEdge.EndVertex = flip ? inEdge.StartVertex : inEdge.EndVertex;
+															nextEdge.EndVertex = otherVertex;
 															vertex = nextEdge.EndVertex;
 														}
 														
@@ -1012,7 +1012,7 @@ namespace TALLENEX.Shared.SolidModel
 									}
 									else
 									{
-										coedge.ParentLoop.CoedgeList.Insert(index - 1 < 0 ? 0 : index - 1, newCoedge);
+										coedge.ParentLoop.CoedgeList.Insert(index, newCoedge);
 									}
 									
 									// Add the new edge into the collection
