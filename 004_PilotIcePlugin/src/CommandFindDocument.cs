@@ -46,6 +46,7 @@ namespace PilotIcePlugin
 
         private void OnReadCompletedObjectProject(IDataObject _objectProject)
         {
+            cntRecursive++;
             new PilotIceObjectsReader(pilotIcePluginCreateParam.repository, _objectProject, TypeHelper.FolderWithDocumentTypes, OnReadComleted);
         }
 
@@ -58,9 +59,8 @@ namespace PilotIcePlugin
         protected override void OnReadComleted(ObservableCollection<IDataObject> _childObjects)
         {
             List<IDataObject> childObjects = null;
-            // Every callback increments on entry and decrements after spawning its child reads, so
-            // the counter reaches zero only after the whole subtree has been visited.
-            cntRecursive++;
+            // Every read increments when it is started and its callback decrements after spawning
+            // its child reads, so the counter reaches zero only after the whole subtree has been visited.
             try
             {
                 if (_childObjects != null)
@@ -102,6 +102,7 @@ namespace PilotIcePlugin
                             // Each subfolder is read asynchronously with this same handler; found
                             // can change between iterations only if a read completes
                             // synchronously.
+                            cntRecursive++;
                             new PilotIceObjectsReader(pilotIcePluginCreateParam.repository, iDataObject, TypeHelper.FolderWithDocumentTypes, OnReadComleted);
                             if (found)
                             {
