@@ -101,8 +101,14 @@ namespace PilotIcePlugin
                         return;
                     }
                 }
-                // Any count other than one (including an empty read) goes to the
-                // match-by-attributes path with inDocument still true.
+                // Any count other than one (including an empty read) means the stored document
+                // is not there, so the export falls back to searching the section.
+                if (_childObjects.Count != 1)
+                {
+                    inDocument = false;
+                    FindSections();
+                    return;
+                }
                 OnReadComleted(_childObjects);
             }
             else
