@@ -138,7 +138,7 @@ namespace PilotIcePlugin
                         _linkFolder.hasDocument = true;
 
                         LinkFolder parent = _linkFolder;
-                        while (parent.parent != null)
+                        while (parent != null)
                         {
                             if (parent.isFolder)
                             {
@@ -155,7 +155,7 @@ namespace PilotIcePlugin
                         _linkFolder.hasFile = true;
 
                         LinkFolder parent = _linkFolder;
-                        while (parent.parent != null)
+                        while (parent != null)
                         {
                             if (parent.isDirectory)
                             {
