@@ -130,7 +130,7 @@ namespace ObneLin.Records
         private void TryCorrectReadRecord( StreamReader sr )
         {
             // Records labelled older than 1.1 may still hold the 1.1 layout minus the grade line;
-            // the first attempt assumes the true 1.0 layout of ten lines.
+            // lines nine and ten tell the two layouts apart.
             try
             {
                 m_Category	 = (DOUBLER_PLATE_CATEGORY)StruCntReaderWriter.ReadLineInt( sr );
@@ -141,10 +141,26 @@ namespace ObneLin.Records
 				m_Hup		 = StruCntReaderWriter.ReadLineDouble( sr );
 				m_Hlo		 = StruCntReaderWriter.ReadLineDouble( sr );
 				m_W	 		 = StruCntReaderWriter.ReadLineDouble( sr );
-				// In the 1.1 layout this line holds the thickness, a double, so parsing it as an
-				// int raises the FORMAT_DOUBLE error that switches to the other layout.
-				m_WeldTypeW  = (WELD_TYPE)StruCntReaderWriter.ReadLineInt( sr );
-				m_WeldTypeF  = (WELD_TYPE)StruCntReaderWriter.ReadLineInt( sr );
+				// In the 1.0 layout lines nine and ten are the two weld types, both ints; in the
+				// 1.1 layout they hold the thickness, possibly a whole number, and the Web spec text.
+				string line9 = sr.ReadLine();
+				string line10 = sr.ReadLine();
+				int weldW, weldF;
+				if ( Int32.TryParse( line9, System.Globalization.NumberStyles.Integer, StruCntReaderWriter.FormatProvider, out weldW ) && Int32.TryParse( line10, System.Globalization.NumberStyles.Integer, StruCntReaderWriter.FormatProvider, out weldF ) )
+				{
+					m_WeldTypeW  = (WELD_TYPE)weldW;
+					m_WeldTypeF  = (WELD_TYPE)weldF;
+				}
+				else
+				{
+					m_T	 		 = Convert.ToDouble( line9, StruCntReaderWriter.FormatProvider );
+					m_SpecW  	 = line10;
+					m_LegSizeW 	 = StruCntReaderWriter.ReadLineDouble( sr );
+					m_SpecF  	 = sr.ReadLine();
+					m_LegSizeF 	 = StruCntReaderWriter.ReadLineDouble( sr );
+					m_WeldTypeW  = (WELD_TYPE)StruCntReaderWriter.ReadLineInt( sr );
+					m_WeldTypeF  = (WELD_TYPE)StruCntReaderWriter.ReadLineInt( sr );
+				}
             }
             catch ( Exception ex )
             {
