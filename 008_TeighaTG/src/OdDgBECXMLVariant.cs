@@ -125,9 +125,10 @@ public class OdDgBECXMLVariant : global::System.IDisposable {
 
   public static OdDgBECXMLVariant createBinDataValue(Teigha.Core.OdBinaryData value) {
     // Unlike the other factories, this passes the raw IntPtr, not the HandleRef. The HandleRef is
-    // what keeps the managed wrapper reachable for the length of the call. So the caller must keep
-    // value referenced until this returns, or its finalizer could free the native data mid-call.
+    // what keeps the managed wrapper reachable for the length of the call. So value is kept alive
+    // explicitly until the call returns, so its finalizer cannot free the native data mid-call.
     OdDgBECXMLVariant ret = new OdDgBECXMLVariant(TG_DbPINVOKE.OdDgBECXMLVariant_createBinDataValue(Teigha.Core.OdBinaryData.getCPtr(value).Handle), true);
+    global::System.GC.KeepAlive(value);
     if (TG_DbPINVOKE.SWIGPendingException.Pending) throw TG_DbPINVOKE.SWIGPendingException.Retrieve();
     return ret;
   }
