@@ -69,11 +69,12 @@ namespace Teigha.EditorInput
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// When disposing explicitly, only managed cleanup runs and the method returns early.
-			// Native release happens only on the finalizer path, where disposing is false.
+			// When disposing explicitly, managed cleanup runs, then native release, and the method returns early.
+			// Native release happens on both the explicit path and the finalizer path.
 			if (disposing)
 			{
 				ReleaseManaged();
+				ReleaseNative();
 				return;
 			}
 			ReleaseNative();
