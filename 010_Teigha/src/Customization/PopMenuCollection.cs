@@ -55,10 +55,15 @@ namespace Teigha.Customization
             {
                 if (index >= 0)
                 {
-                    // The new value is reported as added; the replaced menu stays in the name
-                    // dictionary.
+                    // The new value is reported as added; the name dictionary follows the
+                    // replacement.
+                    PopMenu oldMenu = (PopMenu)(this.List[index]);
+                    if (oldMenu != null)
+                        this.m_PopMenuDictioneryName.Remove(oldMenu.Name);
                     List[index] = value;
                     Owner.OnPopMenuAdded(value);
+                    if (value != null)
+                        this.m_PopMenuDictioneryName[value.Name] = new WeakReference(value);
                 }
             }
         }
