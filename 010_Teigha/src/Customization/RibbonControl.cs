@@ -6,10 +6,10 @@ namespace Teigha.Customization
     public class RibbonControl : RibbonControlBase, IImageContainer
     {
         /// <summary>
-        /// The parent argument is not passed on. The chained parameterless base constructor passes
-        /// a null parent.
+        /// The parent argument is passed on to the base constructor.
         /// </summary>
         public RibbonControl(CustomizationElement parent)
+            : base(parent)
         {
         }
 
