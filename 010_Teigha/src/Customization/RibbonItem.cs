@@ -32,9 +32,6 @@ namespace Teigha.Customization
         {
             get
             {
-                // The getter clears m_ID first, so Id always reads null and any value set earlier
-                // is discarded on the next read.
-                m_ID = null;
                 return m_ID;
             }
             set
@@ -150,8 +147,6 @@ namespace Teigha.Customization
             }
             if (ribbonItem != null)
             {
-                // This clears this item's m_ID as well, so the clone's ID is always null.
-                m_ID = null;
                 ribbonItem.m_ID = m_ID;
                 ribbonItem.Text = Text;
                 // The clone takes the same ElementID as the source.
