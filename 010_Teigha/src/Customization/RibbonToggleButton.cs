@@ -11,7 +11,7 @@ namespace Teigha.Customization
         /// Constructor of RibbonToggleButton class
         /// </summary>
         /// <param name="parent">Parent of this button, used as ribbon panel button item</param>
-        public RibbonToggleButton(CustomizationElement parent) : base(null)
+        public RibbonToggleButton(CustomizationElement parent) : base(parent)
         {
         }
 
