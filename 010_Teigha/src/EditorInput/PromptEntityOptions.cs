@@ -118,7 +118,7 @@ namespace Teigha.EditorInput
 				{
 					// Entries are compared by native object pointer, not by managed reference,
 					// because GetClass may return a different wrapper each call.
-					if ( ((RXObject)m_allowedClasses[i]).UnmanagedObject == rxClass.UnmanagedObject )
+					if ( ((AllowedClass)m_allowedClasses[i]).ClassToMatch.UnmanagedObject == rxClass.UnmanagedObject )
 						m_allowedClasses.RemoveAt (i);
 					i++;
 				}
