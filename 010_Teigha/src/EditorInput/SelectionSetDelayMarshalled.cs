@@ -45,6 +45,7 @@ namespace Teigha.EditorInput
     internal bool m_bAutoDelete = true;
 
     unsafe private void finalize() {
+      this.finalizeNative();
     }
 
     /// <summary>
