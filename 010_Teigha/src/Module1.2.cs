@@ -182,7 +182,8 @@ internal partial class Module1
     {
         Teigha.ApplicationServices.OdMgdDocCmdReactor* impObj = (Teigha.ApplicationServices.OdMgdDocCmdReactor*)((int)self + 4);
         // The managed document is compared through its native pointer, not by object identity.
-        if ((System.IntPtr)pDoc == Module1.dti((qo*)impObj).GetImpObj())
+        Teigha.ApplicationServices.Document doc = Module1.dti((qo*)impObj);
+        if (doc != null && (System.IntPtr)pDoc == doc.GetImpObj())
         {
             // The handle is kept and only its target is set to null, so later dti calls return
             // null instead of failing.
