@@ -38,10 +38,9 @@ namespace Teigha.Ribbon
     { return false; }
     public override void CopyFrom(RibbonItem source) {}
     /// <summary>
-    /// Always false, even for the same instance. Together with the constant hash code, a hash-based
-    /// collection cannot find a stored button again.
+    /// True only for the same instance.
     /// </summary>
-    public override bool Equals(object obj){return false;}
+    public override bool Equals(object obj){return ReferenceEquals(this, obj);}
     public void Execute(object obj) {}
     /// <summary>
     /// Every instance hashes to 0.
