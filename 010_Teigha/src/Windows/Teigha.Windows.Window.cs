@@ -121,12 +121,16 @@ public class Window : DisposableWrapper, IWin32Window
 
     public Point Location
     {
+        get
+        { return new Point(0, 0); }
         set
         { }
     }
 
     public Size Size
     {
+        get
+        { return new Size(0, 0); }
         set
         { }
     }
