@@ -67,12 +67,34 @@ namespace Base
             {
                 savingWorker = new BackgroundWorker();
                 savingWorker.DoWork += savingWorker_DoWork;
+                savingWorker.RunWorkerCompleted += savingWorker_RunWorkerCompleted;
             }
 
             // Nothing is written while in startup mode or before both singletons exist.
             if (InsightAppSetup.Singleton != null && Singleton != null && !Singleton.InStartupMode) // if not in startup mode
             {
-                savingWorker.RunWorkerAsync();
+                lock (savingWorker)
+                {
+                    if (savingWorker.IsBusy)
+                        savePending = true;
+                    else
+                        savingWorker.RunWorkerAsync();
+                }
+            }
+        }
+
+        [NonSerialized]
+        private bool savePending;
+
+        private void savingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            lock (savingWorker)
+            {
+                if (savePending && !savingWorker.IsBusy)
+                {
+                    savePending = false;
+                    savingWorker.RunWorkerAsync();
+                }
             }
         }
 
