@@ -441,9 +441,15 @@ namespace Detect3D
 
         private void WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                InsightApp.Current.NotificationWindow.HideWindow("Data Generation Failed.", true, 1);
+                InsightApp.IssueError(e.Error, "Generating Combinatoric Data");
+                return;
+            }
             InsightApp.Current.NotificationWindow.SetProgressBarIndeterminate(true);
             InsightApp.Current.NotificationWindow.UpdateText("Writing " + Path.GetFileName(OutputPath));
-            // The window is hidden only when the export succeeds. On failure it stays open after
+            // After an export, the window is hidden only when it succeeds. On failure it stays open after
             // the handler has reported the error.
             if (OutputData(OutputPath))
             {
