@@ -859,6 +859,7 @@ namespace Detect3D
 					Color = Color.FromArgb(128, Project.Current.ProjectSettings.CoverageColors[LowerVisibility])
 				};
 			Entities = new List<InsightMesh> { mesh };
+			validEntityVisibilityLevels = new List<int> { LowerVisibility };
 		}
 
 		/// <summary>
