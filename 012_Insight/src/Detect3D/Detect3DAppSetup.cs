@@ -272,10 +272,28 @@ namespace Detect3D
             {
                 savingWorker = new BackgroundWorker();
                 savingWorker.DoWork += new DoWorkEventHandler(savingWorker_DoWork);
+                savingWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(savingWorker_RunWorkerCompleted);
             }
             if (InsightAppSetup.Singleton != null && Detect3DAppSetup.Singleton != null && !Detect3DAppSetup.Singleton.InStartupMode)
             {
-                savingWorker.RunWorkerAsync();
+                if (savingWorker.IsBusy)
+                {
+                    savePending = true;
+                }
+                else
+                {
+                    savingWorker.RunWorkerAsync();
+                }
+            }
+        }
+        [NonSerialized]
+        bool savePending;
+        void savingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (savePending)
+            {
+                savePending = false;
+                Save();
             }
         }
         /// <summary>
