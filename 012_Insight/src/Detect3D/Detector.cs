@@ -1420,7 +1420,7 @@ namespace Detect3D
                 if (ModelVisible)
                     AppViewModel.Viewport.AddRemoveEntities(ModelEntities, Layer, true, autoInvalidate);
 			}
-			LabelVisible = Visible && labelVisible;
+			LabelVisible = labelVisible;
             if (Visible && PlumblineVisible)
                 AddPlumblineEntities();
 		}
