@@ -572,7 +572,7 @@ namespace Detect3D.FireMapping
             {
                 // The range scales both radii and the divisor, so the returned angle depends only
                 // on the angles and the azimuth.
-                double rangeCorrected = EdgeEfficiency * MaxRange;
+                double rangeCorrected = MaxRange;
                 double secondRadius = rangeCorrected * Math.Sin(HorizAngle);
                 double firstRadius = rangeCorrected * Math.Sin(zeroPercentEl);
 
@@ -783,7 +783,8 @@ namespace Detect3D.FireMapping
         public override string ToString()
         {
             // Descriptions longer than 15 characters are cut to 15 and end with "...".
-            return Manufacturer + ", " + Model + ", " + Description.Substring(0, Math.Min(Description.Length, 15)) + (Description.Length > 15 ? "..." : "");
+            string desc = Description ?? "";
+            return Manufacturer + ", " + Model + ", " + desc.Substring(0, Math.Min(desc.Length, 15)) + (desc.Length > 15 ? "..." : "");
         }
 
     }
