@@ -1073,7 +1073,7 @@ namespace Detect3D {
 						rg.SetFOVMultiplier(1d);
 						rg.SetCloudDiameter(Current.ProjectSettings.CloudDiameter);
 					}
-					if (MergeProject.ProjectSettings.CloudDiameter.Value != 5) {//Ensures default 5m non-cached data is moved to 2.5 cache
+					if (Current.ProjectSettings.CloudDiameter.Value != 5) {//Ensures default 5m non-cached data is moved to 2.5 cache
 						var refGas = new CoverageReference(CoverageType.CombustibleGas, Current.ProjectSettings.CloudDiameter.Value, 100, Current.ProjectSettings.CloudDiameter.Value);
 						var refToxic = new CoverageReference(CoverageType.ToxicGas, Current.ProjectSettings.CloudDiameter.Value, 100, Current.ProjectSettings.CloudDiameter.Value);
 						var refC = new CoverageReference(CoverageType.CombustibleGas, 5, 100, 5);

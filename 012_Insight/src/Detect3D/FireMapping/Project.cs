@@ -419,7 +419,7 @@ namespace Detect3D.FireMapping
 
             foreach (FlameDetector flameDetector in FlameDetectors)
             {
-                if (Detect3DAppSetup.Singleton.ManufacturerDatabase.Models.Any(m => m.ID == flameDetector.Model.ID))
+                if (flameDetector.Model != null && Detect3DAppSetup.Singleton.ManufacturerDatabase.Models.Any(m => m.ID == flameDetector.Model.ID))
                 {
                     // Any has already shown a match exists, so First cannot throw here.
                     FlameDetectorModel databaseModel = Detect3DAppSetup.Singleton.ManufacturerDatabase.Models.First(m => m.ID == flameDetector.Model.ID);
@@ -474,7 +474,7 @@ namespace Detect3D.FireMapping
                     // "[LEGACY COPY] M1" / "Copy of D", matches and its ID is reused.
                     legacyModels.ForEach(m =>
                     {
-                        foreach (FlameDetectorModel legacy in affectedDetectors.Where(d => d.Model.ID == m.ID).Select(d => d.Model).Distinct(modelComparer).ToList())
+                        foreach (FlameDetectorModel legacy in affectedDetectors.Where(d => d.Model.ID == m.ID).Select(d => d.Model).Distinct().ToList())
                         {
                             legacy.Manufacturer = "[LEGACY COPY] " + legacy.Manufacturer;
                             legacy.Description = "Copy of " + legacy.Description;
