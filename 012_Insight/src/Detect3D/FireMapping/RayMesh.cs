@@ -122,9 +122,9 @@ namespace Detect3D.FireMapping
 			{
 				Rays = new List<Ray>(this.NumRays);
 				Quads = new List<MeshQuadParent>(this.NumQuads);
-				for (int i = 0; i < naz; i++)
+				for (int j = 0; j < nel; j++)
 				{
-					for (int j = 0; j < nel; j++)
+					for (int i = 0; i < naz; i++)
 					{
 						Rays.Add(new Ray(this, i, j, 0, false, false));
 					}
