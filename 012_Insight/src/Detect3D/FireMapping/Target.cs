@@ -860,11 +860,13 @@ namespace Detect3D.FireMapping
 
         internal bool CheckBoundingSpheres(FlameDetector detector)
         {
-            // The target sphere is centred midway between the defining points, with half their
-            // distance as radius. The detector sphere is centred on its origin, with the model's
+            // The target sphere is centred midway between the defining points, with a radius
+            // reaching the rim of the larger cone end (half their distance when both radii are
+            // zero). The detector sphere is centred on its origin, with the model's
             // maximum range as radius. Points 10 apart and a range of 20 pass when the origin is
             // within 25 of the midpoint.
-            double r1 = Type == TargetType.Point ? 0 : (0.5 * Point3D.Distance(Point1, Point2));
+            double r1 = Type == TargetType.Point ? 0 : Math.Sqrt(Math.Pow(0.5 * Point3D.Distance(Point1, Point2), 2)
+                + Math.Pow(Math.Max(Radius1.Value, Radius2.Value), 2));
             double r2 = detector.Model.MaxRange;
             Point3D c1 = Type == TargetType.Point ? Point1 : (0.5 * (point1 + point2));
 
