@@ -224,7 +224,7 @@ namespace Detect3D.GasMapping
                 if (value == null)
                     return;
 
-                if (lowAlarm.Equals(value))
+                if (lowAlarm != null && lowAlarm.Equals(value))
                     return;
 
                 lowAlarm = value;
@@ -238,11 +238,14 @@ namespace Detect3D.GasMapping
 
                 // The high alarm always shares the low alarm's unit, so the comparison below
                 // compares like values.
-                highAlarm.Unit = lowAlarm.Unit;
+                if (highAlarm != null)
+                {
+                    highAlarm.Unit = lowAlarm.Unit;
 
-                // keep the high alarm at or above the low alarm
-                if (lowAlarm.Value > HighAlarm.Value)
-                    HighAlarm.Value = LowAlarm.Value;
+                    // keep the high alarm at or above the low alarm
+                    if (lowAlarm.Value > HighAlarm.Value)
+                        HighAlarm.Value = LowAlarm.Value;
+                }
 
                 NotifyPropertyChanged(@"HighAlarm");
 
@@ -507,8 +510,8 @@ namespace Detect3D.GasMapping
 
             // HighAlarm is set before LowAlarm so the LowAlarm setter raises the high value
             // against the supplied one, not the field default.
-            HighAlarm = hiAlarm == null ? new GasConcentrationLineIntegral(5, GasConcentrationUnit.percentLEL) : new GasConcentrationLineIntegral(hiAlarm);
-            LowAlarm = loAlarm == null ? new GasConcentrationLineIntegral(1, GasConcentrationUnit.percentLEL) : new GasConcentrationLineIntegral(loAlarm);
+            HighAlarm = hiAlarm == null ? new GasConcentrationLineIntegral(5, type) : new GasConcentrationLineIntegral(hiAlarm);
+            LowAlarm = loAlarm == null ? new GasConcentrationLineIntegral(1, type) : new GasConcentrationLineIntegral(loAlarm);
 
             // The entities depend on both points and the alarms, so they are generated only after
             // all of these are set.
@@ -1022,9 +1025,9 @@ namespace Detect3D.GasMapping
         {
             foreach (LineGasDetector detector in Detect3D.Project.Current.GasProject.LineGasDetectors)
             {
-                // Every other line gas detector in the project receives the settings. Each gets
+                // Every other line gas detector of the same type receives the settings. Each gets
                 // its own new instances, so no alarm object is shared.
-                if (detector.Equals(this))
+                if (detector.Equals(this) || detector.GasDetectorType != GasDetectorType)
                     continue;
 
                 detector.LowAlarm = new GasConcentrationLineIntegral(LowAlarm);
