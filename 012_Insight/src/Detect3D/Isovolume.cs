@@ -81,7 +81,7 @@ namespace Detect3D
         internal Isovolume() : this(null, 0, 0, true, "", false) { }
 
         internal Isovolume(CommonZone zone, int isoVisibility, bool zeroIncludesInternal = true, string name = "", bool _ignoreNulls = false)
-            : this(zone, isoVisibility, 0.0, zeroIncludesInternal, "", _ignoreNulls) { }
+            : this(zone, isoVisibility, 0.0, zeroIncludesInternal, name, _ignoreNulls) { }
 
         /// <summary>
         /// The constructor generates the geometry synchronously and marks the isovolume up to date,
@@ -777,7 +777,7 @@ namespace Detect3D
                     foreach (var m in toReturn)
                     {
                         Entity e = m;
-                        e.ColorMethod = colorMethodType.byLayer;
+                        e.ColorMethod = colorMethodType.byEntity;
                         e.Color = col;
                     }
 
@@ -840,6 +840,7 @@ namespace Detect3D
             if (!Zone.IgnoreInternalCalcs && !ZeroIncludesInternal)
             {
                 //the isovolume should not consider points at or above isovolume as internal (they should be other points, and not actually internal)
+                this.visibilityField = (sbyte[])this.visibilityField.Clone();
                 for (int i = 0; i < Zone.numPoints; i++)
                 {
                     if (!Zone.External[i])
