@@ -31,6 +31,7 @@ namespace Detect3D
             {
                 return base.IsEmpty
                     && !MergeZones
+                    && !MergeTargets
                     && !MergeFlameDetectors
                     && !MergePointGasDetectors
                     && !MergeOpenPathGasDetectors
