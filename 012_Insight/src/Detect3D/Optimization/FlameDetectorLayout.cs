@@ -207,7 +207,7 @@ namespace Detect3D.Optimization
                 {
                     // Candidates are in degrees and the detector's angles are in radians, hence
                     // deg2rad on each candidate.
-                    double closestAzimuth = Settings.AzimuthValues.Aggregate((x, y) => Math.Abs(layout[i].Azimuth - x.deg2rad()) < Math.Abs(layout[i].Azimuth - y.deg2rad()) ? x : y);
+                    double closestAzimuth = Settings.AzimuthValues.Aggregate((x, y) => Math.Abs(layout[i].Azimuth - AzimuthValueToDetectorRadians(x)) < Math.Abs(layout[i].Azimuth - AzimuthValueToDetectorRadians(y)) ? x : y);
                     double closestDeclination = Settings.DeclinationValues.Aggregate((x, y) => Math.Abs(layout[i].Declination - x.deg2rad()) < Math.Abs(layout[i].Declination - y.deg2rad()) ? x : y);
                     individual.Genes.Add(new Gene(individual, Settings.AzimuthValues.IndexOf(closestAzimuth), Settings.AzimuthValues.Count - 1, GeneTypeStrings[GeneType.Azimuth], true));
                     individual.Genes.Add(new Gene(individual, Settings.DeclinationValues.IndexOf(closestDeclination), Settings.DeclinationValues.Count - 1, GeneTypeStrings[GeneType.Declination], true));
@@ -215,6 +215,15 @@ namespace Detect3D.Optimization
             }
 
             return individual;
+        }
+
+        private double AzimuthValueToDetectorRadians(double azimuth)
+        {
+            if (Project.Current.ProjectSettings.AzimuthSystem == AzimuthSystem.ClockwiseFromY)
+            {
+                azimuth = (90 - azimuth).LimitAngleToPositiveSingleCycle();
+            }
+            return azimuth.deg2rad();
         }
 
         internal override bool CheckGenes(bool update = true)
@@ -896,12 +905,12 @@ namespace Detect3D.Optimization
                             // detector: the tested individual loses that exact detector, and every
                             // other individual loses its own weakest. This keeps all individuals
                             // at CurrentDetectorCount.
+                            layout.Remove(detector);
                             Parallel.For(0, population.Individuals.Count, pOptions, (p) =>
                             {
                                 Individual pInd = population.Individuals[p];
                                 if (individualsComparer.Equals(ind, pInd))
                                 {
-                                    layout.Remove(detector);
                                     newIndividuals[p] = CreateNewIndividual(ind.HostPopulation, layout);
                                 }
                                 else
@@ -1197,7 +1206,7 @@ namespace Detect3D.Optimization
                 // Only index-based locations count toward the limits; custom locations and the
                 // gene being changed are excluded.
                 List<int> canBePlaced = ind.Genes.Where(gene => gene.Description == GeneTypeStrings[GeneType.Location] && !gene.HasCustomValue && gene != g).Select(gene => gene.Value).ToList();
-                Location newLocation = Settings.AllLocationValues[g.Value];
+                Location newLocation = Settings.AllLocationValues[newValue];
                 return NewDetectorCanBePlacedAt(canBePlaced.Select(i => Settings.AllLocationValues[i]).ToList(), newLocation);
             }
 
