@@ -352,6 +352,7 @@ namespace Detect3D.Optimization
             }
             // Raised even when nothing was removed.
             NotifyPropertyChanged.Raise(PropertyChanged, this, "InitialLayout");
+            UpdateAllLocationValues();
         }
 
         internal void NotifyInitialLayoutChanged()
