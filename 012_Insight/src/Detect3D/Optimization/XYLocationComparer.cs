@@ -26,7 +26,7 @@ namespace Detect3D.Optimization
 
         public int GetHashCode(Location obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
     }
 }
