@@ -1077,7 +1077,7 @@ namespace Detect3D {
 						var refGas = new CoverageReference(CoverageType.CombustibleGas, Current.ProjectSettings.CloudDiameter.Value, 100, Current.ProjectSettings.CloudDiameter.Value);
 						var refToxic = new CoverageReference(CoverageType.ToxicGas, Current.ProjectSettings.CloudDiameter.Value, 100, Current.ProjectSettings.CloudDiameter.Value);
 						var refC = new CoverageReference(CoverageType.CombustibleGas, 5, 100, 5);
-						foreach (var z in Current.GasProject.GasZones) {
+						foreach (var z in MergeProject.GasProject.GasZones) {
 							z.PointVisibility.Add(refGas, z.PointVisibility[refC]);//Copy the 5 data to 100% @ 10m
 							z.PointVisibility.Remove(refC);//Delete the 5 data
 							z.PointVisibility.Add(refToxic, new sbyte[z.BaseZone.numPoints]);//Add the toxic data
