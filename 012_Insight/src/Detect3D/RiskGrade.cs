@@ -211,6 +211,7 @@ namespace Detect3D
                 // triggers recalculation, but the type and the change notifications are always
                 // raised.
                 bool sameConc = gasCloudConcentration.Equals(value);
+                CoverageReference oldRef = GetReference(false);
                 gasCloudConcentration = value;
                 Insight.NotifyPropertyChanged.Raise(PropertyChanged, this, "GasCloudConcentration");
 
@@ -219,7 +220,7 @@ namespace Detect3D
                 Insight.NotifyPropertyChanged.Raise(PropertyChanged, this, "GasType");
 
                 // Handle the change
-                if (!sameConc) HandleChangeToGasCloudConcentration();
+                if (!sameConc) { RekeyGasResults(oldRef); HandleChangeToGasCloudConcentration(); }
 
                 Insight.NotifyPropertyChanged.Raise(PropertyChanged, this, "GasDescription");
             }
@@ -622,9 +623,10 @@ namespace Detect3D
             // If we're in DetectUtility, simply make the change
             if (Application.Current.MainWindow == null)
             {
-                // With no main window, only the low-alarm size is stored, and nothing is notified
+                // With no main window, both sizes are stored, and nothing is notified
                 // or recalculated.
                 gasCloudDiameterLengthPoint = newGasCloudLo; 
+                gasCloudDiameterHiAlarm = newGasCloudHi;
                 return;
             }
 
@@ -779,7 +781,7 @@ namespace Detect3D
             // Stealth update if only updating objects in the project and this risk grade isn't in the project
             if (inProjectOnly && !Project.Current.RiskGrades.Contains(this)) return;
 
-            // Update non-default GasZones (no dictionary keys involved with gas concentration)
+            // Update non-default GasZones (dictionary keys are moved by the concentration setter)
             if (Project.Current.RiskGrades.Contains(this))
             {
                 foreach (CommonZone mapping in Project.Current.GasProject.GasZones)
@@ -803,6 +805,23 @@ namespace Detect3D
             }
 
             Insight.NotifyPropertyChanged.Raise(PropertyChanged, this, "GasDescription");
+        }
+
+        /// <summary>
+        /// Moves the gas coverage results tables from the old reference to the current one.
+        /// </summary>
+        private void RekeyGasResults(CoverageReference oldRef)
+        {
+            if (Application.Current.MainWindow == null || !Project.Current.RiskGrades.Contains(this)) return;
+
+            CoverageReference newRef = GetReference(false);
+            Boolean otherRG = Project.Current.RiskGrades.Any(rg => rg != this && rg.GetReference(false).Equals(oldRef));
+
+            foreach (CommonZone mapping in Project.Current.GasProject.GasZones)
+            {
+                if (!otherRG && mapping.PointVisibility.ContainsKey(oldRef)) mapping.PointVisibility.Remove(oldRef);
+                if (!mapping.PointVisibility.ContainsKey(newRef)) mapping.PointVisibility.Add(newRef, new sbyte[mapping.BaseZone.numPoints]);
+            }
         }
         #endregion
         #region Other Functions
