@@ -549,6 +549,7 @@ namespace Detect3D
                 if (opacity != value)
                 {
                     opacity = value;
+                    entityColor = System.Drawing.Color.FromArgb(opacity, entityColor);
                     foreach (Entity e in Entities)
                     {
                         e.Color = System.Drawing.Color.FromArgb(opacity, e.Color);
@@ -1420,7 +1421,7 @@ namespace Detect3D
             {
                 AppViewModel.Viewport.AddRemoveEntities(Entities, Layer, true, autoInvalidate);
             }
-            LabelVisible = Visible && labelVisible;
+            LabelVisible = labelVisible;
         }
 
         /// <summary>
