@@ -115,7 +115,7 @@ namespace Detect3D.UserInterface
             {
                 // Takes the detectors from the project, the same collections the list is bound to,
                 // rather than from the list view.
-                detectors = SelectedZone.IsFireZone ? Project.Current.FireProject.FlameDetectors.ToList<Detector>() : Project.Current.GasProject.AllGasDetectors.ToList<Detector>();
+                detectors = SelectedZone == null ? new List<Detector>() : SelectedZone.IsFireZone ? Project.Current.FireProject.FlameDetectors.ToList<Detector>() : Project.Current.GasProject.AllGasDetectors.ToList<Detector>();
             }
             else
             {
