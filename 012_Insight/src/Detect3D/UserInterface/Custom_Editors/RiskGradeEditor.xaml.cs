@@ -58,7 +58,7 @@ namespace Detect3D.UserInterface.Custom_Editors
                 Source = propertyItem,
                 Mode = propertyItem.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay
             };
-            Editable = propertyItem.IsReadOnly;
+            Editable = !propertyItem.IsReadOnly;
             NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "Editable");
             BindingOperations.SetBinding(this, ValueProperty, binding);
 
