@@ -432,7 +432,10 @@ namespace Detect3D.UserInterface
                         break;
 
                     case AddItemViewModel.AddItemType.Isovolume:
-                        Insight.Validation.Validate( this.addIsovolumeUserControl.Isovolume );
+                        if ( Insight.Validation.Validate( this.addIsovolumeUserControl.Isovolume ) == true )
+                        {
+                            this.addIsovolumeUserControl.Isovolume.Preview();
+                        }
                         break;
 
                     case AddItemViewModel.AddItemType.Target:
