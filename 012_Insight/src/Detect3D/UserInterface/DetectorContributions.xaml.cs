@@ -287,6 +287,13 @@ namespace Detect3D.UserInterface
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                InsightApp.Current.NotificationWindow.HideWindow("Analysis Failed.", true, 1);
+                InsightApp.IssueError(e.Error, "Detector Contributions");
+                return;
+            }
+
             var result = (object[]) e.Result;
             var det = (List<Detector>) result[0];
             var cov = (List<CoverageResults>) result[1];
