@@ -159,6 +159,7 @@ namespace Detect3D.UserInterface
                     Margin = new Thickness(origin.X + legendWidth + 5, origin.Y, 0, 0)
                 };
                 canvasPlanView.Children.Add(legendText);
+                planLimitedLegendText = legendText;
             }
 
             sideFOV = new Polygon()
@@ -403,6 +404,8 @@ namespace Detect3D.UserInterface
             if (canvasSideView.Children.Contains(sideFOV)) canvasSideView.Children.Remove(sideFOV);
             if (canvasPlanView.Children.Contains(planLimitedFOV)) canvasPlanView.Children.Remove(planLimitedFOV);
             if (canvasSideView.Children.Contains(sideLimitedFOV)) canvasSideView.Children.Remove(sideLimitedFOV);
+            if (canvasPlanView.Children.Contains(planLimitedLegend)) canvasPlanView.Children.Remove(planLimitedLegend);
+            if (canvasPlanView.Children.Contains(planLimitedLegendText)) canvasPlanView.Children.Remove(planLimitedLegendText);
         }
 
         private void ClearDims()
@@ -552,7 +555,7 @@ namespace Detect3D.UserInterface
             double el = Utilities.deg2rad(0);
             for (; az > 0; az -= incr)
             {
-                double r = Model.CalcFOVRadius(el, az, true);
+                double r = Model.FOVType == FOVType.Rotated ? Model.CalcFOVRadius(el, az, true) : Model.CalcFOVRadius(az, el, true);
                 points.Add(new Point(r * Math.Cos(az), r * Math.Sin(az)));
             }
 
