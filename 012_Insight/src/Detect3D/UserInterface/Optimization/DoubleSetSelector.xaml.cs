@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace Detect3D.UserInterface.Optimization
 {
@@ -117,8 +118,8 @@ namespace Detect3D.UserInterface.Optimization
         // Convert a DoubleSet object into a comma separated value string e.g. 1,2.5,4
         internal string ConvertToCSV(DoubleSet doubleSet)
         {
-            // Each double is written with its default ToString under the current culture.
-            return string.Join(",", doubleSet);
+            // Each double is written with ToString under the invariant culture.
+            return string.Join(",", doubleSet.Select(d => d.ToString(CultureInfo.InvariantCulture)));
         }
 
         /// If there is a set of numbers separated by commas (whitespace is allowed) it will be
@@ -139,7 +140,7 @@ namespace Detect3D.UserInterface.Optimization
                 foreach (string locName in locNames)
                 {
                     Double val;
-                    if (Double.TryParse(locName.Trim(), out val)) // String can be converted into a valid value
+                    if (Double.TryParse(locName.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)) // String can be converted into a valid value
                         values.Add(val);
                 }
 
