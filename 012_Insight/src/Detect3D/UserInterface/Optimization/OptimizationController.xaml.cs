@@ -711,6 +711,11 @@ namespace Detect3D.UserInterface.Optimization
                     DataSourceFor1ooN[i] = OneCoverageCollection[index][i];
                     DataSourceFor2ooN[i] = TwoCoverageCollection[index][i];
                 }
+
+                CoverageSeriesCollection = new SeriesCollection();
+                AddGAData(CoverageSeriesCollection, DataSourceFor1ooN, "1ooN", Colors.Blue);
+                AddGAData(CoverageSeriesCollection, DataSourceFor2ooN, "2ooN", Colors.Red);
+                NotifyPropertyChanged.RaiseFromUI(this.PropertyChanged, this, "CoverageSeriesCollection");
             }
         }
 
@@ -869,7 +874,9 @@ namespace Detect3D.UserInterface.Optimization
                 // The problem gets a new settings object built from PublicSettings. The property
                 // grid and the problem never share one instance, and grid edits reach the problem
                 // only through this method.
+                FlameDetectorProblemDefinition.Settings.PropertyChanged -= Settings_PropertyChanged;
                 FlameDetectorProblemDefinition.Settings = new FlameDetectorLayoutSettings(PublicSettings);
+                FlameDetectorProblemDefinition.Settings.PropertyChanged += new PropertyChangedEventHandler(Settings_PropertyChanged);
                 FlameDetectorProblemDefinition.UpdateGeneState();
             }
         }
@@ -1331,7 +1338,7 @@ namespace Detect3D.UserInterface.Optimization
                     // The reset handler is called directly, so it runs even when the RESET button
                     // is disabled by its binding.
                     buttonReset_Click(this, new RoutedEventArgs());
-                    return true;
+                    return Zone.Optimization.ProblemDefinition.IsUpToDate;
                 }
                 return false;   
             }
