@@ -201,7 +201,7 @@ namespace Detect3D.UserInterface
         /// <summary>
         /// Default constructor
         /// </summary>
-        internal DetectorRankingWindow() : this(Project.Current.FireAndGasZones[0])
+        internal DetectorRankingWindow() : this(null)
         {  }
 
         /// <summary>
