@@ -173,7 +173,7 @@ namespace InFlux.UserInterface
                     InsightApp.IssueError("The selected concentration must be less than 100 %vol", "Concentration Error", true);
                     return;
                 }
-                else if (this.fluidMixture.VolumeFractions.Sum(vf => vf.Value) == 1.0f)
+                else if (this.fluidMixture.VolumeFractions.Sum(vf => vf.Value) >= 1.0f - 1e-5f)
                 {                    
                     InsightApp.IssueError("The current volume fractions in the gas mixture equal 100 %vol.\n\nNo further components can be added to the mixture.", "Concentration Error", true);
                     return;                                        
