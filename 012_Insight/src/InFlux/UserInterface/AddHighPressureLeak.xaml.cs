@@ -63,7 +63,7 @@ namespace InFlux.UserInterface
                         AppViewModel.Viewport.RemoveLabel(Release.PreviewLabel, false);
                     }
                     // The new release copies the template but keeps the current name.
-                    Release = new HighPressureLeak(Release.Name, ReleaseTemplate, true);
+                    Release = new HighPressureLeak(Release != null ? Release.Name : ReleaseTemplate.Name, ReleaseTemplate, true);
                     // The flow rate and power shown by the circle control depend on the release,
                     // so they are recomputed for the new one.
                     circleUC.UpdateFlowRateAndPower();
@@ -118,6 +118,11 @@ namespace InFlux.UserInterface
         {
             // Release is cleared first so CreateNewDataContext finds no previous name to continue
             // from.
+            if (Release != null)
+            {
+                AppViewModel.Viewport.RemoveLabel(Release.Label, false);
+                AppViewModel.Viewport.RemoveLabel(Release.PreviewLabel, false);
+            }
             Release = null;
             ReleaseTemplate = null;
             AutoAdd = false;
