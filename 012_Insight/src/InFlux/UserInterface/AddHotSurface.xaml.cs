@@ -54,6 +54,11 @@ namespace InFlux.UserInterface
 
         internal void Reset()
         {
+            if (this.HotSurface != null)
+            {
+                AppViewModel.Viewport.RemoveLabel(this.HotSurface.PreviewLabel, false);
+                AppViewModel.Viewport.RemoveLabel(this.HotSurface.SurfaceLabel, false);
+            }
             // With HotSurface null, the rebuild removes no labels, restores the default
             // temperature and starts no name increment.
             this.LayoutRoot.DataContext = null;
