@@ -101,7 +101,7 @@ namespace InFlux.UserInterface
 
             if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode( this ))
             {
-                CreateNewDataContext( linkToPrevious: true );
+                CreateNewDataContext( linkToPrevious: false );
             }
         }
         internal void Reset()
@@ -122,7 +122,7 @@ namespace InFlux.UserInterface
             {
                 RiskContour = lastContour.DeepClone();
                 RiskContour.HookUpEvents();
-                RiskContour.Analysis = lastContour.Analysis;
+                RiskContour.Analysis = lastContour.Analysis ?? (Project.Current.RiskAnalyses.Count > 0 ? Project.Current.RiskAnalyses[0] : null);
             }
             else
             {
