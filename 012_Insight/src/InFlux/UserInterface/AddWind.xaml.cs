@@ -733,7 +733,7 @@ namespace InFlux.UserInterface
 
             Prefix = "";
             Suffix = "";
-            NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "Manual Domain");
+            NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "ManualDomain");
             NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "Point1");
             NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "Point2");
             NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "InternalPoint");
