@@ -152,7 +152,7 @@ namespace InFlux.UserInterface
                             // Invalid points are skipped. They add no entities and do not use up
                             // the first-point slot, so the first valid point carries the visible
                             // label.
-                            if (!point.Point.IsValid())
+                            if (point == null || !point.Point.IsValid())
                                 continue;
 
                             entitesToPreview.AddRange(point.GenerateEntities(System.Drawing.Color.Red));
@@ -436,7 +436,7 @@ namespace InFlux.UserInterface
             else
             {
                 success = false;
-                logEntityName = editObject.Name;
+                logEntityName = editObject?.Name;
             }
 
             // Previews stop here, so they never change the list selection, feedback text or
