@@ -587,7 +587,7 @@ namespace InFlux.UserInterface
             fireSimulations.ForEach(s => s.SetObservableVariables());
             RiskAnalysis.UpdateSimulationLists();
             feedbackString = (fireSimulations.Count == 1 ? fireSimulations[0].SimulationName : fireSimulations.Count.ToString() + " fire simulations") + " successfully added to project items.";
-            PropertyChanged.Raise(Project.Current, "FireSimulations");
+            Project.Current.NotifyPropertyChanged("FireSimulations");
             if (schedule)
             {
                 fireSimulations.ForEach(s => s.Start(null));
