@@ -58,7 +58,7 @@ namespace InFlux.UserInterface
             }
             newMonitor.AddToContainer();
             newMonitor.Group = addMonitorLineUserControl.Group;
-            newMonitor.Purpose = addMonitorPointUserControl.Purpose;
+            newMonitor.Purpose = addMonitorLineUserControl.Purpose;
             MonitorGroup.NotifyGroupChanged();
             Monitor.UpdateActiveWindows(newMonitor, true);
 
@@ -103,7 +103,7 @@ namespace InFlux.UserInterface
 
             // Give user feedback
             feedbackString = newMonitorSurface.Name + "' successfully added to project items.";
-            newMonitorSurface.Color = addMonitorLineUserControl.Color.ColorConversion();
+            newMonitorSurface.Color = addMonitorSurfaceUserControl.Color.ColorConversion();
             newMonitorSurface.Regen(true);
             newMonitorSurface.Visible = true;
             monitorExpander.IsExpanded = true;
