@@ -47,7 +47,7 @@ namespace InFlux.UserInterface
                 ShowPreview(false, ((KeyValuePair<AddItemViewModel.AddItemType, string>)e.RemovedItems[0]).Key);
 
                 // If the preview wasn't selected we should uncheck it
-                if (e.AddedItems == null || ((KeyValuePair<AddItemViewModel.AddItemType, string>)e.AddedItems[0]).Key != AddItemViewModel.AddItemType.Inflow)
+                if (e.AddedItems == null || e.AddedItems.Count == 0 || ((KeyValuePair<AddItemViewModel.AddItemType, string>)e.AddedItems[0]).Key != AddItemViewModel.AddItemType.Inflow)
                     checkBoxAddItemPreview.IsChecked = false;
             }
         }
