@@ -112,7 +112,7 @@ namespace InFlux.UserInterface
 			InFlux.ViewModels.AppViewModel.Current.ObjectAsserted += new EventHandler(CurrentApp_ObjectAsserted);
             InFlux.ViewModels.AppViewModel.Current.GeometryChanged += new EventHandler(Project_GeometryLoaded);
             InFlux.ViewModels.AppViewModel.Current.OnProjectReset +=new EventHandler(Project_OnProjectReset);
-			InFlux.ViewModels.AppViewModel.current.ProjectLoaded += new EventHandler(Project_OnProjectLoaded);
+			InFlux.ViewModels.AppViewModel.Current.ProjectLoaded += new EventHandler(Project_OnProjectLoaded);
 			InFlux.ViewModels.AppViewModel.Current.CurrentProjectChanged += new EventHandler(Current_CurrentProjectChanged);
 			InFlux.ViewModels.AppViewModel.Current.ActiveCanvasChanged += new EventHandler(Current_ActiveCanvasChanged);
 			InFlux.ViewModels.AppViewModel.Current.GeometryLoaded += new EventHandler(Current_GeometryLoaded);
