@@ -224,12 +224,12 @@ namespace Insight.CFD
 
         internal BoundaryCondition(CFDSimulation host, BoundaryNodeReference boundaryNodeReference, string boundaryName, BoundaryNormalDirection normalDirection, bool setNodes = true)
         {
+            BoundaryNodeReference = boundaryNodeReference;
             Simulation = host;
             BoundaryValueFunctions = new Dictionary<Scalar, Func<BoundaryNode, float>>();
             SolverZeroGradientScalars = new List<Scalar>();
             Name = boundaryName;
             NormalDirection = normalDirection;
-            BoundaryNodeReference = boundaryNodeReference;
 
             // Without an octree BoundaryNodes stays null, and every method that reads its Count
             // throws until SetBoundaryNodes runs.
@@ -398,7 +398,7 @@ namespace Insight.CFD
         {
             if (SolverZeroGradientScalars.Contains(e.ThisScalar))
                 SetGradientMatrixCoefficients(e);
-            else if (MixedBoundaryFunctions.Keys.Contains(e.ThisScalar))
+            else if (MixedBoundaryFunctions.Keys.Contains(e.ThisScalar) && (BoundaryNodes.Count > 0))
             {
                 Action<CFDNode, float> setValue = CFDSimulation.SetScalarValue[e.ThisScalar];
                 Func<BoundaryNode, float> boundaryValueFunction = MixedBoundaryFunctions[e.ThisScalar];
