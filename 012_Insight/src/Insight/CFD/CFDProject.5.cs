@@ -211,6 +211,7 @@ namespace Insight.CFD
                     // A Mutex can only be released by the thread that owns it. LockProjectPath
                     // creates it on the UI thread, so the release has to run there too.
                     archiveMutex.ReleaseMutex();
+                    archiveMutex.Dispose();
                     archiveMutex = null;
                 });
             }
@@ -254,6 +255,7 @@ namespace Insight.CFD
             if (!string.IsNullOrWhiteSpace(mutexName))
             {
                 Mutex.TryOpenExisting(mutexName, out Mutex mutex);
+                mutex?.Dispose();
                 return mutex != null;
             }
             return false;
