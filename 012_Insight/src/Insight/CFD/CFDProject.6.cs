@@ -145,9 +145,9 @@ namespace Insight.CFD
                         FluidDatabase.Add(fluids);
                         Inflows.AddRange(mergeInflows);
                         HVAC.AddRange(mergeProj.HVAC);
-                        // Run on all merge inflows, since replacements were put into Inflows by
-                        // Replace rather than by AddRange.
-                        mergeProj.AllInflows.ForEach(m => { m.AddEntitiesAfterDeserialization(); });
+                        // Run on the merge inflows now in the project, since replacements were put
+                        // in by Replace rather than by AddRange.
+                        mergeProj.AllInflows.Where(m => Inflows.Contains(m) || HVAC.Contains(m)).ForEach(m => { m.AddEntitiesAfterDeserialization(); });
                         #endregion
                     }
                 }
