@@ -258,6 +258,8 @@ namespace Insight.CFD
 							// The whole entry is removed only after all parts were added, so a
 							// failed add leaves the previous copy in the file.
 							Utilities.RemoveEntry(ProjectPath, "", GetMonitorDbName());
+							List<string> newPartNames = partPaths.Select(p => Path.GetFileName(p)).ToList();
+							Utilities.RemoveEntries(ProjectPath, Utilities.GetAllEntryNames(ProjectPath).Where(e => e.EndsWith(".ifx.db.part") && !newPartNames.Contains(e)).ToList());
 						}
 
 						// Local part files are deleted whether or not the add succeeded.
