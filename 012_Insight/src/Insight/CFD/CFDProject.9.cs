@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
@@ -140,6 +141,14 @@ namespace Insight.CFD {
             }
         }
 
+        internal static string JoinInvariant<T>(string separator, IEnumerable<T> values) {
+            return String.Join(separator, values.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)));
+        }
+
+        internal static string JoinInvariant(string separator, params object[] values) {
+            return JoinInvariant<object>(separator, values);
+        }
+
         internal void ConvertMonitorPointData(SQLiteConnection con) {
             if (this.MonitorPoints.Count > 0) {
                 StringBuilder sb = new StringBuilder();
@@ -191,7 +200,7 @@ namespace Insight.CFD {
                                 // Every value is wrapped in quotes: a row reads ('mi', 'sim',
                                 // 'pv', '0', '0', 'value'),. Steady rows use transient 0 and time
                                 // 0.
-                                ls.Append(s0).Append(String.Join(s2, mi, sim, pv, 0, 0, vd.Value)).Append(s1);
+                                ls.Append(s0).Append(JoinInvariant(s2, mi, sim, pv, 0, 0, vd.Value)).Append(s1);
                                 fl++;
                             }
                         }
@@ -208,7 +217,7 @@ namespace Insight.CFD {
                                     pv = vd.Key.GetHashCode();
                                     // Transient rows use transient 1 and the time step key as
                                     // time.
-                                    ls.Append(s0).Append(String.Join(s2, mi, sim, pv, 1, ts.Key, vd.Value)).Append(s1);
+                                    ls.Append(s0).Append(JoinInvariant(s2, mi, sim, pv, 1, ts.Key, vd.Value)).Append(s1);
                                     fl++;
                                 }
                             }
@@ -281,7 +290,7 @@ namespace Insight.CFD {
                                 // Column j of MinValues, MaxValues, Averages and IntegratedValues
                                 // belongs to ObservableVariables[j]. The arrays must be at least
                                 // vars.Count long.
-                                ls.Append(s0).Append(String.Join(s2, mi, sim, varIds[j], 0, 0, lineData.MinValues[j], lineData.MaxValues[j], lineData.Averages[j], lineData.IntegratedValues[j])).Append(s1);
+                                ls.Append(s0).Append(JoinInvariant(s2, mi, sim, varIds[j], 0, 0, lineData.MinValues[j], lineData.MaxValues[j], lineData.Averages[j], lineData.IntegratedValues[j])).Append(s1);
                                 fl++;
                             }
                         }
@@ -297,7 +306,7 @@ namespace Insight.CFD {
                             foreach (MonitorLineData mpd2 in ts.Value.Where(mpd => mpd.IsUpToDate)) {
                                 mi = dbids[mpd2.MonitorLine.ID];
                                 for (int j = 0; j < vars.Count; j++) {
-                                    ls.Append(s0).Append(String.Join(s2, mi, sim, varIds[j], 1, ts.Key, mpd2.MinValues[j], mpd2.MaxValues[j], mpd2.Averages[j], mpd2.IntegratedValues[j])).Append(s1);
+                                    ls.Append(s0).Append(JoinInvariant(s2, mi, sim, varIds[j], 1, ts.Key, mpd2.MinValues[j], mpd2.MaxValues[j], mpd2.Averages[j], mpd2.IntegratedValues[j])).Append(s1);
                                     fl++;
                                 }
                             }
@@ -369,15 +378,15 @@ namespace Insight.CFD {
                             mp = mpd.Value;
                             // minWindChill and aveWindChill are always written as 0 for steady
                             // rows.
-                            ls.Append(s0).Append(String.Join(s2, mi, sim, 0, 0, mp.AirChanges, mp.VolumeAverages[0], 0, 0));
+                            ls.Append(s0).Append(JoinInvariant(s2, mi, sim, 0, 0, mp.AirChanges, mp.VolumeAverages[0], 0, 0));
                             // The seven values fill volumeLFL100 through Q9 in column order. Any
                             // array of another length is replaced by seven zeros so the row still
                             // has one value per column.
-                            ls.Append(s2).Append((mp.DispersionData != null && mp.DispersionData.Length == 7) ? String.Join(s2, mp.DispersionData) : String.Join(s2, none));
+                            ls.Append(s2).Append((mp.DispersionData != null && mp.DispersionData.Length == 7) ? JoinInvariant(s2, mp.DispersionData) : JoinInvariant(s2, none));
                             if (this.CustomGasClouds.Count > 0) {
                                 // A cloud with no stored value for this region is written as 0 so
                                 // the column count matches the header.
-                                ls.Append(s2).Append(String.Join(s2, this.CustomGasClouds.Select(c => mp.CustomData.ContainsKey(c) ? mp.CustomData[c] : 0)));
+                                ls.Append(s2).Append(JoinInvariant(s2, this.CustomGasClouds.Select(c => mp.CustomData.ContainsKey(c) ? mp.CustomData[c] : 0)));
                             }
                             ls.Append(s1);
                             fl++;
@@ -392,10 +401,10 @@ namespace Insight.CFD {
                                 // Transient region rows write 0 for air changes, velocity and both
                                 // wind chill columns. Only dispersion and cloud values vary per
                                 // time step.
-                                ls.Append(s0).Append(String.Join(s2, mi, sim, 1, ts.Key, 0, 0, 0, 0));
-                                ls.Append(s2).Append((mp2.DispersionData != null && mp2.DispersionData.Length == 7) ? String.Join(s2, mp2.DispersionData) : String.Join(s2, none));
+                                ls.Append(s0).Append(JoinInvariant(s2, mi, sim, 1, ts.Key, 0, 0, 0, 0));
+                                ls.Append(s2).Append((mp2.DispersionData != null && mp2.DispersionData.Length == 7) ? JoinInvariant(s2, mp2.DispersionData) : JoinInvariant(s2, none));
                                 if (this.CustomGasClouds.Count > 0) {
-                                    ls.Append(s2).Append(String.Join(s2, this.CustomGasClouds.Select(c => mp2.CustomData.ContainsKey(c) ? mp2.CustomData[c] : 0)));
+                                    ls.Append(s2).Append(JoinInvariant(s2, this.CustomGasClouds.Select(c => mp2.CustomData.ContainsKey(c) ? mp2.CustomData[c] : 0)));
                                 }
                                 ls.Append(s1);
                                 fl++;
