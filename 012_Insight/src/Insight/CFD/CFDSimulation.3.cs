@@ -40,15 +40,16 @@ namespace Insight.CFD
                 {
                     string folderName = Path.Combine(wrapper.ID.ToString(), "Transient Data");
                     string filename;
-                    foreach (KeyValuePair<SimulationRecord, byte[]> item in UnsavedTransientData)
+                    foreach (KeyValuePair<SimulationRecord, byte[]> item in UnsavedTransientData.ToList())
                     {
                         filename = GetTransientFilename(ID, item.Key);
-                        try { Utilities.WriteData(wrapper.ArchivePath, folderName, filename, Utilities.ByteArrayToObject(item.Value, true), CompressionLevel.Fastest, CFDProject.CurrentCFDProject.GetBinaryFormatter());
+                        try { exception = Utilities.WriteData(wrapper.ArchivePath, folderName, filename, Utilities.ByteArrayToObject(item.Value, true), CompressionLevel.Fastest, CFDProject.CurrentCFDProject.GetBinaryFormatter());
                         } catch (Exception ex) { exception = ex; }
                         if (exception != null)
                             break;
 
                         SavedTimeData.Add(item.Key, filename);
+                        UnsavedTransientData.Remove(item.Key);
 
                         SaveTransientAction?.Invoke();
                     }
@@ -71,15 +72,16 @@ namespace Insight.CFD
                 Exception exception = null;
                 string folderName = Path.Combine(wrapper.ID.ToString(), "Transient Data");
                 string filename;
-                foreach (KeyValuePair<SimulationRecord, byte[]> item in UnsavedTransientData)
+                foreach (KeyValuePair<SimulationRecord, byte[]> item in UnsavedTransientData.ToList())
                 {
                     filename = GetTransientFilename(ID, item.Key);
-                    try { Utilities.WriteData(zip, folderName, filename, Utilities.ByteArrayToObject(item.Value, true), CompressionLevel.Fastest, CFDProject.CurrentCFDProject.GetBinaryFormatter());
+                    try { exception = Utilities.WriteData(zip, folderName, filename, Utilities.ByteArrayToObject(item.Value, true), CompressionLevel.Fastest, CFDProject.CurrentCFDProject.GetBinaryFormatter());
                     } catch (Exception ex) { exception = ex; }
                     if (exception != null)
                         break;
 
                     SavedTimeData.Add(item.Key, filename);
+                    UnsavedTransientData.Remove(item.Key);
 
                     SaveTransientAction?.Invoke();
                 }
@@ -171,8 +173,10 @@ namespace Insight.CFD
                 if (UnsavedTransientData != null)
                     SaveUnsavedTransientData();
 
-                try { Utilities.WriteData(wrapper.ArchivePath, folderName, filename, saveHelper, CompressionLevel.Fastest, CFDProject.CurrentCFDProject.GetBinaryFormatter());
-                } catch (Exception ex) { exception = ex;
+                try { exception = Utilities.WriteData(wrapper.ArchivePath, folderName, filename, saveHelper, CompressionLevel.Fastest, CFDProject.CurrentCFDProject.GetBinaryFormatter());
+                } catch (Exception ex) { exception = ex; }
+                if (exception != null)
+                {
                     if (UnsavedTransientData == null)
                         UnsavedTransientData = new Dictionary<SimulationRecord, byte[]>();
 
