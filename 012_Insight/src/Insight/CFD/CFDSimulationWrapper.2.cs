@@ -300,8 +300,8 @@ namespace Insight.CFD
         internal virtual void Initialize_DoWork()
         {
             // PreInitialize below replaces Simulation with a new object, so this status lands on
-            // the old one and is set again afterwards.
-            Simulation.SetStatus(SimulationStatus.Initializing, true);
+            // the old one, if any, and is set again afterwards.
+            Simulation?.SetStatus(SimulationStatus.Initializing, true);
 
             // The time covers sizing, pre-initialization, octree creation and conditions; it is
             // stored as InitializationTime and shown as MeshTime.
