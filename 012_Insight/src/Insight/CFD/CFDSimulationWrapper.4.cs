@@ -40,7 +40,7 @@ namespace Insight.CFD
             if (donotask)
             {   
                 MessageBoxResult result = InsightApp.IssueYesNoWarning("You are about to remove " + SimulationName + " from the project." + "\n\n" + "Continue?", "Simulation Remove Confirmation");
-                if (dependencies.Count > 0)
+                if (result == MessageBoxResult.Yes && dependencies.Count > 0)
                 {
                     if (dependencies.Count == 1)
                         result = InsightApp.IssueYesNoWarning("There is 1 simulation that is dependent on this simulation." + "\n\n" + "If you remove this simulation, the dependent simulation will also be removed." + "\n\n" + "Continue?", "Dependency Remove Confirmation");
@@ -195,7 +195,7 @@ namespace Insight.CFD
                 wrappers.ForEach(w => w.LockState = true);
                 wrappers.ForEach(w => w.StateTransitionSignal.WaitOne());
 
-                CFDSimulationWrapper running = wrappers.FirstOrDefault(w => w.Simulation.Status.HasFlag(SimulationStatus.Running));
+                CFDSimulationWrapper running = wrappers.FirstOrDefault(w => w.Simulation != null && w.Simulation.Status.HasFlag(SimulationStatus.Running));
                 if (running != null)
                 {
                     running.Simulation.Controller.StopSimulation = true;
@@ -487,10 +487,10 @@ namespace Insight.CFD
         internal virtual void SizeDomain()
         {
             // The domain is reused from a ventilation simulation at the same angle whose included
-            // geometry is all contained in this one's. The domain is copied into a new box, not
+            // geometry contains all of this one's. The domain is copied into a new box, not
             // shared.
             CFDSimulationWrapper wrapperWithSameDomain = CFDProject.CurrentCFDProject.VentilationSimulations.FirstOrDefault(
-                w => w.PreInitialized && !w.RequiresResizing && w.DomainAngleFromX == DomainAngleFromX && w.IncludedGeometry.Except(IncludedGeometry).Count() == 0);
+                w => w.PreInitialized && !w.RequiresResizing && w.DomainAngleFromX == DomainAngleFromX && IncludedGeometry.Except(w.IncludedGeometry).Count() == 0);
 
             if (wrapperWithSameDomain != null)
             {
