@@ -391,7 +391,10 @@ namespace Insight.CFD
         /// <param name="e"></param>
         private static void ResetWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            InsightApp.Current.NotificationWindow.HideWindow("Reset complete.", true);
+            if (e.Error != null)
+                InsightApp.Current.NotificationWindow.HideWindow("Reset failed: " + e.Error.Message, true);
+            else
+                InsightApp.Current.NotificationWindow.HideWindow("Reset complete.", true);
             CFDProject.CurrentCFDProject.NotifyDisplayObjectsChanged(true);
         }
 
@@ -407,7 +410,7 @@ namespace Insight.CFD
             wrappers.ForEach(w => w.StateTransitionSignal.WaitOne());
 
             // Stop
-            var firstRunning = wrappers.FirstOrDefault(w => w.Simulation.Status.HasFlag(SimulationStatus.Running));
+            var firstRunning = wrappers.FirstOrDefault(w => w.Simulation != null && w.Simulation.Status.HasFlag(SimulationStatus.Running));
             if (firstRunning != null)
             {
                 InsightApp.Current.NotificationWindow.UpdateText("Stopping " + firstRunning.SimulationName + "...");
