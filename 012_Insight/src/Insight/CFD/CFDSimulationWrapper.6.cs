@@ -8,6 +8,7 @@ using Insight.Maths;
 using Insight.Octrees;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -659,7 +660,7 @@ namespace Insight.CFD
                     // data-collection monitor has an up-to-date transient row there.
                     using (var cmd = new SQLiteCommand("SELECT time FROM(" +
                         "SELECT DISTINCT monitor, time, simulation FROM " + Monitor.GetMonitorDataTableName(dcMonitors[0]) + " WHERE simulation = " + GetMonitorDbID().ToString() + " AND isuptodate = 1 AND transient = 1" + gasCloudString + " AND monitor IN (" + String.Join(", ", Monitor.GetMonitorDbIDs(dcMonitors)) + ") AND time IN(" +
-                            String.Join(",", availableTimes) + ")) " +
+                            String.Join(",", availableTimes.Select(t => t.ToString(CultureInfo.InvariantCulture))) + ")) " +
                         "GROUP BY time " +
                         "HAVING COUNT(*) = " + dcMonitors.Count.ToString(), con))
                     using (var reader = cmd.ExecuteReader())
