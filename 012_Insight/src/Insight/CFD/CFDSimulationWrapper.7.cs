@@ -5,6 +5,7 @@ using Insight.Octrees;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
@@ -88,7 +89,7 @@ namespace Insight.CFD
 
                     int i, j;
                     // return steady data or last transient time
-                    if (useLastTransientData || wrappers.Any(w => w.Simulation.IsSteady))
+                    if (useLastTransientData || wrappers.Any(w => w.Simulation.IsSteady) || simulationIsTransient.Any(t => !t))
                     {
                         foreach (var kvp in variableData)
                         {
@@ -139,7 +140,7 @@ namespace Insight.CFD
                                 // SQLite fills the bare columns of a query with a single MAX()
                                 // aggregate from the row that holds the maximum. So the value read
                                 // here belongs to the latest step at or before the requested time.
-                                using (SQLiteDataReader monitorDataReader = new SQLiteCommand("SELECT monitor, simulation, MAX(time), " + valueColumn + " FROM " + tableName + " WHERE " + Utilities.ChainSQLConditions(variableCondition, transientCondition, simulationCondition, monitorCondition, "time <= " + time) + " GROUP BY monitor, simulation", monitorDb).ExecuteReader())
+                                using (SQLiteDataReader monitorDataReader = new SQLiteCommand("SELECT monitor, simulation, MAX(time), " + valueColumn + " FROM " + tableName + " WHERE " + Utilities.ChainSQLConditions(variableCondition, transientCondition, simulationCondition, monitorCondition, "time <= " + time.ToString(CultureInfo.InvariantCulture)) + " GROUP BY monitor, simulation", monitorDb).ExecuteReader())
                                 {
                                     while (monitorDataReader.HasRows && monitorDataReader.Read())
                                     {
@@ -161,7 +162,7 @@ namespace Insight.CFD
                                 // earliest step after the requested time. This pass reads the
                                 // lower values and times written by the previous pass, so it must
                                 // run second.
-                                using (SQLiteDataReader monitorDataReader = new SQLiteCommand("SELECT monitor, simulation, MIN(time), " + valueColumn + " FROM " + tableName + " WHERE " + Utilities.ChainSQLConditions(variableCondition, transientCondition, simulationCondition, monitorCondition, "time > " + time) + " GROUP BY monitor, simulation", monitorDb).ExecuteReader())
+                                using (SQLiteDataReader monitorDataReader = new SQLiteCommand("SELECT monitor, simulation, MIN(time), " + valueColumn + " FROM " + tableName + " WHERE " + Utilities.ChainSQLConditions(variableCondition, transientCondition, simulationCondition, monitorCondition, "time > " + time.ToString(CultureInfo.InvariantCulture)) + " GROUP BY monitor, simulation", monitorDb).ExecuteReader())
                                 {
                                     while (monitorDataReader.HasRows && monitorDataReader.Read())
                                     {
@@ -398,7 +399,7 @@ namespace Insight.CFD
                     {
                         // One row per monitor and base variable, so the statement holds monitors x
                         // variables tuples.
-                        commandBuilder.Append(leftBracket).Append(string.Join(join, monitorID, simulationID, varIndices[j], isTransient ? 1 : 0, 1, isTransient ? time : 0, values[j])).Append(rightBracket);
+                        commandBuilder.Append(leftBracket).Append(CFDProject.JoinInvariant(join, monitorID, simulationID, varIndices[j], isTransient ? 1 : 0, 1, isTransient ? time : 0, values[j])).Append(rightBracket);
                         insert = true;
                         commandLength++;
                     }
