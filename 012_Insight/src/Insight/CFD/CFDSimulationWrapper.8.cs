@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
@@ -100,12 +101,12 @@ namespace Insight.CFD
                         }
                         min = subvs.Min();
                         max = subvs.Max();
-                        ave = subvs.Sum() / num;
+                        ave = subvs.Sum() / subvs.Length;
                         // Average multiplied by line length. For example, an average of 2.5 on a
                         // line of length 4 gives 10.
                         ave_int = ave * monitor.Length.Value;
                         query.Append(leftBracket)
-                            .Append(string.Join(join, new object[]
+                            .Append(CFDProject.JoinInvariant(join, new object[]
                             {
                                 monIndex,
                                 simID,
@@ -169,7 +170,7 @@ namespace Insight.CFD
                         // heatFluxMax, maxTemperature.
                         vals = monitor.GetSurfaceData(this, dataOctree, time);
                         query.Append(leftBracket)
-                            .Append(string.Join(join, new object[]
+                            .Append(CFDProject.JoinInvariant(join, new object[]
                             {
                                 monIndex,
                                 simID,
@@ -246,16 +247,16 @@ namespace Insight.CFD
                         airChanges = region.CalcAirChanges(this);
                         volumeAverageVelocity = region.VolumeAverage(this, dataOctree, CFDSimulation.GetScalarValue[Scalar.UMag], containedNodes);
                         aveWindChillTemp = region.VolumeAverage(this, dataOctree, getWindChill, containedNodes);
-                        // Only solver nodes count here. Min throws if the region contains none of
-                        // them.
-                        minWindChillTemp = containedNodes.Where(n => n.isSolverNode).Min(n => getWindChill(n));
+                        // Only solver nodes count here. If the region contains none of them, 0 is
+                        // stored.
+                        minWindChillTemp = containedNodes.Where(n => n.isSolverNode).Select(n => getWindChill(n)).DefaultIfEmpty(0).Min();
                     }
                     // Seven values are expected, in the column order volumeLFL100, volumeLFLUFL,
                     // ESVLFL100, ESVLFLUFL, massLFL100, massLFLUFL, Q9.
                     vals = region.GetDispersionData(this, dataOctree, containedNodes);
                     var cloudVals = region.GetCustomCloudData(this, dataOctree, Transient, containedNodes);
                     query.Append(leftBracket)
-                    .Append(string.Join(join, new object[]
+                    .Append(CFDProject.JoinInvariant(join, new object[]
                     {
                         monIndex,
                         simID,
@@ -276,7 +277,7 @@ namespace Insight.CFD
                     }));
                     // Cloud values are written in the enumeration order of cloudVals.Values, which
                     // has to line up with cloudColumns.
-                    if (cloudColumns.Count > 0) { query.Append(join).Append(string.Join(join, cloudVals.Values)); }
+                    if (cloudColumns.Count > 0) { query.Append(join).Append(CFDProject.JoinInvariant(join, cloudVals.Values)); }
                     query.Append(rightBracket);
                 }
                 // Executed only when at least one region added a row; otherwise the INSERT would
@@ -325,8 +326,8 @@ namespace Insight.CFD
 
                     // With MaxValue, only steady rows are read, and they are read for every
                     // wrapper. For any other time, this steady query runs only when at least one
-                    // wrapper is steady.
-                    if (time == float.MaxValue || wrappers.Any(w => w.Simulation.IsSteady))
+                    // wrapper is steady or has no transient data.
+                    if (time == float.MaxValue || wrappers.Any(w => w.Simulation.IsSteady) || isTransientSimulation.Any(t => !t))
                     {
                         //Get steady results
                         using (var reader = new SQLiteCommand("SELECT simulation, " + varNames + " FROM " + tableName +
@@ -362,7 +363,7 @@ namespace Insight.CFD
                             using (var reader = new SQLiteCommand("SELECT simulation, MAX(time), " +
                                                                   varNames + " FROM " + tableName + " WHERE " +
                                                                   Utilities.ChainSQLConditions(monitorCondition,
-                                                                      isTransient, simulationCondition, "time <= " + time)
+                                                                      isTransient, simulationCondition, "time <= " + time.ToString(CultureInfo.InvariantCulture))
                                                                   + " GROUP BY simulation",
                                 conn)) //query transient values before time
                             {
@@ -384,7 +385,7 @@ namespace Insight.CFD
                                 reader.CommandText = "SELECT simulation, MIN(time), " + varNames + " FROM " +
                                                      tableName + " WHERE " +
                                                      Utilities.ChainSQLConditions(monitorCondition, isTransient,
-                                                         simulationCondition, "time > " + time)
+                                                         simulationCondition, "time > " + time.ToString(CultureInfo.InvariantCulture))
                                                      + " GROUP BY simulation"; //query transient values after time
                                 using (var reader2 = reader.ExecuteReader())
                                 {
@@ -504,7 +505,7 @@ namespace Insight.CFD
                     string varNames = string.Join(",", cloudColumns);
                     bool[] isTransientSimulation = wrappers.Select(w => w.Simulation.IsTransient && w.Simulation.HasTransientData).ToArray();
 
-                    if (time == float.MaxValue || wrappers.Any(w => w.Simulation.IsSteady))
+                    if (time == float.MaxValue || wrappers.Any(w => w.Simulation.IsSteady) || isTransientSimulation.Any(t => !t))
                     {
                         //Get steady results
                         using (var reader = new SQLiteCommand("SELECT simulation, " + varNames + " FROM " + tableName +
@@ -532,7 +533,7 @@ namespace Insight.CFD
                             using (var reader = new SQLiteCommand("SELECT simulation, MAX(time), " +
                                                                   varNames + " FROM " + tableName + " WHERE " +
                                                                   Utilities.ChainSQLConditions(monitorCondition,
-                                                                      isTransient, simulationCondition, "time <= " + time)
+                                                                      isTransient, simulationCondition, "time <= " + time.ToString(CultureInfo.InvariantCulture))
                                                                   + " GROUP BY simulation",
                                 conn)) //query transient values before time
                             {
@@ -549,7 +550,7 @@ namespace Insight.CFD
                                 reader.CommandText = "SELECT simulation, MIN(time), " + varNames + " FROM " +
                                                      tableName + " WHERE " +
                                                      Utilities.ChainSQLConditions(monitorCondition, isTransient,
-                                                         simulationCondition, "time > " + time)
+                                                         simulationCondition, "time > " + time.ToString(CultureInfo.InvariantCulture))
                                                      + " GROUP BY simulation"; //query transient values after time
                                 using (var reader2 = reader.ExecuteReader())
                                 {
