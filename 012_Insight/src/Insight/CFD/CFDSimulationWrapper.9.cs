@@ -391,7 +391,7 @@ namespace Insight.CFD
             }
         }
 
-        private static long PostProcessWrapper(CFDSimulationWrapper wrapper)
+        private static long PostProcessWrapper(CFDSimulationWrapper wrapper, bool silent)
         {
             long estimatedSimMemoryUsed = 0;
             // The event starts signalled. Waiting here means no state transition is in progress
@@ -449,7 +449,7 @@ namespace Insight.CFD
             // told to skip it. Each time step loads its own octree through LoadTransientData.
             if (wrapper.Simulation.IsTransient)
             {
-                wrapper.UpdateTransientMonitorData();
+                wrapper.UpdateTransientMonitorData(silent);
             }
 
             return estimatedSimMemoryUsed;
@@ -509,7 +509,7 @@ namespace Insight.CFD
                         }
                     }
 
-                    long memEstimate = PostProcessWrapper(wrapper);
+                    long memEstimate = PostProcessWrapper(wrapper, silent);
                     lock (consumerLock)
                     {
                         //safe to spawn a new one?  check to see if there's another one waiting to be spun up
