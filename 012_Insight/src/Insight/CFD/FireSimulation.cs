@@ -460,7 +460,7 @@ namespace Insight.CFD
             float strictFactor = 4;
             // Settings.Reaction must be non-null here, and First throws if no assignment matches
             // its key.
-            Scalar fuelScalar = Simulation.MultiComponentScalarAssignments.First(kvp => kvp.Key.Equals(Settings.Reaction.Oxidant)).Value;
+            Scalar fuelScalar = Simulation.MultiComponentScalarAssignments.First(kvp => kvp.Key.Equals(Settings.Reaction.Fuel)).Value;
             Scalar productScalar = Simulation.MultiComponentScalarAssignments.First(kvp => kvp.Key.Equals(Settings.Reaction.Products)).Value;
             // Every criterion in adaptCriteria is a GradientAdaptionCriterion, so the "as" cast
             // never yields null here.
