@@ -102,7 +102,7 @@ namespace Insight.CFD.FlowProfiles
         internal static Func<Octrees.CFDNode, float> TEDProfile(CFDSimulation simulation, float uref, float minz, float zref = 10.0f, float z0 = 0.01f)
         {
             float ustar = GetUStar(uref, zref, z0);
-            float ustar3 = ustar * ustar * ustar;
+            float ustar3 = Math.Abs(ustar * ustar * ustar);
 
             return (Octrees.CFDNode n) =>
             {
@@ -151,7 +151,7 @@ namespace Insight.CFD.FlowProfiles
                 }
                 
                 // Equals Cμ·k²/ε from the k and ε profiles, so all three stay consistent.
-                float mut = ustar * 0.41f * (dz + z0);
+                float mut = Math.Abs(ustar) * 0.41f * (dz + z0);
                 return mut;
             };
         }
