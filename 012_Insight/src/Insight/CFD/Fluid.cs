@@ -943,7 +943,7 @@ namespace Insight.CFD
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (Name == "WATER VAPOR" ? "WATER" : Name ?? "").GetHashCode();
         }
 
         internal static Dictionary<int, Func<float, float, float[], float>> DIPPREquations = new Dictionary<int, Func<float, float, float[], float>>
