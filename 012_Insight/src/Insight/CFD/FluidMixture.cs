@@ -321,20 +321,47 @@ namespace Insight.CFD
         }
 
         /// <summary>
-        /// Fractions come from this mixture's own volume fractions and are rescaled to sum to 1 for
-        /// the subset. Returns null when no component matches.
+        /// Fractions come from this mixture's volume fractions, times those of nested mixtures, and
+        /// are rescaled to sum to 1 for the subset. Returns null when no component matches.
         /// </summary>
         private FluidMixture GetComponents(Func<Fluid, bool> func, string suffix = "Components")
         {
-            var fluids = GetAllComponents().Where(f => func(f)).ToList();
+            var allFluids = new List<Fluid>();
+            var allValues = new List<float>();
+            CollectLeafFractions(1f, allFluids, allValues);
+            var fluids = new List<Fluid>();
+            var fractions = new List<Common.Units.VolumeFraction>();
+            for (int i = 0; i < allFluids.Count; i++)
+            {
+                if (func(allFluids[i]))
+                {
+                    fluids.Add(allFluids[i]);
+                    fractions.Add(new Common.Units.VolumeFraction(allValues[i]));
+                }
+            }
             if (fluids.Count > 0)
             {
-                var fractions = fluids.Select(f => new Common.Units.VolumeFraction(GetVolumeFraction(null, f))).ToList();
                 var sum = fractions.Sum(vf => vf.Value);
                 fractions.ForEach(vf => vf.Value /= sum);
                 return new FluidMixture(Name + (!String.IsNullOrEmpty(suffix) ? ": " + suffix : ""), fluids, fractions);
             }
             return null;
+        }
+
+        private void CollectLeafFractions(float scale, List<Fluid> fluids, List<float> fractions)
+        {
+            for (int n = 0; n < Components.Length; n++)
+            {
+                if (Components[n] is FluidMixture sub)
+                {
+                    sub.CollectLeafFractions(scale * VolumeFractions[n].Value, fluids, fractions);
+                }
+                else
+                {
+                    fluids.Add(Components[n]);
+                    fractions.Add(scale * VolumeFractions[n].Value);
+                }
+            }
         }
 
         internal override FluidMixture GetHydrocarbons()
