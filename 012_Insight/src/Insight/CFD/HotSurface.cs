@@ -378,7 +378,7 @@ namespace Insight.CFD
 
             l.ForEach(e =>
             {
-                e.ColorMethod = colorMethodType.byLayer;
+                e.ColorMethod = colorMethodType.byEntity;
                 e.Color = color;
             });
 
