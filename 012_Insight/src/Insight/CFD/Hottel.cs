@@ -41,8 +41,8 @@ namespace Insight.CFD
 			{
 				return (float)(pH2O / pCO2 > 1.5f ? hc2[g] : hc1[g]) * pHC;
 			}
-			// With no CO2, gases 1-3 absorb nothing.
-			return (pCO2 > 0f ? (float)(pH2O / pCO2 > 1.5f ? k2[g] : k1[g]) * (pCO2 + pH2O) : 0f);
+			// With no CO2, gases 1-3 use the second coefficient set.
+			return (float)(pCO2 == 0f || pH2O / pCO2 > 1.5f ? k2[g] : k1[g]) * (pCO2 + pH2O);
 		}
 		internal override double GrayWeighting(int g, float pCO2, float pH2O, float T)
 		{
