@@ -1007,8 +1007,8 @@ namespace Insight.CFD
 
 		internal double GetDotProduct(Octrees.CFDNode node, Point3D originInOctree, Vector3D normalInOctree)
 		{
-			// The result is the absolute distance from the inflow plane, never negative. Anything
-			// below about 1e-6 becomes exactly 0, so with normal (0, 0, 1) a node 5e-7 above the
+			// The result is the signed distance from the inflow plane. Anything within about 1e-6
+			// of the plane becomes exactly 0, so with normal (0, 0, 1) a node 5e-7 above the
 			// origin counts as on the plane.
 			const double epsilon = 1e-6f;
 			double x = node.Position.X - originInOctree.X;
@@ -1017,10 +1017,7 @@ namespace Insight.CFD
 
 			double dotProduct = Utilities.DotProduct(normalInOctree, x, y, z);
 
-			if (dotProduct < 0)
-				dotProduct = -dotProduct;
-
-			if (dotProduct < epsilon)
+			if (Math.Abs(dotProduct) < epsilon)
 				return 0f;
 			else
 				return dotProduct;
@@ -1157,7 +1154,7 @@ namespace Insight.CFD
 				scalarIsAssociated = true;
 
 			//In complex simulations by default all inflows will be transported, otherwise can specify inflows to be transported for each scalar
-			if (!scalarIsAssociated && octree.AssociatedSimulation.AdaptionTransportScalars != null)
+			if (!scalarIsAssociated && octree.AssociatedSimulation != null && octree.AssociatedSimulation.AdaptionTransportScalars != null)
 				scalarIsAssociated = octree.AssociatedSimulation.AdaptionTransportScalars.Any(kvp => kvp.Key == s && kvp.Value.Contains(this));
 
 			return scalarIsAssociated;
