@@ -119,6 +119,7 @@ namespace Insight.CFD
         {
             Normal.Reverse();
             NotifyChanged("Normal");
+            SetAnglesFromNormal(false);
         }
 
 
