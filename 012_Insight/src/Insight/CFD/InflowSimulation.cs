@@ -279,7 +279,7 @@ namespace Insight.CFD
         /// Settings are passed on only for transient sources, so a copy of a steady simulation
         /// starts from standard settings.
         /// </summary>
-        internal InflowSimulation(InflowSimulation another) : this(another.AssociatedVentilationSimulation, another.Inflows, another.Simulation.IsTransient ? another.Settings : null)
+        internal InflowSimulation(InflowSimulation another) : this(another.AssociatedVentilationSimulation, another.Inflows.Where(inf => another.AssociatedVentilationSimulation.Inflows == null || !another.AssociatedVentilationSimulation.Inflows.Contains(inf)).ToList(), another.Simulation.IsTransient ? another.Settings : null)
         { }
 
         internal InflowSimulation(SerializationInfo info, StreamingContext context)
