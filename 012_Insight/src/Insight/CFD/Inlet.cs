@@ -159,13 +159,13 @@ namespace Insight.CFD
             // not overridden transport scalars
             foreach (var scalar in Simulation.TurbulenceModel.TurbulenceTransportScalars)
             {
-                if (!turbulenceFunctions.ContainsKey(scalar)) { SolverZeroGradientScalars.Add(scalar); }
+                if (turbulenceFunctions == null || !turbulenceFunctions.ContainsKey(scalar)) { SolverZeroGradientScalars.Add(scalar); }
             }
 
             // non-transported scalar values are calculated elsewhere - at this stage they are to be set to zero gradient
             foreach (var scalar in Simulation.TurbulenceModel.TurbulenceNonTransportScalars)
             {
-                if (!turbulenceFunctions.ContainsKey(scalar)) { SolverZeroGradientScalars.Add(scalar); }
+                if (turbulenceFunctions == null || !turbulenceFunctions.ContainsKey(scalar)) { SolverZeroGradientScalars.Add(scalar); }
             }
         }
 
