@@ -64,6 +64,7 @@ namespace Insight.CFD
         /// <returns></returns>
         internal Exception Solve(TransportEquation e = null, int iterationCountOverride = -1)
         {
+            if (e == null && iterationCountOverride <= 0) return new ArgumentException("An equation or a positive iteration count is required.");
 
             // Measured before solving. It is the denominator of the returned ratio.
             float sumResidualIn = Simulation.Octree.GetSumAbsResidual();
