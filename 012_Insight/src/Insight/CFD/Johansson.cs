@@ -47,7 +47,7 @@ namespace Insight.CFD
 			{
 				return 3.85f * pHC;// Doesn't need to be multiplied by atmosphere
 			}
-			if (pCO2 > 0f)
+			if (pCO2 > 0f || pH2O > 0f)
 			{
 				// The ratio is clamped to 0.125-2 before the linear fit. For g=1 at ratio 1: kabs
 				// = 0.055 + 0.012 = 0.067.
@@ -73,6 +73,7 @@ namespace Insight.CFD
 				else return 0;// The sum of all gray gases is greater than 1!  Shouldn't happen.
 			}
 			// For actual gray gases
+			if (pCO2 <= 0f && pH2O <= 0f) return 0;
 			double aSum = 0;
 			// Same 0.125-2 clamp as the absorption coefficient.
 			double pRatio = Utilities.Limit((pH2O / pCO2), 0.125, 2.0);
