@@ -756,8 +756,8 @@ namespace Insight.CFD
             }
             else
             {
-                Point3D origin = new Point3D(n.X, n.Y, n.Z);
-                Vector3D dir = new Vector3D(neighbour.X - n.X, neighbour.Y - n.Y, neighbour.Z - n.Z);
+                Point3D origin = octree.FromOctreeToGlobal(n.X, n.Y, n.Z);
+                Vector3D dir = octree.FromOctreeToGlobal(neighbour.X, neighbour.Y, neighbour.Z) - origin;
                 var intersections = Boundary.LineTriangleIntersection(origin, dir, 1, false, true, false, false, false);
 
                 if (intersections.Count > 0)
