@@ -176,8 +176,10 @@ namespace Insight.CFD
 			// refreshed before base.Transform.
 			Point1.TransformBy(xform);
 			Point2.TransformBy(xform);
+			rotation += Math.Atan2(xform[1, 0], xform[0, 0]) * 180.0 / Math.PI;
 			NotifyPropertyChanged.Raise(PropertyChanged, this, "Point1");
 			NotifyPropertyChanged.Raise(PropertyChanged, this, "Point2");
+			NotifyPropertyChanged.Raise(PropertyChanged, this, "Rotation");
 			SetOriginAndExtents();
 			base.Transform(xform, fullUpdate);
 		}
