@@ -1716,9 +1716,9 @@ namespace Insight.CFD.PostProcessing
                     dt.Columns.Add("Scenario Risk, 1/yr", typeof(double));
 
                     object[] cells;
-                    // Null scenario entries are skipped. Each remaining one is read through
-                    // scenario.Inflow.
-                    foreach (var scenario in scenarios.Where(inf => inf != null))
+                    // Null scenario entries and scenarios without an inflow are skipped. Each
+                    // remaining one is read through scenario.Inflow.
+                    foreach (var scenario in scenarios.Where(inf => inf != null && inf.Inflow != null))
                     {
                         cells = new object[]
                         {
@@ -2213,8 +2213,8 @@ namespace Insight.CFD.PostProcessing
                     cells[1] = emission.HoleSurface.Center.X;
                     cells[2] = emission.HoleSurface.Center.Y;
                     cells[3] = emission.HoleSurface.Center.Z;
-                    cells[4] = emission.HoleSurface.Elevation;
-                    cells[5] = emission.HoleSurface.Rotation;
+                    cells[4] = emission.HoleSurface.Rotation;
+                    cells[5] = emission.HoleSurface.Elevation;
                     cells[6] = emission.HoleSurface.Diameter.Value * 1000;
                     cells[7] = emission.Fluid.Name;
                     cells[8] = emission.MassFlowRate.Value;
@@ -2260,8 +2260,8 @@ namespace Insight.CFD.PostProcessing
                     cells[1] = emission.FlowSurface.Center.X;
                     cells[2] = emission.FlowSurface.Center.Y;
                     cells[3] = emission.FlowSurface.Center.Z;
-                    cells[4] = emission.FlowSurface.Elevation;
-                    cells[5] = emission.FlowSurface.Rotation;
+                    cells[4] = emission.FlowSurface.Rotation;
+                    cells[5] = emission.FlowSurface.Elevation;
                     cells[6] = emission.FlowSurface.Area.Value;
                     cells[7] = emission.Fluid.Name;
                     cells[8] = emission.MassFlowRate.Value;
