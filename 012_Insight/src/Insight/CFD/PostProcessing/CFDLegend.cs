@@ -597,19 +597,30 @@ namespace Insight.CFD.PostProcessing
 
         /// <summary> The font used by the text label. </summary>
         [Browsable(false)]
-        public System.Drawing.Font Font { get { return new Font(fontString, Math.Max(FontSize, minFontSize)); } }
+        public System.Drawing.Font Font { get { return GetCachedFont(ref fontCache, Math.Max(FontSize, minFontSize)); } }
+        [NonSerialized] System.Drawing.Font fontCache, footerFontCache, titleFontCache, subTitleFontCache;
+
+        System.Drawing.Font GetCachedFont(ref System.Drawing.Font cache, float size)
+        {
+            if (cache == null || cache.Size != size || cache.OriginalFontName != fontString)
+            {
+                if (cache != null) cache.Dispose();
+                cache = new System.Drawing.Font(fontString, size);
+            }
+            return cache;
+        }
 
         /// <summary> The font used by the footer label. </summary>
         [Browsable(false)]
-        public System.Drawing.Font FooterFont { get { return new Font(fontString, Math.Max(FontSize - 2, minFontSize)); } }
+        public System.Drawing.Font FooterFont { get { return GetCachedFont(ref footerFontCache, Math.Max(FontSize - 2, minFontSize)); } }
 
         /// <summary> The font used by the title label. </summary>
         [Browsable(false)]
-        public System.Drawing.Font TitleFont { get { return new Font(fontString, Math.Max(FontSize, minFontSize)); } }
+        public System.Drawing.Font TitleFont { get { return GetCachedFont(ref titleFontCache, Math.Max(FontSize, minFontSize)); } }
 
         /// <summary> The font used by the sub-title label. </summary>
         [Browsable(false)]
-        public System.Drawing.Font SubTitleFont { get { return new Font(fontString, Math.Max(FontSize - 2 + 1, minFontSize)); } }
+        public System.Drawing.Font SubTitleFont { get { return GetCachedFont(ref subTitleFontCache, Math.Max(FontSize - 2 + 1, minFontSize)); } }
 
         /// <summary> Sets the number format style. </summary>
         [Category("Number")]
