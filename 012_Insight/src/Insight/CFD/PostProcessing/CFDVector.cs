@@ -467,10 +467,10 @@ namespace Insight.CFD.PostProcessing
 				{
 					if (e.PropertyName != "Name") 
 					{	
-						// Glyph sizes depend on the map range, so a change to the user maximum
-						// while auto limit is off, or a change to auto limit itself, forces
+						// Glyph sizes depend on the map range, so a change to the user minimum or
+						// maximum while auto limit is off, or a change to auto limit itself, forces
 						// regeneration. Other map changes only recolour.
-						if ((!Map.AutoLimit && e.PropertyName == "UserMaxValue") || e.PropertyName == "AutoLimit")
+						if ((!Map.AutoLimit && (e.PropertyName == "UserMaxValue" || e.PropertyName == "UserMinValue")) || e.PropertyName == "AutoLimit")
 						{
 							IsUpToDate = false;
 						}
