@@ -249,9 +249,9 @@ namespace Insight.CFD.PostProcessing
           private void previewWorkCompleted()
           {
                IsRegenActive = false;
-               PreviewVisual();
+               if (!IsTransientData || transientData != null) PreviewVisual();
                // The error is reported after the preview so that whatever could be generated is
-               // still shown.
+               // still shown; without loaded transient data nothing is previewed.
                if (IsTransientData && transientDataLoadException != null) InsightApp.IssueError(transientDataLoadException, "Transient Data Loading"); 
           }
 
@@ -338,6 +338,7 @@ namespace Insight.CFD.PostProcessing
 		private void CFDVisual_RegenCompleteRegen(object sender, EventArgs e)
 		{
 			RegenComplete -= CFDVisual_RegenCompleteRegen;
+			isUpToDate = false;
 			RegenInBackground(null);
 		}
 
