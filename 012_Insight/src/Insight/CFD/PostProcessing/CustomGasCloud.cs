@@ -230,7 +230,11 @@ namespace Insight.CFD.PostProcessing
                         command.CommandText = "CREATE TABLE IF NOT EXISTS MonitorRegionData (\r\n                        id INTEGER PRIMARY KEY,\r\n                        monitor INTEGER NOT NULL,\r\n                        simulation INTEGER NOT NULL,\r\n                        transient INTEGER NOT NULL,\r\n                        isuptodate INTEGER NOT NULL DEFAULT 1,\r\n                        time REAL DEFAULT 0,\r\n                        airchanges REAL NOT NULL,\r\n                        averageVelocity REAL NOT NULL,\r\n                        minWindChill REAL NOT NULL,\r\n                        aveWindChill REAL NOT NULL,\r\n                        volumeLFL100 REAL NOT NULL,\r\n                        volumeLFLUFL REAL NOT NULL,\r\n                        ESVLFL100 REAL NOT NULL,\r\n                        ESVLFLUFL REAL NOT NULL,\r\n                        massLFL100 REAL NOT NULL,\r\n                        massLFLUFL REAL NOT NULL,\r\n                        Q9 REAL NOT NULL,\r\n                        FOREIGN KEY (simulation) REFERENCES Simulations(id) ON DELETE CASCADE,\r\n                        FOREIGN KEY (monitor) REFERENCES MonitorRegions(id) ON DELETE CASCADE);";
                         command.ExecuteNonQuery();
                         // The re-added columns follow the fixed ones in CustomGasClouds order.
-                        CFDProject.CurrentCFDProject.CustomGasClouds.Where(c => c != this).ToList().ForEach(c => c.AddColumnToDb());
+                        foreach (var cloud in CFDProject.CurrentCFDProject.CustomGasClouds.Where(c => c != this).ToList())
+                        {
+                            command.CommandText = "ALTER TABLE MonitorRegionData ADD COLUMN " + cloud.DbColumnName() + " REAL";
+                            command.ExecuteNonQuery();
+                        }
                         // The insert names no target columns, so it is positional. It only lines
                         // up while the backup list and the rebuilt table list the columns in the
                         // same order.
