@@ -671,7 +671,8 @@ namespace Insight.CFD.PostProcessing
 
         public int GetHashCode(IntLine obj)
         {
-            return obj.GetHashCode();
+            // Lines with points are equal only when their point counts match; empty lines are equal only to themselves.
+            return obj.SamplePoints.Count > 0 ? obj.SamplePoints.Count : obj.GetHashCode();
         }
     }
 
@@ -709,7 +710,8 @@ namespace Insight.CFD.PostProcessing
 
         public int GetHashCode(IntLine obj)
         {
-            return obj.GetHashCode();
+            // Lines with points are equal only when their point counts match; empty lines are equal only to themselves.
+            return obj.SamplePoints.Count > 0 ? obj.SamplePoints.Count : obj.GetHashCode();
         }
     }
 }
