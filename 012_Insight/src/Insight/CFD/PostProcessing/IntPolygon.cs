@@ -59,7 +59,7 @@ namespace Insight.CFD.PostProcessing
 
 		internal void CreateBackwardLinkTo(IntLine newEdge)
 		{
-			CreateBackwardLinkTo(newEdge.FirstPoint());
+			CreateBackwardLinkTo(newEdge.LastPoint());
 		}
 
 		internal void CreateBackwardLinkTo(IntPoint intPoint)
