@@ -163,19 +163,17 @@ namespace Insight.CFD.PostProcessing
                 {
                     // An edge with no segments borrows the last point of the previous non-empty
                     // edge and the first point of the next one, bridging the gap across the
-                    // corner. If an equivalent line already exists, the points are cleared so the
-                    // bridge is not added twice.
+                    // corner. If an equivalent line already exists, the bridge is not added twice.
                     var prev = Edges[i].GetPrevious(e => e.SamplePoints.Count > 0);
                     var next = Edges[i].GetNext(e => e.SamplePoints.Count > 0);
                     if (prev!=null && next != null)
                     {
                         Edges[i].SamplePoints.Add(prev.SamplePoints.Last());
                         Edges[i].SamplePoints.Add(next.SamplePoints[0]);
-                        if (allLines.Any(m => m.EquivalentTo(Edges[i])))
+                        if (!allLines.Any(m => m.EquivalentTo(Edges[i])))
                         {
-                            Edges[i].SamplePoints.Clear();
+                            allLines.AddRange(Edges[i].GenerateMonotonicSegments());
                         }
-                        allLines.AddRange(Edges[i].GenerateMonotonicSegments());
                     }
                 }
             }
@@ -365,7 +363,7 @@ namespace Insight.CFD.PostProcessing
         /// <summary>
         /// Preference order: a line that starts on an internal boundary and whose second point is
         /// external and not on one; then the first line that begins a connected run or shares its
-        /// predecessor's Direction; then the first good start point, else lines[0].
+        /// predecessor's Direction; then the first good start point, else the first line, if any.
         /// </summary>
         internal IntLine GetStartingPoint(List<IntLine> lines)
         {
@@ -384,7 +382,7 @@ namespace Insight.CFD.PostProcessing
             }
 
             var firstGood = lines.FirstOrDefault(l => l.IsGoodStartPoint());
-            if (firstGood == null) return lines[0];
+            if (firstGood == null) return lines.FirstOrDefault();
             else return firstGood;
         }
 
