@@ -466,7 +466,7 @@ namespace Insight.CFD.PostProcessing
 
                 if (Entities != null)
                 {
-                    Entities.ForEach(e => e.Color = highlighted ? CFDProject.CurrentCFDProject.ProjectSettings.AutoHighlightColor : Color);
+                    Entities.ForEach(e => e.Color = highlighted ? CFDProject.CurrentCFDProject.ProjectSettings.AutoHighlightColor : EntityColor);
                 }
                 
                 NotifyChanged("Highlighted");
@@ -978,10 +978,10 @@ namespace Insight.CFD.PostProcessing
             {
                 worker.RunWorkerAsync(removed);
                 InsightApp.Current.NewNotificationWindow("Remove Monitors", "Removing " + removed.Count.ToString() + " monitors from the project...");
-            }
 
-            // Open windows are updated right away, without waiting for the worker to finish.
-            UpdateActiveWindows(removed, false);
+                // Open windows are updated right away, without waiting for the worker to finish.
+                UpdateActiveWindows(removed, false);
+            }
         }
 
         private static void RemoveWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -1218,7 +1218,7 @@ namespace Insight.CFD.PostProcessing
                     {
                         conn.Open();
 
-                        SQLiteCommand command = new SQLiteCommand("DELETE FROM " + GetMonitorTableName(monitors[0]) + " WHERE monitor IN (" + string.Join(",", GetMonitorDbIDs(monitors)) + ")", conn);
+                        SQLiteCommand command = new SQLiteCommand("DELETE FROM " + GetMonitorDataTableName(monitors[0]) + " WHERE monitor IN (" + string.Join(",", GetMonitorDbIDs(monitors)) + ")", conn);
                         command.ExecuteNonQuery();
                     }
 
