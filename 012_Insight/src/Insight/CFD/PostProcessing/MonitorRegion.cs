@@ -289,6 +289,9 @@ namespace Insight.CFD.PostProcessing
         }
         internal void CalculateCongestion()
         {
+            // This is set even when Volume is zero, so a flat region is not queued again. In that
+            // case openVolume keeps its previous value.
+            congestionUpToDate = true;
             if (Volume.Value > 0)
             {
                 // While this flag is set, Regen and RequiringCongestionCalculation skip the
@@ -333,9 +336,6 @@ namespace Insight.CFD.PostProcessing
                 NotifyChanged("OpenVolume");
                 NotifyChanged("CongestionRatio");
             }
-            // This is set even when Volume is zero, so a flat region is not queued again. In that
-            // case openVolume keeps its previous value.
-            congestionUpToDate = true;
             isCalculatingCongestion = false;
         }
         internal override void CompleteDeserialization()
@@ -808,7 +808,7 @@ namespace Insight.CFD.PostProcessing
             clone.Name = Utilities.MakeNameUnique(clone.Name, CFDProject.CurrentCFDProject.MonitorRegions.Select(mp => mp.Name).ToList(), true);
             clone.CompleteDeserialization();
             CFDProject.CurrentCFDProject.MonitorRegions.Add(clone);
-            this.AddToDb();
+            clone.AddToDb();
             NotifyPropertyChanged.Raise(PropertyChanged, InFlux.Project.Current, "MonitorRegions");
             return clone;
         }
