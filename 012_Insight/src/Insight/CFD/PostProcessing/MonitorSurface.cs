@@ -601,7 +601,7 @@ namespace Insight.CFD.PostProcessing
             // Rebuilds the display entities and labels for the copy.
             clone.CompleteDeserialization();
             CFDProject.CurrentCFDProject.MonitorSurfaces.Add(clone);
-            AddToDb();
+            clone.AddToDb();
             NotifyPropertyChanged.Raise(PropertyChanged, InFlux.Project.Current, "MonitorSurfaces");
 
             return clone;
