@@ -351,7 +351,8 @@ namespace Insight.CFD
         {
             // The delegate is not serialized, so it is rebuilt from BaseScalar once
             // deserialization finishes.
-            getBaseScalarValue = CFDSimulation.GetScalarValue[BaseScalar];
+            if (this is ResidualPostVariable) { getBaseScalarValue = CFDSimulation.GetScalarResidual[BaseScalar]; }
+            else { getBaseScalarValue = CFDSimulation.GetScalarValue[BaseScalar]; }
         }
 
         internal static PostVariable NullVariable = new PostVariable() { IsNull = true };
