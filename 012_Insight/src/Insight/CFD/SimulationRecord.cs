@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 
 namespace Insight.CFD
 {
@@ -69,8 +70,8 @@ namespace Insight.CFD
         internal string CSVString()
         {
             // Column order must match HeaderString. NumNodes is not written. Numbers use the
-            // current culture's formatting.
-            return string.Join(",", new object[] { SimulationTime, TimeStep, Time, OuterIteration });
+            // invariant culture's formatting.
+            return string.Join(",", new string[] { SimulationTime.ToString(CultureInfo.InvariantCulture), TimeStep.ToString(CultureInfo.InvariantCulture), Time.ToString(CultureInfo.InvariantCulture), OuterIteration.ToString(CultureInfo.InvariantCulture) });
         }
 
         /// <summary>
