@@ -684,6 +684,7 @@ namespace Insight.CFD
                 var manager = SecondaryManagers.FirstOrDefault(m => m.InProgress && !m.FlaggedForRemoval);
                 if (manager != null)
                 {
+                    manager.FlaggedForRemoval = true;
                     manager.QueueStopped += Manager_RemoveWhenEmpty;
                     manager.ForceStop = true;
                     if (manager.CurrentWorkUnit != null)
@@ -726,7 +727,7 @@ namespace Insight.CFD
                     // The current unit and items depending on its simulation stay with this
                     // manager. Everything else goes back to the primary manager and is re-sorted
                     // there.
-                    var work = manager.Queue.Where(sw => sw != manager.CurrentWorkUnit && sw.Dependency != manager.CurrentWorkUnit.Wrapper).ToList();
+                    var work = manager.Queue.Where(sw => sw != manager.CurrentWorkUnit && (manager.CurrentWorkUnit == null || sw.Dependency != manager.CurrentWorkUnit.Wrapper)).ToList();
                     PrimaryManager.AddItems(work);
                     manager.RemoveItems(work);
                     PrimaryManager.Sort();
@@ -781,6 +782,7 @@ namespace Insight.CFD
                 // is re-sorted. Secondary managers are then detached and dropped.
                 PrimaryManager.Queue = new Queue<SolverWork>(AllWork);
                 PrimaryManager.Sort();
+                SecondaryManagers.ForEach(m => m.ForceStop = true);
                 UnHookEvents(SecondaryManagers);
                 SecondaryManagers = new List<ScheduleManager>();
                 RefreshObserved();
@@ -857,6 +859,7 @@ namespace Insight.CFD
             // Simulations left out of the new order are taken off the schedule before the queue is
             // replaced.
             PrimaryManager.Queue.Select(sw => sw.Wrapper).Except(wrappers).ToList().ForEach(w => w.Simulation.RemoveFromSchedule());
+            var currentAutoContinue = AutoContinue;
             PrimaryManager = new ScheduleManager();
             var tempQueue = new List<SolverWork>(wrappers.Count);
             PrimaryManager.Queue = new Queue<SolverWork>(tempQueue);
@@ -873,7 +876,7 @@ namespace Insight.CFD
                     }
                 }
             }
-            AutoContinue = autoContinue;
+            AutoContinue = currentAutoContinue;
             ManualDependency = false;
             RefreshObserved();
             HookUpEvents();
