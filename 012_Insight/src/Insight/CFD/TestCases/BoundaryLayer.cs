@@ -257,7 +257,7 @@ namespace Insight.CFD.TestCases
             // One row per node level. There are nk + 1 of them, because the top level has no cell
             // of its own.
             var data = new float[octree.Voxel.Level.nk + 1][];
-            var topBoundary = SimulationWrapper.Simulation.BoundaryConditions.First(bc => (bc.NormalDirection == BoundaryNormalDirection.PlusK));
+            var topBoundary = SimulationWrapper.Simulation.BoundaryConditions.First(bc => (bc.NormalDirection == BoundaryNormalDirection.MinusK));
             bool isrsm = SimulationWrapper.Simulation.TurbulenceModel is ReynoldsStressModel;
             if (isrsm)
             {
