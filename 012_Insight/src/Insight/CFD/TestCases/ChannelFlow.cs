@@ -126,8 +126,8 @@ namespace Insight.CFD.TestCases
         }
         private void ReplaceBoundaryConditions()
         {
-            // Removes the first condition facing -k and adds a symmetry plane on +k.
-            var bottomWall = SimulationWrapper.Simulation.BoundaryConditions.FirstOrDefault(bc => bc.NormalDirection == BoundaryNormalDirection.MinusK);
+            // Removes the first condition facing +k and adds a symmetry plane on +k in its place.
+            var bottomWall = SimulationWrapper.Simulation.BoundaryConditions.FirstOrDefault(bc => bc.NormalDirection == BoundaryNormalDirection.PlusK);
             if (bottomWall != null)
                 SimulationWrapper.Simulation.BoundaryConditions.Remove(bottomWall);
             var topSym = new Symmetry(SimulationWrapper.Simulation, OctreeBoundary.PlusK, "Top Symmetry");
