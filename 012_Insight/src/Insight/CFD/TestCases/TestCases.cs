@@ -194,9 +194,9 @@ namespace Insight.CFD.TestCases
 
 		private void ReplaceBoundaryConditions()
 		{
-			// Only the first MinusK condition is removed. The PlusK wall is added without removing
-			// any PlusK condition already present.
-			var minusKBoundary = SimulationWrapper.Simulation.BoundaryConditions.FirstOrDefault(bc => bc.NormalDirection == BoundaryNormalDirection.MinusK);
+			// Only the first PlusK condition is removed before the PlusK wall is added. The ground
+			// condition is kept.
+			var minusKBoundary = SimulationWrapper.Simulation.BoundaryConditions.FirstOrDefault(bc => bc.NormalDirection == BoundaryNormalDirection.PlusK);
 			if (minusKBoundary != null)
 			{
 				SimulationWrapper.Simulation.BoundaryConditions.Remove(minusKBoundary);
@@ -249,9 +249,10 @@ namespace Insight.CFD.TestCases
 			settings.AutoAdjustVoxelMaxSize = false;
 			settings.AutoAdjustVoxelMinSize = false;
 			settings.MaxLevel = 10;
-			// XZ 2D mode is set here for every DimType.
-			settings.TwoDimType = TwoDimensionalType.XZ;
-			settings.Is2D = true;
+			// XZ 2D mode is set here for the 2D types.
+			if (Is2D)
+				settings.TwoDimType = TwoDimensionalType.XZ;
+			settings.Is2D = Is2D;
 			// For example, L = 1 and 10 voxels give a maximum voxel size of about 0.303, a minimum
 			// initial edge of about 0.076 and a minimum edge of about 0.019.
 			float voxelMaxSize = Shape.ReferenceLength / (NumVoxelsAcrossCube * 0.33F);
