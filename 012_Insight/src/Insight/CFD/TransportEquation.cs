@@ -535,10 +535,10 @@ namespace Insight.CFD
                 float umistLimit = 1f;
                 if (2 * alpha < umistLimit)
                     umistLimit = 2 * alpha;
-                if (0.1875f * alpha < umistLimit)
-                    umistLimit = 0.1875f * alpha;
-                if (0.1875f * alpha < umistLimit)
-                    umistLimit = 0.1875f * alpha;
+                if (0.25f + 0.75f * alpha < umistLimit)
+                    umistLimit = 0.25f + 0.75f * alpha;
+                if (0.75f + 0.25f * alpha < umistLimit)
+                    umistLimit = 0.75f + 0.25f * alpha;
                 // A negative ratio marks a local extremum, so the limit is clipped to zero and the
                 // face takes the upwind value.
                 if (umistLimit < 0)
