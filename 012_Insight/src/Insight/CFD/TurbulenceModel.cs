@@ -295,7 +295,7 @@ namespace Insight.CFD
                         for (int i = partRange.Item1; i < partRange.Item2; i++)
                         {
                             n = Simulation.Octree.SolverNodes[i];
-                            float numerator = getRho(n.Stencil.PlusKNode) + getRho(n.Stencil.MinusKNode) - 2 * n.rho.Value;
+                            float numerator = getRho(n.Stencil.PlusKNode) - getRho(n.Stencil.MinusKNode);
                             float denominator = 2 * n.Stencil.Length.Z;
                             float drhodz = numerator / denominator;
                             // The two negations cancel: pkb = mut * 9.80665 * drhodz / rho.
@@ -463,14 +463,14 @@ namespace Insight.CFD
         {
             float k = TKEFromTurbulenceIntensity(n, I);
             float mu = Simulation.Settings.Fluid.GetMolecularViscosity(n);
-            return cmu * k * k / (R * mu);
+            return cmu * n.rho.Value * k * k / (R * mu);
         }
 
         protected float TEDFromViscosityRatioAndTurbulenceIntensity(CFDNode n, float U, float I, float R = 10, float cmu = 0.09f)
         {
             float k = TKEFromTurbulenceIntensity(U, I);
             float mu = Simulation.Settings.Fluid.GetMolecularViscosity(n);
-            return cmu * k * k / (R * mu);
+            return cmu * n.rho.Value * k * k / (R * mu);
         }
 
         /// <summary>
