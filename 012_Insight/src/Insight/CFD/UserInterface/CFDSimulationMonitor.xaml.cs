@@ -51,8 +51,8 @@ namespace Insight.CFD.UserInterface
                 NotifyPropertyChanged.Raise(this.PropertyChanged, this, "SelectedTransportKVP");
                 // The range must be set before RefreshContour below, because UpdateContour passes
                 // contourMin and contourMax to CFDContour.
-                contourMin = selectedTransportKVP.Value.MinValue;
-                contourMax = selectedTransportKVP.Value.MaxValue;
+                contourMin = selectedTransportKVP.Value != null ? selectedTransportKVP.Value.MinValue : 0;
+                contourMax = selectedTransportKVP.Value != null ? selectedTransportKVP.Value.MaxValue : 0;
 
                 // Multicomponent scalars should have their values set to 0 and 1 because they are fractions.
                 if (Simulation.MultiComponentScalarAssignments != null)
