@@ -433,7 +433,11 @@ namespace Insight.CFD.UserInterface
             // update the angles and picked points
             if (CenterAndDiameterVisibility == Visibility.Visible)
             {
-                elevationAngle = -ElevationAngle;
+                double thetaValue, phiValue, rho;
+                Utilities.cart2sph(Circle.Normal.X, Circle.Normal.Y, Circle.Normal.Z, out thetaValue, out phiValue, out rho);
+                elevationAngle = 90 - Utilities.rad2deg(phiValue);
+                rotationAngle = 90 - Utilities.rad2deg(thetaValue);
+                NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "RotationAngle");
                 NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "ElevationAngle");
             }
             else if (ThreePointsVisibility == Visibility.Visible)
