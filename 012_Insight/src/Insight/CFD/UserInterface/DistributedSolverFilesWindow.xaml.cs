@@ -120,6 +120,7 @@ namespace Insight.CFD.UserInterface
             // deferred to QueueStopped, with the window left open until then.
             if (CFDProject.CurrentCFDProject.Scheduler.InProgress == true)
             {
+                CFDProject.CurrentCFDProject.Scheduler.QueueStopped -= CreateSolverFiles_QueueStopped;
                 CFDProject.CurrentCFDProject.Scheduler.QueueStopped += CreateSolverFiles_QueueStopped;
                 CFDProject.CurrentCFDProject.StopSimulations();
                 InsightApp.Current.NewNotificationWindow("Simulation Control", "Stopping simulations...", null, false, true);
