@@ -54,7 +54,9 @@ namespace Insight.CFD.UserInterface
             Loaded += MonitorRegionWindow_Loaded;
             // Custom clouds based on Scalar.G depend on solar radiation, so a change there can
             // make their data stale.
-            CFDProject.CurrentCFDProject.SiteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
+            var siteConditions = CFDProject.CurrentCFDProject.SiteConditions;
+            siteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
+            Closed += (s, args) => siteConditions.SolarRadiationChanged -= SiteConditions_SolarRadiationChanged;
         }
 
         private void UpdateDataGrid()
@@ -252,7 +254,7 @@ namespace Insight.CFD.UserInterface
         private void ExportWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             // A result that is not an Exception counts as success.
-            Exception exError = e.Result as Exception;
+            Exception exError = e.Error ?? (e.Result as Exception);
 
             //Close the notification window.
             InsightApp.Current.NotificationWindow.HideWindowNowUnsafe();
@@ -312,7 +314,7 @@ namespace Insight.CFD.UserInterface
 
         private int ConvertVariableIndex(int dataColumn)
         {
-            // DisplayIndex is mapped to the CloudAnalysis indexer. The grid shows Q9 before the
+            // The column index is mapped to the CloudAnalysis indexer. The grid shows Q9 before the
             // masses, so column 5 maps to 6 (Q9) and columns 6 and 7 map to 4 and 5 (M0 and M1).
             // Column 0 and unknown columns map to -1.
             if (dataColumn == 1)
@@ -383,10 +385,10 @@ namespace Insight.CFD.UserInterface
 
         private void dataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
-            // Display column 0 is the simulation name and has no variable.
-            if (dataGrid.CurrentCell.Column != null && dataGrid.CurrentCell.Column.DisplayIndex > 0)
+            // Column 0 is the simulation name and has no variable.
+            if (dataGrid.CurrentCell.Column != null && dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column) > 0)
             {
-                VariableIndex = ConvertVariableIndex(dataGrid.CurrentCell.Column.DisplayIndex);
+                VariableIndex = ConvertVariableIndex(dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column));
             }
             else
             {
@@ -410,11 +412,11 @@ namespace Insight.CFD.UserInterface
 
         private void customDataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
-            if (customDataGrid.CurrentCell.Column != null && customDataGrid.CurrentCell.Column.DisplayIndex > 0)
+            if (customDataGrid.CurrentCell.Column != null && customDataGrid.Columns.IndexOf(customDataGrid.CurrentCell.Column) > 0)
             {
-                // Display column k shows CustomGasClouds[k-1], the same offset used in
+                // Column k shows CustomGasClouds[k-1], the same offset used in
                 // GenerateCustomColumns.
-                SelectedCustomCloud = CFDProject.CurrentCFDProject.CustomGasClouds[customDataGrid.CurrentCell.Column.DisplayIndex - 1];
+                SelectedCustomCloud = CFDProject.CurrentCFDProject.CustomGasClouds[customDataGrid.Columns.IndexOf(customDataGrid.CurrentCell.Column) - 1];
             }
             else
             {
