@@ -370,6 +370,7 @@ namespace Insight.CFD.UserInterface
             SelectedRegion = another.SelectedRegion;
             AnalysisData = another.AnalysisData.DeepClone();
             CustomData = another.CustomData.DeepClone();
+            Data = another.Data.DeepClone();
 
             // Peak is tested first, and RequestFinalData here only means Final is selected. An At
             // time choice with a time of zero or below gives RequestedTime 0 and comes back as
