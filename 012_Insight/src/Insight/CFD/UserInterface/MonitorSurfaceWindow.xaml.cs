@@ -261,7 +261,7 @@ namespace Insight.CFD.UserInterface
 		private void ExportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			// Any result that is not an Exception counts as success.
-			var excepion = e.Result as Exception;
+			var excepion = e.Error ?? (e.Result as Exception);
 
 			InsightApp.Current.NotificationWindow.HideWindowNowUnsafe();
 
@@ -292,10 +292,10 @@ namespace Insight.CFD.UserInterface
 			// attempt to get the monitorsurface
 			if (cell.Column != null) //so if not equals null
 			{
-				if (cell.Column.DisplayIndex > 0)
+				if (dataGrid.Columns.IndexOf(cell.Column) > 0)
 				{
-					// DisplayIndex 1 maps to SelectedMonitorSurfaces[0], matching GenerateColumns.
-					CurrentMonitorSurface = dataHeader.SelectedMonitorSurfaces[cell.Column.DisplayIndex - 1]; //index shifted by one because of the naming header
+					// Column index 1 maps to SelectedMonitorSurfaces[0], matching GenerateColumns.
+					CurrentMonitorSurface = dataHeader.SelectedMonitorSurfaces[dataGrid.Columns.IndexOf(cell.Column) - 1]; //index shifted by one because of the naming header
 				}
 				else
 				{
@@ -310,7 +310,7 @@ namespace Insight.CFD.UserInterface
 			//attempt to get the simulation wrapper
 			if (dataHeader.HasReportingSimulations && (dataGrid.CurrentItem != null && (dataGrid.Items.IndexOf(dataGrid.CurrentItem) >= 0)))
 			{
-				CurrentWrapper = dataHeader.ReportingSimulations[dataGrid.Items.IndexOf(dataGrid.CurrentItem)];
+				CurrentWrapper = (dataGrid.CurrentItem as object[])?[0] as CFDSimulationWrapper;
 			}
 			else
 			{
@@ -366,7 +366,7 @@ namespace Insight.CFD.UserInterface
 					sb.Append(Environment.NewLine);
 				}
 				lastItem = cell.Item;
-				var cellContent = ((object[])cell.Item)[(cell.Column).DisplayIndex].ToString();
+				var cellContent = ((object[])cell.Item)[dataGrid.Columns.IndexOf(cell.Column)].ToString();
 				// A numeric cell is re-emitted as a double, e.g. "1.5E+04" becomes "15000".
 				if (double.TryParse(cellContent.ToString(), out double val)) //the numbers get rounded here
 				{
