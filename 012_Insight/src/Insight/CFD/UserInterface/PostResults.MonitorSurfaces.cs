@@ -80,6 +80,7 @@ namespace Insight.CFD.UserInterface
         public event PropertyChangedEventHandler PropertyChanged;
 
         private bool Hold;
+        private CFDProject subscribedProject;
         public MonitorSurfaceDataHeader()
         {
             // selectedTime is set through its field, before InitializeComponent, because the
@@ -116,7 +117,8 @@ namespace Insight.CFD.UserInterface
             SelectAllSurfaces = true;
 
             InFlux.ViewModels.AppViewModel.Current.ProjectChanged += Current_ProjectChanged;
-            CFDProject.CurrentCFDProject.SiteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
+            subscribedProject = CFDProject.CurrentCFDProject;
+            subscribedProject.SiteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
         }
 
         /// <summary>
@@ -300,6 +302,12 @@ namespace Insight.CFD.UserInterface
 
         private void Current_ProjectChanged(object sender, EventArgs e)
         {
+            if (subscribedProject != null)
+            {
+                subscribedProject.SiteConditions.SolarRadiationChanged -= SiteConditions_SolarRadiationChanged;
+            }
+            subscribedProject = CFDProject.CurrentCFDProject;
+            subscribedProject.SiteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
             // A new project keeps all surfaces selected only in select-all mode. Otherwise the
             // existing selection stands.
             if (SelectAllSurfaces)
@@ -439,7 +447,10 @@ namespace Insight.CFD.UserInterface
         /// </summary>
         internal void UnsubscribeEvents()
         {
-            CFDProject.CurrentCFDProject.SiteConditions.SolarRadiationChanged -= SiteConditions_SolarRadiationChanged;
+            if (subscribedProject != null)
+            {
+                subscribedProject.SiteConditions.SolarRadiationChanged -= SiteConditions_SolarRadiationChanged;
+            }
             InFlux.ViewModels.AppViewModel.Current.ProjectChanged -= Current_ProjectChanged;
         }
     }
