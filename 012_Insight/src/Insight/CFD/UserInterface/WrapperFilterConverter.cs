@@ -37,13 +37,13 @@ namespace Insight.CFD.UserInterface
                     }
 
                     // Parsed terms are cached and re-split only when the filter value's hash
-                    // changes; values[1] must be non-null here.
-                    int filterHash = values[1].GetHashCode();
+                    // changes; a null values[1] yields no terms.
+                    int filterHash = values[1]?.GetHashCode() ?? 0;
                     if (filters == null || filterHash != this.filterHash)
                     {
                         // Project filter has changed.
 
-                        filters = SplitFilterText(values[1].ToString());
+                        filters = SplitFilterText(values[1]?.ToString());
                         this.filterHash = filterHash;
                     }
 
