@@ -323,7 +323,7 @@ namespace Insight.CFD.UserInterface
         private void ExportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Any result that is not an Exception, including null, is treated as success.
-            var result = e.Result as Exception;
+            var result = e.Error ?? (e.Result as Exception);
 
             // The progress notification is hidden before the confirmation or error dialog appears.
             InsightApp.Current.NotificationWindow.HideWindowNowUnsafe();
@@ -369,24 +369,23 @@ namespace Insight.CFD.UserInterface
         /// </summary>
         private void dataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
-            // DisplayIndex 0 is the simulation name, so data columns map to
-            // SelectedMonitorLines[DisplayIndex - 1]. This assumes the display order is still the
-            // generated order.
-            if (dataGrid.CurrentCell.Column != null && dataGrid.CurrentCell.Column.DisplayIndex > 0)
+            // Column 0 is the simulation name, so data columns map to
+            // SelectedMonitorLines[column index - 1], whatever order the user has dragged them into.
+            if (dataGrid.CurrentCell.Column != null && dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column) > 0)
             {
-                // Subtract 1 because the first display column is always the simulation name.
-                CurrentMonitorLine = dataHeader.SelectedMonitorLines[dataGrid.CurrentCell.Column.DisplayIndex - 1];
+                // Subtract 1 because the first column is always the simulation name.
+                CurrentMonitorLine = dataHeader.SelectedMonitorLines[dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column) - 1];
             }
             else
             {
                 CurrentMonitorLine = null;
             }
 
-            // IndexOf returns -1 for an item not in the list. The row index maps directly into
-            // ReportingSimulations.
+            // IndexOf returns -1 for an item not in the list. Slot 0 of the row holds its
+            // simulation, so sorting the grid does not matter.
             if (dataHeader.HasReportingSimulations && dataGrid.CurrentItem != null && dataGrid.Items.IndexOf(dataGrid.CurrentItem) >= 0)
             {
-                CurrentWrapper = dataHeader.ReportingSimulations[dataGrid.Items.IndexOf(dataGrid.CurrentItem)];
+                CurrentWrapper = (dataGrid.CurrentItem as object[])?[0] as CFDSimulationWrapper;
             }
             else
             {
