@@ -281,7 +281,7 @@ namespace Insight.CFD
         {
             CFDProject.CurrentCFDProject.FireAndInflowSimulations.Where(sim => sim.AssociatedVentilationSimulation == this)
                 .ToList().ForEach(sim => sim.UpdateRisk());
-            CFDProject.CurrentCFDProject.AllRiskVisuals.Where(v => v.Analysis.IncludedSimulations.Contains(this)).ToList().ForEach(v => v.IsUpToDate = false);
+            CFDProject.CurrentCFDProject.AllRiskVisuals.Where(v => v.Analysis.IncludedSimulations != null && v.Analysis.IncludedSimulations.Contains(this)).ToList().ForEach(v => v.IsUpToDate = false);
             // Analyses with no included simulations are skipped.
             foreach (var riskAnalysis in CFDProject.CurrentCFDProject.RiskAnalyses.Where(r => r.IncludedSimulations != null))
             {
