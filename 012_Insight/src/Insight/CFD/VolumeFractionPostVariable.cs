@@ -49,7 +49,7 @@ namespace Insight.CFD
             }
             if (simulation.AssociatedWrapper.Inflows != null)
             {
-                float testMax = Inflow.ExpandList(simulation.AssociatedWrapper.Inflows).Max(inf => inf.Fluid.GetVolumeFraction(null, Fluid));
+                float testMax = Inflow.ExpandList(simulation.AssociatedWrapper.Inflows).Select(inf => inf.Fluid.GetVolumeFraction(null, Fluid)).DefaultIfEmpty(0f).Max();
                 if (testMax > max) { max = testMax; }
             }
             return Multiplier * max;
@@ -260,7 +260,7 @@ namespace Insight.CFD
                     {
                         // A transient result is only available if a saved scalar is assigned to a
                         // multi-component fluid.
-                        if (wrapper.Simulation.MultiComponentScalarAssignments.ContainsValue(s)) { return true; }
+                        if (wrapper.Simulation.MultiComponentScalarAssignments != null && wrapper.Simulation.MultiComponentScalarAssignments.ContainsValue(s)) { return true; }
                     }
                 }
                 return false;
