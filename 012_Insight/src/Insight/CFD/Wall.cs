@@ -295,12 +295,12 @@ namespace Insight.CFD
                 // zero gradient.
                 foreach (Scalar s in Simulation.TurbulenceModel.TurbulenceTransportScalars)
                 {
-                    if (!w.ContainsKey(s)) SolverZeroGradientScalars.Add(s);
+                    if (w == null || !w.ContainsKey(s)) SolverZeroGradientScalars.Add(s);
                 }
 
                 foreach (Scalar s in Simulation.TurbulenceModel.TurbulenceNonTransportScalars)
                 {
-                    if (!w.ContainsKey(s)) SolverZeroGradientScalars.Add(s);
+                    if (w == null || !w.ContainsKey(s)) SolverZeroGradientScalars.Add(s);
                 }
 
                 if (CustomValueFunctions == null) CustomValueFunctions = new Dictionary<Scalar, Action<BoundaryCondition>>();
@@ -592,7 +592,7 @@ namespace Insight.CFD
             bNode.qWall = 0;
             bNode.WallEpsilon = 0.0f;
 
-            bNode.WallOmega = 6 * mu / (cmu * Utilities.Squared(d));
+            bNode.WallOmega = 6 * mu / (rho * 0.0750000029802322f * Utilities.Squared(d));
         }
 
         /// <summary>
