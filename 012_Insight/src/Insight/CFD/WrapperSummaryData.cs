@@ -115,7 +115,7 @@ namespace Insight.CFD
 			if ( ( this.TimeCreated > equivalent.TimeCreated ) 
 				|| (this.TimeCreated == equivalent.TimeCreated) 
 					&& this.Status.HasFlag(SimulationStatus.Started)
-					&& !equivalent.Simulation.Status.HasFlag(SimulationStatus.Started))
+					&& (equivalent.Simulation == null || !equivalent.Simulation.Status.HasFlag(SimulationStatus.Started)))
 				{
 				return true;
 			}
