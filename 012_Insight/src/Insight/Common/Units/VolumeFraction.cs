@@ -50,10 +50,8 @@ namespace Insight.Common.Units
 
             set
             {
-                // Compares against the cached displayValue, which is refreshed only when the
-                // getter runs. It is NonSerialized, so after deserialization it stays 0 until the
-                // first read.
-                if (this.displayValue == value)
+                // Compares against the display value freshly converted from the current Value.
+                if (this.DisplayValue == value)
                     return;
 
                 this.displayValue = value;
