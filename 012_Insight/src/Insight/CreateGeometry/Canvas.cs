@@ -435,7 +435,9 @@ namespace Insight.CreateGeometry
             // collection.
             if (Project.Current.GeometryProject.ActiveCanvas.Equals(this))
             {
-                Project.Current.GeometryProject.ActiveCanvas = Project.Current.GeometryProject.Canvases[0];
+                Project.Current.GeometryProject.ActiveCanvas = Project.Current.GeometryProject.Canvases[0].Equals(this) && Project.Current.GeometryProject.Canvases.Count > 1
+                    ? Project.Current.GeometryProject.Canvases[1]
+                    : Project.Current.GeometryProject.Canvases[0];
             }
             Project.Current.GeometryProject.Canvases.Remove(this);
             Project.Current.GeometryProject.NotifyChanged();
@@ -531,6 +533,9 @@ namespace Insight.CreateGeometry
                 yExtent = info.GetDouble("YExtent");
                 XMax = info.GetDouble("XMax");
                 YMax = info.GetDouble("YMax");
+                // The minimums follow from the stored maximums and extents.
+                xMin = XMax - xExtent;
+                yMin = YMax - yExtent;
                 CanDelete = info.GetBoolean("CanDelete");
                 entityColor = (Color)info.GetValue("EntityColor", typeof(Color));
                 visible = info.GetBoolean("Visible");
