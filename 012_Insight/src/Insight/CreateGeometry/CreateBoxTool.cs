@@ -143,6 +143,7 @@ namespace Insight.CreateGeometry
                         this.upPlane = new devDept.Geometry.Plane(this.basisPoint, FirstPoint, this.basisPoint + activeCanvas.Plane.AxisZ);
                         return;
                     }
+                    this.secondPointConfirmed = false;
                 }
                 else if (this.Mode == CreateBoxMode.Height)
                 {
