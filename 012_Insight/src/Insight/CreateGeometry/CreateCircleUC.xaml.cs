@@ -174,6 +174,8 @@ namespace Insight.CreateGeometry
 
         private void addCircle_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (!CenterPoint.IsValid() || (Point3D)CenterPoint == null)
+                return;
             Line.Visible = false;
             Line.Line = new devDept.Eyeshot.Entities.Circle(ActiveCanvas.Plane, CenterPoint, Insight.Common.Units.Units.ConvertToStandard(Radius, RadiusUnit));
             Line.Entities = GenerateEntities();
