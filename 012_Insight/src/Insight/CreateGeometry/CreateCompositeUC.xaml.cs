@@ -72,7 +72,8 @@ namespace Insight.CreateGeometry
             List<Entity> lst = new List<Entity>();
             foreach (CGLine cgLine in listBoxLines.SelectedItems)
             {
-                lst.AddRange(Insight.Common.Utilities.DeepClone<List<Entity>>(cgLine.Entities));
+                if (cgLine.Type != AddLineViewModel.LineType.Composite)
+                    lst.AddRange(Insight.Common.Utilities.DeepClone<List<Entity>>(cgLine.Entities));
             }
             return lst;
         }
