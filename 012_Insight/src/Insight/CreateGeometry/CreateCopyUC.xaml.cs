@@ -217,8 +217,10 @@ namespace Insight.CreateGeometry
         /// </summary>
         private void addCopy_Click(object sender, RoutedEventArgs e)
         {
+            var copiedLine = GenerateEntities();
+            if (copiedLine == null) return;
             Line.Visible = false;
-            Line = GenerateEntities();
+            Line = copiedLine;
 
             Line.EntityColor = System.Drawing.Color.Green;
             Line.Visible = true;
