@@ -250,7 +250,7 @@ namespace Insight.CreateGeometry
             }
             // This check counts Entities, not Surfaces, although the message refers to surfaces.
             // Cancelling the warning leaves the project untouched.
-            if(Geometry.Entities.Count == 0)
+            if(Geometry.Entities == null || Geometry.Entities.Count == 0)
             {
                 if(InsightApp.IssueWarning("There are no surfaces defined in the geometry.\n\nThe geometry will have no effect on the mapping simulation." +
                     "\n\nProceed anyway?", "Add Geometry Warning.") != MessageBoxResult.OK) return;
