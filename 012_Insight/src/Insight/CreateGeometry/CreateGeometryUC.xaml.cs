@@ -51,6 +51,7 @@ namespace Insight.CreateGeometry
                 Project.Current.GeometryProject.AddEntities();
                 // Showing the control always returns to the Surfaces tab.
                 tabItemSurfaces.IsSelected = true;
+                Application.Current.MainWindow.KeyUp += createGeometry_keyUp;
             }
             else
             {
