@@ -231,7 +231,7 @@ namespace Insight.CreateGeometry
                             {
                                 // Only meshes still held by some geometry go back into the
                                 // viewport.
-                                AppViewModel.Viewport.AddRemoveEntities(meshes.Where(ent => geo.Entities.Contains(ent)).ToList(), null, true, false);
+                                AppViewModel.Viewport.AddRemoveEntities(meshes.Where(ent => geo.Entities != null && geo.Entities.Contains(ent)).ToList(), null, true, false);
                             }
                             AppViewModel.Viewport.AddRemoveEntities(meshes.Where(ent => GeometryProject.Geometry.Entities.Contains(ent)).ToList(), null, true, false);
                             AppViewModel.InvalidateViewport(false);
