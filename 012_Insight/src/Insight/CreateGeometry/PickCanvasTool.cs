@@ -266,6 +266,7 @@ namespace Insight.CreateGeometry
             if (StartPoint == null) StartPoint = new CanvasPoint3D();
             EndPoint = new CanvasPoint3D();
             Cancelled = false;
+            pickSuspended = false;
 
             // Set tool references
             AppViewModel.Viewport.SetPickHighlight(false);
@@ -390,7 +391,11 @@ namespace Insight.CreateGeometry
             {
                 int last = Points.Count - 1;
                 if (Points[last].X != Points[0].X || Points[last].Y != Points[0].Y || Points[last].Z != Points[0].Z)
+                {
                     AddPoint(new CanvasPoint3D(Points[0], true));
+                    // AddPoint has already ended the pick when the limit is reached.
+                    if (IsLimited && Points.Count >= PointLimit) return;
+                }
             }
             Deactivate();
         }
@@ -444,7 +449,6 @@ namespace Insight.CreateGeometry
             else if (e.Key == Key.C)
             {
                 ClosePoints();
-                Deactivate();
             }
             else if (e.Key == Key.G)
             {
