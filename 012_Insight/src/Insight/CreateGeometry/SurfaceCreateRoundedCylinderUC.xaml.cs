@@ -371,20 +371,24 @@ namespace Insight.CreateGeometry
 
                 //loop through unitVertices to use multiple radii
                 newPoints = new Point3D[unitVertices.Length];
+                double r1 = Units.ConvertToStandard(Radius1, Radius1Unit);
+                double r2 = Units.ConvertToStandard(Radius2, Radius2Unit);
+                double rr1 = Units.ConvertToStandard(RoundedRadius1, RoundedRadius1Unit);
+                double rr2 = Units.ConvertToStandard(RoundedRadius2, RoundedRadius2Unit);
                 // Example with RoundedRadius1 0.5 and Radius1 1: the profile start (-1,0,0)
                 // becomes (-0.5,0,0) and (0,1,0) stays (0,1,0). The cap therefore reaches
                 // RoundedRadius1 behind Point1, and it is an elliptical quarter when the two
                 // values differ.
                 for (var i = 0; i <= split; i++)
                 {
-                    newPoints[i] = new Point3D(RoundedRadius1 * unitVertices[i].X, Radius1 * unitVertices[i].Y, Radius1 * unitVertices[i].Z);
+                    newPoints[i] = new Point3D(rr1 * unitVertices[i].X, r1 * unitVertices[i].Y, r1 * unitVertices[i].Z);
                 }
                 // This half of the profile spans X 1 to 2. Subtracting 1 and adding distance pins
                 // (1,1,0) to the end point. With distance 1 and RoundedRadius2 0.5, (2,0,0)
                 // becomes (1.5,0,0), so the total length is the distance plus both roundings.
                 for (var i = split + 1; i < unitVertices.Length; i++)
                 {
-                    newPoints[i] = new Point3D(distance + RoundedRadius2 * (unitVertices[i].X - 1), Radius2 * unitVertices[i].Y, Radius2 * unitVertices[i].Z);
+                    newPoints[i] = new Point3D(distance + rr2 * (unitVertices[i].X - 1), r2 * unitVertices[i].Y, r2 * unitVertices[i].Z);
                 }
 
                 #endregion
