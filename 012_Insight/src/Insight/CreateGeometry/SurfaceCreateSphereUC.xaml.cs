@@ -124,7 +124,7 @@ namespace Insight.CreateGeometry
             
             // The sphere is built around the origin with 30 by 30 divisions and then moved to
             // Center. Its shape therefore never depends on where the centre is.
-            var sphere = devDept.Eyeshot.Entities.Mesh.CreateSphere(Radius, 30, 30, meshNatureType.MulticolorSmooth);
+            var sphere = devDept.Eyeshot.Entities.Mesh.CreateSphere(Units.ConvertToStandard(Radius, RadiusUnit), 30, 30, meshNatureType.MulticolorSmooth);
             resultSurface.Vertices = sphere.Vertices;
             resultSurface.Triangles = sphere.Triangles;
             resultSurface.Regen(1);
