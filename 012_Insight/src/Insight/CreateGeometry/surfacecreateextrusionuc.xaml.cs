@@ -150,7 +150,7 @@ namespace Insight.CreateGeometry
             }
 
             // substitute all arcs with 3 tuple vertices with two lines
-            AllLines.ForEach(line =>
+            AllLines.ToList().ForEach(line =>
             {
                 if (line is Arc && (line as Arc).Vertices.Length == 3)
                 {
@@ -307,6 +307,7 @@ namespace Insight.CreateGeometry
             // the base and one at the top.
             if (Closed)
             {
+                _newMesh = new InsightMesh(meshNatureType.PhongMaterialBackFaceCulling);
                 List<ICurve> notSurfaced = new List<ICurve>();
                 foreach (var kp in dtc)
                 {
@@ -385,8 +386,8 @@ namespace Insight.CreateGeometry
                             fillMeshNew.TransformBy(transExtruded);
 
                             // The fills are appended to _newMesh, then merged into _mesh below.
-                            List<Point3D> vertList = _newMesh.Vertices.ToList();
-                            List<IndexTriangle> triList = _newMesh.Triangles.ToList();
+                            List<Point3D> vertList = _newMesh.Vertices == null ? new List<Point3D>() : _newMesh.Vertices.ToList();
+                            List<IndexTriangle> triList = _newMesh.Triangles == null ? new List<IndexTriangle>() : _newMesh.Triangles.ToList();
 
                             int nv = vertList.Count;
                             vertList.AddRange(fillMesh.Vertices);
@@ -416,7 +417,7 @@ namespace Insight.CreateGeometry
                     _mesh.Vertices = _newMesh.Vertices;
                     _mesh.Triangles = _newMesh.Triangles;
                 }
-                else
+                else if (_newMesh.Vertices != null)
                 {
                     _mesh.MergeWith(_newMesh, false);
                 }
