@@ -101,7 +101,7 @@ namespace Insight.CreateGeometry
             }
 
             // substitute all arcs with 3 tuple vertices with two lines
-            AllLines.ForEach(line =>
+            new List<ICurve>(AllLines).ForEach(line =>
             {
                 if (line is Arc && (line as Arc).Vertices.Length == 3)
                 {
@@ -138,7 +138,7 @@ namespace Insight.CreateGeometry
                         // the same center and radius.
                         if (line is Circle && !(line is Arc))
                         {
-                            _newMesh = Mesh.Sweep(new Arc((line as Circle).Center, (line as Circle).Radius, Math.PI * 2), circle, 0.001, true, meshNatureType.PhongMaterialBackFaceCulling);
+                            _newMesh = Mesh.Sweep(new Arc((line as Circle).Plane, (line as Circle).Center, (line as Circle).Radius, 0, Math.PI * 2), circle, 0.001, true, meshNatureType.PhongMaterialBackFaceCulling);
                         }
                         else
                             _newMesh = Mesh.Sweep(line, circle, 0.001, true, meshNatureType.PhongMaterialBackFaceCulling);
