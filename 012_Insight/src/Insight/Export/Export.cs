@@ -633,7 +633,9 @@ namespace Insight.Export
             string[] items = null;
             foreach (DataRow row in sourceTable.Rows)
             {
-                items = row.ItemArray.Select(o => o.ToString()).ToArray();
+                items = row.ItemArray.Select(o => o.ToString())
+                           .Select(s => s.IndexOfAny(new[] { '"', ',', '\r', '\n' }) != -1 ? "\"" + s.Replace("\"", "\"\"") + "\"" : s)
+                           .ToArray();
                 writer.WriteLine(String.Join(",", items));
             }
 
