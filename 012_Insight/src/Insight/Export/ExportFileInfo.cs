@@ -120,7 +120,7 @@ namespace Insight.Export
             { ExportFileTypes.XML, new ExportFileInfo(ExportFileTypes.XML, ".xml", "XML Document") },
             { ExportFileTypes.D3DPerformanceStandard, new ExportFileInfo(ExportFileTypes.D3DPerformanceStandard, ".d3dps", "Detect3D Performance Standard") },
             { ExportFileTypes.STLA, new ExportFileInfo(ExportFileTypes.STLA, ".stl", "STL File (ASCII)") },
-            { ExportFileTypes.STLB, new ExportFileInfo(ExportFileTypes.STLA, ".stl", "STL File (Binary)") },
+            { ExportFileTypes.STLB, new ExportFileInfo(ExportFileTypes.STLB, ".stl", "STL File (Binary)") },
             { ExportFileTypes.DWG, new ExportFileInfo(ExportFileTypes.DWG, ".dwg", "AutoCAD DWG File") },
             { ExportFileTypes.d3d, new ExportFileInfo(ExportFileTypes.d3d, ".d3d", "Detect3D Project") },
             { ExportFileTypes.ifx, new ExportFileInfo(ExportFileTypes.ifx, ".ifx", "in:Flux Project") },
