@@ -41,7 +41,7 @@ namespace Insight.Geometry
                 readers.Add(new GeometryFileReader(paths[i], true, i == 0, i == totalFiles - 1, i + 1, totalFiles));
                 if (i > 0)
                     readers[i - 1].Next = readers[i];
-                readers[0].Is2D = is2D;
+                readers[i].Is2D = is2D;
             }
             if (xform != null)
             {
