@@ -1259,7 +1259,7 @@ namespace Insight.Geometry
 
 					// After removal Entities is null and the octree is empty; NumTriangles then
 					// reports 0.
-					Octree.Clear();
+					if (Octree != null) Octree.Clear();
 					Entities = null;
 					this.OctreeVisible = false;
 
@@ -1776,7 +1776,8 @@ namespace Insight.Geometry
 
 			PositionLabel();
 
-			RemoveUnusedLayers();
+			if (!InRemoval)
+				RemoveUnusedLayers();
 
 			AppViewModel.InvalidateViewport(false);
 			Project.Current.NotifyGeometryChanged(this, false);
