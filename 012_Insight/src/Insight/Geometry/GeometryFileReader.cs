@@ -304,6 +304,7 @@ namespace Insight.Geometry
                         InsightMesh.ConvertToInsightMesh(importEntities2);
 
                         Entities = importEntities2.Where(e => e != null).Select(e => new LiteEntity(e as InsightMesh)).ToList();
+                        Layers = asyncReader.Layers;
                         units = asyncReader.Units;
                         CreateAndSetLayers();
 
