@@ -180,7 +180,7 @@ namespace Insight.Geometry
 
             Point3D p2 = new Point3D();
 
-            foreach (Geometry geom in geometries)
+            foreach (Geometry geom in geometries.Where((g) => g.Octree != null))
             {
                 p2.X = p1.X + retVal * D.X;
                 p2.Y = p1.Y + retVal * D.Y;
@@ -405,7 +405,8 @@ namespace Insight.Geometry
             // Flush out my entites, layers
             foreach (Geometry g in geometries)
             {
-                g.Octree.Clear();
+                if (g.Octree != null)
+                    g.Octree.Clear();
                 g.Octree = null;
                 g.IsUpToDate = false;
                 AppViewModel.Viewport.RemoveLabel(g.GeometryLabel, false);
