@@ -174,12 +174,14 @@ namespace Insight.Geometry
             }
             this.Layer = layer;
             this.color = layer.Color;
+            this.unfadedAlpha = this.color.A;
         }
 
         public LayerViewModel(Layer layer, Geometry geometry = null) {
             this.Layer = layer;
             this.geometry = geometry;
             this.color = layer.Color;
+            this.unfadedAlpha = this.color.A;
         }
         #endregion
 
