@@ -230,9 +230,10 @@ namespace Insight.Geometry.Readers
             {
                 Entities.ForEach(e => e.ConvertOrientationForDWF());
                 // DWF bounding points are remapped the same way as the entities, (x, y, z) to (x,
-                // z, -y). A point (1, 2, 3) becomes (1, 3, -2).
-                MinBoundingPoint = new Point3D(MinBoundingPoint.X, MinBoundingPoint.Z, -MinBoundingPoint.Y);
-                MaxBoundingPoint = new Point3D(MaxBoundingPoint.X, MaxBoundingPoint.Z, -MaxBoundingPoint.Y);
+                // z, -y), with the Y extremes swapped between the corners. A point (1, 2, 3) becomes (1, 3, -2).
+                Point3D oldMin = MinBoundingPoint;
+                MinBoundingPoint = new Point3D(oldMin.X, oldMin.Z, -MaxBoundingPoint.Y);
+                MaxBoundingPoint = new Point3D(MaxBoundingPoint.X, MaxBoundingPoint.Z, -oldMin.Y);
             }
 
             base.FinalizeEntities();
@@ -539,8 +540,8 @@ namespace Insight.Geometry.Readers
                                         Math.Abs(polyFaceFacet.getVertexAt(2)) - 1));
 
                                     // A fourth index of zero marks a three-sided face. The second
-                                    // triangle is added only when this index is positive.
-                                    if (polyFaceFacet.getVertexAt(3) > 0)
+                                    // triangle is added only when this index is nonzero.
+                                    if (polyFaceFacet.getVertexAt(3) != 0)
                                     {
                                         triangles.Add(new TriangleLite(
                                             Math.Abs(polyFaceFacet.getVertexAt(2)) - 1,
