@@ -809,13 +809,13 @@ namespace Insight.Geometry.Readers
                 { TextHorzMode.kTextCenter, 1 },
                 { TextHorzMode.kTextFit, 0 },
                 { TextHorzMode.kTextLeft, 0},
-                { TextHorzMode.kTextMid, 0 },
+                { TextHorzMode.kTextMid, 1 },
                 { TextHorzMode.kTextRight, 2 }
             };
             // Values are laid out row by row, three horizontal positions per vertical mode, and
             // the cast relies on textAlignment following that order. For example, top and right
-            // give 3*3+2 = 11, and baseline and left give 3. Align, fit and middle all fall into
-            // the left column. A mode missing from either dictionary throws KeyNotFoundException.
+            // give 3*3+2 = 11, and baseline and left give 3. Align and fit fall into the left
+            // column, and middle into the centre one. A mode missing from either dictionary throws KeyNotFoundException.
             return (textAlignment)(vModeDic[vmode] * 3 + hModeDic[hmode]);
         }
 
