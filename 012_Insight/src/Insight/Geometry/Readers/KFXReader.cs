@@ -90,12 +90,16 @@ namespace Insight.Geometry.Readers
                     if (HasData(line))
                     {
                         if (IsColorData(line)) { activeColor = ColorFromData(line); }
-                        else if (IsPartData(line)) { ProcessPartData(line); }
+                        else if (IsPartData(line))
+                        {
+                            if (readingSurfaceData) { ProcessSurfaceChunk(); }
+                            ProcessPartData(line);
+                        }
                         else if (IsBoxData(line))
                         {
                             // Coordinate lines carry no keyword, so a surface only ends when the
-                            // next shape keyword arrives. Each shape branch closes any open
-                            // surface first.
+                            // next shape or part keyword arrives. Each of those branches closes
+                            // any open surface first.
                             if (readingSurfaceData) { ProcessSurfaceChunk(); }
                             ProcessBoxData(line);
                         }
@@ -147,7 +151,7 @@ namespace Insight.Geometry.Readers
 
             if (dim.Length == 3)
             {
-                return dim.All(d => { double v; return double.TryParse(d, out v); });
+                return dim.All(d => { double v; return double.TryParse(d, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v); });
             }
             else
                 return false;
@@ -225,7 +229,7 @@ namespace Insight.Geometry.Readers
         private bool IsSkewCylinderData(string lineData) => lineData.StartsWith("SCYL");
         private bool IsSurfaceData(string lineData) => lineData.StartsWith("PARA");
 
-        private double Parse(string str) => double.Parse(str, NumberStyles.Any);
+        private double Parse(string str) => double.Parse(str, NumberStyles.Any, CultureInfo.InvariantCulture);
 
         private void ProcessBoxData(string lineData)
         {
