@@ -15,8 +15,8 @@ namespace Insight.Geometry.Readers
 {
     /// <summary>
     /// Reads a text model script line by line. Lines after a shape keyword are buffered in
-    /// partData, and that buffer is only turned into geometry when the next shape keyword or the
-    /// end of the file is reached.
+    /// partData, and that buffer is only turned into geometry when the next shape, material or
+    /// object keyword or the end of the file is reached.
     /// </summary>
     internal class MCRReader : IGeometryReader
     {
@@ -110,6 +110,7 @@ namespace Insight.Geometry.Readers
                         }
                         else if (IsMaterialData(line))
                         {
+                            ProcessData();
                             partData.Add(line);
                             currentPartType = PartType.Material;
                         }
@@ -152,8 +153,8 @@ namespace Insight.Geometry.Readers
                 {
                     this.ProcessData();
                 }
-                // Runs once per Read, so every buffered entity goes onto whichever layer is active
-                // at the end of the file.
+                // Entities of the last object go onto whichever layer is active at the end of the
+                // file.
                 AddToEntities();
             }
             Result = true;
@@ -204,7 +205,7 @@ namespace Insight.Geometry.Readers
             string[] data = lineData.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             string materialName = data[2].Trim(new char[] { '"' });
 
-            Layer l = materialLayers.First(x => x.Name == materialName);
+            Layer l = materialLayers.FirstOrDefault(x => x.Name == materialName);
             if(l != null)
             {
                 this.activeLayer.Color = l.Color;
@@ -267,6 +268,8 @@ namespace Insight.Geometry.Readers
         /// </summary>
         private void ProcessPartData(string lineData)
         {
+            ProcessData();
+            AddToEntities();
             string[] data = lineData.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             string partName = data[3].Trim(new char[] { '"' });
             this.activeLayer = new Layer(partName);
@@ -365,11 +368,11 @@ namespace Insight.Geometry.Readers
         }
 
         /// <summary>
-        /// Uses NumberStyles.Any with the current thread culture.
+        /// Uses NumberStyles.Any with the invariant culture.
         /// </summary>
         private double Parse(string str)
         {
-            return double.Parse(str, NumberStyles.Any);
+            return double.Parse(str, NumberStyles.Any, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
