@@ -4,6 +4,7 @@ using devDept.Eyeshot;
 using devDept.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 
@@ -117,7 +118,7 @@ namespace Insight.Geometry.Readers
                                     // Buffered faces must be flushed before currentGroup changes,
                                     // so they keep the settings that were in force when they were
                                     // read.
-                                    if (readingFaces)
+                                    if (faceData.Count > 0)
                                     {
                                         ProcessFaceChunk();
                                     }
@@ -128,7 +129,7 @@ namespace Insight.Geometry.Readers
                                     // Buffered faces are flushed before currentMaterial changes,
                                     // so they get the material that came before them, not this
                                     // one.
-                                    if (readingFaces)
+                                    if (faceData.Count > 0)
                                     {
                                         ProcessFaceChunk();
                                     }
@@ -157,9 +158,12 @@ namespace Insight.Geometry.Readers
         private void ProcessData()
         {
             // Check if there is any unprocessed data
-            if (vertexData.Count > 0 && faceData.Count > 0)
+            if (vertexData.Count > 0)
             {
                 ProcessVertexChunk();
+            }
+            if (faceData.Count > 0)
+            {
                 ProcessFaceChunk();
             }
             vertexData = new List<string>();
@@ -309,10 +313,10 @@ namespace Insight.Geometry.Readers
             {
                 splitLine = vertexData[i].Split(nullChar, StringSplitOptions.RemoveEmptyEntries);
                 // Only "v" lines become vertices. They need at least x, y and z; any further
-                // tokens are ignored. double.Parse uses the current culture's number format.
+                // tokens are ignored. double.Parse uses the invariant culture's number format.
                 if (splitLine.Length > 0 && splitLine[0] == "v")
                 {
-                    newVertices.Add(new Point3DLite(double.Parse(splitLine[1]), double.Parse(splitLine[2]), double.Parse(splitLine[3])));
+                    newVertices.Add(new Point3DLite(double.Parse(splitLine[1], CultureInfo.InvariantCulture), double.Parse(splitLine[2], CultureInfo.InvariantCulture), double.Parse(splitLine[3], CultureInfo.InvariantCulture)));
                 }
             }
             allVertices.AddRange(newVertices);
@@ -571,7 +575,7 @@ namespace Insight.Geometry.Readers
                         else if (split[0] == "d") // Dissolve
                         {
                             // Example: "d 0.5" gives 128.
-                            alpha = (int)Math.Round(double.Parse(split[1]) * 255);
+                            alpha = (int)Math.Round(double.Parse(split[1], CultureInfo.InvariantCulture) * 255);
                         }
                         else if (split[0] == "Kd") // Diffuse reflectivity
                         {
@@ -579,9 +583,9 @@ namespace Insight.Geometry.Readers
                             // outside 0–255, and FromArgb throws, which ends in the random-colour
                             // fallback.
                             diffuseColor = System.Drawing.Color.FromArgb(alpha,
-                                                                         (int)Math.Round(double.Parse(split[1]) * 255),
-                                                                         (int)Math.Round(double.Parse(split[2]) * 255),
-                                                                         (int)Math.Round(double.Parse(split[3]) * 255));
+                                                                         (int)Math.Round(double.Parse(split[1], CultureInfo.InvariantCulture) * 255),
+                                                                         (int)Math.Round(double.Parse(split[2], CultureInfo.InvariantCulture) * 255),
+                                                                         (int)Math.Round(double.Parse(split[3], CultureInfo.InvariantCulture) * 255));
                             // Only the first Kd of a material name is kept.
                             if (!string.IsNullOrEmpty(mtlName) && !materialColors.ContainsKey(mtlName))
                             {
