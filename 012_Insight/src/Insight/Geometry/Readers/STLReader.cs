@@ -173,6 +173,19 @@ namespace Insight.Geometry.Readers
 
         private bool FileIsAscii()
         {
+            long fileLength = new FileInfo(this.Path).Length;
+            if (fileLength >= 84)
+            {
+                using (BinaryReader br = new BinaryReader(File.Open(this.Path, FileMode.Open, FileAccess.Read, FileShare.Read)))
+                {
+                    br.ReadBytes(80);
+                    uint triCount = br.ReadUInt32();
+                    if (84L + 50L * triCount == fileLength)
+                    {
+                        return false;
+                    }
+                }
+            }
             return File.ReadLines(this.Path).First().StartsWith("solid");
         }
     }
