@@ -185,12 +185,12 @@ namespace Insight.Geometry.Readers
         protected Transformation ConvertTransformation(OdGeMatrix3d transformation)
         {
             double[,] matrixElements = new double[4, 4];
-            for (int j = 0; j < 3; j++)
+            for (int j = 0; j < 4; j++)
             {
                 for (int k = 0; k < 3; k++)
                 {
-                    // Only the upper-left 3×3 block is copied, without transposing. The
-                    // translation entries stay zero.
+                    // The upper three rows, including the translation column, are copied
+                    // without transposing.
                     matrixElements[k, j] = transformation.GetItem(k, j);
                 }
             }
