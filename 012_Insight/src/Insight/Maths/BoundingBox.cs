@@ -477,7 +477,7 @@ namespace Insight.Maths {
             if (Utilities.ArePointsCoplanar(points, 1e-6)) {
                 O = points[0];
 
-                var O2 = points[1];
+                var O2 = points.FirstOrDefault(p => Vector3D.Subtract(p, O).Length > 0) ?? points[1];
                 bool hasNormal = false;
                 Vector3D prvf1 = null;
                 Vector3D f0 = Vector3D.Subtract(O2, O);
