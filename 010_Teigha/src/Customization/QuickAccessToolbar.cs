@@ -284,6 +284,7 @@ namespace Teigha.Customization
     public class QuickAccessToolbarStandardItem : RibbonControlBase
     {
         public QuickAccessToolbarStandardItem(CustomizationElement parent)
+            : base(parent)
         {
         }
 
