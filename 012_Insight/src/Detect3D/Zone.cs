@@ -1208,7 +1208,7 @@ namespace Detect3D
             {
                 AppViewModel.Viewport.AddRemoveEntities(InternalIsovolume, Layer, true, autoInvalidate);
             }
-            LabelVisible = Visible && labelVisible;
+            LabelVisible = labelVisible;
         }
 
         internal void RemoveEntities(bool autoInvalidate = true)

@@ -1297,7 +1297,7 @@ namespace Detect3D.FireMapping
                     AppViewModel.Viewport.AddRemoveEntities(declinationCompassEntities, Layer, true, autoInvalidate);
                 }
             }
-            this.LabelVisible = Visible && labelVisible;
+            this.LabelVisible = labelVisible;
         }
 
         protected override void RemoveEntities(bool autoInvalidate = true)
