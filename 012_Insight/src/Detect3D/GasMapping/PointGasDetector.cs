@@ -556,7 +556,7 @@ namespace Detect3D.GasMapping
 		{
 			foreach (var d in Detect3D.Project.Current.GasProject.PointGasDetectors)
 			{
-				if (!d.Equals(this))
+				if (!d.Equals(this) && d.GasDetectorType == GasDetectorType)
 				{
 					// Each other detector gets a new GasConcentration built from this one's,
 					// rather than this detector's instance.
