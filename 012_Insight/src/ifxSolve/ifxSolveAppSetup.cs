@@ -129,11 +129,29 @@ public class ifxSolveAppSetup : InsightAppSetup, INotifyPropertyChanged
         {
             savingWorker = new BackgroundWorker();
             savingWorker.DoWork += savingWorker_DoWork;
+            savingWorker.RunWorkerCompleted += savingWorker_RunWorkerCompleted;
         }
 
         // No save is started during startup mode or before both singletons exist.
         if (InsightAppSetup.Singleton != null && Singleton != null && !Singleton.InStartupMode)
-            savingWorker.RunWorkerAsync();
+        {
+            if (savingWorker.IsBusy)
+                savePending = true;
+            else
+                savingWorker.RunWorkerAsync();
+        }
+    }
+
+    [NonSerialized]
+    bool savePending;
+
+    private void savingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+    {
+        if (savePending)
+        {
+            savePending = false;
+            Save();
+        }
     }
 
     private void savingWorker_DoWork(object sender, DoWorkEventArgs e)
