@@ -115,7 +115,7 @@ namespace InFlux.UserInterface
                 // to the same analysis instance as the previous isosurface.
                 RiskIsosurface = lastIsosurface.DeepClone();
                 RiskIsosurface.HookUpEvents();
-                RiskIsosurface.Analysis = lastIsosurface.Analysis;
+                RiskIsosurface.Analysis = lastIsosurface.Analysis ?? (Project.Current.RiskAnalyses.Count > 0 ? Project.Current.RiskAnalyses[0] : null);
             }
             else
             {
