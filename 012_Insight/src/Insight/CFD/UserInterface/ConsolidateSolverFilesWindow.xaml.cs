@@ -88,6 +88,7 @@ namespace Insight.CFD.UserInterface
             // work is deferred to QueueStopped, with this window left open until then.
             if (CFDProject.CurrentCFDProject.Scheduler.InProgress == true)
             {
+                CFDProject.CurrentCFDProject.Scheduler.QueueStopped -= CreateSolverFiles_QueueStopped;
                 CFDProject.CurrentCFDProject.Scheduler.QueueStopped += CreateSolverFiles_QueueStopped;
                 CFDProject.CurrentCFDProject.StopSimulations();
                 InsightApp.Current.NewNotificationWindow("Simulation Control", "Stopping simulations...", null, false, true);
