@@ -278,12 +278,14 @@ namespace Insight.CFD.UserInterface
             // LineMoved is static and keeps this control referenced until UnsubscribeEvents
             // removes the handler.
             MonitorLine.LineMoved += MonitorLine_LineMoved;
-            CFDProject.CurrentCFDProject.SiteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
+            subscribedProject = CFDProject.CurrentCFDProject;
+            subscribedProject.SiteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
         }
         /// <summary>
         /// While true, GenerateData returns without doing anything.
         /// </summary>
         private bool Hold = false; // Use to suppress data generation when complex states are updating
+        private CFDProject subscribedProject;
 
         /// <summary>
         /// This function goes through all of the monitor lines in the input file and picks out the types
@@ -382,6 +384,12 @@ namespace Insight.CFD.UserInterface
         /// </summary>
         private void Current_ProjectChanged(object sender, EventArgs e)
         {
+            if (subscribedProject != null)
+            {
+                subscribedProject.SiteConditions.SolarRadiationChanged -= SiteConditions_SolarRadiationChanged;
+            }
+            subscribedProject = CFDProject.CurrentCFDProject;
+            subscribedProject.SiteConditions.SolarRadiationChanged += SiteConditions_SolarRadiationChanged;
             if (SelectAllLines)
                 listBoxMonitorLines.SelectAll();
             GenerateData();
@@ -497,7 +505,10 @@ namespace Insight.CFD.UserInterface
         internal void UnsubscribeEvents()
         {
             MonitorLine.LineMoved -= MonitorLine_LineMoved;
-            CFDProject.CurrentCFDProject.SiteConditions.SolarRadiationChanged -= SiteConditions_SolarRadiationChanged;
+            if (subscribedProject != null)
+            {
+                subscribedProject.SiteConditions.SolarRadiationChanged -= SiteConditions_SolarRadiationChanged;
+            }
             InFlux.ViewModels.AppViewModel.Current.ProjectChanged -= Current_ProjectChanged;
         }
         #endregion

@@ -47,6 +47,7 @@ namespace Insight.CFD.UserInterface
     /// state without recomputing.
     /// </summary>
     bool Hold = false;
+    CFDProject subscribedProject;
 
     public bool SelectAllPoints
     {
@@ -227,7 +228,8 @@ namespace Insight.CFD.UserInterface
       // control reachable until then.
       AppViewModel.Current.ProjectChanged += Current_ProjectChanged;
       Insight.CFD.PostProcessing.MonitorPoint.PointMoved += this.MonitorPoint_PointMoved;
-      CFDProject.CurrentCFDProject.SiteConditions.SolarRadiationChanged += this.SiteConditions_SolarRadiationChanged;
+      this.subscribedProject = CFDProject.CurrentCFDProject;
+      this.subscribedProject.SiteConditions.SolarRadiationChanged += this.SiteConditions_SolarRadiationChanged;
     }
 
     private void GetUniquePostVariables()
@@ -271,6 +273,10 @@ namespace Insight.CFD.UserInterface
 
     private void Current_ProjectChanged(object sender, EventArgs e)
     {
+      if (this.subscribedProject != null)
+        this.subscribedProject.SiteConditions.SolarRadiationChanged -= this.SiteConditions_SolarRadiationChanged;
+      this.subscribedProject = CFDProject.CurrentCFDProject;
+      this.subscribedProject.SiteConditions.SolarRadiationChanged += this.SiteConditions_SolarRadiationChanged;
       if (SelectAllPoints)
       {
         this.listBoxMonitorPoints.SelectAll();
@@ -391,7 +397,8 @@ namespace Insight.CFD.UserInterface
     internal void UnsubscribeEvents()
     {
       AppViewModel.Current.ProjectChanged -= this.Current_ProjectChanged;
-      CFDProject.CurrentCFDProject.SiteConditions.SolarRadiationChanged -= this.SiteConditions_SolarRadiationChanged;
+      if (this.subscribedProject != null)
+        this.subscribedProject.SiteConditions.SolarRadiationChanged -= this.SiteConditions_SolarRadiationChanged;
       Insight.CFD.PostProcessing.MonitorPoint.PointMoved -= this.MonitorPoint_PointMoved;
     }
   }
