@@ -94,7 +94,7 @@ namespace Insight.CFD.UserInterface
                 CellTemplate = (DataTemplate)Resources["SimulationWrapperTemplate"]
             };
             // The label column always sits at index 0. Monitor point columns therefore bind one
-            // slot further on, and DisplayIndex - 1 maps a column back to SelectedMonitorPoints.
+            // slot further on, and column index - 1 maps a column back to SelectedMonitorPoints.
             dataGrid.Columns.Add(rowLabelColumn);
 
             var mpList = dataHeader.SelectedMonitorPoints;
@@ -335,7 +335,7 @@ namespace Insight.CFD.UserInterface
         private void ExportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Any result that is not an Exception, null included, counts as success.
-            var ex = e.Result as Exception;
+            var ex = e.Error ?? (e.Result as Exception);
 
             InsightApp.Current.NotificationWindow.HideWindowNowUnsafe();
 
@@ -364,11 +364,11 @@ namespace Insight.CFD.UserInterface
             var cell = dataGrid.CurrentCell;
             if (cell.Column != null)
             {
-                // Display index 0 is the simulation name column. Any later column maps to
-                // SelectedMonitorPoints[DisplayIndex - 1].
-                if (dataGrid.CurrentCell.Column.DisplayIndex > 0)
+                // Column 0 is the simulation name column. Any later column maps to
+                // SelectedMonitorPoints[column index - 1].
+                if (dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column) > 0)
                 {
-                    CurrentMonitorPoint = dataHeader.SelectedMonitorPoints[dataGrid.CurrentCell.Column.DisplayIndex - 1];
+                    CurrentMonitorPoint = dataHeader.SelectedMonitorPoints[dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column) - 1];
                 }
                 else
                 {
@@ -380,11 +380,11 @@ namespace Insight.CFD.UserInterface
                 CurrentMonitorPoint = null;
             }
 
-            // IndexOf returns -1 for an item not in the grid. Otherwise the row index matches
-            // ReportingSimulations because rows were built in that order.
+            // IndexOf returns -1 for an item not in the grid. Otherwise slot 0 of the row holds
+            // its simulation, so sorting the grid does not matter.
             if (dataHeader.HasReportingSimulations && dataGrid.CurrentItem != null && dataGrid.Items.IndexOf(dataGrid.CurrentItem) >= 0)
             {
-                CurrentWrapper = dataHeader.ReportingSimulations[dataGrid.Items.IndexOf(dataGrid.CurrentItem)];
+                CurrentWrapper = (dataGrid.CurrentItem as object[])?[0] as CFDSimulationWrapper;
             }
             else
             {
@@ -450,9 +450,9 @@ namespace Insight.CFD.UserInterface
                 }
 
                 currentRow = item.Item;
-                // DisplayIndex indexes the row array directly. Index 0 is the simulation wrapper,
-                // copied via ToString.
-                var cellValue = (item.Item as object[])[item.Column.DisplayIndex].ToString();
+                // The column index indexes the row array directly. Index 0 is the simulation
+                // wrapper, copied via ToString.
+                var cellValue = (item.Item as object[])[dataGrid.Columns.IndexOf(item.Column)].ToString();
                 double inum;
                 // Numeric text is appended as a double, so "1.235E+05" is copied as 123500,
                 // already rounded to four digits. Text such as "-" is copied as is.

@@ -259,9 +259,9 @@ namespace Insight.CFD.UserInterface
         {
             if (dataHeader.HasReportingSimulations && dataGrid.CurrentItem != null && dataGrid.Items.IndexOf(dataGrid.CurrentItem) >= 0)
             {
-                // The row index maps directly into ReportingSimulations. IndexOf returns -1 for an
-                // item not in the list.
-                CurrentWrapper = dataHeader.ReportingSimulations[dataGrid.Items.IndexOf(dataGrid.CurrentItem)];
+                // Slot 0 of the row holds its simulation, so sorting the grid does not matter.
+                // IndexOf returns -1 for an item not in the list.
+                CurrentWrapper = (dataGrid.CurrentItem as object[])?[0] as CFDSimulationWrapper;
             }
             else
             {
