@@ -158,7 +158,7 @@ namespace Insight.CFD
                 var solver = new GaussSeidel(Simulation);
                 // Values are zeroed so Gauss-Seidel starts afresh instead of from the SIP result.
                 this.SetSolverValues();
-                solver.Solve(null);
+                solver.Solve(this);
             }
         }
 
