@@ -528,6 +528,7 @@ namespace Insight.CreateGeometry
 
             // Each activation starts with snapping on, whatever G last left it at.
             SnapToGrid = true;
+            pickSuspended = false;
             AppViewModel.Viewport.SetPickHighlight(false);
             AppViewModel.Viewport.CreateSolidTool = this;
             AppViewModel.Viewport.PickTool = this;
