@@ -31,15 +31,15 @@ namespace Insight.Maths
         {
             get
             {
-                // Caches the converted value so the setter can skip a write that matches the last
-                // value read or written.
+                // Caches the converted value; the setter compares against a fresh conversion, so
+                // a Value set since the last read is not mistaken for the new display value.
                 displayValue = Units.ConvertFromStandard(Value, Unit);
                 return displayValue;
             }
 
             set
             {
-                if (displayValue == value)
+                if (DisplayValue == value)
                 {
                     return;
                 }
