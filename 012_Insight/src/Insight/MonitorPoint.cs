@@ -389,7 +389,7 @@ namespace Insight.CFD.PostProcessing
             clone.CompleteDeserialization();
 
             CFDProject.CurrentCFDProject.MonitorPoints.Add(clone);
-            this.AddToDb();
+            clone.AddToDb();
             NotifyPropertyChanged.Raise(PropertyChanged, InFlux.Project.Current, "MonitorPoints");
 
             return clone;
