@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
+using devDept.Geometry;
 using Insight.Geometry;
+using Insight.Geometry.Readers;
 using Teigha.Core;
 using Xunit;
 
@@ -26,6 +29,20 @@ namespace Insight.Tests
             Assert.Contains("Activation refused", error.Message);
             Assert.False(reader.Result);
             Assert.False(TeighaServices.IsInitialized);
+        }
+
+        [Fact]
+        public void BlockTransformation_KeepsItsTranslation()
+        {
+            // A block placed at (10, 20, 30), unrotated.
+            var placement = new OdGeMatrix3d().setCoordSystem(new OdGePoint3d(10, 20, 30), new OdGeVector3d(1, 0, 0), new OdGeVector3d(0, 1, 0), new OdGeVector3d(0, 0, 1));
+            var reader = FormatterServices.GetUninitializedObject(typeof(AutoCADReader));
+
+            var xform = (Transformation)typeof(TeighaReader).GetMethod("ConvertTransformation", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reader, new object[] { placement });
+
+            var corner = new Point3D(1, 2, 3);
+            corner.TransformBy(xform);
+            Assert.Equal(new[] { 11.0, 22.0, 33.0 }, new[] { corner.X, corner.Y, corner.Z });
         }
     }
 }

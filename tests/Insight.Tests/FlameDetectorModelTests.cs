@@ -29,5 +29,18 @@ namespace Insight.Tests
             // more range than the straight one.
             Assert.Equal(halfWayRange, model.CalcFOVRadius(0, Deg(35)), 6);
         }
+
+        [Fact]
+        public void FovRadius_OfARotatedFieldWithNoRangeAtTheEdge_BlendsDownToZero()
+        {
+            // 20 m range, nothing left at the edge; a rotated field, seen sideways (azimuth 0):
+            // full up to 20°, nothing past 40°.
+            var model = new FlameDetectorModel("M", "Rotated", "", 20, 0, Deg(30), Deg(30), Deg(40), Deg(15), Deg(15), Deg(20),
+                1, LengthUnit.meters, EdgeBlendingType.Blend, false, 0, 0);
+            Assert.Equal(FOVType.Rotated, model.FOVType);
+
+            // Half way through the blend, half the range.
+            Assert.Equal(10, model.CalcFOVRadius(0, Deg(30)), 9);
+        }
     }
 }

@@ -38,5 +38,30 @@ namespace Insight.Tests
                 Project.Current = project;
             }
         }
+
+        [Fact]
+        public void ReversedInflow_KeepsItsNewDirection_WhenAnAngleIsSet()
+        {
+            var setup = InsightAppSetup.Singleton;
+            var project = Project.Current;
+            try
+            {
+                InsightAppSetup.Singleton = new InsightAppSetup();
+                var cfd = new InFlux.Project();
+                Project.Current = cfd;
+                cfd.ProjectSettings = new CFDProjectOptions();
+                var hole = new CircularInflow(new LengthPoint3D(0, 0, 0), new Vector3D(1, 0, 0), new LengthPoint(0.1));
+
+                hole.Reverse();
+                hole.Elevation = 0;
+
+                Assert.Equal(-1, hole.Normal.X, 9);
+            }
+            finally
+            {
+                InsightAppSetup.Singleton = setup;
+                Project.Current = project;
+            }
+        }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.Drawing;
+using System.IO;
 using Insight.CFD;
 using Insight.UserInterface;
 using Xunit;
@@ -8,7 +10,8 @@ namespace Insight.Tests
 {
     /// <summary>
     /// The embedded resources as the program reads them: every colour map of the legend
-    /// palettes, the fluid database that start-up loads, and the cover sheet of an export.
+    /// palettes, the fluid database that start-up loads, and the cover sheet of an export; and a
+    /// table exported as CSV.
     /// </summary>
     public class ResourcesTests
     {
@@ -59,6 +62,20 @@ namespace Insight.Tests
                 InsightAppSetup.Singleton = setup;
                 Project.Current = project;
             }
+        }
+
+        [Fact]
+        public void CsvExport_KeepsATextValueWithACommaInItsColumn()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Detector");
+            table.Columns.Add("Coverage");
+            table.Rows.Add("Det 1, North", "0.75");
+            var csv = new StringWriter();
+
+            Insight.Export.Export.ExportDataTableToCSV(table, csv, true);
+
+            Assert.Equal("Detector,Coverage" + csv.NewLine + "\"Det 1, North\",0.75" + csv.NewLine, csv.ToString());
         }
     }
 }

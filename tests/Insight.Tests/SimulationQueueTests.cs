@@ -61,5 +61,27 @@ namespace Insight.Tests
                 Project.Current = project;
             }
         }
+
+        [Fact]
+        public void OverriddenQueue_KeepsAutoContinueOn()
+        {
+            var project = Project.Current;
+            var scheduler = new SimulationScheduler();
+            try
+            {
+                Project.Current = new InFlux.Project();
+                scheduler.AutoContinue = true;
+
+                scheduler.OverrideQueue(new List<CFDSimulationWrapper> { Wind("A", SimulationStatus.None), Wind("B", SimulationStatus.None) });
+
+                Assert.Equal(new[] { "A", "B" }, scheduler.AllWork.Select(sw => sw.Wrapper.SimulationName));
+                Assert.True(scheduler.AutoContinue);
+            }
+            finally
+            {
+                scheduler.StopTimer();
+                Project.Current = project;
+            }
+        }
     }
 }

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Insight.CFD;
+using Insight.Common;
 using Xunit;
 
 namespace Insight.Tests
@@ -30,6 +32,35 @@ namespace Insight.Tests
 
             Assert.True(sim.Status.HasFlag(SimulationStatus.Complete));
             Assert.False(sim.Status.HasFlag(SimulationStatus.Incomplete));
+        }
+
+        [Fact]
+        public void StepsNotYetSaved_StayUnsaved_WhenTheProjectFileCannotBeWritten()
+        {
+            var project = Project.Current;
+            try
+            {
+                Project.Current = new InFlux.Project();
+                // The project file's folder is gone (a removed drive, say), so no write succeeds.
+                var wrapper = (WindSimulation)FormatterServices.GetUninitializedObject(typeof(WindSimulation));
+                wrapper.ArchivePath = Path.Combine(Path.GetTempPath(), "no such folder", "run.ifx");
+                var step = new SimulationRecord { TimeStep = 1, Time = 0.5f };
+                var sim = new CFDSimulation(wrapper)
+                {
+                    SavedTimeData = new Dictionary<SimulationRecord, string>(),
+                    UnsavedTransientData = new Dictionary<SimulationRecord, byte[]> { { step, Utilities.ObjectToByteArray("step data", true) } }
+                };
+
+                sim.SaveUnsavedTransientData();
+
+                Assert.Empty(sim.SavedTimeData);
+                Assert.NotNull(sim.UnsavedTransientData);
+                Assert.True(sim.UnsavedTransientData.ContainsKey(step));
+            }
+            finally
+            {
+                Project.Current = project;
+            }
         }
     }
 }

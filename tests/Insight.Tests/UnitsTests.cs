@@ -22,5 +22,18 @@ namespace Insight.Tests
             Assert.Equal(1.5, Units.ConvertFromStandard(Units.ConvertToStandard(1.5, LengthUnit.feet), LengthUnit.feet), 12);
             Assert.Equal(3600, Units.ConvertFromStandard(1, MassFlowRateUnit.kghr), 9);
         }
+
+        [Fact]
+        public void DisplayValueSetToZero_OnANewQuantity_ClearsItsValue()
+        {
+            var fraction = new VolumeFraction(0.5f);
+            var length = new Insight.Maths.LengthPoint(2.0, LengthUnit.meters);
+
+            fraction.DisplayValue = 0;
+            length.DisplayValue = 0;
+
+            Assert.Equal(0, fraction.Value);
+            Assert.Equal(0, length.Value);
+        }
     }
 }

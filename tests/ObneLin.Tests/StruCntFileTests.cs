@@ -163,7 +163,9 @@ public class StruCntFileTests
             // 1.1 end bolt grid: two column spacing lines, only the first one kept
             "END_BOLTGRID_BEAM_LEFT\n1.1\nA325\n0.75\n4\n2\n5.75\n5.5\n0\n0.8125\n3\n3.5\n1.5\n1.25\n2\n*\n" +
             // 1.5 plate clearance: grade and thickness instead of a plate block
-            "PLATECLR_BEAMLEFTWEB\n1.5\n4\n1\n1\na36\n0.5\n*\n"));
+            "PLATECLR_BEAMLEFTWEB\n1.5\n4\n1\n1\na36\n0.5\n*\n" +
+            // 1.0 doubler plate in the 1.1 layout without the grade line, its thickness a whole number
+            "DOUBLER_PLATE_WEB\n1.0\n0\n1\n0\n1\n12\n6\n6\n8\n1\nE70\n0.25\nE70\n0.3125\n1\n3\n*\n"));
 
         StruCntBoltgridBmLeftWebRec grid = file.BoltgridBmLeftWeb;
         Assert.Equal("null", grid.Bolt.Designation);
@@ -173,5 +175,9 @@ public class StruCntFileTests
         Assert.Equal("A36", file.PlateClrBeamLeftWeb.Plate.Grade);
         Assert.Equal(0.5, file.PlateClrBeamLeftWeb.Plate.Thickness);
         Assert.True(file.PlateClrBeamLeftWeb.Present);
+        StruCntDoublerPlateRec doubler = file.DoublerPlateStiffenerAISC(DOUBLER_PLATE_CATEGORY.LeftRight);
+        Assert.Equal(new[] { 8.0, 1.0, 0.25, 0.3125 }, new[] { doubler.Width, doubler.Thickness, doubler.LegSizeW, doubler.LegSizeF });
+        Assert.Equal("E70", doubler.SpecW);
+        Assert.Equal(new[] { WELD_TYPE.FILLET, WELD_TYPE.FILLET_BOT }, new[] { doubler.WeldTypeW, doubler.WeldTypeF });
     }
 }

@@ -188,5 +188,81 @@ namespace PilotIcePlugin.Tests
                 Assert.Equal("second", System.Text.Encoding.UTF8.GetString(((InMemoryHost.HostFile)updated.Files.Single()).Body));
             }
         }
+
+        /// <summary>The document the export names was deleted in the host since: it is created again in its section.</summary>
+        [Fact]
+        public void Export_creates_the_document_again_when_the_one_it_names_was_deleted()
+        {
+            using (var t = new TestHost(TestHost.SettingValues))
+            {
+                var deleted = t.Repository.Add(t.SectionObject, t.Document, "deleted");
+                deleted.State = Ascon.Pilot.SDK.ObjectState.InRecycleBin;
+                var document = new PluginDocument { Section = "Architecture", FilePath = Path.Combine(t.Storage, "tmp1.xps"), ProductID = deleted.Id.ToString("N") };
+                PluginTreeBuilder.FillDocument("Обозначение документа", "12-01-АР", document);
+                File.WriteAllText(document.FilePath, "first");
+                Exception error = new Exception("not exported");
+                new CommandSaveDocumentInPlugin(new PilotIcePluginCreateParam { repository = t.Repository, modifier = t.Host.Modifier, projectGuid = t.ProjectObject.Id },
+                    new PluginDocumentTreeNode { DBItem = document }, (e, n) => error = e);
+                Assert.Null(error);
+                var created = t.Repository.GetChildren(t.SectionObject.Id).Single(d => d != deleted);
+                Assert.Equal(created.Id.ToString("N"), document.ProductID);
+                Assert.Equal("12-01-АР", created.Attributes["code"]);
+            }
+        }
+
+        /// <summary>
+        /// With the host answering reads later, as the real one does, a document in a section is
+        /// reported found once, and not first as missing.
+        /// </summary>
+        [Fact]
+        public void Find_reports_a_document_in_a_section_once_when_reads_answer_later()
+        {
+            using (var t = new TestHost(TestHost.SettingValues))
+            {
+                t.Repository.Add(t.SectionObject, t.Document, null, new Dictionary<string, object> { { "name", "План 1 этажа" }, { "code", "12-01-АР" } });
+                var later = new LaterRepository(t.Repository);
+                var reports = new List<string>();
+                new CommandFindDocument(new PilotIcePluginCreateParam { repository = later, projectGuid = t.ProjectObject.Id }, "document", "12-01-АР",
+                    (d, fields) => reports.Add(fields == null ? "not found" : fields["Наименование документа"]));
+                later.Answer();
+                Assert.Equal(new[] { "План 1 этажа" }, reports);
+            }
+        }
+
+        /// <summary>The host's repository, each read answered only when Answer runs.</summary>
+        class LaterRepository : Ascon.Pilot.SDK.IObjectsRepository, IObservable<Ascon.Pilot.SDK.IDataObject>, IDisposable
+        {
+            readonly InMemoryHost.Repository repository;
+            readonly Queue<Action> reads = new Queue<Action>();
+            IObservable<Ascon.Pilot.SDK.IDataObject> subscribed;
+
+            public LaterRepository(InMemoryHost.Repository repository) { this.repository = repository; }
+            public Ascon.Pilot.SDK.IType GetType(string name) { return repository.GetType(name); }
+            public Ascon.Pilot.SDK.IType GetType(int id) { return repository.GetType(id); }
+            public IEnumerable<Ascon.Pilot.SDK.IType> GetTypes() { return repository.GetTypes(); }
+            public string GetStoragePath(Guid id) { return repository.GetStoragePath(id); }
+            public IEnumerable<Ascon.Pilot.SDK.IStorageDataObject> GetStorageObjects(IEnumerable<string> paths) { return repository.GetStorageObjects(paths); }
+
+            public IObservable<Ascon.Pilot.SDK.IDataObject> SubscribeObjects(IEnumerable<Guid> ids)
+            {
+                subscribed = repository.SubscribeObjects(ids);
+                return this;
+            }
+
+            public IDisposable Subscribe(IObserver<Ascon.Pilot.SDK.IDataObject> observer)
+            {
+                var read = subscribed;
+                reads.Enqueue(() => read.Subscribe(observer));
+                return this;
+            }
+
+            public void Dispose() { }
+
+            public void Answer()
+            {
+                while (reads.Count > 0)
+                    reads.Dequeue()();
+            }
+        }
     }
 }

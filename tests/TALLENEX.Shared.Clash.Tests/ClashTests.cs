@@ -60,5 +60,12 @@ namespace TALLENEX.Shared.Clash.Tests
             Assert.False(ClashEngine.CheckQuickClash(a, near, null, null, 0, 0));
             Assert.True(ClashEngine.CheckQuickClash(a, near, null, null, 1.5, 1.5));
         }
+    
+        [Fact]
+        public void EmptySolidsDoNotClash()
+        {
+            Vector3 point;
+            Assert.False(ClashEngine.CheckClash(new BrepSolid(), new BrepSolid(), false, out point));
+        }
     }
 }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using TALLENEX.Shared.Geometry;
 using TALLENEX.Shared.SolidModel;
 using Xunit;
@@ -105,6 +108,70 @@ namespace TALLENEX.Shared.SolidModel.Tests
                 Assert.Equal(0.0, Distance.PointToSurface(edge.Curve.EvaluatePosition(1.0), cone), 9);
                 Assert.Equal(0.0, Distance.PointToSurface(edge.StartVertex.Position, cone), 9);
             }
+        }
+
+        /// <summary>
+        /// A slot along Y has flat sides whose normal lies across the cylinder's reference
+        /// direction: their tangent lines must still be found, so the offset succeeds.
+        /// </summary>
+        [Fact]
+        public void OffsetSlotAlongY()
+        {
+            BrepSolid box = JobTests.Box(10);
+            var slot = new Drill.Hole('O', new Vector3(0, 0, 10), Vector3.ZAxis, 1) { SlotVector = new Vector3(0, 4, 0) };
+            Assert.True(Drill.DrillHole(box, slot, new Drill.Hole('O', Vector3.Zero, Vector3.ZAxis, 1)));
+            Assert.True(Offset.Expand(box, 0.5));
+            Assert.Contains(box.VertexList, v => (v.Position - new Vector3(0.5, 2, 10.5)).Length() < 1e-9);
+        }
+
+        /// <summary>An arc in a plane through a cylinder's axis, wider than the cylinder, crosses it.</summary>
+        [Fact]
+        public void ArcThroughCylinderAxisCrossesIt()
+        {
+            Vector3[] points = Intersect.ArcCone(new Arc(Vector3.Zero, Vector3.XAxis, 12), new Cone(Vector3.Zero, Vector3.ZAxis, 10, -90));
+            Assert.NotNull(points);
+            Assert.Equal(4, points.Length);
+            Assert.All(points, p => Assert.Equal(10, Math.Sqrt(p.X * p.X + p.Y * p.Y), 2));
+        }
+
+        [Fact]
+        public void SatNumbersIgnoreTheCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            string file = Path.GetTempFileName();
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                new AcisExport().Export(JobTests.Box(10.5), file);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Contains("point $-1 -5.25 -5.25 0 #", File.ReadAllLines(file));
+            File.Delete(file);
+        }
+
+        /// <summary>
+        /// A Moebius band cannot be oriented, also when its faces are listed so that the clash in
+        /// winding is only met in a later pass: its faces then keep their own edges.
+        /// </summary>
+        [Fact]
+        public void MoebiusBandIsNotOriented()
+        {
+            var vertices = new List<Vector3>();
+            for (int i = 0; i < 6; i++)
+            {
+                double a = Math.PI * i / 3;
+                Vector3 radial = new Vector3(Math.Cos(a), Math.Sin(a), 0);
+                Vector3 across = Math.Cos(a / 2) * radial + Math.Sin(a / 2) * Vector3.ZAxis;
+                vertices.Add(10 * radial - 2 * across);
+                vertices.Add(10 * radial + 2 * across);
+            }
+            var faces = new List<List<int>> { new List<int> { 0, 2, 3, 1 }, new List<int> { 4, 6, 7, 5 }, new List<int> { 2, 4, 5, 3 },
+                new List<int> { 6, 8, 9, 7 }, new List<int> { 8, 10, 11, 9 }, new List<int> { 10, 1, 0, 11 } };
+            BrepSolid band = new FacetedSolid(vertices, faces).ConvertToBrepSolid(FacetedSolid.StitchAction.NoStitch);
+            Assert.Equal(24, band.EdgeList.Count());
         }
     }
 }
