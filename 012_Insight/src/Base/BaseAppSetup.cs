@@ -73,28 +73,7 @@ namespace Base
             // Nothing is written while in startup mode or before both singletons exist.
             if (InsightAppSetup.Singleton != null && Singleton != null && !Singleton.InStartupMode) // if not in startup mode
             {
-                lock (savingWorker)
-                {
-                    if (savingWorker.IsBusy)
-                        savePending = true;
-                    else
-                        savingWorker.RunWorkerAsync();
-                }
-            }
-        }
-
-        [NonSerialized]
-        private bool savePending;
-
-        private void savingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            lock (savingWorker)
-            {
-                if (savePending && !savingWorker.IsBusy)
-                {
-                    savePending = false;
-                    savingWorker.RunWorkerAsync();
-                }
+                RunSavingWorker();
             }
         }
 

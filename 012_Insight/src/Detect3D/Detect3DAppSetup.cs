@@ -276,24 +276,7 @@ namespace Detect3D
             }
             if (InsightAppSetup.Singleton != null && Detect3DAppSetup.Singleton != null && !Detect3DAppSetup.Singleton.InStartupMode)
             {
-                if (savingWorker.IsBusy)
-                {
-                    savePending = true;
-                }
-                else
-                {
-                    savingWorker.RunWorkerAsync();
-                }
-            }
-        }
-        [NonSerialized]
-        bool savePending;
-        void savingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            if (savePending)
-            {
-                savePending = false;
-                Save();
+                RunSavingWorker();
             }
         }
         /// <summary>

@@ -85,6 +85,36 @@ namespace Insight
         [NonSerialized]
         protected BackgroundWorker savingWorker;
 
+        [NonSerialized]
+        bool savePending;
+
+        /// <summary>
+        /// Starts savingWorker, or, while it is busy, has Save run once more when it completes
+        /// (savingWorker_RunWorkerCompleted).
+        /// </summary>
+        protected void RunSavingWorker()
+        {
+            lock (savingWorker)
+            {
+                if (savingWorker.IsBusy)
+                    savePending = true;
+                else
+                    savingWorker.RunWorkerAsync();
+            }
+        }
+
+        protected void savingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            lock (savingWorker)
+            {
+                if (savePending)
+                {
+                    savePending = false;
+                    Save();
+                }
+            }
+        }
+
         /// <summary>
         /// While true, property notifications are dropped and nothing is saved.
         /// </summary>

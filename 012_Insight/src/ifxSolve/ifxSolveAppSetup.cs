@@ -134,24 +134,7 @@ public class ifxSolveAppSetup : InsightAppSetup, INotifyPropertyChanged
 
         // No save is started during startup mode or before both singletons exist.
         if (InsightAppSetup.Singleton != null && Singleton != null && !Singleton.InStartupMode)
-        {
-            if (savingWorker.IsBusy)
-                savePending = true;
-            else
-                savingWorker.RunWorkerAsync();
-        }
-    }
-
-    [NonSerialized]
-    bool savePending;
-
-    private void savingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-    {
-        if (savePending)
-        {
-            savePending = false;
-            Save();
-        }
+            RunSavingWorker();
     }
 
     private void savingWorker_DoWork(object sender, DoWorkEventArgs e)
