@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Runtime.Serialization;
 using devDept.Geometry;
-using Insight.CFD;
 using Insight.Common.Units;
 using Insight.CreateGeometry;
 using Insight.Maths;
@@ -17,14 +16,8 @@ namespace Insight.Tests
         [Fact]
         public void SavedCanvas_LoadsBackWithItsLimits()
         {
-            var setup = InsightAppSetup.Singleton;
-            var project = Project.Current;
-            try
+            using (new CurrentCFDProject())
             {
-                InsightAppSetup.Singleton = new InsightAppSetup();
-                var cfd = new InFlux.Project();
-                Project.Current = cfd;
-                cfd.ProjectSettings = new CFDProjectOptions();
                 // What GetObjectData writes for a canvas spanning X -20..40 and Y -5..15.
                 var info = new SerializationInfo(typeof(Canvas), new FormatterConverter());
                 info.AddValue("Name", "Deck");
@@ -46,11 +39,6 @@ namespace Insight.Tests
                 Assert.Equal(-20, loaded.XMin, 9);
                 Assert.Equal(-5, loaded.YMin, 9);
                 Assert.Equal(40, loaded.XMax, 9);
-            }
-            finally
-            {
-                InsightAppSetup.Singleton = setup;
-                Project.Current = project;
             }
         }
     }

@@ -15,14 +15,8 @@ namespace Insight.Tests
         [Fact]
         public void CircularInflow_SurfaceHasTheDiskTriangles()
         {
-            var setup = InsightAppSetup.Singleton;
-            var project = Project.Current;
-            try
+            using (new CurrentCFDProject())
             {
-                InsightAppSetup.Singleton = new InsightAppSetup();
-                var cfd = new InFlux.Project();
-                Project.Current = cfd;
-                cfd.ProjectSettings = new CFDProjectOptions();
                 var hole = new CircularInflow(new LengthPoint3D(1, 2, 3), new Vector3D(1, 0, 0), new LengthPoint(0.1));
 
                 InsightMesh surface = hole.CreateSurface();
@@ -32,35 +26,19 @@ namespace Insight.Tests
                 Assert.InRange(surface.Area(), 0.99 * Math.PI / 4 * 0.01, Math.PI / 4 * 0.01);
                 Assert.All(surface.Vertices, v => Assert.Equal(1, v.X, 9));
             }
-            finally
-            {
-                InsightAppSetup.Singleton = setup;
-                Project.Current = project;
-            }
         }
 
         [Fact]
         public void ReversedInflow_KeepsItsNewDirection_WhenAnAngleIsSet()
         {
-            var setup = InsightAppSetup.Singleton;
-            var project = Project.Current;
-            try
+            using (new CurrentCFDProject())
             {
-                InsightAppSetup.Singleton = new InsightAppSetup();
-                var cfd = new InFlux.Project();
-                Project.Current = cfd;
-                cfd.ProjectSettings = new CFDProjectOptions();
                 var hole = new CircularInflow(new LengthPoint3D(0, 0, 0), new Vector3D(1, 0, 0), new LengthPoint(0.1));
 
                 hole.Reverse();
                 hole.Elevation = 0;
 
                 Assert.Equal(-1, hole.Normal.X, 9);
-            }
-            finally
-            {
-                InsightAppSetup.Singleton = setup;
-                Project.Current = project;
             }
         }
     }
