@@ -545,7 +545,7 @@ namespace Insight.Maths
 
         internal List<HalfEdgeRegion> GetConnectedSubRegions(double maxNormalDeviationAngle = 0)
         {
-            return GetConnectedRegions(Faces, maxNormalDeviationAngle);
+            return GetConnectedSubRegions(Faces, maxNormalDeviationAngle);
         }
 
         /// <summary>
@@ -750,9 +750,18 @@ namespace Insight.Maths
 
                         totalWeight += weight;
                     }
-                    delta.X = delta.X / totalWeight - current.X;
-                    delta.Y = delta.Y / totalWeight - current.Y;
-                    delta.Z = delta.Z / totalWeight - current.Z;
+                    if (totalWeight != 0)
+                    {
+                        delta.X = delta.X / totalWeight - current.X;
+                        delta.Y = delta.Y / totalWeight - current.Y;
+                        delta.Z = delta.Z / totalWeight - current.Z;
+                    }
+                    else
+                    {
+                        delta.X = 0;
+                        delta.Y = 0;
+                        delta.Z = 0;
+                    }
                 }
 
                 deltas[v] = new Point3DLite(current.X + delta.X, current.Y + delta.Y, current.Z + delta.Z);
