@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -134,7 +135,7 @@ namespace Insight.Maths
         /// <param name="points"></param>
         /// <param name="triangles"></param>
         /// <param name="e"></param>
-        internal InsightMesh(Point3D[] points, IndexTriangle[] triangles, Entity e = null) : this(points, triangles.Select(t => new InsightTriangle(t)).ToArray(), null) { }
+        internal InsightMesh(Point3D[] points, IndexTriangle[] triangles, Entity e = null) : this(points, triangles.Select(t => new InsightTriangle(t)).ToArray(), e) { }
 
         /// <summary>
         /// Constructor that takes in <paramref name="points"/> and <paramref name="triangles"/> and optionally the base entity <paramref name="e"/>.
@@ -1075,7 +1076,7 @@ namespace Insight.Maths
             for (int i = 0; i < nPoints; i++)
             {
                 random = ThreadSafeRandom.NextDouble();
-                int index = chance.IndexOf(chance.Last(d => random >= d));
+                int index = chance.FindLastIndex(d => random >= d);
                 IndexTriangle tri = Triangles[index];
                 points.Add(GetRandomPointIn(tri));
             }
@@ -1098,8 +1099,9 @@ namespace Insight.Maths
                     Vector3D normal;
                     Point3D p1, p2, p3;
                     // "e" writes scientific notation with six decimals, so 1.5 becomes
-                    // 1.500000e+000. Formatting follows the current culture.
+                    // 1.500000e+000. Formatting uses the invariant culture.
                     string accuracy = "e";
+                    IFormatProvider inv = CultureInfo.InvariantCulture;
                     for (int i = 0; i < Triangles.Length; i++)
                     {
                         p1 = Vertices[Triangles[i].V1];
@@ -1109,12 +1111,12 @@ namespace Insight.Maths
                         // stored Normals.
                         normal = Vector3D.Cross(p2 - p1, p3 - p1);
                         normal.Normalize();
-                        sb.AppendLine("facet normal " + normal.X.ToString(accuracy) + " " + normal.Y.ToString(accuracy) 
-                            + " " + normal.Z.ToString(accuracy));
+                        sb.AppendLine("facet normal " + normal.X.ToString(accuracy, inv) + " " + normal.Y.ToString(accuracy, inv) 
+                            + " " + normal.Z.ToString(accuracy, inv));
                         sb.AppendLine("outer loop");
-                        sb.AppendLine("vertex " + p1.X.ToString(accuracy) + " " + p1.Y.ToString(accuracy) + " " + p1.Z.ToString(accuracy));
-                        sb.AppendLine("vertex " + p2.X.ToString(accuracy) + " " + p2.Y.ToString(accuracy) + " " + p2.Z.ToString(accuracy));
-                        sb.AppendLine("vertex " + p3.X.ToString(accuracy) + " " + p3.Y.ToString(accuracy) + " " + p3.Z.ToString(accuracy));
+                        sb.AppendLine("vertex " + p1.X.ToString(accuracy, inv) + " " + p1.Y.ToString(accuracy, inv) + " " + p1.Z.ToString(accuracy, inv));
+                        sb.AppendLine("vertex " + p2.X.ToString(accuracy, inv) + " " + p2.Y.ToString(accuracy, inv) + " " + p2.Z.ToString(accuracy, inv));
+                        sb.AppendLine("vertex " + p3.X.ToString(accuracy, inv) + " " + p3.Y.ToString(accuracy, inv) + " " + p3.Z.ToString(accuracy, inv));
                         sb.AppendLine("endloop");
                         sb.AppendLine("endfacet");
                     }
@@ -1367,7 +1369,7 @@ namespace Insight.Maths
         /// <param name="color"></param>
         internal void Show(System.Drawing.Color color, bool includeNormals = false)
         {
-            ColorMethod = colorMethodType.byLayer;
+            ColorMethod = colorMethodType.byEntity;
             Color = color;
 
             AppViewModel.Viewport.AddEntity(this, true);
@@ -1858,7 +1860,7 @@ namespace Insight.Maths
                                 }
                                 else
                                 {
-                                    start = p == 1 ? k[l] : l > 0 ? k[l - 1] : k[2];
+                                    start = p == 0 ? k[l] : l < 2 ? k[l + 1] : k[0];
                                     tSegments[i] = new tSegment(ts.V0, start, Vertices[ts.V0], Vertices[start]);
                                     ts = tSegments[i];
                                 }
@@ -1907,7 +1909,7 @@ namespace Insight.Maths
             tSegments.RemoveAll(sg => sg.V0 == sg.V1);
             List<tSegment> removeTheseSegments=tSegments.Where(sg => tSegments.Any(sgo => sgo!=sg && sgo.IsBase && sgo.IsEquivalentTo(sg))).ToList();
             if (removeTheseSegments.Count > 0) 
-                tSegments = tSegments.Except(removeTheseSegments).ToList();
+                tSegments.RemoveAll(sg => removeTheseSegments.Contains(sg));
             int i1 = tSegments.Count - 1;
             while(i1>=0)
             {
@@ -2225,6 +2227,7 @@ namespace Insight.Maths
         {
             // Removes all unecessary entities (inspect meshes).
             List<Entity> list = Entities.Where(e => !(e is InsightMesh)).ToList();
+            List<int> indices = Enumerable.Range(0, Entities.Count).Where(j => !(Entities[j] is InsightMesh)).ToList();
 
             if (list.Count > 0)
             {
@@ -2274,6 +2277,7 @@ namespace Insight.Maths
                                 e = new InsightMesh(m.Vertices, m.Triangles, r);
                             }
                         }
+                        Entities[indices[i]] = e;
                     }
                 });
             }
