@@ -321,7 +321,7 @@ namespace Insight.Maths
                         }
                         else
                         {
-                            u = -h / f;
+                            u = -g / d;
                             v = 0;
                         }
                     }
