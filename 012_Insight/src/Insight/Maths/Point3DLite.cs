@@ -92,11 +92,11 @@ namespace Insight.Maths
 
             double w = 1.0;
 
-            // Treats the point as the row vector (x, y, z, 1) times the matrix, so row 3 is added
+            // Treats the point as the column vector (x, y, z, 1) multiplied by the matrix, so column 3 is added
             // as-is. No fourth output is computed, so there is no divide by w.
-            double x = mx[0, 0] * X + mx[1, 0] * Y + mx[2, 0] * Z + mx[3, 0] * w;
-            double y = mx[0, 1] * X + mx[1, 1] * Y + mx[2, 1] * Z + mx[3, 1] * w;
-            double z = mx[0, 2] * X + mx[1, 2] * Y + mx[2, 2] * Z + mx[3, 2] * w;
+            double x = mx[0, 0] * X + mx[0, 1] * Y + mx[0, 2] * Z + mx[0, 3] * w;
+            double y = mx[1, 0] * X + mx[1, 1] * Y + mx[1, 2] * Z + mx[1, 3] * w;
+            double z = mx[2, 0] * X + mx[2, 1] * Y + mx[2, 2] * Z + mx[2, 3] * w;
 
             this.X = x;
             this.Y = y;
