@@ -194,7 +194,8 @@ namespace Insight.Maths
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equals compares only the normal by a dot product, so every plane shares one hash code.
+            return 0;
         }
     }
 }
