@@ -457,7 +457,7 @@ namespace Insight.Octrees
                 if (!endInclusive && (current == toNode || current.Position == toNode.Position))
                     break;
 
-                if (!externalOnly || this.IsExternal)
+                if (!externalOnly || current.IsExternal)
                     returnNodes.Add(current);
             }
 
