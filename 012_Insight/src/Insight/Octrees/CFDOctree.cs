@@ -3625,13 +3625,15 @@ namespace Insight.Octrees
                         break;
             }
 
+            if (k > Levels[0].nk - 1) k = Levels[0].nk - 1;
+
             if (this.Settings.XYGrading)
             {
-                i = Levels[0].ni;
+                i = Levels[0].ni - 1;
                 for (; i >= 0; i--)
                     if (xPositions[i] <= x)
                         break;
-                j = Levels[0].nj;
+                j = Levels[0].nj - 1;
                 for (; j >= 0; j--)
                     if (yPositions[j] <= y)
                         break;
