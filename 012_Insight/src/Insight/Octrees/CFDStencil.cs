@@ -547,7 +547,7 @@ namespace Insight.Octrees
                     {
                         if (stencilNode.Position[direction] != xyz)
                         {
-                            deltaValue = (xyz - coords[direction]) * (interpolatedValue - getValue(stencilNode)) / (xyz - stencilNode.Position[direction]);
+                            deltaValue = (coords[direction] - xyz) * (interpolatedValue - getValue(stencilNode)) / (xyz - stencilNode.Position[direction]);
                         }
                     }
                 }
