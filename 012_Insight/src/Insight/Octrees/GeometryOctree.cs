@@ -82,7 +82,13 @@ namespace Insight.Octrees
         Voxel.ContainedObjects = geometry.GetAllTriangles();
       }
       else
+      {
+        Voxel.Nodes[0] = new GeometryNode();
+        Voxel.Nodes[7] = new GeometryNode();
+        Voxel.Nodes[0].Position = (Point3F)minPoint;
+        Voxel.Nodes[7].Position = (Point3F)maxPoint;
         Voxel.ContainedObjects = geometry.GetAllTriangles(t => Voxel.VoxelTriangleIntersection(t, false));
+      }
       Create(minPoint, maxPoint);
 
       if (geometry.isReportingProgress)
@@ -315,7 +321,7 @@ namespace Insight.Octrees
     /// </summary>
     internal List<InsightTriangle> UniqueContainedTriangles(List<GeometryVoxel> voxels)
     {
-      List<InsightTriangle> containedTriangles = new List<InsightTriangle>(voxels.Sum(v => v.ContainedObjects.Count));
+      List<InsightTriangle> containedTriangles = new List<InsightTriangle>(voxels.Sum(v => v.ContainedObjects == null ? 0 : v.ContainedObjects.Count));
       foreach (GeometryVoxel v in voxels)
       {
         if (v.ContainedObjects != null)
