@@ -64,7 +64,7 @@ namespace Insight.Octrees
             else
             {
               if (minTx > MinPoint.X)
-                iMin = (int)((minTx - MinPoint.X) / Level.StandardStep.X);
+                iMin = Math.Min((int)((minTx - MinPoint.X) / Level.StandardStep.X), iMax);
               if (maxTx < MaxPoint.X)
                 iMax = Math.Min((int)((maxTx - MinPoint.X) / Level.StandardStep.X), iMax);
             }
@@ -76,7 +76,7 @@ namespace Insight.Octrees
             else
             {
               if (minTy > MinPoint.Y)
-                jMin = (int)((minTy - MinPoint.Y) / Level.StandardStep.Y);
+                jMin = Math.Min((int)((minTy - MinPoint.Y) / Level.StandardStep.Y), jMax);
               if (maxTy < MaxPoint.Y)
                 jMax = Math.Min((int)((maxTy - MinPoint.Y) / Level.StandardStep.Y), jMax);
             }
@@ -88,7 +88,7 @@ namespace Insight.Octrees
             else
             {
               if (minTz > MinPoint.Z)
-                kMin = (int)((minTz - MinPoint.Z) / Level.StandardStep.Z);
+                kMin = Math.Min((int)((minTz - MinPoint.Z) / Level.StandardStep.Z), kMax);
               if (maxTz < MaxPoint.Z)
                 kMax = Math.Min((int)((maxTz - MinPoint.Z) / Level.StandardStep.Z), kMax);
             }
