@@ -195,7 +195,7 @@ namespace Insight.Octrees
                                 // along that axis.
                                 plus = valueNodes[i].Position[direction] - valueNodes[c].Position[direction] > 0;
                                 CFDNode next = valueNodes[c].Stencil.GetNode(direction, plus);
-                                while (next != null && !next.IsInternalBoundary)
+                                while (next != null && next.IsInternalBoundary)
                                 {
                                     CFDNode following = next.Stencil.GetNode(direction, plus);
                                     // A stencil that returns the same node ends the walk, so the
