@@ -225,6 +225,8 @@ namespace Insight.Octrees
                 var sibling = SplitIntoSiblings(direction);
                 // The sibling takes slot N + 2^direction under the same parent.
                 Parent.Children[GetSiblingNumber(direction)] = sibling;
+                if (Children != null)
+                    TransferChildrenToSibling(direction, sibling);
 
                 // The sibling inherits the pending axes, except the one just split.
                 TransmitSplitToSibling(sibling, direction);
