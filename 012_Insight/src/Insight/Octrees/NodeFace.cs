@@ -162,7 +162,7 @@ namespace Insight.Octrees {
 			if (HasChildren) {
 				float _area, sum = 0, areaSum = 0;
 				for (int i = 0; i < Children.Count; i++)
-					if (Children[i] != null && Children[i].TryGetAreaAverage(getValue, out var childAverage)) {
+					if (Children[i] != null && Children[i].TryGetAreaAverage(getValue, out var childAverage, condition)) {
 						// This is an area-weighted mean of the children that returned a value.
 						// Areas 1 and 3 with averages 2 and 6 give 5.
 						areaSum += childAverage * (_area = Children[i].Area());
@@ -180,6 +180,10 @@ namespace Insight.Octrees {
 					nEdgeCondCount = 0;
 				var host = GetHost();
 				int nFace = GetFaceNumber(host);
+				if (nFace < 0) {
+					average = 0;
+					return false;
+				}
 				(int nFaceAxis, _) = GetFaceDirection(nFace);
 				int[,] faceNodes = NodeVoxel<N, E, F, V, C, O>.FaceNodes;
 				N node;
