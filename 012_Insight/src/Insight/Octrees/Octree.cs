@@ -478,7 +478,14 @@ namespace Insight.Octrees
                 double hy = y + currentT * dy;
                 double hz = z + currentT * dz;
 
-                currentVoxel = currentVoxel.FindNextVoxel(hx, hy, hz, p, maxLevel);
+                if (!infiniteRay && currentT >= 1)
+                {
+                    currentVoxel = null;
+                }
+                else
+                {
+                    currentVoxel = currentVoxel.FindNextVoxel(hx, hy, hz, p, maxLevel);
+                }
 
                 if (currentVoxel != null)
                 {
