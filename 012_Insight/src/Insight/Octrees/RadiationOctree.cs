@@ -117,7 +117,7 @@ namespace Insight.Octrees
             }
             ForAllUndividedVoxels(v => v.SetContainedTriangles(), true);
             CalcEdgeSplits();
-            ForAllExternal(n => DataOctree.InterpolateValueFromOctreeLocation(n.Position, Scalar.T,false), true);
+            ForAllExternal(n => n.T = DataOctree.InterpolateValueFromOctreeLocation(n.Position, Scalar.T,false), true);
         }
         internal void CalcEdgeSplits()
         {
