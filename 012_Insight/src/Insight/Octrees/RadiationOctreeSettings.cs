@@ -28,7 +28,7 @@ namespace Insight.Octrees
             // Number of halvings from that edge to the smallest CFD cell, e.g. edge 8, cell 0.5
             // gives 4.
             MaxGeomLevel = (int)Math.Round(-Math.Log(wrapper.CellSizeSmallestInitial.Value / domainEquivSize, 2));
-            MaxRadLevel = wrapper.Inflows != null 
+            MaxRadLevel = wrapper.Inflows != null && wrapper.Inflows.Any()
                 ? (int)Math.Round(-Math.Log(wrapper.Inflows.Min(i => i.GetRadiationVoxelSize()) / domainEquivSize, 2)) : 8;
             // MaxLevel covers whichever of the two limits is deeper.
             MaxLevel = Math.Max(MaxRadLevel, MaxGeomLevel);
