@@ -336,7 +336,7 @@ namespace Insight.Octrees
             double maxElements = 1e8;
             int collectionCount = allNodes.Count;
             int numSimulations = octreeIDs.Count;
-            int max = Math.Max((int)Math.Round(collectionCount * numSimulations / maxElements), 1);
+            int max = Math.Max((int)Math.Round((double)collectionCount * numSimulations / maxElements), 1);
             this.ChunkedNodeValues = new List<float>[max];
 
             if (collectionCount > 0)
