@@ -206,6 +206,11 @@ namespace Insight.Optimization
             InProgress = false;
             StopImmediately = false;
             StopWhenCurrentGenerationCompletes = false;
+            if (e != null && e.Error != null)
+            {
+                InsightApp.IssueError(e.Error, "Optimization");
+                return;
+            }
             ProblemDefinition.AlgorithmComplete();
             Project.Current.ChangeSinceSaved = true;
             // Total run time is the time banked before this Run plus the time since it began.
