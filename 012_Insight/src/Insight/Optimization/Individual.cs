@@ -316,7 +316,8 @@ namespace Insight.Optimization
 
         public int GetHashCode(Individual obj)
         {
-            return obj.Genes.GetHashCode();
+            // Equals may compare a gene by its custom flag alone, so only the gene count is hashed.
+            return obj.Genes.Count;
         }
     }
 }
