@@ -1233,13 +1233,16 @@ namespace Insight
         {
             Geometry.ToList().ForEach(g => g.SetLayerIndices());
 
-            SerializeToFile(saveTempPath, true);
+            error = SerializeToFile(saveTempPath, true);
         }
 
         protected virtual void Serialize_WorkCompleted()
         {
+            bool saved = error == null;
+            if (!saved)
+                InsightApp.Current.NotificationWindow.HideWindowNow();
             // Only replace if a temp file was generated
-            if (savePath != saveTempPath)
+            else if (savePath != saveTempPath)
             {
                 try
                 {
@@ -1263,6 +1266,7 @@ namespace Insight
                 }
                 catch (Exception ex)
                 {
+                    saved = false;
                     InsightApp.Current.NotificationWindow.HideWindowNow();
                     InsightApp.IssueError(ex, "Save Project Error");
                 }
@@ -1280,7 +1284,8 @@ namespace Insight
             this.RecordData("SAVE");
 
             // Changes since last save are no longer a thing
-            this.ChangeSinceSaved = false;
+            if (saved)
+                this.ChangeSinceSaved = false;
 
             SerializationComplete?.Invoke(this, null);
 
@@ -1289,11 +1294,16 @@ namespace Insight
 
         protected virtual void SerializeWithReset_WorkCompleted()
         {
+            bool saved = false;
             try
             {
+                if (error != null)
+                    throw error;
+
                 // Only replace if temp file generated
                 if (savePath != saveTempPath)
                     File.Replace(saveTempPath, savePath, null);
+                saved = true;
 
                 InsightApp.Current.NotificationWindow.HideWindow("Project saved successfully.");
 
@@ -1312,20 +1322,26 @@ namespace Insight
             this.RecordData("SAVE");
 
             // Changes since last save are no longer a thing
-            Current.ChangeSinceSaved = false;
+            if (saved)
+                Current.ChangeSinceSaved = false;
 
             SerializationComplete?.Invoke(this, null);
         }
 
         protected virtual void SerializeWithResetAndOpen_WorkCompleted()
         {
+            bool saved = false;
             try
             {
                 InsightApp.Current.NotificationWindow.Closed += openFileAfterClosing;
 
+                if (error != null)
+                    throw error;
+
                 // Only replace if temp file generated
                 if (savePath != saveTempPath)
                     File.Replace(saveTempPath, savePath, null);
+                saved = true;
 
                 InsightApp.Current.NotificationWindow.HideWindow("Project saved successfully.");
             }
@@ -1341,7 +1357,8 @@ namespace Insight
             this.RecordData("SAVE");
 
             // Changes since last save are no longer a thing
-            Current.ChangeSinceSaved = false;
+            if (saved)
+                Current.ChangeSinceSaved = false;
 
             this.IsSaving = false;
 
