@@ -69,7 +69,7 @@ namespace Insight
         /// only when this instance is the active one.
         /// </summary>
         [Browsable(false)]
-        public bool IsActive => Project.Current.ProjectSettings == this;
+        public bool IsActive => Project.Current?.ProjectSettings == this;
 
         [Category("Analysis"), DisplayName("Update"), Description("The update settings option. Use Manual for increased control of updating."), Browsable(false)]
         public UpdateOptions UpdateSetting
@@ -354,7 +354,7 @@ namespace Insight
                 autoHighlightColor = value;
                 NotifyPropertyChanged("AutoHighlightColor");
 
-                if (this == Project.Current.ProjectSettings)
+                if (IsActive)
                 {
                     Project.Current.RecolorHighlights();
                 }
