@@ -210,7 +210,10 @@ namespace Insight
                 }
                 else
                 {
-                    // On a forced stop the finished unit is not dequeued, so it stays at the head.
+                    // On a forced stop the finished unit is still completed and dequeued before
+                    // the queue stops.
+                    FireEvent(WorkCompleted, CurrentWorkUnit);
+                    Dequeue();
                     InProgress = false;
                     ForceStop = false;
                     FireEvent(QueueStopped, this);
@@ -321,7 +324,7 @@ namespace Insight
                 // Only moves downward; an item already below the marker stays put. Returns true
                 // either way. Example: [A,B,C,D], A below C: removing gives [B,C,D], inserting at
                 // 1+1 gives [B,C,A,D].
-                if (itemIndex < markerIndex)
+                if (itemIndex < markerIndex && item != CurrentWorkUnit)
                 {
                     list.Remove(item);
                     list.Insert((list.IndexOf(marker) + 1), item);
@@ -352,6 +355,7 @@ namespace Insight
 
                     int i, dest;
                     int offset = CurrentWorkUnit == null ? 0 : 1;
+                    int limit = up ? offset : list.Count - 1;
                     // Each item swaps one place with its neighbour. Moving down starts from the
                     // lowest item, assuming queue order, so a block moves together: [A,B,C,D] with
                     // B,C down swaps C to give [A,B,D,C], then B to give [A,D,B,C]. The caller's
@@ -361,12 +365,14 @@ namespace Insight
                         i = list.IndexOf(t);
                         // An item at its limit gets dest equal to i and stays; moving up never
                         // passes offset, keeping the running head at index 0.
-                        dest = up ? Math.Max(i - 1, offset) : Math.Min(i + 1, list.Count - 1);
+                        dest = up ? Math.Max(i - 1, limit) : Math.Min(i + 1, limit);
                         if (i != dest)
                         {
                             list[i] = list[dest];
                             list[dest] = t;
                         }
+                        else
+                            limit = up ? dest + 1 : dest - 1;
                     }
                     Queue = new Queue<T>(list);
                     NotifyQueueChanged(fireEvent);
