@@ -158,7 +158,7 @@ namespace Insight.Risk.Optimization
 
                                 // A simulation counts when at least one detector sees it at Hi and
                                 // a different detector sees it at Lo.
-                                if (highDetections.Count >= 1 && lowDetections.Except(highDetections).Count() >= 1)
+                                if (highDetections.Any(h => lowDetections.Any(l => !Equals(l, h))))
                                     wideDetections.Add(w);
                             }
                         }
