@@ -439,7 +439,7 @@ namespace Insight.Risk.PostProcessing
         {
             // A true param marks an explicit request, which is refused with a message while the
             // analysis is out of date.
-            if (param is bool && (bool)param && !Analysis.IsUpToDate)
+            if (param is bool && (bool)param && Analysis != null && !Analysis.IsUpToDate)
             {
                 InsightApp.IssueInfo(Name + " cannot be updated as the analysis is not up to date.", "Update Error");
                 return;
