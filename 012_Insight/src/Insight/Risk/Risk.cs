@@ -80,6 +80,8 @@ namespace Insight.Risk
 
         internal Risk()
         {
+            frequency.PropertyChanged += this.propertyChanged;
+            consequence.PropertyChanged += this.propertyChanged;
         }
 
         /// <summary>
