@@ -449,13 +449,15 @@ namespace Insight.Risk
 
         internal void SetAllSimulationList()
         {
+            if (!SetSimulationList)
+                AllSimulationIDs = new List<Guid>();
             if (IncludeDispersionSimulations)
-                AllSimulationIDs = CFDProject.CurrentCFDProject.InflowSimulations.Where(w => w.HasDataFor(Variable, false)).Select(w => w.ID).ToList();
-            else if (IncludeFireSimulations)
-                AllSimulationIDs = CFDProject.CurrentCFDProject.FireSimulations.Where(w => w.HasDataFor(Variable, false)).Select(w => w.ID).ToList();
-            else if (IncludeVentilationSimulations)
-                AllSimulationIDs =
-                    CFDProject.CurrentCFDProject.VentilationSimulations.Where(w => w.HasDataFor(Variable, false)).Select(w => w.ID).ToList();
+                AllSimulationIDs = AllSimulationIDs.Union(CFDProject.CurrentCFDProject.InflowSimulations.Where(w => w.HasDataFor(Variable, false)).Select(w => w.ID)).ToList();
+            if (IncludeFireSimulations)
+                AllSimulationIDs = AllSimulationIDs.Union(CFDProject.CurrentCFDProject.FireSimulations.Where(w => w.HasDataFor(Variable, false)).Select(w => w.ID)).ToList();
+            if (IncludeVentilationSimulations)
+                AllSimulationIDs = AllSimulationIDs.Union(
+                    CFDProject.CurrentCFDProject.VentilationSimulations.Where(w => w.HasDataFor(Variable, false)).Select(w => w.ID)).ToList();
 
             GetSimulationsFromIDs();
             EvaluateStatus();
@@ -503,7 +505,17 @@ namespace Insight.Risk
                         NotifyChanged("HasData");
                     }
                     else if (OctreeSimulationIDs != null && OctreeSimulationIDs.Contains(wrapper.ID))
-                        RemoveSimulationDataFromOctree(wrapper.ID);
+                    {
+                        if (OctreeSimulationIDs.Count == 1)
+                        {
+                            Octree.Clear();
+                            Octree = new RiskOctree(OctreeSettings);
+                            Octree.SetCapacity(AllSimulationIDs.Count);
+                            OctreeSimulationIDs.Remove(wrapper.ID);
+                        }
+                        else
+                            RemoveSimulationDataFromOctree(wrapper.ID);
+                    }
 
                     Octree.Adapt(wrapper);
                     simAdded = true;
@@ -1298,6 +1310,7 @@ namespace Insight.Risk
                     InsightApp.Current.NotificationWindow.UpdateText("Copying " + Name + "...");
                     RiskAnalysis newData = Utilities.DeepClone(this);
                     newData.ID = Guid.NewGuid();
+                    newData.ArchivedDataCurrent = false;
                     newData.Name = newName;
                     newData.SaveData(helper);
 
