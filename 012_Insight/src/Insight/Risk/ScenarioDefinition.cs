@@ -90,9 +90,9 @@ namespace Insight.Risk
             }
             set
             {
-                // The new weighting is also pushed to the matching dispersion simulation, so both
+                // The new weighting is also pushed to the matching dispersion or fire simulation, so both
                 // report the same consequence.
-                this.consequence = value; InflowSimulation simInProject = DispersionSimulationInProject; if (simInProject != null) simInProject.Consequence = value;
+                this.consequence = value; InflowSimulation simInProject = Type == AnalysisType.Fire ? FireSimulationInProject : DispersionSimulationInProject; if (simInProject != null) simInProject.Consequence = value;
                 NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "Consequence");
                 // Risk is derived from Consequence, so it is announced as changed too.
                 NotifyPropertyChanged.RaiseFromUI(PropertyChanged, this, "Risk");
@@ -265,7 +265,7 @@ namespace Insight.Risk
         {
             get
             {
-                WindSimulation windSimInProject = this.WindSimulationInProject;
+                WindSimulation windSimInProject = this.HVACProbability == null ? this.WindSimulationInProject : null;
                 // Reports a crash when either the scenario's own run or the wind run it is based
                 // on has crashed.
                 InflowSimulation dispersionSimInProject = Type == AnalysisType.Dispersion ? this.DispersionSimulationInProject : this.FireSimulationInProject;
@@ -430,7 +430,7 @@ namespace Insight.Risk
                 if (Type != AnalysisType.Ventilation || !hvacRun) return false;
             }
             else
-            if (wrapper is InflowSimulation)
+            if (wrapper is InflowSimulation && !(wrapper is FireSimulation))
             {
                 if (hvacRun)
                     ventSim = (wrapper as InflowSimulation).AssociatedVentilationSimulation as VentilationSimulation;
