@@ -62,8 +62,9 @@ namespace Insight.Risk
                 {
                     // Re-coordinating rewrites MaxSpeed on the neighbouring bands of every
                     // direction that holds this band, so their ranges stay contiguous.
-                    CFDProject.CurrentCFDProject.WindRose.Where(wp => wp.WindSpeedProbability.Contains(this))
-                        .ToList().ForEach(wp => wp.CoordinateWindSpeedRanges(true));
+                    if (CFDProject.CurrentCFDProject.WindRose != null)
+                        CFDProject.CurrentCFDProject.WindRose.Where(wp => wp.WindSpeedProbability.Contains(this))
+                            .ToList().ForEach(wp => wp.CoordinateWindSpeedRanges(true));
                     if (!inConstructor)
                     {
                         if (CFDProject.CurrentCFDProject.WindRose != null)
@@ -90,7 +91,7 @@ namespace Insight.Risk
 
                 // MaxSpeed is the value that coordination writes, so re-coordinating from this
                 // setter would re-enter it.
-                if (!inConstructor)
+                if (CFDProject.CurrentCFDProject != null && !inConstructor)
                 {
                     if (CFDProject.CurrentCFDProject.WindRose != null)
                         CFDProject.CurrentCFDProject.WindRose.NotifyChanged();
