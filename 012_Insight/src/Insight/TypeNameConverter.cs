@@ -121,8 +121,8 @@ namespace Insight
                 if (typeConversions.ContainsKey(type))
                 {
                     Type conversion = typeConversions[type];
-                    splitString[2] = "[[ " + conversion.FullName + ", " + conversion.Assembly.FullName + "]]";
-                    string newType = string.Join("", splitString);
+                    string rest = typeName.Substring(splitString[0].Length + 2 + typeString.Length);
+                    string newType = splitString[0] + "[[ " + conversion.FullName + ", " + conversion.Assembly.FullName + rest;
 
                     convertedType = Type.GetType(string.Format("{0}, {1}", newType, assemblyName));
                     convertedType = Type.GetType(newType + ", " + assemblyName);
