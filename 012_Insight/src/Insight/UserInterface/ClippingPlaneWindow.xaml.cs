@@ -96,10 +96,11 @@ namespace Insight.UserInterface
 
             // Matches the current normal in either direction against the three axes. First throws
             // if the normal matches none of them.
-            SelectedUserPlane = PlaneOptions.First(p => p.Plane.AxisZ == AppViewModel.Viewport.ClippingPlane1.Normal || p.Plane.AxisZ == AppViewModel.Viewport.ClippingPlane1.Normal.Reversed());
-            Reversed = SelectedUserPlane.Plane.AxisZ == AppViewModel.Viewport.ClippingPlane1.Normal.Reversed();
+            var normal = AppViewModel.Viewport.ClippingPlane1.Normal;
+            SelectedUserPlane = PlaneOptions.First(p => p.Plane.AxisZ == normal || p.Plane.AxisZ == normal.Reversed());
+            Reversed = SelectedUserPlane.Plane.AxisZ == normal.Reversed();
             // The viewport distance is taken as metres.
-            Offset = new LengthPoint(AppViewModel.Viewport.ClippingPlane1.Distance, Insight.Common.Units.LengthUnit.meters);
+            Offset = new LengthPoint(Reversed ? -AppViewModel.Viewport.ClippingPlane1.Distance : AppViewModel.Viewport.ClippingPlane1.Distance, Insight.Common.Units.LengthUnit.meters);
         }
 
         private void DrawPreview()
