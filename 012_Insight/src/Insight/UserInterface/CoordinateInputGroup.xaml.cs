@@ -234,9 +234,9 @@ namespace Insight.UserInterface
         private void pickTool_Completed(object sender, EventArgs e)
         {
             // Picked coordinates are stored without unit conversion, and the unit is taken from
-            // the current SelectedPoint, so a point must already be set.
+            // the current SelectedPoint, or from the unit selector when no point is set yet.
             if (pickTool.StartPoint != null && pickTool.StartPointConfirmed)
-                SelectedPoint = new LengthPoint3D(pickTool.StartPoint.X, pickTool.StartPoint.Y, pickTool.StartPoint.Z, SelectedPoint.Unit, 2);
+                SelectedPoint = new LengthPoint3D(pickTool.StartPoint.X, pickTool.StartPoint.Y, pickTool.StartPoint.Z, SelectedPoint?.Unit ?? unitSelector.SelectedUnit, 2);
             PickToolComplete?.Invoke(this, new EventArgs());
         }
 
