@@ -99,6 +99,11 @@ namespace Insight.UserInterface.Custom_Editors
 
 		private void ButtonSpinner_Spin(object sender, SpinEventArgs e)
 		{
+			if (this.Value == null)
+			{
+				return;
+			}
+
 			if (e.Direction == SpinDirection.Increase)
 			{
 				// The step is added to the shown DisplayValue, so a shown 2.5 becomes 3.5 in the
