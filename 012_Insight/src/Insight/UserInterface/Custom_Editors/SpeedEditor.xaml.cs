@@ -66,6 +66,10 @@ namespace Insight.UserInterface.Custom_Editors
         /// </summary>
         private void ButtonSpinner_Spin(object sender, SpinEventArgs e)
         {
+            if (Value == null)
+            {
+                return;
+            }
             if (e.Direction == SpinDirection.Increase)
             {
                 Value = new Speed(Units.ConvertToStandard(Value.DisplayValue + 1, Value.Unit), Value.Unit, 2);
