@@ -354,7 +354,7 @@ namespace Insight.UserInterface
                         {
                             if (!t1.Flag)
                             {
-                                foreach (InsightTriangle t2 in newTriangles)
+                                foreach (InsightTriangle t2 in newTriangles.Append(FirstSelectedTriangle))
                                 {
                                     if (t2.Flag && t2 != t1 && t1.IsConnectedTo(t2))
                                     {
@@ -625,6 +625,12 @@ namespace Insight.UserInterface
 
         protected override void OnClick()
         {
+            if (IsChecked == true)
+            {
+                base.OnClick();
+                Deactivate();
+                return;
+            }
             Activate();
             base.OnClick();
         }
