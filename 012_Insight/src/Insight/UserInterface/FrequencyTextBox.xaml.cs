@@ -78,7 +78,7 @@ namespace Insight.UserInterface
         {
             if (Frequency == null)
             {
-                Frequency = new Frequency();
+                Frequency = new Frequency(nTextBoxXCoord.Value);
             }
             renewSelectedFrequency();
         }
