@@ -2715,6 +2715,7 @@ namespace Insight.UserInterface
 		{
 			labelIsFocused = false;
 			isDraggingLabel = false;
+			this.MouseDown -= labelDrag_MouseDown;
 
 			if (focusedLabel != null)
 			{
@@ -2775,6 +2776,7 @@ namespace Insight.UserInterface
 
 				// This handler removes itself on the first press and then subscribes a one-shot
 				// MouseUp, so each focus allows exactly one drag.
+				this.MouseDown -= labelDrag_MouseDown;
 				this.MouseDown += labelDrag_MouseDown;
 
 				labelIsFocused = true;
