@@ -60,7 +60,7 @@ namespace Insight.UserInterface
             {
                 // renewSelectedMassFlowRate reads MassFlowRate.Unit, so MassFlowRate must be
                 // non-null before it runs.
-                this.MassFlowRate = new MassFlowRate();
+                this.MassFlowRate = new MassFlowRate(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedMassFlowRateUnit), this.unitSelector.SelectedMassFlowRateUnit, 3);
             }
             this.renewSelectedMassFlowRate();
         }
