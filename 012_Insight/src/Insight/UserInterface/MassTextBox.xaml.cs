@@ -44,7 +44,7 @@ namespace Insight.UserInterface
             if (this.Mass == null)
             {
                 // renewSelectedMass reads Mass.Unit, so Mass must be non-null first.
-                this.Mass = new Mass();
+                this.Mass = new Mass(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedMassUnit), this.unitSelector.SelectedMassUnit, 3);
             }
             this.renewSelectedMass();
         }
