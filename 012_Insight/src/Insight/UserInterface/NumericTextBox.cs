@@ -310,7 +310,7 @@ namespace Insight.UserInterface
             foreach (char c in str) {
                 bool isValid = (c >= '0' && c <= '9') ||
                                (c == decimalChar && (!considerExistingText || !Text.Contains(decimalChar))) ||
-                               (c == negativeChar && (!considerExistingText || (CaretIndex != 0) || !Text.Contains(negativeChar))) ||
+                               (c == negativeChar && (!considerExistingText || (CaretIndex == 0 && !Text.Contains(negativeChar)))) ||
                                ((c == 'e' || c == 'E') && (!considerExistingText || (!Text.Contains('e') && !Text.Contains('E')))) ||
                                ((c == positiveChar || c == negativeChar) && (!considerExistingText || (CaretIndex > 0 && (Text[CaretIndex - 1] == 'e' || Text[CaretIndex - 1] == 'E'))));
 
