@@ -271,7 +271,7 @@ namespace Insight.UserInterface
             {
                 if (c >= '0' && c <= '9') continue;
                 if (c == decimalChar && (!considerExistingText || !Text.Contains(decimalChar))) continue;
-                if (c == negativeChar && (!considerExistingText || (CaretIndex != 0 || !Text.Contains(negativeChar)))) continue;
+                if (c == negativeChar && (!considerExistingText || (CaretIndex == 0 && !Text.Contains(negativeChar)))) continue;
                 // At most one exponent marker, in either case.
                 if ((c == 'e' || c == 'E') && (!considerExistingText || (!Text.Contains('e') && !Text.Contains('E')))) continue;
                 // A sign is also allowed directly after an exponent marker, e.g. "1e-".
