@@ -685,7 +685,7 @@ namespace Insight.UserInterface
 
                 if (AppViewModel.Viewport.ClippingPlane1.Active)
                 {
-                    surfacePoints.RemoveAll(dp => !AppViewModel.Viewport.IsPointInvisibleDueToClipPlane(dp));
+                    surfacePoints.RemoveAll(dp => AppViewModel.Viewport.IsPointInvisibleDueToClipPlane(dp));
                 }
 
                 GetNearestPointToMouse(surfacePoints, e, out DPoint nearestPoint);
@@ -748,7 +748,7 @@ namespace Insight.UserInterface
 
                 if (AppViewModel.Viewport.ClippingPlane1.Active)
                 {
-                    edgePoints.RemoveAll(ep => !AppViewModel.Viewport.IsPointInvisibleDueToClipPlane(ep));
+                    edgePoints.RemoveAll(ep => AppViewModel.Viewport.IsPointInvisibleDueToClipPlane(ep));
                 }
 
                 GetNearestPointToMouse(edgePoints, e, out DPoint nearestPoint);
@@ -772,7 +772,7 @@ namespace Insight.UserInterface
             {
                 List<Maths.InsightTriangle> allSelectableTriangles = new List<Maths.InsightTriangle>();
 
-                if (AppViewModel.Viewport.PickToolSelectSurfaces)
+                if (PickOverride ? CanPickSurfaces : AppViewModel.Viewport.PickToolSelectSurfaces)
                 {
                     allSelectableTriangles = Enumerable.ToList(Enumerable.Concat(allSelectableTriangles, selectableTrianglesSurfaces));
                 }
