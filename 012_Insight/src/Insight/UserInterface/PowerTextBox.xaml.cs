@@ -53,17 +53,17 @@ namespace Insight.UserInterface
 
         private void nTextBoxXCoord_ValueChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // A null Power is replaced with a default one so that renewSelectedPower can read its
-            // Unit.
+            // A null Power is replaced with one built from the box and the picker so that
+            // renewSelectedPower can read its Unit.
             if (Power == null)
-            { Power = new Power(); }
+            { Power = new Power(Insight.Common.Units.Units.ConvertToStandard(this.nTextBoxXCoord.Value, this.unitSelector.SelectedPowerUnit), this.unitSelector.SelectedPowerUnit, 3); }
             renewSelectedPower();
         }
 
         private void unitSelector_UnitChanged(object sender, System.EventArgs e)
         {
             if (Power == null)
-            { Power = new Power(); }
+            { Power = new Power(Insight.Common.Units.Units.ConvertToStandard(this.nTextBoxXCoord.Value, this.unitSelector.SelectedPowerUnit), this.unitSelector.SelectedPowerUnit, 3); }
             // The number in the box is kept and only its unit changes. A box showing 5 keeps
             // showing 5 and now means 5 in the newly picked unit.
             this.Power.Unit = this.unitSelector.SelectedPowerUnit;
