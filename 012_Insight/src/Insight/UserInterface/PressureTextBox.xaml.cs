@@ -54,7 +54,7 @@ namespace Insight.UserInterface
         {
             // Created first so that Pressure.Unit can be read in renewSelectedPressure.
             if (Pressure == null)
-                Pressure = new Pressure();
+                Pressure = new Pressure(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedPressureUnit), unitSelector.SelectedPressureUnit, 2);
             renewSelectedPressure();
         }
 
@@ -62,7 +62,7 @@ namespace Insight.UserInterface
         {
 
             if (Pressure == null)
-                Pressure = new Pressure();
+                Pressure = new Pressure(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedPressureUnit), unitSelector.SelectedPressureUnit, 2);
             // The unit is changed on the current object before rebuilding, so the number in the
             // box is read in the new unit rather than converted, e.g. 100 stays 100.
             Pressure.Unit = unitSelector.SelectedPressureUnit;
