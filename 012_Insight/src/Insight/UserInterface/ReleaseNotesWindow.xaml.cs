@@ -52,6 +52,11 @@ namespace Insight.UserInterface
                     // SetVisibleVersionIndex(0) below needs at least one entry left.
                     VersionHistory = VersionHistory.Where(v => new System.Version(v.Version) <= InsightAppSetup.Singleton.CurrentVersion).ToArray();
                 }
+                if (VersionHistory.Length == 0)
+                {
+                    ShowErrorState();
+                    return;
+                }
                 if (VersionHistory.Length > 1)
                     btnPrevious.Visibility = Visibility.Visible;
                 DownloadClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(DownloadClient_DownloadDataCompleted);
