@@ -94,7 +94,7 @@ namespace Insight.UserInterface.RiskAnalysis
                 // Built once per window and filtered to this analysis. Later additions and
                 // removals are mirrored by hand into both this list and the project list.
                 if (layouts == null)
-                    layouts = new ObservableCollection<DetectorSet>(CFDProject.CurrentCFDProject.SavedGasDetectorLayouts.Where(d => d.AssociatedRiskAnalysis == Analysis));
+                    layouts = new ObservableCollection<DetectorSet>((CFDProject.CurrentCFDProject.SavedGasDetectorLayouts ?? Enumerable.Empty<DetectorSet>()).Where(d => d.AssociatedRiskAnalysis == Analysis));
             }
             else
                 layouts = new ObservableCollection<DetectorSet>();
@@ -534,7 +534,8 @@ namespace Insight.UserInterface.RiskAnalysis
         {
             // The copy keeps only the simulations the layout doesn't detect at the Lo (alarm)
             // level.
-            Analysis.Copy(Analysis.AllSimulations.Except(SelectedLayout.DetectedSimulationsLo).ToList(), Analysis.Name + " (undetected by " + SelectedLayout.Name + ")");
+            if (SelectedLayout != null)
+                Analysis.Copy(Analysis.AllSimulations.Except(SelectedLayout.DetectedSimulationsLo).ToList(), Analysis.Name + " (undetected by " + SelectedLayout.Name + ")");
         }
 
 		private void createNewGroup_Click(object sender, RoutedEventArgs e)
