@@ -620,6 +620,12 @@ namespace Insight.UserInterface.RiskAnalysis
                     return;
             }
 
+            if (HoleSizeVisibility == Visibility.Visible && targetLeaks.Any(leak => !(leak is HighPressureLeak)))
+            {
+                InsightApp.IssueError("The hole size can only be set on high pressure leaks.", "Invalid Data");
+                return;
+            }
+
             if (directChangeToFaithful)
             {
                 // One leak in an active simulation blocks the whole edit, so a selection is never
