@@ -73,7 +73,7 @@ namespace Insight.UserInterface.RiskAnalysis
             windRoseCanvas.SizeChanged += WindRoseCanvas_SizeChanged;
 
             // Surface Roughness
-            if (CurrentWindRose.SurfaceRoughness.Value != 0.01)
+            if (CurrentWindRose != null && CurrentWindRose.SurfaceRoughness.Value != 0.01)
                 foreach (object item in roughnessCombobox.Items)
                     if (double.Parse((item as ComboBoxItem).Tag.ToString(), CultureInfo.CreateSpecificCulture("en-US")) == CurrentWindRose.SurfaceRoughness.Value)
                     {
@@ -81,7 +81,7 @@ namespace Insight.UserInterface.RiskAnalysis
                         break;
                     }
 
-            CurrentWindRose.ValuesChanged += WindRose_ValuesChanged;
+            if (CurrentWindRose != null) CurrentWindRose.ValuesChanged += WindRose_ValuesChanged;
         }
 
         void WindRose_ValuesChanged(object sender, EventArgs e)
