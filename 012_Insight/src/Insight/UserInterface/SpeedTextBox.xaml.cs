@@ -59,7 +59,7 @@ namespace Insight.UserInterface
             if (this.Speed == null)
             {
                 // renewSelectedSpeed reads Speed.Unit, so Speed must be non-null before it runs.
-                this.Speed = new Speed();
+                this.Speed = new Speed(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedVelocityUnit), this.unitSelector.SelectedVelocityUnit, 2);
             }
             this.renewSelectedSpeed();
         }
@@ -68,7 +68,7 @@ namespace Insight.UserInterface
         {
             if (this.Speed == null)
             {
-                this.Speed = new Speed();
+                this.Speed = new Speed(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedVelocityUnit), this.unitSelector.SelectedVelocityUnit, 2);
             }
             // Unit is set first, so the number on screen is read in the newly chosen unit rather
             // than converted from the old one.
