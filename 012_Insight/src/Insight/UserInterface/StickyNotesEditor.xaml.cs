@@ -110,7 +110,9 @@ namespace Insight.UserInterface
 
         private void stickyNotesUC_Closing(object sender, CancelEventArgs e)
         {
-            // Hands activation back to the main window as this one closes.
+            // Hands activation back to the main window as this one closes. The flag keeps
+            // OnDeactivated from calling Close again while closing.
+            this.IsConfirming = true;
             System.Windows.Application.Current.MainWindow.Focus();
             System.Windows.Application.Current.MainWindow.Activate();
         }
