@@ -52,7 +52,7 @@ namespace Insight.UserInterface
         {
             // Created first so that Temperature.Unit can be read in renewSelectedTemperature.
             if (Temperature == null)
-                Temperature = new Temperature();
+                Temperature = new Temperature(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedTemperatureUnit), unitSelector.SelectedTemperatureUnit, 2);
             renewSelectedTemperature();
         }
 
@@ -60,7 +60,7 @@ namespace Insight.UserInterface
         {
 
             if (Temperature == null)
-                Temperature = new Temperature();
+                Temperature = new Temperature(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedTemperatureUnit), unitSelector.SelectedTemperatureUnit, 2);
             // The unit is changed before rebuilding, so the displayed number is taken as a value
             // in the new unit, not converted. A box showing 20 still means 20 after the switch.
             Temperature.Unit = unitSelector.SelectedTemperatureUnit;
