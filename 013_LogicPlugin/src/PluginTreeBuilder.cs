@@ -221,8 +221,8 @@ namespace LogicPlugin
                     stampFieldParam = null;
                 }
 
-                // Keys are the raw field names, with no "_d_" suffixing as in FillDocument.
-                _stampFieldParams.ForEach(fp => doc.Props.Add(fp.name, new CustomProperty()
+                // Keys get the same "_d_" suffixing as in FillDocument, so repeated names are kept.
+                _stampFieldParams.ForEach(fp => doc.Props.Add(EvalDuplicateKey(doc, fp.name), new CustomProperty()
                     {
                         Name = fp.name,
                         Category = "Распознанные поля",
