@@ -99,8 +99,8 @@ namespace LogicPlugin
         /// </remarks>
         ~RecognizeContext()
         {
-            // The finalizer runs on the GC thread at an unknown time; other IO errors here are not
-            // caught.
+            // The finalizer runs on the GC thread at an unknown time; IO and access errors here are
+            // caught and ignored.
             if (!string.IsNullOrWhiteSpace(tmpDir))
             {
                 try
@@ -108,6 +108,8 @@ namespace LogicPlugin
                     if (!string.IsNullOrWhiteSpace(tmpDir)) recursiveDelete(tmpDir);
                 }
                 catch (System.IO.DirectoryNotFoundException) { /* OK, directory has already been deleted */ }
+                catch (System.IO.IOException) { /* File is locked, leave the directory in place */ }
+                catch (System.UnauthorizedAccessException) { /* No permission, leave the directory in place */ }
             }
         }
 
