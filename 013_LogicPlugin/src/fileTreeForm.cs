@@ -399,6 +399,10 @@ namespace LogicPlugin
         {
             // Nodes are restored first so that each file node is serialized with its full layout
             // and document structure, whatever view is active.
+            if (publicationNodes == null)
+            {
+                return;
+            }
             restoreNodes();
 
             // Distinct collapses documents from the same file, so each file's settings are saved
