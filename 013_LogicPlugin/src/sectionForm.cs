@@ -235,7 +235,8 @@ namespace LogicPlugin
                 var showNames = true;
                 if (pluginDocument != null)
                 {
-                    var pluginObject = (((CommonPlugin.PluginTreeNode)projectTreeView.SelectedNode).DBItem) as LogicPlugin.PluginObject;
+                    var pluginTreeNode = projectTreeView.SelectedNode as CommonPlugin.PluginTreeNode;
+                    var pluginObject = (pluginTreeNode != null ? pluginTreeNode.DBItem : null) as LogicPlugin.PluginObject;
                     if (pluginObject != null)
                     {
                         if (pluginObject.Type == "Document")
