@@ -94,7 +94,7 @@ namespace RecognizeInterface
         {
             base.InitValues();
 
-            i_areaInfo = areaInfo;
+            i_areaInfo = new AreaInfo(areaInfo);
             i_name = name;
             i_value = value;
         }
