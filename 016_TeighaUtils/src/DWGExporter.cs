@@ -106,7 +106,12 @@ namespace TeighaUtils
                             string xrefFileName = System.IO.Path.GetFileName(block.pathName());
                             string fullpath = Path.IsPathRooted(block.pathName()) ? block.pathName() : Path.Combine(dbaseDir, block.pathName());
 
-                            Export(fullpath, Path.Combine(exportDir, xrefFileName), fontLocations);
+                            string xrefKey = Path.GetFullPath(fullpath).ToUpperInvariant();
+                            if (exportingXrefs.Add(xrefKey))
+                            {
+                                Export(fullpath, Path.Combine(exportDir, xrefFileName), fontLocations);
+                                exportingXrefs.Remove(xrefKey);
+                            }
                         }
 
                         if (block.isLayout())
@@ -275,6 +280,8 @@ namespace TeighaUtils
         public delegate void ExportErrorHandler(DWGExportErrorInfo err);
         public event ExportErrorHandler OnError;
 
+        private HashSet<string> exportingXrefs = new HashSet<string>();
+
         public static void SaveModelAreas(string originalFile,
             string targetFile,
             IEnumerable<Tuple<long, AreaInfo>> areas)
@@ -412,7 +419,7 @@ namespace TeighaUtils
 
                         while (!entityIterator.done())
                         {
-                            using (OdDbEntity entity = OdDbEntity.cast(entityIterator.objectId().safeOpenObject(OpenMode.kForWrite)))
+                            using (OdDbEntity entity = OdDbEntity.cast(entityIterator.objectId().safeOpenObject()))
                             {
                                 if (!entity.isErased())
                                 {
@@ -459,7 +466,7 @@ namespace TeighaUtils
 
                         while (!viewportTableIterator.done())
                         {
-                            using (OdDbViewportTableRecord record = (OdDbViewportTableRecord)viewportTableIterator.getRecordId().safeOpenObject())
+                            using (OdDbViewportTableRecord record = (OdDbViewportTableRecord)viewportTableIterator.getRecordId().safeOpenObject(OpenMode.kForWrite))
                             {
                                 record.setCenterPoint(new OdGePoint2d((_area.boundLowerX + _area.boundUpperX) / 2, (_area.boundLowerY + _area.boundUpperY) / 2));
                                 record.setWidth(_area.width());
@@ -473,6 +480,7 @@ namespace TeighaUtils
                     database.endTransaction();
 
                     database.closeInput();
+                    database.save(targetFile);
                 }
             }
             catch (Exception ex)
@@ -546,13 +554,13 @@ namespace TeighaUtils
             {
                 using (OdDbEntity entity = OdDbEntity.cast(_id.openObject()))
                 {
-                    if (entity is OdDbBlockReference)
+                    if (entity is OdDbBlockReference && !_layoutId.isValid())
                         read((OdDbBlockReference)entity, _transformation, ref _area, ref _removed);
                     else
                     {
                         OdGeExtents3d bounds = new OdGeExtents3d();
 
-                        if (entity.getGeomExtents(bounds) == Teigha.Core.OdResult.eOk)
+                        if (_layoutId.isValid() && entity.getGeomExtents(bounds) == Teigha.Core.OdResult.eOk)
                         {
                             bounds = _transformation.apply(bounds);
                             if (bounds.maxPoint().x < _area.boundLowerX || bounds.maxPoint().y < _area.boundLowerY ||
