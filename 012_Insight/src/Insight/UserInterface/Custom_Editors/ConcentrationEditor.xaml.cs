@@ -97,6 +97,11 @@ namespace Insight.UserInterface.Custom_Editors
 		{
 			// Each spin step is plus or minus one in the value's own unit; for example, 5 becomes
 			// 6 and the unit is kept.
+			if (this.Value == null)
+			{
+				return;
+			}
+
 			if (e.Direction == SpinDirection.Increase)
 			{
 				this.Value = new GasConcentration(this.Value.Value + 1, this.Value.Unit);

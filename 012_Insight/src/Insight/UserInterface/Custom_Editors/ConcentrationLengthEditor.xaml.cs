@@ -98,6 +98,11 @@ namespace Insight.UserInterface.Custom_Editors
 			ButtonSpinner spinner = (ButtonSpinner)sender;
 			// Each spin step is plus or minus one in the value's own unit; for example, 12 becomes
 			// 11 and the unit is kept.
+			if (this.Value == null)
+			{
+				return;
+			}
+
 			if (e.Direction == SpinDirection.Increase)
 			{
 				this.Value = new GasConcentrationLineIntegral(this.Value.Value + 1, this.Value.Unit);

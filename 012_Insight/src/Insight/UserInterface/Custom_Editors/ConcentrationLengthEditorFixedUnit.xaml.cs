@@ -54,6 +54,10 @@ namespace Insight.UserInterface.Custom_Editors
         /// </summary>
         private void ButtonSpinner_Spin(object sender, SpinEventArgs e)
         {
+            if (Value == null)
+            {
+                return;
+            }
             if (e.Direction == SpinDirection.Increase)
             {
                 Value = new GasConcentrationLineIntegral(Value.Value + 1, Value.Unit);

@@ -64,6 +64,10 @@ namespace Insight.UserInterface.Custom_Editors
         /// </summary>
         private void ButtonSpinner_Spin(object sender, SpinEventArgs e)
         {
+            if (Value == null)
+            {
+                return;
+            }
             if (e.Direction == SpinDirection.Increase)
             {
                 Value = new Temperature(Units.ConvertToStandard(Value.DisplayValue + 1, Value.Unit), Value.Unit, 2);

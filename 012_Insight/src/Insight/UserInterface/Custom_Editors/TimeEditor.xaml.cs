@@ -65,6 +65,10 @@ namespace Insight.UserInterface.Custom_Editors
         /// </summary>
         private void ButtonSpinner_Spin(object sender, SpinEventArgs e)
         {
+            if (Value == null)
+            {
+                return;
+            }
             if (e.Direction == SpinDirection.Increase)
             {
                 Value = new Time(Units.ConvertToStandard(Value.DisplayValue + 1, Value.Unit), Value.Unit, 2);
