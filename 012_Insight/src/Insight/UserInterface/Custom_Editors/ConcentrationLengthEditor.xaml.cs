@@ -49,7 +49,7 @@ namespace Insight.UserInterface.Custom_Editors
 		{
 			// The null checks keep the double casts from throwing when the box is first filled or
 			// is cleared. A cleared box leaves Value unchanged.
-			if (e.OldValue != null && e.NewValue != null && (double)e.OldValue != (double)e.NewValue)
+			if (e.NewValue != null && this.Value != null && ((double?)e.OldValue ?? this.Value.Value) != (double)e.NewValue)
 			{
 				// The typed number replaces Value as a new GasConcentrationLineIntegral that keeps
 				// the current unit.

@@ -35,7 +35,7 @@ namespace Insight.UserInterface.Custom_Editors
         /// </summary>
         private void doubleUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (e.OldValue != null && e.NewValue != null && (double)e.OldValue != (double)e.NewValue)
+            if (e.NewValue != null && Value != null && ((double?)e.OldValue ?? Value.Value) != (double)e.NewValue)
             {
                 Value = new GasConcentrationLineIntegral((double)e.NewValue, Value.Unit);
             }

@@ -52,7 +52,7 @@ namespace Insight.UserInterface.Custom_Editors
 		{
 			// The null checks keep the double casts from throwing when the box is first filled or
 			// is cleared.
-			if (e.OldValue != null && e.NewValue != null && (double)e.OldValue != (double)e.NewValue)
+			if (e.NewValue != null && this.Value != null && ((double?)e.OldValue ?? this.Value.DisplayValue) != (double)e.NewValue)
 			{
 				// The box shows DisplayValue, so the typed number is in the selected unit and
 				// passes through Units.ConvertToStandard before it is stored.

@@ -45,7 +45,7 @@ namespace Insight.UserInterface.Custom_Editors
         /// </summary>
         private void doubleUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (e.OldValue != null && e.NewValue != null && (double)e.OldValue != (double)e.NewValue)
+            if (e.NewValue != null && Value != null && ((double?)e.OldValue ?? Value.DisplayValue) != (double)e.NewValue)
             {
                 var standardValue = Units.ConvertToStandard((double)e.NewValue, Value.Unit);
                 Value = new Speed(standardValue, Value.Unit, 2);
