@@ -98,7 +98,7 @@ namespace Insight.UserInterface
         {
             // Gives renewSelectedPoint a point whose Unit it can read.
             if (SelectedPoint == null)
-                SelectedPoint = new LengthPoint();
+                SelectedPoint = new LengthPoint(Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedUnit), unitSelector.SelectedUnit);
             
             renewSelectedPoint();
         }
@@ -107,7 +107,7 @@ namespace Insight.UserInterface
         private void unitSelector_UnitChanged(object sender, EventArgs e)
         {
             if (SelectedPoint == null)
-                SelectedPoint = new LengthPoint();
+                SelectedPoint = new LengthPoint(Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedUnit), unitSelector.SelectedUnit);
 
             // The displayed number is kept and read in the new unit, so a unit change alters the
             // stored length rather than converting the shown number.

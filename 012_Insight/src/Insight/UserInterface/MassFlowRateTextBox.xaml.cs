@@ -69,7 +69,7 @@ namespace Insight.UserInterface
         {
             if (this.MassFlowRate == null)
             {
-                this.MassFlowRate = new MassFlowRate();
+                this.MassFlowRate = new MassFlowRate(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedMassFlowRateUnit), this.unitSelector.SelectedMassFlowRateUnit, 3);
             }
             // Unit is set first, so the number on screen is read in the newly chosen unit rather
             // than converted from the old one.

@@ -53,7 +53,7 @@ namespace Insight.UserInterface
         {
             if (this.Mass == null)
             {
-                this.Mass = new Mass();
+                this.Mass = new Mass(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedMassUnit), this.unitSelector.SelectedMassUnit, 3);
             }
             // Unit is set first, so the number on screen is read in the newly chosen unit, not
             // converted.

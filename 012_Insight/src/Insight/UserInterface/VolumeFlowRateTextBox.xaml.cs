@@ -45,7 +45,7 @@ namespace Insight.UserInterface
             {
                 // renewSelectedVolumeFlowRate reads VolumeFlowRate.Unit, so it must be non-null
                 // before that call.
-                this.VolumeFlowRate = new VolumeFlowRate();
+                this.VolumeFlowRate = new VolumeFlowRate(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedVolumeFlowRateUnit), this.unitSelector.SelectedVolumeFlowRateUnit, 3);
             }
             this.renewSelectedVolumeFlowRate();
         }
@@ -54,7 +54,7 @@ namespace Insight.UserInterface
         {
             if (this.VolumeFlowRate == null)
             {
-                this.VolumeFlowRate = new VolumeFlowRate();
+                this.VolumeFlowRate = new VolumeFlowRate(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, this.unitSelector.SelectedVolumeFlowRateUnit), this.unitSelector.SelectedVolumeFlowRateUnit, 3);
             }
             // Unit is set first, so the number on screen is read in the newly chosen unit rather
             // than converted from the old one.

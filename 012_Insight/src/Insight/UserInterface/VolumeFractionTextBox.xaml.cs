@@ -44,7 +44,7 @@ namespace Insight.UserInterface
         {
             // Created first so that VolumeFraction.Unit can be read in renewSelectedPoint.
             if (VolumeFraction == null)
-                VolumeFraction = new VolumeFraction();
+                VolumeFraction = new VolumeFraction(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedVolumeFractionUnit), unitSelector.SelectedVolumeFractionUnit);
             renewSelectedPoint();
         }
 
@@ -52,7 +52,7 @@ namespace Insight.UserInterface
         {
 
             if (VolumeFraction == null)
-                VolumeFraction = new VolumeFraction();
+                VolumeFraction = new VolumeFraction(Insight.Common.Units.Units.ConvertToStandard(nTextBoxXCoord.Value, unitSelector.SelectedVolumeFractionUnit), unitSelector.SelectedVolumeFractionUnit);
             // The unit is changed before rebuilding, so the number in the box is read in the new
             // unit rather than converted.
             VolumeFraction.Unit = unitSelector.SelectedVolumeFractionUnit;
