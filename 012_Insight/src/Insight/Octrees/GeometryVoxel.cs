@@ -50,7 +50,7 @@ namespace Insight.Octrees
             InsightTriangle t = ContainedObjects[iTri];
             int iMin = 0, jMin = 0, kMin = 0, iMax = Level.ni - 1, jMax = Level.nj - 1, kMax = Level.nk - 1;
 
-            var (minTx, minTy, minTz, maxTx, maxTy, maxTz) = t.GetBoundingBox();
+            var (minTx, maxTx, minTy, maxTy, minTz, maxTz) = t.GetBoundingBox();
 
 
             if (ni2)
