@@ -129,7 +129,7 @@ namespace Insight.Maths
         internal Entity GetEntity(System.Drawing.Color color)
         {
             return new Triangle(P0.X, P0.Y, P0.Z, P1.X, P1.Y, P1.Z, P2.X, P2.Y, P2.Z)
-            { ColorMethod = colorMethodType.byLayer, Color = color };
+            { ColorMethod = colorMethodType.byEntity, Color = color };
         }
 
         /// <summary>
