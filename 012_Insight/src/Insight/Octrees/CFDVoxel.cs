@@ -201,6 +201,8 @@ namespace Insight.Octrees
                 // The new voxel takes slot N + 2^direction in the parent's array, so N must have
                 // that direction's bit clear. For example, N = 2 split in x fills slot 3.
                 this.Parent.Children[GetSiblingNumber(direction)] = newSibling;
+                if (Children != null)
+                    TransferChildrenToSibling(direction, newSibling, updateSplitProcess);
 
                 // The sibling inherits the pending axes and divide order, minus the axis just
                 // split, so its own Split continues the same sequence.
