@@ -396,10 +396,10 @@ namespace Insight.Risk
                 }
                 else if (ControlVoting == ControlVoting.HiLo)
                 {
-                    // At least one detector must reach Hi, plus a Lo detection from a detector not
-                    // in the Hi list. For example, A at Hi and B at Lo only counts, while A alone
-                    // at both levels does not.
-                    DetectedControl = simulations.Where(w => wrapperDetectionHi[w].Count >= 1 && wrapperDetectionLo[w].Except(wrapperDetectionHi[w]).Count()>=1).ToList();
+                    // At least one detector must reach Hi, plus a Lo detection from a different
+                    // detector. For example, A at Hi and B at Lo only counts, as do A and B both at
+                    // Hi, while A alone at both levels does not.
+                    DetectedControl = simulations.Where(w => wrapperDetectionHi[w].Any(h => wrapperDetectionLo[w].Any(l => !Equals(l, h)))).ToList();
                 }
                 else if (ControlVoting == ControlVoting.HiLoLo)
                 {
