@@ -166,7 +166,10 @@ namespace Insight.CFD
 
         protected override void Serialize_WorkCompleted()
         {
-            if(savePath != saveTempPath)
+            bool saved = error == null;
+            if (!saved)
+                InsightApp.Current.NotificationWindow.HideWindowNow();
+            else if(savePath != saveTempPath)
             {
                 try
                 {
@@ -194,6 +197,7 @@ namespace Insight.CFD
                 }
                 catch (Exception e)
                 {
+                    saved = false;
                     InsightApp.Current.NotificationWindow.HideWindowNow();
                     InsightApp.IssueError(e, "Save Project Error");
                 }
@@ -219,7 +223,8 @@ namespace Insight.CFD
 
             IsSaving = false;
             RecordData("SAVE");
-            ChangeSinceSaved = false;
+            if (saved)
+                ChangeSinceSaved = false;
             OnSerializationComplete(null);
             AppViewModel.CurrentBase.FireProjectSaved(null,null);
         }
