@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Detect3D;
+using Insight.CFD;
+using Insight.Risk;
+using Insight.Risk.Optimization;
 using Xunit;
 
 namespace Insight.Tests
@@ -37,6 +40,37 @@ namespace Insight.Tests
             Assert.Equal("Best", d.Notes);
             Assert.Equal("No effect", c.Notes);
             Assert.Equal("Worst", rankings[2].Notes);
+        }
+    }
+
+    /// <summary>
+    /// The control coverage of a gas detector layout (Insight.Risk.DetectorSet) under Hi-Lo voting:
+    /// one detector at Hi and a different one at Lo.
+    /// </summary>
+    public class GasDetectorLayoutTests
+    {
+        [Fact]
+        public void HiLoControl_CountsTwoDetectorsAtHiButNotOneDetectorAlone()
+        {
+            using (new CurrentCFDProject())
+            {
+                // One simulation in the project and in the analysis; the detectors' results are
+                // given as their detection arrays.
+                var wind = (WindSimulation)FormatterServices.GetUninitializedObject(typeof(WindSimulation));
+                CFDProject.CurrentCFDProject.VentilationSimulations.Add(wind);
+                var analysis = (RiskAnalysis)FormatterServices.GetUninitializedObject(typeof(RiskAnalysis));
+                analysis.AllSimulationIDs = new List<System.Guid> { wind.ID };
+                analysis.IncludedSimulationIDs = new List<System.Guid> { wind.ID };
+                analysis.GetSimulationsFromIDs();
+                var layout = new DetectorSet(analysis) { ControlVoting = ControlVoting.HiLo };
+
+                // A detector at Hi is also at Lo, but it is one detector.
+                layout.Add(new PointDetectorWrapper { DetectionArrayLo = new[] { true }, DetectionArrayHi = new[] { true } });
+                Assert.Empty(layout.DetectedControl);
+
+                layout.Add(new PointDetectorWrapper { DetectionArrayLo = new[] { true }, DetectionArrayHi = new[] { true } });
+                Assert.Equal(new CFDSimulationWrapper[] { wind }, layout.DetectedControl);
+            }
         }
     }
 }

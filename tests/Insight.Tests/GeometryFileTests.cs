@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 using Insight.Geometry;
 using Insight.Geometry.Readers;
 using Insight.Maths;
@@ -82,6 +84,23 @@ namespace Insight.Tests
 
             setLayerColor.Invoke(reader, new object[] { "EDIT MATERIAL \"STEEL\"" });
             Assert.Equal(System.Drawing.Color.Red.ToArgb(), layer.Color.ToArgb());
+        }
+
+        [Fact]
+        public void LoadedQuad_IsConvertedToAMeshOfItsOwnColour()
+        {
+            using (new CurrentCFDProject())
+            {
+                var quad = new Quad(new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(1, 1, 0), new Point3D(0, 1, 0))
+                { Color = System.Drawing.Color.Orange, ColorMethod = colorMethodType.byEntity };
+                var entities = new List<Entity> { quad };
+
+                InsightMesh.ConvertToInsightMeshParallel(entities);
+
+                var mesh = Assert.IsType<InsightMesh>(Assert.Single(entities));
+                Assert.Equal(2, mesh.Triangles.Length);
+                Assert.Equal(System.Drawing.Color.Orange.ToArgb(), mesh.Color.ToArgb());
+            }
         }
 
         static T InCommaCulture<T>(Func<T> read)

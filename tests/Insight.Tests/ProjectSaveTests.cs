@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
@@ -30,6 +31,17 @@ namespace Insight.Tests
 
             Assert.Null(error);
             Assert.True(Utilities.HasEntry(path, "", CFDProject.MetaDataName));
+        }
+
+        [Fact]
+        public void LegacyDictionaryKeyedByARenamedType_IsReadAsTheRenamedType()
+        {
+            // The type name an older file gives a zone's point visibility (CommonZone.PointVisibility).
+            var type = new TypeNameConverter().BindToType("mscorlib",
+                "System.Collections.Generic.Dictionary`2[[Detect3D.CoverageReference, Detect3D, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null]," +
+                "[System.SByte[], mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089]]");
+
+            Assert.Equal(typeof(Dictionary<Detect3D.CoverageReference, sbyte[]>), type);
         }
     }
 }

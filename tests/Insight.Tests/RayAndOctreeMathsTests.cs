@@ -12,7 +12,8 @@ namespace Insight.Tests
 {
     /// <summary>
     /// The ray fan, the ray-box test of octree voxels, the clipped overlap of a triangle with a
-    /// voxel face, and the marching-cubes tables of the isosurfaces.
+    /// voxel face, the marching-cubes tables of the isosurfaces, and the point, triangle and mesh
+    /// maths beneath them.
     /// </summary>
     public class RayAndOctreeMathsTests
     {
@@ -48,6 +49,57 @@ namespace Insight.Tests
             // Parallel to a face outside the box, and a box wholly behind the ray.
             Assert.False(Utilities.RayBoxIntersection(min, max, -1, 3, 1, 1, 0, 0, out _, out _));
             Assert.False(Utilities.RayBoxIntersection(min, max, 5, 1, 1, 1, 0, 0, out _, out _));
+        }
+
+        [Fact]
+        public void TriangleDistance_BeyondTheLongEdgeAndBelowTheFirst_IsToTheNearestCorner()
+        {
+            using (new CurrentCFDProject())
+            {
+                var mesh = new InsightMesh(new[] { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0) }, new[] { new IndexTriangle(0, 1, 2) });
+
+                // (3, -1, 0) is nearest to the corner (1, 0, 0).
+                Assert.Equal(Math.Sqrt(5), ((InsightTriangle)mesh.Triangles[0]).DistanceToPoint(3, -1, 0), 12);
+            }
+        }
+
+        [Fact]
+        public void Point3DLite_IsMovedByATranslation()
+        {
+            var move = new Transformation();
+            move.Translation(1, 2, 3);
+            var p = new Point3DLite(1, 1, 1);
+
+            p.TransformBy(move);
+
+            Assert.Equal(new[] { 2.0, 3.0, 4.0 }, new[] { p.X, p.Y, p.Z });
+        }
+
+        [Fact]
+        public void CotangentSmoothing_LeavesALoneTriangleInPlace()
+        {
+            using (new CurrentCFDProject())
+            {
+                // Every edge is unpaired, so no vertex gets any weight.
+                var mesh = new InsightMesh(new[] { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0) }, new[] { new IndexTriangle(0, 1, 2) });
+                var data = new HalfEdgeData(mesh);
+
+                data.Smooth(SmoothingMethod.CotangentLaplacian, 1);
+
+                Assert.Equal(mesh.Vertices.Select(p => new[] { p.X, p.Y, p.Z }), data.Vertices.Select(v => new[] { v.X, v.Y, v.Z }));
+            }
+        }
+
+        [Fact]
+        public void RandomPoints_SkipAZeroAreaTriangle()
+        {
+            using (new CurrentCFDProject())
+            {
+                var points = new[] { new Point3D(5, 5, 5), new Point3D(5, 5, 5), new Point3D(5, 5, 5), new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0) };
+                var mesh = new InsightMesh(points, new[] { new IndexTriangle(0, 1, 2), new IndexTriangle(3, 4, 5) });
+
+                Assert.All(mesh.GetRandomPoints(20), p => Assert.Equal(0, p.Z));
+            }
         }
 
         [Fact]

@@ -63,6 +63,72 @@ namespace Insight.Tests
         }
 
         [Fact]
+        public void RunThatFinishesAsTheQueueIsStopped_IsNotRunAgainOnResume()
+        {
+            var project = Project.Current;
+            var ran = new List<string>();
+            var release = new ManualResetEventSlim();
+            var stopped = new ManualResetEventSlim();
+            var emptied = new ManualResetEventSlim();
+            var scheduler = new SimulationScheduler();
+            try
+            {
+                Project.Current = new InFlux.Project();
+                scheduler.QueueStopped += (s, e) => stopped.Set();
+                scheduler.ScheduleEmpty += (s, e) => emptied.Set();
+                scheduler.AddToQueue(Wind("D", SimulationStatus.None), false);
+                scheduler.AddToQueue(Wind("E", SimulationStatus.None), false);
+                scheduler.AllWork.ForEach(work => work.DoWorkAction = _ =>
+                {
+                    lock (ran) ran.Add(work.Wrapper.SimulationName);
+                    if (work.Wrapper.SimulationName == "D") release.Wait();
+                    work.Wrapper.Simulation.Status = SimulationStatus.Complete;
+                });
+
+                // D is stopped while it runs, but completes its run all the same.
+                scheduler.ForceRun();
+                scheduler.ForceStop();
+                release.Set();
+                Assert.True(stopped.Wait(10000));
+                scheduler.ForceRun();
+
+                Assert.True(emptied.Wait(10000));
+                Assert.Equal(new[] { "D", "E" }, ran);
+            }
+            finally
+            {
+                release.Set();
+                scheduler.StopTimer();
+                Project.Current = project;
+            }
+        }
+
+        [Fact]
+        public void BlockAlreadyAtTheTopOrBottom_KeepsItsOrderWhenMovedFurther()
+        {
+            var project = Project.Current;
+            var scheduler = new SimulationScheduler();
+            try
+            {
+                Project.Current = new InFlux.Project();
+                foreach (var name in new[] { "A", "B", "C", "D" })
+                    scheduler.AddToQueue(Wind(name, SimulationStatus.None), false);
+                var work = scheduler.AllWork;
+
+                scheduler.MoveItems(new List<SolverWork> { work[0], work[1] }, true);
+                Assert.Equal(new[] { "A", "B", "C", "D" }, scheduler.AllWork.Select(sw => sw.Wrapper.SimulationName));
+
+                scheduler.MoveItems(new List<SolverWork> { work[2], work[3] }, false);
+                Assert.Equal(new[] { "A", "B", "C", "D" }, scheduler.AllWork.Select(sw => sw.Wrapper.SimulationName));
+            }
+            finally
+            {
+                scheduler.StopTimer();
+                Project.Current = project;
+            }
+        }
+
+        [Fact]
         public void OverriddenQueue_KeepsAutoContinueOn()
         {
             var project = Project.Current;

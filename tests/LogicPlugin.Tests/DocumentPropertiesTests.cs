@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Forms;
+using CommonPlugin;
 using LogicPlugin;
+using RecognizeLib;
 using Xunit;
 
 namespace LogicPlugin.Tests
@@ -41,6 +45,23 @@ namespace LogicPlugin.Tests
             PluginDocument copy = new PluginDocument(doc);
             copy.Props["Примечание"].Value = "копия";
             Assert.Equal("нет", doc.Props["Примечание"].Value);
+        }
+
+        [Fact]
+        public void StampFieldsMakeADocumentKeepingRepeatedNamesAndTheSection()
+        {
+            TreeNode sheet = new TreeNode("Model");
+            PluginDocumentTreeNode node = PluginTreeBuilder.makeXPSTreeNode(new List<StampFieldParam>
+            {
+                new StampFieldParam { name = "Обозначение документа", value = "12-01-ПБ" },
+                new StampFieldParam { name = "Разработал", value = "Иванов" },
+                new StampFieldParam { name = "Разработал", value = "Петров" },
+            }, sheet);
+
+            Assert.Same(node, Assert.Single(sheet.Nodes));
+            PluginDocument doc = (PluginDocument)node.DBItem;
+            Assert.Equal(new[] { "Иванов", "Петров" }, doc.Props.Values.Where(p => p.Name == "Разработал").Select(p => p.Value));
+            Assert.Equal("Мероприятия по обеспечению пожарной безопасности", doc.Section);
         }
     }
 }

@@ -147,6 +147,33 @@ namespace LogicPlugin.Tests
             }
         }
 
+        /// <summary>A host whose folder is still loading when the window is shown.</summary>
+        class LoadingHost : HostPlugin
+        {
+            public override void LoadContent(PluginTreeNode _rootNode, OnCreatePluginNode _onCreatePluginNode = null, bool _folder = false)
+            {
+                if (!_folder) return;
+                PluginFolderTreeNode folder = new PluginFolderTreeNode { Text = "Чертежи", Loaded = true };
+                folder.Nodes.Add(new PluginFolderTreeNode { Text = "загрузка..." });
+                _rootNode.Nodes.Add(folder);
+            }
+        }
+
+        [Fact]
+        public void WindowClosedWhileAFolderIsStillLoadingSavesNothing()
+        {
+            HostPlugin host = new LoadingHost();
+            PluginConfig config = new PluginConfig { configPath = Path.Combine(dir, "config.xml") };
+            using (fileTreeForm form = new fileTreeForm(host, config))
+            {
+                form.Show();
+                Application.DoEvents();
+                form.Close();
+                Assert.True(form.IsDisposed);
+            }
+            Assert.Empty(host.settings);
+        }
+
         [Fact]
         public void SettingsEditedInTheDialogAreSavedAndReadBack()
         {

@@ -61,6 +61,19 @@ namespace RecognizeInterface.Tests
         }
 
         [Fact]
+        public void FieldAreaGrownAfterLoadingIsReportedAsAChange()
+        {
+            StampTreeNode field = new StampTreeNode("Лист", "1", 7, new AreaInfo(10, 20, 0, 5));
+            field.InitValues();
+            field.CmpValues();
+            Assert.False(field.isChanged);
+
+            field.UpdateArea(new AreaInfo(5, 15, 0, 5), false);
+            field.CmpValues();
+            Assert.True(field.isChanged);
+        }
+
+        [Fact]
         public void ClickingADocumentCyclesUncheckedColourMonochrome()
         {
             Tree tree = new Tree { Dock = DockStyle.Fill };
