@@ -554,38 +554,21 @@ namespace TeighaUtils
             {
                 using (OdDbEntity entity = OdDbEntity.cast(_id.openObject()))
                 {
-                    if (entity is OdDbBlockReference && !_layoutId.isValid())
-                        read((OdDbBlockReference)entity, _transformation, ref _area, ref _removed);
-                    else
-                    {
-                        OdGeExtents3d bounds = new OdGeExtents3d();
+                    // An insert is kept or erased whole, so a block definition that other inserts
+                    // share is never changed.
+                    OdGeExtents3d bounds = new OdGeExtents3d();
 
-                        if (_layoutId.isValid() && entity.getGeomExtents(bounds) == Teigha.Core.OdResult.eOk)
-                        {
-                            bounds = _transformation.apply(bounds);
-                            if (bounds.maxPoint().x < _area.boundLowerX || bounds.maxPoint().y < _area.boundLowerY ||
-                                bounds.minPoint().x > _area.boundUpperX || bounds.minPoint().y > _area.boundUpperY)
-                                _removed.Add(_id);
-                        }
+                    if (entity.getGeomExtents(bounds) == Teigha.Core.OdResult.eOk)
+                    {
+                        bounds = _transformation.apply(bounds);
+                        if (bounds.maxPoint().x < _area.boundLowerX || bounds.maxPoint().y < _area.boundLowerY ||
+                            bounds.minPoint().x > _area.boundUpperX || bounds.minPoint().y > _area.boundUpperY)
+                            _removed.Add(_id);
                     }
                 }
             }
             catch (OdEdException ex)
             {
-            }
-        }
-
-        private static void read(OdDbBlockReference _blockReference,
-                                 Transformation _transformation,
-                                 ref AreaInfo _area, ref List<OdDbObjectId> _removed)
-        {
-            using (OdDbBlockTableRecord entity = (OdDbBlockTableRecord)_blockReference.blockTableRecord().safeOpenObject())
-            {
-                OdGeExtents3d blockExtents = new OdGeExtents3d();
-                _blockReference.getGeomExtents(blockExtents);
-
-                read(entity, new Transformation(_transformation, _blockReference.blockTransform()),
-                    entity.getName(), blockExtents, ref _area, ref _removed);
             }
         }
 
