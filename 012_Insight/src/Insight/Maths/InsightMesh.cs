@@ -2225,14 +2225,14 @@ namespace Insight.Maths
         /// <param name="Entities"></param>
         internal static void ConvertToInsightMeshParallel(List<Entity> Entities)
         {
-            // Removes all unecessary entities (inspect meshes).
-            List<Entity> list = Entities.Where(e => !(e is InsightMesh)).ToList();
+            // Removes all unecessary entities (inspect meshes): only the positions of the others
+            // are converted, each in place.
             List<int> indices = Enumerable.Range(0, Entities.Count).Where(j => !(Entities[j] is InsightMesh)).ToList();
 
-            if (list.Count > 0)
+            if (indices.Count > 0)
             {
-                // Each part is a range of list indices, with Item1 inclusive and Item2 exclusive.
-                Parallel.ForEach(Common.Utilities.CreatePartitioner(list, ProjectOptions.parallelOptions.MaxDegreeOfParallelism),
+                // Each part is a range of positions in indices, with Item1 inclusive and Item2 exclusive.
+                Parallel.ForEach(Common.Utilities.CreatePartitioner(indices, ProjectOptions.parallelOptions.MaxDegreeOfParallelism),
                     (part, loopState) =>
                 {
                     Entity e;
@@ -2242,7 +2242,7 @@ namespace Insight.Maths
                     Type type;
                     for (int i = part.Item1; i < part.Item2; i++)
                     {
-                        e = list[i];
+                        e = Entities[indices[i]];
                         type = e.GetType();
 
                         // Convert regular meshes.
