@@ -199,11 +199,11 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
             // no window-handle property.
             if (props.has("WindowHWND"))
             {
-                props.putAt("WindowHWND", (OdRxObject)new OdRxVariantValue(this.Handle.ToInt32()));
+                props.putAt("WindowHWND", new OdRxVariantValue(this.Handle.ToInt32()));
             }
             else if (props.has("WindowHDC"))
             {
-                props.putAt("WindowHDC", (OdRxObject)new OdRxVariantValue(this.CreateGraphics().GetHdc().ToInt32()));
+                props.putAt("WindowHDC", new OdRxVariantValue(this.CreateGraphics().GetHdc().ToInt32()));
             }
 
             SetViewColours(_showColors, _backgroundColor);
@@ -221,8 +221,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
 
                     // zoom view to DWG database extents
                     OdGsView pView = _gsDevice.viewAt(0);
-                    OdAbstractViewPE vpPE = OdAbstractViewPE.cast((OdRxObject)pView);
-                    vpPE.zoomExtents((OdRxObject)pView);
+                    OdAbstractViewPE vpPE = OdAbstractViewPE.cast(pView);
+                    vpPE.zoomExtents(pView);
                 // onSize must reach the device before FitView, so extents are fitted to the
                 // control's real size.
                 OnResize(EventArgs.Empty);
@@ -277,12 +277,12 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                 device.setBackgroundColor(palette[0]);
                 device.setLogicalPalette(palette, 256);
                 device.onSize(new OdGsDCRect(bounds.Left, bounds.Right, bounds.Bottom, bounds.Top));
-                OdAbstractViewPE.cast((OdRxObject)device.viewAt(0)).zoomExtents((OdRxObject)device.viewAt(0));
+                OdAbstractViewPE.cast(device.viewAt(0)).zoomExtents(device.viewAt(0));
                 device.update();
             }
             finally
             {
-                ((OdRxObject)device).Dispose();
+                device.Dispose();
                 graphics.ReleaseHdc(hdc);
             }
         }
@@ -352,7 +352,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         {
             if (_gsDevice != null)
             {
-                ((OdRxObject)_gsDevice).Dispose();
+                _gsDevice.Dispose();
                 _gsDevice = null;
             }
         }
@@ -466,8 +466,8 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
         {
             if (_gsDevice != null)
             {
-                var vpPE = OdAbstractViewPE.cast((OdRxObject)_gsDevice.viewAt(0));
-                vpPE.zoomExtents((OdRxObject)_gsDevice.viewAt(0));
+                var vpPE = OdAbstractViewPE.cast(_gsDevice.viewAt(0));
+                vpPE.zoomExtents(_gsDevice.viewAt(0));
                 Invalidate();
             }
         }

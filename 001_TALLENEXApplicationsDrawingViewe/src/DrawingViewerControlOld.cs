@@ -108,7 +108,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
 					PrintDwgFile = mDwgViewerWrapDll.GetUnmanagedFunction<PrintDwgFileDelegate>("PrintDwgFile");
 					// Resources are initialised only after every entry point has been resolved,
 					// and before any viewer is created.
-					InitDwgViewerRes((string)langCode);
+					InitDwgViewerRes(langCode);
 				}
 
             }

@@ -68,7 +68,7 @@ namespace TALLENEX.Shared.SolidModel
         }
         private void Deserialize(BrepSolid solid, byte versionNumber)
         {
-            int lumpCount = (int)mReader.ReadUInt16();
+            int lumpCount = mReader.ReadUInt16();
             for (int i = 0; i < lumpCount; i++)
             {   
                 solid.AddLump(DeserializeLump(versionNumber));
@@ -86,7 +86,7 @@ namespace TALLENEX.Shared.SolidModel
         private Lump DeserializeLump(byte versionNumber)
         {
             Lump lump = new Lump();
-            int shellCount = (int)mReader.ReadUInt16();
+            int shellCount = mReader.ReadUInt16();
             for (int i = 0; i < shellCount; i++)
             {
                 lump.AddShell(DeserializeShell(versionNumber));
@@ -152,7 +152,7 @@ namespace TALLENEX.Shared.SolidModel
         private Shell DeserializeShell(byte versionNumber)
         {
             Shell shell = new Shell();
-            int numVertices = (int)mReader.ReadUInt16();
+            int numVertices = mReader.ReadUInt16();
             List<Vertex> vertexList = new List<Vertex>(numVertices);
             for (int i = 0; i < numVertices; i++)
             {
@@ -170,12 +170,12 @@ namespace TALLENEX.Shared.SolidModel
                 vertexList.Add(vertex);
             }
 
-            int numEdges = (int)mReader.ReadUInt16();
+            int numEdges = mReader.ReadUInt16();
             List<Edge> edgeList = new List<Edge>(numEdges);
             for (int i = 0; i < numEdges; i++)
             {
-                int startVertIndex = (int)mReader.ReadUInt16();
-                int endVertIndex = (int)mReader.ReadUInt16();
+                int startVertIndex = mReader.ReadUInt16();
+                int endVertIndex = mReader.ReadUInt16();
                 Curve curve = DeserializeCurve(versionNumber);
                 // Edges are built from vertices already read, so an index of 65535 or any index
                 // past numVertices throws ArgumentOutOfRangeException.
@@ -183,21 +183,21 @@ namespace TALLENEX.Shared.SolidModel
                 edgeList.Add(edge);
             }
 
-            int numFaces = (int)mReader.ReadUInt16();
+            int numFaces = mReader.ReadUInt16();
             for (int i = 0; i < numFaces; i++)
             {
                 Surface surface = DeserializeSurface(versionNumber);
                 // The face is added before its loops are read, so it already belongs to the shell
                 // when its coedges are attached.
                 Face face = shell.AddFace(surface);
-                int numLoops = (int)mReader.ReadUInt16();
+                int numLoops = mReader.ReadUInt16();
                 for (int j = 0; j < numLoops; j++)
                 {
                     Loop loop = face.AddLoop();
-                    int numCoedges = (int)mReader.ReadUInt16();
+                    int numCoedges = mReader.ReadUInt16();
                     for (int k = 0; k < numCoedges; k++)
                     {
-                        int edgeIndex = (int)mReader.ReadUInt16();
+                        int edgeIndex = mReader.ReadUInt16();
                         Coedge.Direction orientation = (Coedge.Direction)mReader.ReadSByte();
                         loop.AddCoedge(edgeList[edgeIndex], orientation);
                     }

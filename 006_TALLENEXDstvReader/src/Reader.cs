@@ -1384,7 +1384,7 @@ namespace TALLENEX.DstvReader
             MapHoleDataToCam(data, currentPiece);
 
             // sort holes
-            ((List<Hole>)currentPiece.HoleList).Sort();
+            currentPiece.HoleList.Sort();
 
             // map contours
             MapContourDatatoCam(data, currentPiece);
@@ -1482,7 +1482,7 @@ namespace TALLENEX.DstvReader
             }
 
             // holes first
-            foreach (Hole testHole in (List<Hole>)currentPiece.HoleList)
+            foreach (Hole testHole in currentPiece.HoleList)
             {
                 Face convertedFace = DstvTeeFaceToCamFace(testHole.Face);
                 testHole.Face = convertedFace;
@@ -2106,7 +2106,7 @@ namespace TALLENEX.DstvReader
                                     }
                                     hole.ToolType = ToolType.SLOT_DRILLED_ROUND;
 
-                                    ((List<Hole>)currentPiece.HoleList).Add(hole);
+                                    currentPiece.HoleList.Add(hole);
                                     continue;
                                 }
                                 else
@@ -2132,7 +2132,7 @@ namespace TALLENEX.DstvReader
                                             break;
                                     }
 
-                                    ((List<Hole>)currentPiece.HoleList).Add(hole);
+                                    currentPiece.HoleList.Add(hole);
 
                                     // create a matching phantom hole
                                     var phantomHole = new Hole(currentPiece);
@@ -2163,7 +2163,7 @@ namespace TALLENEX.DstvReader
                                     phantomHole.Y = ConvertYDimension(Yadj, curHole.Face, currentPiece);
                                     phantomHole.SlotId = slotId;
 
-                                    ((List<Hole>)currentPiece.HoleList).Add(phantomHole);
+                                    currentPiece.HoleList.Add(phantomHole);
                                     slotId++;
                                     continue;
                                 }
@@ -2178,7 +2178,7 @@ namespace TALLENEX.DstvReader
                             hole.SlotId = slotId;
 
                             // creat a hole here
-                            ((List<Hole>)currentPiece.HoleList).Add(hole);
+                            currentPiece.HoleList.Add(hole);
 
                             // create a matching phantom hole
                             var slotEndHole = new Hole(currentPiece);
@@ -2192,7 +2192,7 @@ namespace TALLENEX.DstvReader
                             slotEndHole.Y = ConvertYDimension(slotEndY, curHole.Face, currentPiece);
                             slotEndHole.SlotId = slotId;
 
-                            ((List<Hole>)currentPiece.HoleList).Add(slotEndHole);
+                            currentPiece.HoleList.Add(slotEndHole);
 
                             slotId++;
                             continue;
@@ -2201,25 +2201,25 @@ namespace TALLENEX.DstvReader
                         // mapped as disk face drilled hole
                         hole.ToolType = ToolType.DISK_FACE_DRILL;
                         hole.Depth = curHole.Depth;
-                        ((List<Hole>)currentPiece.HoleList).Add(hole);
+                        currentPiece.HoleList.Add(hole);
                         continue;
 
                     case DstvHole.HoleType.SPOTFACE:
 
                         hole.ToolType = ToolType.SPOTFACE;
-                        ((List<Hole>)currentPiece.HoleList).Add(hole);
+                        currentPiece.HoleList.Add(hole);
                         continue;
 
                     case DstvHole.HoleType.NOHOLESPOTMILLED:
 
                         hole.ToolType = ToolType.SPOTFACE_MILLED;
-                        ((List<Hole>)currentPiece.HoleList).Add(hole);
+                        currentPiece.HoleList.Add(hole);
                         continue;
 
                     case DstvHole.HoleType.ALIGN:
 
                         hole.ToolType = ToolType.ALIGNMENT;
-                        ((List<Hole>)currentPiece.HoleList).Add(hole);
+                        currentPiece.HoleList.Add(hole);
                         continue;
                     case DstvHole.HoleType.COUNTER:
 
@@ -2227,13 +2227,13 @@ namespace TALLENEX.DstvReader
                         hole.Depth = curHole.Depth;
                         hole.HeadDiameter = curHole.HeadDiameter;
                         hole.CounterSunkAngle = curHole.CounterSunkAngle;
-                        ((List<Hole>)currentPiece.HoleList).Add(hole);
+                        currentPiece.HoleList.Add(hole);
                         continue;
                     case DstvHole.HoleType.BUTTON:
 
                         hole.ToolType = ToolType.BUTTON;
                         hole.Depth = curHole.Depth;
-                        ((List<Hole>)currentPiece.HoleList).Add(hole);
+                        currentPiece.HoleList.Add(hole);
                         continue;
                     default:
                         continue;
