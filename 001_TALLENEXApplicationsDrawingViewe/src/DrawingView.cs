@@ -505,8 +505,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
             {
                 // in model space
                 OdDbViewportTable vTable = (OdDbViewportTable)database.getViewportTableId().safeOpenObject();
-                OdDbObjectId viewportId = vTable.getActiveViewportId();
-                return viewportId;
+                return vTable.getActiveViewportId();
             }
 
             using (OdDbBlockTableRecord activeBTRecordPtr = (OdDbBlockTableRecord)(database.getActiveLayoutBTRId().openObject(OpenMode.kForRead)))

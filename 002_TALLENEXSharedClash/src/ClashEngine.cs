@@ -305,8 +305,7 @@ namespace TALLENEX.Shared.Clash
                     {
                         Vector3 arcStart = face.LoopList[0].CoedgeList[0].Edge.StartVertex.Position;
                         Arc arc = face.LoopList[1].CoedgeList[0].Edge.Curve as Arc;
-                        double point = arc.NearParameter(arcStart);
-                        Vector3 arcMid = arc.EvaluatePosition(point);
+                        Vector3 arcMid = arc.EvaluatePosition(arc.NearParameter(arcStart));
 
                         // This edge exists only in the returned list and is not added to the
                         // solid.

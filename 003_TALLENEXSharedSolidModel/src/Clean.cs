@@ -207,8 +207,7 @@ namespace TALLENEX.Shared.SolidModel
         {
             foreach (var vertex in shell.VertexList)
             {
-                bool success = RemoveEdgeIfDangling(vertex);
-                if (success)
+                if (RemoveEdgeIfDangling(vertex))
                 {
                     return true;
                 }

@@ -103,8 +103,7 @@ namespace TALLENEX.Shared.SolidModel
 				// product is not near zero.
 				if (System.Math.Abs(refDirection % mAxis) > 0.9)
 					refDirection = Vector3.YAxis;
-				Vector3 local = (mAxis * refDirection).GetNormalizedCopy();
-				return local;
+				return (mAxis * refDirection).GetNormalizedCopy();
 			}
 		}
 
@@ -207,8 +206,7 @@ namespace TALLENEX.Shared.SolidModel
 			Vector3 vTangent = System.Math.Cos(ang) *
 				(System.Math.Cos(uv.X) * axisRefDirection + System.Math.Sin(uv.X) * otherAxis)
 				+ System.Math.Sin(ang) * mAxis;
-			Vector3 normal = (uTangent * vTangent).GetNormalizedCopy();
-			return normal;
+			return (uTangent * vTangent).GetNormalizedCopy();
 		}
 
 		/// <summary>
@@ -261,8 +259,7 @@ namespace TALLENEX.Shared.SolidModel
 			Vector3 dirn = System.Math.Cos(ang) *
 				(System.Math.Cos(uv.X) * axisRefDirection + System.Math.Sin(uv.X) * otherAxis)
 				+ System.Math.Sin(ang) * mAxis;
-			Vector3 vTangent = dirn.GetNormalizedCopy();
-			return vTangent;
+			return dirn.GetNormalizedCopy();
 		}
 
 		/// <summary>

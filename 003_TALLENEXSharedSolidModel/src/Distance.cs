@@ -15,8 +15,7 @@ namespace TALLENEX.Shared.SolidModel
         {
             var parameter = curve.NearParameter(point);
             var projection = curve.EvaluatePosition(parameter);
-            var result = (projection - point).Length();
-            return result;
+            return (projection - point).Length();
         }
 
         /// <summary>
@@ -27,8 +26,7 @@ namespace TALLENEX.Shared.SolidModel
             var parameters = surface.NearParameters(point);
             var projection = surface.EvaluatePosition(parameters);
             var normal = surface.EvaluateNormal(parameters);
-            var result = (point - projection) % normal;
-            return result;
+            return (point - projection) % normal;
         }
 
         /// <summary>

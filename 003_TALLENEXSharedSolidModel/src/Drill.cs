@@ -35,9 +35,8 @@ namespace TALLENEX.Shared.SolidModel
 
 			public override string ToString()
 			{
-				string str = string.Format("Shape = {0}; Centre = {1}; Normal = {2}, Radius = {3}",
+				return string.Format("Shape = {0}; Centre = {1}; Normal = {2}, Radius = {3}",
 					Shape, Centre, Normal, Radius);
-				return str;
 			}
 		}
 

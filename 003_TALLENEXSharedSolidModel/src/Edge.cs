@@ -235,8 +235,7 @@ namespace TALLENEX.Shared.SolidModel
 		public bool IsOnEdge( Vector3 point )
 		{
 			double nearPnt = mCurve.NearParameter( point );
-			Vector3 temp = mCurve.EvaluatePosition( nearPnt );
-			double dist = ( temp - point ).LengthSquared();
+			double dist = ( mCurve.EvaluatePosition( nearPnt ) - point ).LengthSquared();
 			// Squared lengths are compared, so no square root is needed.
 			if ( dist < Intersect.DistanceTolerance * Intersect.DistanceTolerance )
 			{

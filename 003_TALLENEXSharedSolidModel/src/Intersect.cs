@@ -88,8 +88,6 @@ namespace TALLENEX.Shared.SolidModel
 
         internal static Line PlanePlane(Plane pln1, Plane pln2)
         {
-            Line line = null;
-
             Vector3 intDir = pln1.Normal * pln2.Normal;
             // Nearly parallel planes, with a cross-product length under 1e-5, give no line.
             if (intDir.LengthSquared() > 1E-10)
@@ -143,8 +141,7 @@ namespace TALLENEX.Shared.SolidModel
 
                     break;
             }
-            line = new Line(intPos, intDir);
-            return line;
+            return new Line(intPos, intDir);
         }
 
         internal static Curve[] PlaneCone(Plane pln, Cone cone)

@@ -373,8 +373,7 @@ namespace TALLENEX.Shared.SolidModel
                 {
                     var direction = edge.EndVertex.Position - edge.StartVertex.Position;
                     var normDirection = direction.GetNormalizedCopy();
-                    var line = new Line(edge.StartVertex.Position, normDirection);
-                    edge.Curve = line;
+                    edge.Curve = new Line(edge.StartVertex.Position, normDirection);
                 }
             }
             catch (Exception e)

@@ -90,8 +90,7 @@ namespace TALLENEX.Shared.SolidModel
 				Vector3 refDirection = Vector3.XAxis;
 				if (System.Math.Abs(refDirection % mNormal) > 0.9)
 					refDirection = Vector3.YAxis;
-				Vector3 local = (mNormal * refDirection).GetNormalizedCopy();
-				return local;
+				return (mNormal * refDirection).GetNormalizedCopy();
 			}
 		}
 

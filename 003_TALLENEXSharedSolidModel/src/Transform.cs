@@ -17,13 +17,11 @@ namespace TALLENEX.Shared.SolidModel
 			{
 				foreach (Coedge coedge in loop.CoedgeList)
 				{
-					Curve curve = coedge.Edge.Curve;
-					curve.TransformLocalToGlobal(coords);
+					coedge.Edge.Curve.TransformLocalToGlobal(coords);
 					// Only start vertices are moved; in a closed loop each vertex is the start of
 					// some coedge, and edges or vertices shared with other faces are moved again
 					// when those faces are transformed.
-					Vertex vertex = coedge.StartVertex;
-					vertex.TransformLocalToGlobal(coords);
+					coedge.StartVertex.TransformLocalToGlobal(coords);
 				}
 			}
 		}

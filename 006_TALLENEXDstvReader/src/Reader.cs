@@ -2246,9 +2246,7 @@ namespace TALLENEX.DstvReader
         /// </summary>
         private double ConvertYDimension(double value, Face face, Piece currentPiece)
         {
-            double retVal = value;
-
-            return retVal;
+            return value;
         }
 
         // finds block starting from current line going down

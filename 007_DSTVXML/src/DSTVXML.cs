@@ -323,8 +323,7 @@ namespace DSTVXML
 
         private XmlNode CreateGlobalNode()
         {
-            XmlNode xmlNode = mXML.CreateElement("global");
-            return xmlNode;
+            return mXML.CreateElement("global");
         }
 
         private XmlNode CreateSurfaceTreatmentNode()
@@ -423,14 +422,12 @@ namespace DSTVXML
 
         private XmlNode CreateUserProfileNode()
         {
-            XmlNode xmlNode = mXML.CreateElement("pr");
-            return xmlNode;
+            return mXML.CreateElement("pr");
         }
 
         private XmlNode CreatePlaneDefinitionNode()
         {
-            XmlNode xmlNode = mXML.CreateElement("pl");
-            return xmlNode;
+            return mXML.CreateElement("pl");
         }
 
         /// <summary>
@@ -806,14 +803,12 @@ namespace DSTVXML
 
         private XmlNode CreateBendedPartsNode()
         {
-            XmlNode xmlNode = mXML.CreateElement("ca");
-            return xmlNode;
+            return mXML.CreateElement("ca");
         }
 
         private List<XmlNode> CreateCamberNodes()
         {
-            List<XmlNode> camberNodes = new List<XmlNode>();
-            return camberNodes;
+            return new List<XmlNode>();
         }
 
         /// <summary>
@@ -1363,10 +1358,9 @@ namespace DSTVXML
 
         private List<StruMISAttribute> GetCurrentModifiableAttributes()
         {
-            List<StruMISAttribute> modifiableAttributes = new List<StruMISAttribute>();
             // Only entries with non-empty data are returned; a missing attribute, an unknown type
             // name or a non-numeric location throws.
-            modifiableAttributes = 
+            return
                 XMLDocumentToXDocument(mXML).Descendants("DataLocation").Where(
 
                     e => e.Attribute("data").Value.Length > 0).Select(
@@ -1376,7 +1370,6 @@ namespace DSTVXML
                             (StruMISAttribute.AttributeType)Enum.Parse(typeof(StruMISAttribute.AttributeType), e.Attribute("type").Value), 
                             int.Parse(e.Attribute("location").Value), 
                             e.Attribute("data").Value)).ToList();
-            return modifiableAttributes;
         }
 
         /// <summary>
