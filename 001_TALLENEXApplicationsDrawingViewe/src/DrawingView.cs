@@ -241,13 +241,13 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
             if (_tdDatabase != null)
             {
                 // setup drawing context object and link it to TD database
-                OdGiContextForDbDatabase database = OdGiContextForDbDatabase.createObject();
-                database.enableGsModel(true);
-                database.setDatabase(_tdDatabase);
-                device.setUserGiContext(database);
+                OdGiContextForDbDatabase dbContext = OdGiContextForDbDatabase.createObject();
+                dbContext.enableGsModel(true);
+                dbContext.setDatabase(_tdDatabase);
+                device.setUserGiContext(dbContext);
 
                 // creating 3D drawing environment (here could be some errors reported if something is wrong with DWG file)
-                return TD_Db.setupActiveLayoutViews(device, database);
+                return TD_Db.setupActiveLayoutViews(device, dbContext);
             }
             // the DGN model is drawn as its vectorised view shows it
             OdGiContextForDgDatabase context = OdGiContextForDgDatabase.createObject(_tgDatabase, (OdDgView)_tgVectorisedViewId.safeOpenObject());
@@ -412,10 +412,10 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
             {
                 OdGsView view = _gsDevice.viewAt(0);
 
-                var old3dCenter = new OdGePoint3d();
-                var old2dCenter = new OdGePoint2d();
+                var oldWorldPoint = new OdGePoint3d();
+                var oldPixelArea = new OdGePoint2d();
                 // Pixels per drawing unit before the zoom.
-                view.getNumPixelsInUnitSquare(old3dCenter, old2dCenter);
+                view.getNumPixelsInUnitSquare(oldWorldPoint, oldPixelArea);
 
                 double zoom;
                 // Only the sign of Delta counts: each wheel event zooms by one step, whatever its
@@ -423,9 +423,9 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                 zoom = (e.Delta > 0) ? ZoomFactor : 1 / ZoomFactor;
                 view.zoom(zoom);
 
-                var new3dCenter = new OdGePoint3d();
-                var new2dCenter = new OdGePoint2d();
-                view.getNumPixelsInUnitSquare(new3dCenter, new2dCenter);
+                var newWorldPoint = new OdGePoint3d();
+                var newPixelArea = new OdGePoint2d();
+                view.getNumPixelsInUnitSquare(newWorldPoint, newPixelArea);
 
                 double xDelta;
                 double yDelta;
@@ -436,18 +436,18 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                     // the view by 0.5d pixels, turned into drawing units with the new scale,
                     // brings it back under the cursor. Example: 100 px right lands at 150 px, so
                     // the dolly is 50 px.
-                    xDelta = ((e.Location.X - (Width * 0.5)) * 0.5) / new2dCenter.x; // collpase the mouse point
+                    xDelta = ((e.Location.X - (Width * 0.5)) * 0.5) / newPixelArea.x; // collpase the mouse point
                     // Screen Y grows downward but drawing Y grows upward, so the cursor offset
                     // from the centre is negated.
-                    yDelta = ((-e.Location.Y + (Height * 0.5)) * 0.5) / new2dCenter.y; // collpase the mouse point
+                    yDelta = ((-e.Location.Y + (Height * 0.5)) * 0.5) / newPixelArea.y; // collpase the mouse point
                 }
                 else
                 {
                     // Zooming out by 1/1.5 pulls a point at d pixels in to d/1.5. The missing
                     // third of d is undone by dollying the other way. Example: 90 px becomes 60
                     // px, so the dolly is -30 px.
-                    xDelta = ((e.Location.X - (Width * 0.5)) * -0.33333) / new2dCenter.x; // expand the mouse point
-                    yDelta = ((-e.Location.Y + (Height * 0.5)) * -0.33333) / new2dCenter.y; // expand the mouse point
+                    xDelta = ((e.Location.X - (Width * 0.5)) * -0.33333) / newPixelArea.x; // expand the mouse point
+                    yDelta = ((-e.Location.Y + (Height * 0.5)) * -0.33333) / newPixelArea.y; // expand the mouse point
 
                 }
 
@@ -479,12 +479,12 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                 var view = _gsDevice.viewAt(0);
                 _gsDevice.viewAt(0).zoom(zoom);
 
-                var new3dCenter = new OdGePoint3d();
-                var new2dCenter = new OdGePoint2d();
-                view.getNumPixelsInUnitSquare(new3dCenter, new2dCenter);
+                var worldPoint = new OdGePoint3d();
+                var pixelArea = new OdGePoint2d();
+                view.getNumPixelsInUnitSquare(worldPoint, pixelArea);
 
-                double xDelta = (Cursor.Position.X - (Cursor.Position.X * zoom)) / new2dCenter.x;
-                double yDelta = (Cursor.Position.Y - (Cursor.Position.Y * zoom)) / new2dCenter.y;
+                double xDelta = (Cursor.Position.X - (Cursor.Position.X * zoom)) / pixelArea.x;
+                double yDelta = (Cursor.Position.Y - (Cursor.Position.Y * zoom)) / pixelArea.y;
 
                 view.dolly(-xDelta, yDelta, 0);
 
@@ -543,14 +543,14 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                     if (_mouseMode == DrawingViewerControl.MouseToolMode.Pan)
                     {
                         var view = _gsDevice.viewAt(0);
-                        var widthDelta = new OdGePoint3d();
-                        var heightDelta = new OdGePoint2d();
-                        view.getNumPixelsInUnitSquare(widthDelta, heightDelta);
+                        var worldPoint = new OdGePoint3d();
+                        var pixelArea = new OdGePoint2d();
+                        view.getNumPixelsInUnitSquare(worldPoint, pixelArea);
                         // A pixel drag is divided by pixels per drawing unit to get a dolly
                         // distance in drawing units. X is negated so the drawing follows the
                         // pointer, and Y is not, because screen Y is inverted.
-                        var xDelta = (e.Location.X - _lastMousePosition.X) / heightDelta.x;
-                        var yDelta = (e.Location.Y - _lastMousePosition.Y) / heightDelta.y;
+                        var xDelta = (e.Location.X - _lastMousePosition.X) / pixelArea.x;
+                        var yDelta = (e.Location.Y - _lastMousePosition.Y) / pixelArea.y;
                         view.dolly(-xDelta, yDelta, 0);
                     }
                     else if (_mouseMode == DrawingViewerControl.MouseToolMode.Zoom)

@@ -600,27 +600,27 @@ namespace TALLENEX.Shared.Clash
                 double[] temp = results[i];
                 // Codes are stored as doubles. Adding 0.001 before converting guards against
                 // values just under a whole number.
-                int o1 = Convert.ToInt32(temp[1] + 0.001);
+                int code = Convert.ToInt32(temp[1] + 0.001);
 
-                if (o1 == 10 && direction == 1)
+                if (code == 10 && direction == 1)
                 {
                     // Setting the code to -1 marks the result as culled without removing it from
                     // the list.
                     temp[1] = -1.0;
                 }
-                else if (o1 == 11 && direction == -1)
+                else if (code == 11 && direction == -1)
                 {
                     temp[1] = -1.0;
                 }
-                else if (o1 <= 1 && i == results.Count - 1) // no clash and no entry
+                else if (code <= 1 && i == results.Count - 1) // no clash and no entry
                 {
                     temp[1] = -1.0;
                 }
-                else if (o1 <= 1 && direction == -1)
+                else if (code <= 1 && direction == -1)
                 {
-                    int o2 = Convert.ToInt32(results[i + 1][1] + 0.001);
+                    int nextCode = Convert.ToInt32(results[i + 1][1] + 0.001);
 
-                    if (o2 <= 2 || o2 == 10)
+                    if (nextCode <= 2 || nextCode == 10)
                     {
                         temp[1] = -1.0;
                     }

@@ -37,14 +37,14 @@ namespace TALLENEX.Shared.SolidModel
         {
             double result = 0;
             double lineParallelness = (line1.Direction % line2.Direction);
-            double hypother = 1 - lineParallelness * lineParallelness;
-            if (hypother > Intersect.TinyTolerance)
+            double sinSquared = 1 - lineParallelness * lineParallelness;
+            if (sinSquared > Intersect.TinyTolerance)
             {
                 var diff = line1.Position - line2.Position;
                 var a = diff % line1.Direction;
                 var b = diff % line2.Direction;
-                var t = (lineParallelness * b - a) / hypother;
-                var tt = (b - lineParallelness * a) / hypother;
+                var t = (lineParallelness * b - a) / sinSquared;
+                var tt = (b - lineParallelness * a) / sinSquared;
                 var projection1 = line1.EvaluatePosition(t);
                 var projection2 = line2.EvaluatePosition(tt);
                 result = (projection1 - projection2).Length();

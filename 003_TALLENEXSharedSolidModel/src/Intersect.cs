@@ -467,7 +467,7 @@ namespace TALLENEX.Shared.SolidModel
                             double dist2 = dists[i + 1];
 
                             int count = 0;
-                            double ratio = double.MaxValue;
+                            double distance = double.MaxValue;
                             Vector3 pnt = Vector3.Zero;
                             do
                             {
@@ -476,7 +476,7 @@ namespace TALLENEX.Shared.SolidModel
                                 double par = (dist2 * par1 - dist1 * par2) / (dist2 - dist1);
                                 pnt = arc.EvaluatePosition(par);
                                 double value = Distance.PointToSurface(pnt, cone);
-                                ratio = value;
+                                distance = value;
 
                                 if (Math.Sign(value) == Math.Sign(dist1))
                                 {
@@ -490,7 +490,7 @@ namespace TALLENEX.Shared.SolidModel
                                 }
                                 count++;
                             }
-                            while (Math.Abs(ratio) > Intersect.DistanceTolerance && count < 20);
+                            while (Math.Abs(distance) > Intersect.DistanceTolerance && count < 20);
                             if (count < 20) list.Add(pnt);
                         }
                     }

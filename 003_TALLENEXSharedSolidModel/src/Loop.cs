@@ -109,14 +109,14 @@ namespace TALLENEX.Shared.SolidModel {
                         // Segment = sector - triangle. For r = 1 and deltaTheta = PI/2 the sector
                         // is PI/4 and the triangle is cos(PI/4) * sin(PI/4) = 0.5, giving about
                         // 0.285.
-                        Double area1 = Math.PI * arc.Radius * arc.Radius;
-                        Double area2 = area1 * deltaTheta / (2 * Math.PI);
+                        Double circleArea = Math.PI * arc.Radius * arc.Radius;
+                        Double sectorArea = circleArea * deltaTheta / (2 * Math.PI);
                         Double halfTheta = deltaTheta / 2;
                         Double x = arc.Radius * Math.Cos(halfTheta);
                         Double y = arc.Radius * Math.Sin(halfTheta);
-                        Double area4 = x * y;
-                        Double area3 = area2 - area4;
-                        area += area3;
+                        Double triangleArea = x * y;
+                        Double segmentArea = sectorArea - triangleArea;
+                        area += segmentArea;
                     }
                 }
                 return area;

@@ -687,11 +687,11 @@ namespace TALLENEX.Shared.SolidModel
 								// Use the dictionary to extract the edges... the same vertex could have a zillion edges coming off it
 								// Coincident vertices do not give the same hash code and are not equal, thus we need to get the positions
 								// of both the edges and extract the relevant vertices
-								List<Vertex> startVertex = vertexDictionary[inEdge.StartVertex.Position];
-								List<Vertex> endVertex = vertexDictionary[inEdge.EndVertex.Position];
+								List<Vertex> startVertices = vertexDictionary[inEdge.StartVertex.Position];
+								List<Vertex> endVertices = vertexDictionary[inEdge.EndVertex.Position];
 								
-								potentialEdges.AddRange(startVertex.SelectMany(vertex => vertex.EdgeList));
-								potentialEdges.AddRange(endVertex.SelectMany(vertex => vertex.EdgeList));
+								potentialEdges.AddRange(startVertices.SelectMany(vertex => vertex.EdgeList));
+								potentialEdges.AddRange(endVertices.SelectMany(vertex => vertex.EdgeList));
 								
 								limit = potentialEdges.Count();
 							}

@@ -170,16 +170,16 @@ namespace TALLENEX.DstvReader
                     default:
                         // The second character is tested for a digit, which is why a code such as
                         // "B1" is accepted.
-                        string firstChar = switchString.Substring(1, 1);
-                        bool numberCheck = int.TryParse(firstChar
+                        string secondChar = switchString.Substring(1, 1);
+                        bool numberCheck = int.TryParse(secondChar
                             , NumberStyles.Any
                             , CultureInfo.InvariantCulture
                             , out int number);
 
                         if (numberCheck)
                         {
-                            string pHaseCheck = switchString.Substring(0, 1).ToUpper();
-                            switch (pHaseCheck)
+                            string firstChar = switchString.Substring(0, 1).ToUpper();
+                            switch (firstChar)
                             {
                                 case "E":
                                     valid = true;
@@ -270,7 +270,7 @@ namespace TALLENEX.DstvReader
         }
 
         /// <summary>Processes all SI blocks</summary>
-        private void ProcessSIBlocks(DstvData mDSTVData)
+        private void ProcessSIBlocks(DstvData dstvData)
         {
             CurrentLineNumber = 0;
             bool blocksFound = GetNextBlock(SIBLOCK);
@@ -290,7 +290,7 @@ namespace TALLENEX.DstvReader
                             bool validLine = ProcessSILine(currentLine, stamp);
                             // The first invalid stamp line ends all SI reading. Stamps already
                             // read are kept.
-                            if (validLine) mDSTVData.StampLists.Add(stamp);
+                            if (validLine) dstvData.StampLists.Add(stamp);
                             else { return; }
                         }
 
@@ -312,7 +312,7 @@ namespace TALLENEX.DstvReader
         }
 
         /// <summary>Processes all slot lines</summary>
-        private void ProcessSLBlock(DstvData mDSTVData)
+        private void ProcessSLBlock(DstvData dstvData)
         {
             CurrentLineNumber = 0;
             const string FINDBLOCK = "SL";
@@ -360,7 +360,7 @@ namespace TALLENEX.DstvReader
                         if (validBlock)
                         {
                             dstvSLPolyLine.Face = face1;
-                            mDSTVData.SlotLines.Add(dstvSLPolyLine);
+                            dstvData.SlotLines.Add(dstvSLPolyLine);
                         }
                     }
 
@@ -377,7 +377,7 @@ namespace TALLENEX.DstvReader
         }
 
         /// <summary>Processes all KA blocks</summary>
-        private void ProcessKABlocks(DstvData mDSTVData)
+        private void ProcessKABlocks(DstvData dstvData)
         {
             CurrentLineNumber = 0;
             bool blocksFound = GetNextBlock("KA");
@@ -395,7 +395,7 @@ namespace TALLENEX.DstvReader
                         {
                             var bend = new DstvBend();
                             bool validLine = ProcessKALine(currentLine, bend);
-                            if (validLine) mDSTVData.BendLines.Add(bend);
+                            if (validLine) dstvData.BendLines.Add(bend);
                             else { return; }
                         }
 
@@ -522,7 +522,7 @@ namespace TALLENEX.DstvReader
         }
 
         /// <summary>Processes all ku blocks</summary>
-        private void ProcessScribeBlock(DstvData mDSTVData)
+        private void ProcessScribeBlock(DstvData dstvData)
         {
             CurrentLineNumber = 0;
             // KO and PU blocks are read alike as marking contours.
@@ -569,7 +569,7 @@ namespace TALLENEX.DstvReader
                         if (validBlock)
                         {
                             markContour.Face = face1;
-                            mDSTVData.MarkContours.Add(markContour);
+                            dstvData.MarkContours.Add(markContour);
                         }
                     }
 
@@ -587,7 +587,7 @@ namespace TALLENEX.DstvReader
 
         // find one of ik, or ak blocks and read internal, or external contours
         // should find first reaference to ik or ak then read to an end block
-        private void ProcessContourBlocks(DstvData mDSTVData, DstvContour.ContourType contourType)
+        private void ProcessContourBlocks(DstvData dstvData, DstvContour.ContourType contourType)
         {
             CurrentLineNumber = 0;
             string blockString = string.Empty;
@@ -644,11 +644,11 @@ namespace TALLENEX.DstvReader
                             contour.TypeOfContour = contourType;
                             if (contourType == DstvContour.ContourType.EXTERNAL)
                             {
-                                mDSTVData.ExternalContours.Add(contour);
+                                dstvData.ExternalContours.Add(contour);
                             }
                             else if (contourType == DstvContour.ContourType.INTERNAL)
                             {
-                                mDSTVData.InternalContours.Add(contour);
+                                dstvData.InternalContours.Add(contour);
                             }
                         }
                     }
@@ -1015,13 +1015,13 @@ namespace TALLENEX.DstvReader
             // check for correct number of values.
             if (valuesCollection.Count == 3 || valuesCollection.Count == 5 || valuesCollection.Count == 7)
             {
-                bool validFaceCode;
+                bool validCode;
                 // A leading letter has to be a valid face code. A line that starts with a digit
                 // gets an unknown face.
                 if (char.IsLetter(trimmed[0]))
                 {
-                    validFaceCode = Utility.ConvertFaceToDSTVFace(trimmed[0], out Face dstvFace);
-                    if (validFaceCode) { contourPoint.Face = dstvFace; }
+                    validCode = Utility.ConvertFaceToDSTVFace(trimmed[0], out Face dstvFace);
+                    if (validCode) { contourPoint.Face = dstvFace; }
                     else
                     {
                         Console.WriteLine("Face code is not valid");
@@ -1036,8 +1036,8 @@ namespace TALLENEX.DstvReader
                 // Contour lines require a valid dimension-reference character directly after X and
                 // a valid notch character directly after Y. Without them the block stops at that
                 // line.
-                validFaceCode = DstvUtility.ConvertReferenceCodeToDimensionalReference(trimmed[lastIndex], out DimensionReference dimRef);
-                if (validFaceCode) { contourPoint.DimensionReference = dimRef; }
+                validCode = DstvUtility.ConvertReferenceCodeToDimensionalReference(trimmed[lastIndex], out DimensionReference dimRef);
+                if (validCode) { contourPoint.DimensionReference = dimRef; }
                 else
                 {
                     Console.WriteLine("Dimension code is not valid");
@@ -1047,8 +1047,8 @@ namespace TALLENEX.DstvReader
 
                 contourPoint.Y = Convert.ToDouble(valuesCollection[1].Value, CultureInfo.InvariantCulture);
                 lastIndex = valuesCollection[1].Index + valuesCollection[1].Length;
-                validFaceCode = DstvUtility.ConvertNotch(trimmed[lastIndex], out DstvUtility.NotchType notch);
-                if (validFaceCode) { contourPoint.Notch = notch; }
+                validCode = DstvUtility.ConvertNotch(trimmed[lastIndex], out DstvUtility.NotchType notch);
+                if (validCode) { contourPoint.Notch = notch; }
                 else
                 {
                     Console.WriteLine("Notch code is not valid");
@@ -1623,9 +1623,9 @@ namespace TALLENEX.DstvReader
             // check that the profile is closed, there will be double points at each end of
             // the profile if it is so can use this to see if profile is closed or not
             bool canClose = true;
-            DstvContourPoint fPoint = currentContour.ContourPoints[currentContour.ContourPoints.Count - 1];
+            DstvContourPoint prevPoint = currentContour.ContourPoints[currentContour.ContourPoints.Count - 1];
 
-            // Each point is compared with the previous point kept in fPoint, which starts at the
+            // Each point is compared with the previous point kept in prevPoint, which starts at the
             // last point of the contour, so a point that repeats its predecessor within 0.1
             // (squared distance under 0.01) is dropped, except index 0, which is always emitted.
             for (var i = 0; i < currentContour.ContourPoints.Count; i++)
@@ -1636,8 +1636,8 @@ namespace TALLENEX.DstvReader
                 DstvContourPoint currentPoint = currentContour.ContourPoints[i];
 
                 // get distance between this point, and the previous point
-                double sqDist = (currentPoint.X - fPoint.X) * (currentPoint.X - fPoint.X)
-                                + (currentPoint.Y - fPoint.Y) * (currentPoint.Y - fPoint.Y);
+                double sqDist = (currentPoint.X - prevPoint.X) * (currentPoint.X - prevPoint.X)
+                                + (currentPoint.Y - prevPoint.Y) * (currentPoint.Y - prevPoint.Y);
 
                 // ignore double points in the contour, profiles are closed automatically
                 if (sqDist >= 0.01 || i == 0)
@@ -1844,14 +1844,14 @@ namespace TALLENEX.DstvReader
                             // add the new points to the local profile
                             double ang = sa + x * sweep / segs;
 
-                            var ke = new Pair(cX + Math.Abs(arcRadius) * Math.Cos(ang)
+                            var arcPoint = new Pair(cX + Math.Abs(arcRadius) * Math.Cos(ang)
                                 , cY + Math.Abs(arcRadius) * Math.Sin(ang));
-                            var wta = new Pair(arcStartPoint.WeldPrepAngle1, currentPoint.WeldPrepHeight1);
-                            var atx = new Pair(arcStartPoint.WeldPrepAngle2, currentPoint.WeldPrepHeight2);
-                            var prof = new ProfilePoint(currentPiece, currentFace, ke, wta, atx);
-                            prof.DstvDimensionalReference = arcStartPoint.DimensionReference;
+                            var firstBevel = new Pair(arcStartPoint.WeldPrepAngle1, currentPoint.WeldPrepHeight1);
+                            var secondBevel = new Pair(arcStartPoint.WeldPrepAngle2, currentPoint.WeldPrepHeight2);
+                            var arcProfilePoint = new ProfilePoint(currentPiece, currentFace, arcPoint, firstBevel, secondBevel);
+                            arcProfilePoint.DstvDimensionalReference = arcStartPoint.DimensionReference;
 
-                            newProfile.ProfilePoints.Add(prof);
+                            newProfile.ProfilePoints.Add(arcProfilePoint);
                         }
 
                         // A full circle closes on angle 0, which is the same as its first emitted
@@ -1860,17 +1860,17 @@ namespace TALLENEX.DstvReader
                         {
                             double seX = cX + Math.Abs(arcRadius) * Math.Cos(0.0);
 
-                            var Bstart = new Pair(seX, cY + Math.Abs(arcRadius) * Math.Sin(0.0));
-                            var wta = new Pair(arcStartPoint.WeldPrepAngle1, currentPoint.WeldPrepHeight1);
-                            var atx = new Pair(arcStartPoint.WeldPrepAngle2, currentPoint.WeldPrepHeight2);
-                            var bPro = new ProfilePoint(currentPiece, currentFace, Bstart, wta, atx);
-                            bPro.DstvDimensionalReference = arcStartPoint.DimensionReference;
+                            var closingPoint = new Pair(seX, cY + Math.Abs(arcRadius) * Math.Sin(0.0));
+                            var firstBevel = new Pair(arcStartPoint.WeldPrepAngle1, currentPoint.WeldPrepHeight1);
+                            var secondBevel = new Pair(arcStartPoint.WeldPrepAngle2, currentPoint.WeldPrepHeight2);
+                            var closingProfilePoint = new ProfilePoint(currentPiece, currentFace, closingPoint, firstBevel, secondBevel);
+                            closingProfilePoint.DstvDimensionalReference = arcStartPoint.DimensionReference;
 
-                            newProfile.ProfilePoints.Add(bPro);
+                            newProfile.ProfilePoints.Add(closingProfilePoint);
                         }
 
-                        // This value is overwritten by the fPoint = currentPoint assignment below.
-                        fPoint = arcEndPoint;
+                        // This value is overwritten by the prevPoint = currentPoint assignment below.
+                        prevPoint = arcEndPoint;
 
                         // Because the loop increments i, the next point processed is arcEndIndex.
                         // When arcEndIndex wrapped to 1, iteration resumes at index 1.
@@ -1880,23 +1880,23 @@ namespace TALLENEX.DstvReader
                     {
                         // The straight-point branch passes Y through ConvertYDimension for angle
                         // profiles only. That call currently returns its input unchanged.
-                        double newX = currentPoint.Y;
+                        double newY = currentPoint.Y;
                         if (pieceShape == DstvUtility.Shape.ANGLE_PROFILE)
                         {
-                            newX = ConvertYDimension(currentPoint.Y, currentFace, currentPiece);
+                            newY = ConvertYDimension(currentPoint.Y, currentFace, currentPiece);
                         }
 
-                        var cstp = new Pair(currentPoint.X, newX);
-                        var wta = new Pair(currentPoint.WeldPrepAngle1, currentPoint.WeldPrepHeight1);
-                        var atx = new Pair(currentPoint.WeldPrepAngle2, currentPoint.WeldPrepHeight2);
-                        var nrmK = new ProfilePoint(currentPiece, currentFace, cstp, wta, atx);
-                        nrmK.DstvDimensionalReference = currentPoint.DimensionReference;
-                        newProfile.ProfilePoints.Add(nrmK);
+                        var point = new Pair(currentPoint.X, newY);
+                        var firstBevel = new Pair(currentPoint.WeldPrepAngle1, currentPoint.WeldPrepHeight1);
+                        var secondBevel = new Pair(currentPoint.WeldPrepAngle2, currentPoint.WeldPrepHeight2);
+                        var profilePoint = new ProfilePoint(currentPiece, currentFace, point, firstBevel, secondBevel);
+                        profilePoint.DstvDimensionalReference = currentPoint.DimensionReference;
+                        newProfile.ProfilePoints.Add(profilePoint);
                     }
                 }
 
-                // update firstPoint
-                fPoint = currentPoint;
+                // update prevPoint
+                prevPoint = currentPoint;
             }
 
             // A contour is kept only if it has at least 4 points and its first and last points
@@ -2036,11 +2036,11 @@ namespace TALLENEX.DstvReader
             {
                 // convert Dstv contour points to profile points,
                 DstvScribePoint curmarkPoint = currentContour.MarkPoint[i];
-                var nPProf = new ProfilePoint(currentPiece, currentFace);
-                nPProf.X = curmarkPoint.X;
-                nPProf.Y = curmarkPoint.Y;
-                nPProf.DstvDimensionalReference = curmarkPoint.DimensionReference;
-                markProfile.ProfilePoints.Add(nPProf);
+                var profilePoint = new ProfilePoint(currentPiece, currentFace);
+                profilePoint.X = curmarkPoint.X;
+                profilePoint.Y = curmarkPoint.Y;
+                profilePoint.DstvDimensionalReference = curmarkPoint.DimensionReference;
+                markProfile.ProfilePoints.Add(profilePoint);
             }
 
             markProfile.ScribeProfileType = ScribeType.MARK;

@@ -818,7 +818,7 @@ namespace DSTVXML
         private List<XmlNode> CreateScribeNodes()
         {
             List<XmlNode> scribeNodes = new List<XmlNode>();
-            XmlNode pm, cojob3, vertex3;
+            XmlNode pm, cojob, vertex;
             foreach (Fitting fitting in mPiece.Fittings.Where(x => x.Profiles.Count > 0))
             {
                 pm = mXML.CreateElement("pm");
@@ -826,14 +826,14 @@ namespace DSTVXML
                 AddAttributeToElement(pm, "level", DSTVLevelCode(fitting.Face));
                 foreach (Profile profile in fitting.Profiles)
                 {
-                    cojob3 = mXML.CreateElement("cojob");
-                    AddElementToParent(pm, cojob3, false);
+                    cojob = mXML.CreateElement("cojob");
+                    AddElementToParent(pm, cojob, false);
                     foreach (ProfilePoint pp in profile.ProfilePoints)
                     {
-                        vertex3 = mXML.CreateElement("vertex");
-                        AddAttributeToElement(vertex3, "x", pp.X);
-                        AddAttributeToElement(vertex3, "y", pp.Y);
-                        AddElementToParent(cojob3, vertex3);
+                        vertex = mXML.CreateElement("vertex");
+                        AddAttributeToElement(vertex, "x", pp.X);
+                        AddAttributeToElement(vertex, "y", pp.Y);
+                        AddElementToParent(cojob, vertex);
                     }
                 }
                 scribeNodes.Add(pm);
@@ -1400,7 +1400,7 @@ namespace DSTVXML
                             new { updated.Type, updated.Location }, 
                             (current, updated) => 
                                 new StruMISAttribute(current.Type, current.Location, current.Data, updated.Data)).ToList();
-                int lineNumber;
+                int dataIndex;
                 foreach (StruMISAttribute attribute in finishedAttributes)
                 {
                     switch (attribute.Type)
@@ -1494,10 +1494,10 @@ namespace DSTVXML
                     // old value is also part of an earlier field on the same line, that earlier
                     // text is changed instead. If the old text is not found, the line is left as
                     // it is while the summary attributes above are still updated.
-                    lineNumber = lines[attribute.Location].Attribute("line").Value.IndexOf(attribute.Data);
-                    if (lineNumber > -1)
+                    dataIndex = lines[attribute.Location].Attribute("line").Value.IndexOf(attribute.Data);
+                    if (dataIndex > -1)
                     {
-                        lines[attribute.Location].Attribute("line").Value = lines[attribute.Location].Attribute("line").Value.Remove(lineNumber, attribute.Data.Length).Insert(lineNumber, attribute.NewData);
+                        lines[attribute.Location].Attribute("line").Value = lines[attribute.Location].Attribute("line").Value.Remove(dataIndex, attribute.Data.Length).Insert(dataIndex, attribute.NewData);
                     }
                 }
             }
