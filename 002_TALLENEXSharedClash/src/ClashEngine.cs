@@ -175,7 +175,7 @@ namespace TALLENEX.Shared.Clash
 
             // CosAngle near zero is taken as a cylinder, which allows the exact axis-distance
             // shortcuts below. Other cones go straight to sampling.
-            if (Math.Abs(coneA.CosAngle) < 1e-6 && Math.Abs(coneB.CosAngle) < 1e-6)  // if they are both cylinders
+            if (Math.Abs(coneA.CosAngle) < Intersect.AngularTolerance && Math.Abs(coneB.CosAngle) < Intersect.AngularTolerance)  // if they are both cylinders
             {
                 double distance = Distance.LineToLine(coneA.AxisLine, coneB.AxisLine);
 
@@ -802,11 +802,11 @@ namespace TALLENEX.Shared.Clash
                 double u2 = pl.Normal % edge.EndVertex.Position + pl.Distance;
                 // Both end points more than 0.001 to the same side of the plane means the edge
                 // cannot cross it.
-                if ((u1 > 0.001) && (u2 > 0.001))
+                if ((u1 > Intersect.DistanceTolerance) && (u2 > Intersect.DistanceTolerance))
                 {
                     return -1;  // no values here.
                 }
-                if ((u1 < -0.001) && (u2 < -0.001))
+                if ((u1 < -Intersect.DistanceTolerance) && (u2 < -Intersect.DistanceTolerance))
                 {
                     return -1;  // no values here.
                 }

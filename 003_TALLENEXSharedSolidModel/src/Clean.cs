@@ -313,8 +313,8 @@ namespace TALLENEX.Shared.SolidModel
                         {
                             // The part that touches the bridge's end points within 1e-3 becomes
                             // the outer loop. If neither part matches, the face is left unchanged.
-                            if (Functions.PointOnPolygon(edge.StartVertex.Position, loopOne.GetLoopFacets(), 1e-3, normal) ||
-                                Functions.PointOnPolygon(edge.EndVertex.Position, loopOne.GetLoopFacets(), 1e-3, normal))
+                            if (Functions.PointOnPolygon(edge.StartVertex.Position, loopOne.GetLoopFacets(), Intersect.DistanceTolerance, normal) ||
+                                Functions.PointOnPolygon(edge.EndVertex.Position, loopOne.GetLoopFacets(), Intersect.DistanceTolerance, normal))
                             {
                                 parentFace.LoopList[0] = loopOne;
                                 loopOne.ParentFace = parentFace;
@@ -323,8 +323,8 @@ namespace TALLENEX.Shared.SolidModel
                                 edge.StartVertex.EdgeList.Remove(edge);
                                 edge.EndVertex.EdgeList.Remove(edge);
                             }
-                            else if (Functions.PointOnPolygon(edge.StartVertex.Position, loopTwo.GetLoopFacets(), 1e-3, normal) ||
-                                Functions.PointOnPolygon(edge.EndVertex.Position, loopTwo.GetLoopFacets(), 1e-3, normal))
+                            else if (Functions.PointOnPolygon(edge.StartVertex.Position, loopTwo.GetLoopFacets(), Intersect.DistanceTolerance, normal) ||
+                                Functions.PointOnPolygon(edge.EndVertex.Position, loopTwo.GetLoopFacets(), Intersect.DistanceTolerance, normal))
                             {
                                 parentFace.LoopList[0] = loopTwo;
                                 loopTwo.ParentFace = parentFace;

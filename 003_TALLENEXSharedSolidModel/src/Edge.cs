@@ -169,7 +169,7 @@ namespace TALLENEX.Shared.SolidModel
 				// tolerance, negative ones included, are wrapped by a full turn, so coincident end
 				// points give a whole circle.
 				double angle = Math.Atan2( endVector % localY, endVector % localX );
-				if ( angle < 0.000001 )
+				if ( angle < Intersect.AngularTolerance )
 				{
 					angle += 2.0 * Math.PI;
 				}

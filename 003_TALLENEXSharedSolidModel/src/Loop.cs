@@ -100,9 +100,9 @@ namespace TALLENEX.Shared.SolidModel {
                         }
                         // Forces the swept angle to the stated direction. Equal endpoints (a full
                         // circle) become a sweep of plus or minus 2*PI instead of 0.
-                        if (isClockwise && deltaTheta < 1e-6) {
+                        if (isClockwise && deltaTheta < Intersect.AngularTolerance) {
                             deltaTheta += 2 * Math.PI;
-                        } else if (!isClockwise && deltaTheta > -1e-6) {
+                        } else if (!isClockwise && deltaTheta > -Intersect.AngularTolerance) {
                             deltaTheta -= 2 * Math.PI;
                         }
 

@@ -968,7 +968,7 @@ namespace TALLENEX.Shared.SolidModel
 								double parameter = 0.0;
 								
 								// Check with both the edge startVertex and endVertex
-								if (Functions.PointOnLine(presentVertex, inEdge.StartVertex.Position, inEdge.EndVertex.Position, 0.001, out parameter))
+								if (Functions.PointOnLine(presentVertex, inEdge.StartVertex.Position, inEdge.EndVertex.Position, Intersect.DistanceTolerance, out parameter))
 								{
 									// Points at either end of the edge, within a parameter
 									// tolerance of 0.001, are skipped, so only interior points

@@ -221,7 +221,7 @@ namespace TALLENEX.Shared.SolidModel
         {
             // Each axis is compared separately within 1e-3. This is a box test, not a distance
             // test.
-            if (MathHelper.ToleranceEqual(mPosition.X, vertex.Position.X, 1e-3) && MathHelper.ToleranceEqual(mPosition.Y, vertex.Position.Y, 1e-3) && MathHelper.ToleranceEqual(mPosition.Z, vertex.Position.Z, 1e-3))
+            if (MathHelper.ToleranceEqual(mPosition.X, vertex.Position.X, Intersect.DistanceTolerance) && MathHelper.ToleranceEqual(mPosition.Y, vertex.Position.Y, Intersect.DistanceTolerance) && MathHelper.ToleranceEqual(mPosition.Z, vertex.Position.Z, Intersect.DistanceTolerance))
             {
                 return true;
             }
