@@ -140,7 +140,7 @@ namespace EvmeNia.Section
                     }
                 }
 
-                return (IList<string>)names;
+                return names;
             }
             catch
             {
