@@ -118,9 +118,8 @@ namespace ObneLin.Records
 				y_right = y2y3;
 			}
 
-			double diff = y_left - y_right;
 			// The angle is in radians; a length_hor of 0 divides by zero.
-			return Math.Atan( diff / length_hor );
+			return Math.Atan( (y_left - y_right) / length_hor );
 		}
         // 長さ
         public double Length { get { return m_L; } set { m_L = value; } }

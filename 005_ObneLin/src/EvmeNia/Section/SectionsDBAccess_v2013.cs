@@ -157,9 +157,7 @@ namespace EvmeNia.Section
                 if (idx == -1)
                     return 0;
 
-                DataTable table = m_db.Tables[idx];
-
-                return table.Rows.Count;
+                return m_db.Tables[idx].Rows.Count;
             }
             catch
             {
@@ -176,11 +174,9 @@ namespace EvmeNia.Section
                 if (idx == -1)
                     return null;
 
-                DataTable table = m_db.Tables[idx];
-
                 // The returned object may hold no row when the name is absent; callers must check
                 // Valid.
-                return new SectionData(table, name);
+                return new SectionData(m_db.Tables[idx], name);
 
             }
             catch
@@ -281,8 +277,7 @@ namespace EvmeNia.Section
 
                         // Each yielded object repeats the primary-key setup and row lookup for its
                         // table.
-                        SectionData sd = new SectionData(t, r["Name"].ToString());
-                        yield return sd;
+                        yield return new SectionData(t, r["Name"].ToString());
                     }
                 }
             }

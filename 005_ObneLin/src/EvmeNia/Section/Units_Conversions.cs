@@ -65,9 +65,7 @@ namespace EvmeNia.Section
             // floating-point products may be slightly off the exact multiple.
             double d = v/m;
             double i = Math.Ceiling(d);
-            double r = i * m;
-
-            return r;
+            return i * m;
         }
         
         private
@@ -78,9 +76,7 @@ namespace EvmeNia.Section
                 
             double d = v/m;
             double i = Math.Floor(d);
-            double r = i * m;
-
-            return r;
+            return i * m;
         }
         
         private
@@ -91,9 +87,7 @@ namespace EvmeNia.Section
                 
             double d = v/m;
             double i = Math.Round(d, MidpointRounding.AwayFromZero);
-            double r = i * m;
-
-            return r;
+            return i * m;
         }    
 
         public static
