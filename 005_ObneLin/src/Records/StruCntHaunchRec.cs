@@ -255,8 +255,8 @@ namespace ObneLin.Records
 		/// </summary>
 		public double AngleH(double beamangle)
 		{
-			double num = LengthHaunchHor(beamangle);
-			return (!(num > 0.0)) ? 0.0 : Math.Atan(X2h(beamangle) / num);
+			double lengthHor = LengthHaunchHor(beamangle);
+			return (!(lengthHor > 0.0)) ? 0.0 : Math.Atan(X2h(beamangle) / lengthHor);
 		}
 
 		/// <summary>

@@ -58,10 +58,10 @@ namespace EvmeNia.Section
         {
             try
             {
-                int idx1 = m_db.Tables.IndexOf("Units");
+                int unitsIdx = m_db.Tables.IndexOf("Units");
                 // Catalog count excludes the "Units" table when present; with only "Units" loaded
                 // this is zero and null is returned.
-                int no = m_db.Tables.Count - (idx1 != -1 ? 1 : 0);
+                int no = m_db.Tables.Count - (unitsIdx != -1 ? 1 : 0);
 
                 if (no <= 0)
                     return null;
@@ -73,7 +73,7 @@ namespace EvmeNia.Section
                 {
                     // Skipping the "Units" index keeps i1 one behind i afterwards, so the array is
                     // filled without gaps.
-                    if (i == idx1)
+                    if (i == unitsIdx)
                         continue;
 
                     cnames[i1++] = m_db.Tables[i].TableName;
