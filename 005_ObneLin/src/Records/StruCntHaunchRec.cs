@@ -294,7 +294,7 @@ namespace ObneLin.Records
 			m_Length = 0.0;
 			m_WeldSpec = "null";
 			// -1 stands for "no weld" and is written as -1 until a weld type is set.
-			WELD_TYPE noWeld = (WELD_TYPE)(-1);
+			WELD_TYPE noWeld = WELD_TYPE.UNDEFINDED;
 			m_WeldType_HWeb2HFlange = noWeld;
 			m_WeldType_HFlange2EndPlate = noWeld;
 			m_WeldType_HFlange2BeamFlange = noWeld;
