@@ -63,7 +63,7 @@ namespace ObneLin.Records
         public TRANSVERSE_CATEGORY Category { get { return m_Category; } }
         // 存在フラグ
         public bool Present { get { return (m_Present == 1); } set { m_Present = (value ? 1 : 0); } }
-        // 開始・終点部材端面の取り方（レート番号5729_2006/4/5_22:00）
+        // 開始・終点部材端面の取り方
         public TRANSVERSE_DEPTH_TYPE DepthType
         {
             get { return m_DepthType; }
