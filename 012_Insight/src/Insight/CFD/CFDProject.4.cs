@@ -286,7 +286,7 @@ namespace Insight.CFD
         internal void NormalizeWindDirectionProbabilities()
         {
             // First set all negative probabilities to 0
-            WindRose.Where(wp => (Probability)wp < 0).ToList().ForEach(wp => wp.Value = 0);
+            WindRose.Where(wp => wp < 0).ToList().ForEach(wp => wp.Value = 0);
 
             // Now if the total is positive - normalize
             var totalValue = WindRose.Sum(wp => wp.Value);

@@ -163,7 +163,7 @@ namespace Insight.CFD {
                 List<CFDSimulationWrapper> allSimulations = this.AllSimulations.ToList();
                 CFDSimulationWrapper s;
                 // With no simulations this is infinity, but the loop below then never runs.
-                double step = 1d / (double) allSimulations.Count;
+                double step = 1d / allSimulations.Count;
                 double percent = 0;
                 double lastUpdate = 0;
 
@@ -258,7 +258,7 @@ namespace Insight.CFD {
                 int pv, mi, sim;
                 List<CFDSimulationWrapper> allSimulations = this.AllSimulations.ToList();
                 CFDSimulationWrapper s;
-                double step = 1d / (double)allSimulations.Count;
+                double step = 1d / allSimulations.Count;
                 double percent = 0;
                 double lastUpdate = 0;
 
@@ -351,7 +351,7 @@ namespace Insight.CFD {
                 List<CFDSimulationWrapper> allSimulations = this.AllSimulations.ToList();
                 CFDSimulationWrapper s;
                 MonitorRegionData mp;
-                double step = (1d / (double) allSimulations.Count);
+                double step = (1d / allSimulations.Count);
                 double percent = 0;
                 double lastUpdate = 0;
 

@@ -343,7 +343,7 @@ namespace Insight.CFD
         {
             // It is important that this reset happens regardless of whether the mesh has adapted, as its needed to zero out reference error during unsteady simulations
             Octree.SetValues(Scalar.PP, 0);
-            foreach (var bc in BoundaryConditions.Where(bc => (object)bc is Pressure))
+            foreach (var bc in BoundaryConditions.Where(bc => bc is Pressure))
             {
                 bc.SetBoundaryValues(Scalar.PP, true);
             }        
@@ -449,9 +449,9 @@ namespace Insight.CFD
 
             // Nodes shared by an inlet and a wall stay only on the inlet; BoundaryNodes must
             // already be built, since PreAdaptMesh nulls them.
-            boundaryConditions.Where(b => (object)b is Inlet).ToList().ForEach(b => b.BoundaryNodes.ForEach(bn => bn.Node.Flag = true));
+            boundaryConditions.Where(b => b is Inlet).ToList().ForEach(b => b.BoundaryNodes.ForEach(bn => bn.Node.Flag = true));
 
-            foreach (var bc in boundaryConditions.Where(b => (object)b is Wall))
+            foreach (var bc in boundaryConditions.Where(b => b is Wall))
             {
                 bc.BoundaryNodes.RemoveAll(bn => bn.Node.Flag);
                 // The node list changed, so its partitioner has to be rebuilt.

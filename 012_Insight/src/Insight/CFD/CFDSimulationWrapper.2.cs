@@ -821,7 +821,7 @@ namespace Insight.CFD
             double windArrowHeadLength = (1 - shaftLengthProportion) * windArrowLength;
 
             // The arrow points along +X from the upstream midpoint, drawn with 20 slices.
-            Entity entity = (Entity)Mesh.CreateArrow(Domain.GetUpstreamMidPoint(), Vector3D.AxisX, shaftDiameter, windArrowShaftLength,
+            Entity entity = Mesh.CreateArrow(Domain.GetUpstreamMidPoint(), Vector3D.AxisX, shaftDiameter, windArrowShaftLength,
                 headDiameter, windArrowHeadLength, 20, meshNatureType.Smooth, meshEdgeStyleType.NoEdges);
             entity.Color = color;
             entity.ColorMethod = colorMethodType.byEntity;

@@ -33,7 +33,7 @@ namespace Insight.CFD
 
             octreeColor = (LibColor)info.GetValue("OctreeColor", typeof(LibColor));
             octreeVisible = info.GetBoolean("OctreeVisible");
-            octreeNumNodes = (int)info.GetInt32("OctreeNumNodes");
+            octreeNumNodes = info.GetInt32("OctreeNumNodes");
 
 
             meshGuideVisible = info.GetBoolean("MeshGuideVisible");

@@ -564,7 +564,7 @@ namespace Insight.CFD
                                             // Same interpolation as GetAllDispersionData. A NULL
                                             // in the later row keeps the earlier value, and a NULL
                                             // in the earlier row takes the later one.
-                                            float? d1 = output[wrapId, i], d2 = reader2.IsDBNull(i + 2) ? (float?)null : reader2.ParseSQLFloat(i + 2);
+                                            float? d1 = output[wrapId, i], d2 = reader2.IsDBNull(i + 2) ? null : reader2.ParseSQLFloat(i + 2);
                                             if (d1 != null && d2 != null)
                                             {
                                                 if (lower != upper)

@@ -114,7 +114,7 @@ namespace Insight.CFD
         {
             // Tri-state: with the mesh shown, a hidden simulation reads as null (indeterminate)
             // rather than false. With the mesh hidden, the stored value comes back unchanged.
-            get => octreeVisible ? (visible == true ? true : (bool?)null) : visible;
+            get => octreeVisible ? (visible == true ? true : null) : visible;
             set
             {
                 if (value == true)

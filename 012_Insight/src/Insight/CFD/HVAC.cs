@@ -123,7 +123,7 @@ namespace Insight.CFD
                 // Zero is returned for null, zero, negative or NaN flow, or an invalid surface, so
                 // the area is never divided into. For example, 3 m³/s over 0.5 m² gives 6 m/s.
                 if (VolumeFlowRate == null || !(VolumeFlowRate.Value > 0) || !FlowSurface.IsValid())
-                    return new Speed((double)0);
+                    return new Speed(0);
                 return new Speed(this.VolumeFlowRate.Value / this.FlowSurface.Area.Value);
             }
         }
@@ -331,7 +331,7 @@ namespace Insight.CFD
                 // or behind the fan plane and whose neighbour along that axis lies strictly in
                 // front of it. A node is only kept if the segment from it to that neighbour hits
                 // the fan triangles.
-                var origin = octree.FromGlobalToOctree((Point3D)FlowSurface.Center);
+                var origin = octree.FromGlobalToOctree(FlowSurface.Center);
                 var normal = octree.FromGlobalToOctree(FlowSurface.Normal);
                 new Plane(origin, normal);
                 List<CFDNode> nodesToAdd = new List<CFDNode>();

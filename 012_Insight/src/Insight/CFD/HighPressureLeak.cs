@@ -390,7 +390,7 @@ namespace Insight.CFD
                 this.NotifyChanged("FlowSurface");
                 if (Label != null)
                 {
-                    ((devDept.Eyeshot.Labels.Label)Label).AnchorPoint = new Point3D(((Point2D)FlowSurface.Center).X, ((Point2D)FlowSurface.Center).Y, FlowSurface.Center.Z);
+                    Label.AnchorPoint = new Point3D(FlowSurface.Center.X, FlowSurface.Center.Y, FlowSurface.Center.Z);
                 }
                 if(InProject)
                 {
@@ -658,7 +658,7 @@ namespace Insight.CFD
 
                 // Properties are recomputed on each draw. The cone runs from the hole radius to
                 // the disk radius, and the arrow length is twice the disk diameter, capped at 1.0.
-                Mesh cone = Mesh.CreateCone(HoleSurface.Diameter.Value * 0.5, DiskDiameter.Value * 0.5, (Point3D)HoleSurface.Center, (Point3D)FlowSurface.Center, 20, meshNatureType.Smooth);
+                Mesh cone = Mesh.CreateCone(HoleSurface.Diameter.Value * 0.5, DiskDiameter.Value * 0.5, HoleSurface.Center, FlowSurface.Center, 20, meshNatureType.Smooth);
 
                 cone.Color = color;
                 cone.ColorMethod = colorMethodType.byEntity;
@@ -1057,7 +1057,7 @@ namespace Insight.CFD
 
                 Parallel.ForEach(bc.BoundaryNodePartitioner, (partRange) =>
                 {
-                    LengthPoint3D origin = new LengthPoint3D(bc.Simulation.Octree.FromGlobalToOctree((Point3D)this.FlowSurface.Center));
+                    LengthPoint3D origin = new LengthPoint3D(bc.Simulation.Octree.FromGlobalToOctree(this.FlowSurface.Center));
 
                     for (int i = partRange.Item1; i < partRange.Item2; i++)
                     {

@@ -667,10 +667,10 @@ namespace Insight.CFD
 			try
 			{
 				if (!reversed)
-					meshArrow = (Mesh)Mesh.CreateArrow(center, normal * length,
+					meshArrow = Mesh.CreateArrow(center, normal * length,
 					   arrowHeadCylinderRadius, length * heightToHeadRadius, arrowHeadConeRatio * arrowHeadCylinderRadius, (1 - heightToHeadRadius) * length, 20, meshNatureType.Smooth, default(meshEdgeStyleType));
 				else
-					meshArrow = (Mesh)Mesh.CreateArrow(center + normal * length, normal.Reversed(),
+					meshArrow = Mesh.CreateArrow(center + normal * length, normal.Reversed(),
 				arrowHeadCylinderRadius, length * heightToHeadRadius, arrowHeadConeRatio * arrowHeadCylinderRadius, (1 - heightToHeadRadius) * length, 20, meshNatureType.Smooth, default(meshEdgeStyleType));
 			}
 			catch(Exception)
@@ -696,7 +696,7 @@ namespace Insight.CFD
 		internal virtual void GenerateInflowEntity(bool force = false)
 		{
 			if (FlowSurface != null && (InflowEntity == null || force))
-				InflowEntity = new InflowMesh((Mesh)FlowSurface.CreateSurface());
+				InflowEntity = new InflowMesh(FlowSurface.CreateSurface());
 		}
 
 		internal void SetEntityColor(bool invalidate = true)

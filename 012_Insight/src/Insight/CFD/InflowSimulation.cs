@@ -258,7 +258,7 @@ namespace Insight.CFD
             Settings.TurbulenceModel = ventilationSimulation.Settings.TurbulenceModel;
             // The mixture is bound to this wrapper; CompleteDeserialization rebinds it after
             // loading.
-            Settings.Fluid = new VariableCompositionFluidMixture((CFDSimulationWrapper)this);
+            Settings.Fluid = new VariableCompositionFluidMixture(this);
             AmbientTemperature = new Temperature(ventilationSimulation.AmbientTemperature);
             // Only transient settings are copied from the override; everything else keeps the
             // standard values.

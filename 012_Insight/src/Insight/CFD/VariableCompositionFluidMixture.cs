@@ -432,7 +432,7 @@ namespace Insight.CFD
                 // Scalar slots follow array order, so Components[i] gets baseScalar + i.
                 // Reordering Components changes which scalar each fluid reads. A duplicate fluid
                 // makes Dictionary.Add throw.
-                scalar = (Scalar)(baseScalar + i);
+                scalar = baseScalar + i;
                 outDict.Add(Components[i], scalar);
             }
             return outDict;

@@ -80,7 +80,7 @@ namespace Insight.CFD.FlowProfiles
             {
                 // u*² is always non-negative, so the sign of uref restores the stress direction;
                 // uref = 0 gives zero.
-                return -((int)Math.Sign(uref)) * (ustar * ustar);
+                return -Math.Sign(uref) * (ustar * ustar);
             };
         }
         internal static Func<Octrees.CFDNode, float> UVProfile(CFDSimulation simulation,

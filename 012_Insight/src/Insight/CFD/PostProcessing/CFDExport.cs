@@ -564,7 +564,7 @@ namespace Insight.CFD.PostProcessing
                                 // FireSimulation is read through InflowSimulation to reach its
                                 // inflows. Only the first inflow is reported.
                                 InflowSimulation iw = wrapper as InflowSimulation;
-                                Inflow inf = (iw as InflowSimulation).Inflows[0];
+                                Inflow inf = iw.Inflows[0];
                                 double holeArea = (inf is HighPressureLeak ? (inf as HighPressureLeak).HoleSurface.Diameter.Value : inf.CharacteristicLength);
                                 double massFlow = inf.MassFlowRate.Value;
                                 cells[1] = inf.Name;

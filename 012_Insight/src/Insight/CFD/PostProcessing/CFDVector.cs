@@ -235,7 +235,7 @@ namespace Insight.CFD.PostProcessing
 			float dot;
 
 			// The index of the plane's normal axis, passed to InterpolatedNode.
-			int i = (int)Plane.NormalCoordinate;
+			int i = Plane.NormalCoordinate;
             octree.SetAllNodeFlags(false, false);
 			Func<CFDNode, float> getU = CFDSimulation.GetScalarValue[Scalar.U];
 			Func<CFDNode, float> getV = CFDSimulation.GetScalarValue[Scalar.V];
@@ -243,8 +243,8 @@ namespace Insight.CFD.PostProcessing
 
 			foreach (CFDVoxel voxel in voxels)
 			{
-				plnes = GetAllNodes((int)Plane.NormalCoordinate, false, voxel);
-				vlnes = GetAllNodes((int)Plane.NormalCoordinate, true, voxel);
+				plnes = GetAllNodes(Plane.NormalCoordinate, false, voxel);
+				vlnes = GetAllNodes(Plane.NormalCoordinate, true, voxel);
 
 				for (int j = 0; j < 4; ++j)
 				{

@@ -244,7 +244,7 @@ namespace Insight.CFD.PostProcessing
             // The box is built axis-aligned from Point1 to the rotated opposite corner. It is then
             // turned by Angle about the vertical axis through Point1, matching Volume and
             // ContainsPoint.
-            Solid box = (Solid)Utilities.SharpBox(Point1.X, Point1.Y, Point1.Z, x - Point1.X, y - Point1.Y, Point2.Z - Point1.Z);
+            Solid box = Utilities.SharpBox(Point1.X, Point1.Y, Point1.Z, x - Point1.X, y - Point1.Y, Point2.Z - Point1.Z);
             box.Rotate(Utilities.deg2rad(Angle), Point1, Point1 + Vector3D.AxisZ);
 
             box.ColorMethod = colorMethodType.byEntity;

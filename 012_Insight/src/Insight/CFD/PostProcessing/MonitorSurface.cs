@@ -190,7 +190,7 @@ namespace Insight.CFD.PostProcessing
 
         internal override void InstantiateLabels()
         {
-            MonitorLabel = ProjectOptions.DefaultLabel((Point3D)new LengthPoint3D(AnchorPoint), Name);
+            MonitorLabel = ProjectOptions.DefaultLabel(new LengthPoint3D(AnchorPoint), Name);
         }
 
         internal override void CreatePreviewLabel()

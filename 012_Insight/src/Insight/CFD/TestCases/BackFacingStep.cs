@@ -155,7 +155,7 @@ namespace Insight.CFD.TestCases
     private void SimulationWrapper_InitialConditionsSet(object sender, EventArgs e)
     {
       // Set default initial conditions (k, epsilon and omega are reset if there's a TurbulenceModel).
-      CFDSimulation windSim = SimulationWrapper.Simulation as CFDSimulation;
+      CFDSimulation windSim = SimulationWrapper.Simulation;
       // All velocities and pressure start at zero. Only the turbulence quantities get
       // model-specific starting values.
       windSim.InitialConditions[Scalar.U] = new InitialCondition(windSim, InitialConditionType.ConstantValue, 0);

@@ -45,7 +45,7 @@ namespace Insight.CFD.UserInterface
         /// The number of simulations that will be executed per computer, based on the desired number of files.
         /// </summary>
         public int NumPerFile =>
-            (int)((double)NumSimulations / (double)Math.Max(NumFiles, 1));
+            (int)((double)NumSimulations / Math.Max(NumFiles, 1));
 
         /// <summary>
         /// Creates a new <see cref="ConsolidateSolverFilesWindow"/>

@@ -99,7 +99,7 @@ namespace Insight.CFD.UserInterface
         {            
             // An indeterminate (null) box stays null. The (bool?) cast lets the conditional unify
             // null with a bool.
-            this.checkBoxGeometry.IsChecked = this.checkBoxGeometry.IsChecked == null ? null : (bool?)!this.checkBoxGeometry.IsChecked;
+            this.checkBoxGeometry.IsChecked = this.checkBoxGeometry.IsChecked == null ? null : !this.checkBoxGeometry.IsChecked;
         }
 
         /// <summary>
@@ -111,12 +111,12 @@ namespace Insight.CFD.UserInterface
         /// </param>
         private void textBlockPointGasDetectors_MouseUp(object sender, MouseButtonEventArgs e)
         {            
-            this.checkBoxPointGasDetectors.IsChecked = this.checkBoxPointGasDetectors.IsChecked == null ? null : (bool?)!this.checkBoxPointGasDetectors.IsChecked;
+            this.checkBoxPointGasDetectors.IsChecked = this.checkBoxPointGasDetectors.IsChecked == null ? null : !this.checkBoxPointGasDetectors.IsChecked;
         }
                 
         private void textBlockOpenPathGasDetectors_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            this.checkBoxOpenPathGasDetectors.IsChecked = this.checkBoxOpenPathGasDetectors.IsChecked == null ? null : (bool?)!this.checkBoxOpenPathGasDetectors.IsChecked;
+            this.checkBoxOpenPathGasDetectors.IsChecked = this.checkBoxOpenPathGasDetectors.IsChecked == null ? null : !this.checkBoxOpenPathGasDetectors.IsChecked;
         }
         
         #endregion //ui

@@ -19,7 +19,7 @@ namespace Insight.CFD.UserInterface
         /// This is the monitor line list
         /// </summary>
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
-            "Value", typeof(List<MonitorLine>), typeof(MonitorLineListEditor), new FrameworkPropertyMetadata((List<MonitorLine>)null,
+            "Value", typeof(List<MonitorLine>), typeof(MonitorLineListEditor), new FrameworkPropertyMetadata(null,
             FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         #region Constructors and Destructor

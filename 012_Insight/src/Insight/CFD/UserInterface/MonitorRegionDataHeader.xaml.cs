@@ -251,7 +251,7 @@ namespace Insight.CFD.UserInterface
                     else
                         colDbName = CFDProject.CurrentCFDProject.CustomGasClouds[SelectedVolumeIndex - 7].DbColumnName();
 
-                    Data = comboboxitemPeakValue.IsSelected ? CFDSimulationWrapper.GetMonitorDataMax(simulations, monitors, (PostVariable)null, colDbName) :
+                    Data = comboboxitemPeakValue.IsSelected ? CFDSimulationWrapper.GetMonitorDataMax(simulations, monitors, null, colDbName) :
                         CFDSimulationWrapper.GetMonitorData(simulations, monitors, null, colDbName, RequestFinalData ? float.MaxValue : RequestedTime);
                 }
 
