@@ -57,8 +57,7 @@ namespace Insight.CFD
         /// <returns></returns>
         internal PointCloud GetPointCloud(System.Drawing.Color color)
         {
-            var pc = new PointCloud(RegionNodes.Select(n => (Point3D)n.Position).ToList()) { Color = color, ColorMethod = colorMethodType.byLayer, LineWeight = 5, LineWeightMethod = colorMethodType.byLayer };
-            return pc;
+            return new PointCloud(RegionNodes.Select(n => (Point3D)n.Position).ToList()) { Color = color, ColorMethod = colorMethodType.byLayer, LineWeight = 5, LineWeightMethod = colorMethodType.byLayer };
         }
 
         /// <summary>

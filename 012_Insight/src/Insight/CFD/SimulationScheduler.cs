@@ -399,8 +399,7 @@ namespace Insight.CFD
 
         internal ScheduleManager GetManagerContaining(CFDSimulationWrapper wrapper)
         {
-            var allManagers = AllManagers;
-            return allManagers.FirstOrDefault(m => m.Contains(wrapper));
+            return AllManagers.FirstOrDefault(m => m.Contains(wrapper));
         }
 
         internal bool IsInQueue(CFDSimulationWrapper wrapper)

@@ -118,8 +118,7 @@ namespace Insight.CFD.TestCases
     {
       // Single requires exactly one standard fluid with this name.
       Fluid fluid = new Fluid(FluidDatabase.StandardFluids.Fluids.Single(f => f.Name == fluidName));
-      JetCombustion jc = new JetCombustion(new LengthPoint(diameter), new Speed(velocity), new Vector3D(1, 0, 0), fluid, false, deltaT);
-      return jc;
+      return new JetCombustion(new LengthPoint(diameter), new Speed(velocity), new Vector3D(1, 0, 0), fluid, false, deltaT);
 
     }
 
@@ -128,8 +127,7 @@ namespace Insight.CFD.TestCases
       Fluid fluid = new Fluid(FluidDatabase.StandardFluids.Fluids.Single(f => f.Name == "PROPANE"));
       // Propane jet of 0.028895 m diameter at 260 m/s along +X, 10 K above ambient, with an open
       // bottom.
-      JetCombustion jc = new JetCombustion(new LengthPoint(0.028895), new Speed(260), new Vector3D(1, 0, 0), fluid, false, 10);
-      return jc;
+      return new JetCombustion(new LengthPoint(0.028895), new Speed(260), new Vector3D(1, 0, 0), fluid, false, 10);
     }
   }
 }

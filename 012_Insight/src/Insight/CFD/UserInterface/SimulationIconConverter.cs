@@ -62,8 +62,7 @@ namespace Insight.CFD.UserInterface
 
             // Pack path inside the Insight assembly; each name must exist as a resource in this
             // Icons folder, spaces in the clock variants included.
-            var result = "/Insight;component/Common/UserInterface/Icons/" + iconName;
-            return result;
+            return "/Insight;component/Common/UserInterface/Icons/" + iconName;
         }
 
         /// <summary>
