@@ -18,39 +18,39 @@ namespace Insight.CFD
 		/// </summary>
 		private List<CFDNode> SetExpandedNodeValues()
 		{
-			List<CFDNode> list = new List<CFDNode>();
+			List<CFDNode> newNodes = new List<CFDNode>();
 			if (Octree.PreExpansion != null)
 			{
-				list = Octree.AllNodes.Where((CFDNode n) =>
+				newNodes = Octree.AllNodes.Where((CFDNode n) =>
 				{
 					return !Octree.PreExpansion.Contains(n.Position);
 				}).ToList().ToList();
 				foreach (KeyValuePair<Scalar, InitialCondition> initialCondition in InitialConditions)
 				{
 					InitialCondition value = initialCondition.Value;
-					Action<CFDNode, float> action = SetScalarValue[initialCondition.Key];
-					Action<CFDNode, float> action2 = ((!HasOldValue(initialCondition.Key)) ? null : SetScalarOldValue[initialCondition.Key]);
-					Action<CFDNode, float> action3 = ((!HasOldValue(initialCondition.Key)) ? null : SetScalarOldOldValue[initialCondition.Key]);
+					Action<CFDNode, float> setValue = SetScalarValue[initialCondition.Key];
+					Action<CFDNode, float> setOldValue = ((!HasOldValue(initialCondition.Key)) ? null : SetScalarOldValue[initialCondition.Key]);
+					Action<CFDNode, float> setOldOldValue = ((!HasOldValue(initialCondition.Key)) ? null : SetScalarOldOldValue[initialCondition.Key]);
 					bool isTemperature = initialCondition.Key == Scalar.T;
-					foreach (CFDNode item in list)
+					foreach (CFDNode node in newNodes)
 					{
 						// Only external nodes take the initial condition, except temperature,
 						// which is set on every new node whether external or not.
-						if (item.IsExternal || isTemperature)
+						if (node.IsExternal || isTemperature)
 						{
-							action(item, value.GetValue(item));
+							setValue(node, value.GetValue(node));
 							// The old and old-old setters are null under the same condition, so
 							// checking one covers both. Setting them keeps a new cell from
 							// starting with a jump between time levels.
-							if (action2 != null)
+							if (setOldValue != null)
 							{
-								action2(item, value.GetValue(item));
-								action3(item, value.GetValue(item));
+								setOldValue(node, value.GetValue(node));
+								setOldOldValue(node, value.GetValue(node));
 							}
 						}
 					}
 				}
-				List<CFDNode> solverNodes = list.Where((CFDNode n) =>
+				List<CFDNode> solverNodes = newNodes.Where((CFDNode n) =>
 				{
 					return n.isSolverNode;
 				}).ToList().ToList();
@@ -63,7 +63,7 @@ namespace Insight.CFD
 				// Cleared so a second call finds no new nodes and changes nothing.
 				Octree.PreExpansion = null;
 			}
-			return list;
+			return newNodes;
 		}
 
 		private List<Scalar> GetFluidComponents()
@@ -86,11 +86,11 @@ namespace Insight.CFD
 				InitialTimeStep = Settings.TimeStep;
 			}
 			float nextTimeStep = GetNextTimeStep(Settings.TimeStep, ElapsedTime);
-			float num = nextTimeStep / Settings.TimeStep;
+			float stepRatio = nextTimeStep / Settings.TimeStep;
 			// A step that more than grows by half or shrinks below two thirds is flagged. For
 			// example, 0.1 to 0.2 gives a ratio of 2 and is abrupt, while 0.1 to 0.12 gives 1.2
 			// and is not.
-			AbruptChange = (double)num > 1.5 || (double)num < 0.6666666666666666;
+			AbruptChange = (double)stepRatio > 1.5 || (double)stepRatio < 0.6666666666666666;
 			// The old step must be read before Settings.TimeStep is overwritten below.
 			OldTimeIncrement = Settings.TimeStep;
 			CurrentTimeIncrement = nextTimeStep;
@@ -99,52 +99,52 @@ namespace Insight.CFD
 
 		internal float GetNextTimeStep(float currentStep, float elapsedTime)
 		{
-			float num = float.MaxValue;
+			float restriction = float.MaxValue;
 			if (AssociatedWrapper.Inflows != null)
 			{
-				float num2;
-				foreach (Inflow item in from inf in AssociatedWrapper.Inflows
+				float inflowRestriction;
+				foreach (Inflow inflow in from inf in AssociatedWrapper.Inflows
 					where inf.IsTransient
 					select inf)
 				{
-					if (item.TryGetTimestepRestriction(elapsedTime, currentStep, out num2) && num2 < num)
+					if (inflow.TryGetTimestepRestriction(elapsedTime, currentStep, out inflowRestriction) && inflowRestriction < restriction)
 					{
-						num = num2;
+						restriction = inflowRestriction;
 					}
 				}
 			}
 			// The remaining time gets 1e-9 of slack so the last step lands on MaxTime instead of
 			// just short of it. If elapsed time is already past MaxTime, the value is not positive
 			// and is ignored.
-			float num3 = Settings.MaxTime - elapsedTime + 1E-09f;
-			if (num3 > 0f && num3 < num)
+			float remainingTime = Settings.MaxTime - elapsedTime + 1E-09f;
+			if (remainingTime > 0f && remainingTime < restriction)
 			{
-				num = num3;
+				restriction = remainingTime;
 			}
 			// The next step is the smallest of MaxTimeStep, the growth limit and any restriction.
 			// For example, with MaxTime 10, elapsed 9.7, current step 0.5, ratio 1.2 and
 			// MaxTimeStep 1, the result is min(1, 0.6, 0.3) = 0.3.
-			return Common.Utilities.Min3(Settings.MaxTimeStep, currentStep * Settings.TimeStepIncreaseRatio, num);
+			return Common.Utilities.Min3(Settings.MaxTimeStep, currentStep * Settings.TimeStepIncreaseRatio, restriction);
 		}
 
 		internal List<float> ExpectedTimeProgression(float initialStep)
 		{
 			// A steady run gives just the single entry 0.
-			List<float> list = new List<float> { 0f };
+			List<float> times = new List<float> { 0f };
 			if (IsTransient)
 			{
-				float num = initialStep;
-				float num2 = 0f;
+				float step = initialStep;
+				float time = 0f;
 				// The 1e-6 tolerance stops float rounding from adding an extra step past MaxTime.
 				// The loop ends only while the steps stay positive.
-				while ((double)num2 < (double)Settings.MaxTime - 1E-06)
+				while ((double)time < (double)Settings.MaxTime - 1E-06)
 				{
-					num2 += num;
-					list.Add(num2);
-					num = GetNextTimeStep(num, num2);
+					time += step;
+					times.Add(time);
+					step = GetNextTimeStep(step, time);
 				}
 			}
-			return list;
+			return times;
 		}
 
 		internal bool EnergyEquationIsRequired(CFDSimulationWrapper wrapper)
@@ -293,10 +293,10 @@ namespace Insight.CFD
 			info.AddValue("MeshAdaptionTime", MeshAdaptionTime);
 			info.AddValue("IterationTime", IterationTime);
 			info.AddValue("InitializationTime", InitializationTime);
-			List<SimulationRecord> value = ((SavedTimeData != null) ? SavedTimeData.Keys.ToList() : new List<SimulationRecord>());
-			List<string> value2 = ((SavedTimeData != null) ? SavedTimeData.Values.ToList() : new List<string>());
-			info.AddValue("SavedTimeDataKeys", value);
-			info.AddValue("SavedTimeDataValues", value2);
+			List<SimulationRecord> savedTimeKeys = ((SavedTimeData != null) ? SavedTimeData.Keys.ToList() : new List<SimulationRecord>());
+			List<string> savedTimeValues = ((SavedTimeData != null) ? SavedTimeData.Values.ToList() : new List<string>());
+			info.AddValue("SavedTimeDataKeys", savedTimeKeys);
+			info.AddValue("SavedTimeDataValues", savedTimeValues);
 			info.AddValue("ID", ID);
 		}
 
@@ -334,17 +334,17 @@ namespace Insight.CFD
 			catch (Exception)
 			{
 			}
-			List<Scalar> list = (List<Scalar>)info.GetValue("TransportEquationsKeys", typeof(List<Scalar>));
-			List<TransportEquation> list2 = (List<TransportEquation>)info.GetValue("TransportEquationsValues", typeof(List<TransportEquation>));
-			TransportEquations = new Dictionary<Scalar, TransportEquation>(list.Count);
+			List<Scalar> transportKeys = (List<Scalar>)info.GetValue("TransportEquationsKeys", typeof(List<Scalar>));
+			List<TransportEquation> transportEquations = (List<TransportEquation>)info.GetValue("TransportEquationsValues", typeof(List<TransportEquation>));
+			TransportEquations = new Dictionary<Scalar, TransportEquation>(transportKeys.Count);
 			// The key and value lists must be the same length and in the same order. Each equation
 			// is relinked to this simulation and gets its name back from ScalarNames.
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < transportKeys.Count; i++)
 			{
-				list2[i].Simulation = this;
-				list2[i].ThisScalar = list[i];
-				list2[i].Name = ScalarNames[list[i]];
-				TransportEquations.Add(list2[i].ThisScalar, list2[i]);
+				transportEquations[i].Simulation = this;
+				transportEquations[i].ThisScalar = transportKeys[i];
+				transportEquations[i].Name = ScalarNames[transportKeys[i]];
+				TransportEquations.Add(transportEquations[i].ThisScalar, transportEquations[i]);
 			}
 			try
 			{
@@ -379,24 +379,24 @@ namespace Insight.CFD
 			{
 				id = Guid.NewGuid();
 			}
-			List<SimulationRecord> list3 = null;
-			List<string> list4 = null;
+			List<SimulationRecord> savedTimeKeys = null;
+			List<string> savedTimeValues = null;
 			// SavedTimeData is never null after loading, even when nothing was stored.
 			SavedTimeData = new Dictionary<SimulationRecord, string>();
 			try
 			{
-				list3 = (List<SimulationRecord>)info.GetValue("SavedTimeDataKeys", typeof(List<SimulationRecord>));
-				list4 = (List<string>)info.GetValue("SavedTimeDataValues", typeof(List<string>));
+				savedTimeKeys = (List<SimulationRecord>)info.GetValue("SavedTimeDataKeys", typeof(List<SimulationRecord>));
+				savedTimeValues = (List<string>)info.GetValue("SavedTimeDataValues", typeof(List<string>));
 			}
 			catch (Exception)
 			{
 			}
-			if (list3 != null && list3.Count > 0)
+			if (savedTimeKeys != null && savedTimeKeys.Count > 0)
 			{
 				SavedTimeData = new Dictionary<SimulationRecord, string>();
-				for (int j = 0; j < list3.Count; j++)
+				for (int j = 0; j < savedTimeKeys.Count; j++)
 				{
-					SavedTimeData.Add(list3[j], list4[j]);
+					SavedTimeData.Add(savedTimeKeys[j], savedTimeValues[j]);
 				}
 			}
 			// Running, paused and initializing are cleared so a loaded simulation never appears to
@@ -511,33 +511,33 @@ namespace Insight.CFD
 		/// </summary>
 		internal void CopyValuesToClipboard(Func<CFDNode, float> func, int n, int ni, int nk)
 		{
-			CFDNode cFDNode = Octree.AllNodes[n];
+			CFDNode rowStart = Octree.AllNodes[n];
 			float[,] array = new float[ni, nk];
 			for (int i = 0; i < nk; i++)
 			{
-				CFDNode cFDNode2 = cFDNode;
+				CFDNode node = rowStart;
 				for (int j = 0; j < ni; j++)
 				{
-					array[j, i] = func(cFDNode2);
-					if (cFDNode2.PlusIEdge == null)
+					array[j, i] = func(node);
+					if (node.PlusIEdge == null)
 					{
 						break;
 					}
-					cFDNode2 = cFDNode2.PlusIEdge.EndNode;
+					node = node.PlusIEdge.EndNode;
 				}
-				if (cFDNode.PlusKEdge == null)
+				if (rowStart.PlusKEdge == null)
 				{
 					break;
 				}
-				cFDNode = cFDNode.PlusKEdge.EndNode;
+				rowStart = rowStart.PlusKEdge.EndNode;
 			}
 			string text = "";
 			// Rows are written from the highest k down, so +k points up in a spreadsheet.
-			for (int num = nk - 1; num >= 0; num--)
+			for (int row = nk - 1; row >= 0; row--)
 			{
 				for (int k = 0; k < ni; k++)
 				{
-					text = text + array[k, num] + ((k == ni - 1) ? "" : ",");
+					text = text + array[k, row] + ((k == ni - 1) ? "" : ",");
 				}
 				text += Environment.NewLine;
 			}
@@ -546,32 +546,32 @@ namespace Insight.CFD
 
 		internal void CopyValuesToClipboardDouble(Func<CFDNode, double> func, int n, int ni, int nk)
 		{
-			CFDNode cFDNode = Octree.AllNodes[n];
+			CFDNode rowStart = Octree.AllNodes[n];
 			double[,] array = new double[ni, nk];
 			for (int i = 0; i < nk; i++)
 			{
-				CFDNode cFDNode2 = cFDNode;
+				CFDNode node = rowStart;
 				for (int j = 0; j < ni; j++)
 				{
-					array[j, i] = func(cFDNode2);
-					if (cFDNode2.PlusIEdge == null)
+					array[j, i] = func(node);
+					if (node.PlusIEdge == null)
 					{
 						break;
 					}
-					cFDNode2 = cFDNode2.PlusIEdge.EndNode;
+					node = node.PlusIEdge.EndNode;
 				}
-				if (cFDNode.PlusKEdge == null)
+				if (rowStart.PlusKEdge == null)
 				{
 					break;
 				}
-				cFDNode = cFDNode.PlusKEdge.EndNode;
+				rowStart = rowStart.PlusKEdge.EndNode;
 			}
 			string text = "";
-			for (int num = nk - 1; num >= 0; num--)
+			for (int row = nk - 1; row >= 0; row--)
 			{
 				for (int k = 0; k < ni; k++)
 				{
-					text = text + array[k, num] + ((k == ni - 1) ? "" : ",");
+					text = text + array[k, row] + ((k == ni - 1) ? "" : ",");
 				}
 				text += Environment.NewLine;
 			}
@@ -663,7 +663,7 @@ namespace Insight.CFD
 
 		internal void CopyMatrixToClipboard(IterativeSolver solver, bool includeNumbering = true, bool includePositions = true)
 		{
-			List<Func<CFDNode, float>> list = new List<Func<CFDNode, float>>(8)
+			List<Func<CFDNode, float>> funcList = new List<Func<CFDNode, float>>(8)
 			{
 				(CFDNode n) => n.Stencil.aiM,
 				(CFDNode n) => n.Stencil.aiP,
@@ -676,13 +676,13 @@ namespace Insight.CFD
 			};
 			// Only solver nodes are copied, in that solver's order. The columns are the six
 			// neighbour coefficients, then ap and su.
-			CopyAllValuesToClipboard(list, solver.OrderedNodes.Where((CFDNode n) => n.isSolverNode).ToList(), includeNumbering, includePositions);
+			CopyAllValuesToClipboard(funcList, solver.OrderedNodes.Where((CFDNode n) => n.isSolverNode).ToList(), includeNumbering, includePositions);
 		}
 
 		internal void CopySolverValuesToClipboard(IterativeSolver solver, bool includeNumbering = true, bool includePositions = true)
 		{
-			List<Func<CFDNode, float>> list = new List<Func<CFDNode, float>>(1) { (CFDNode n) => n.SolverValue };
-			CopyAllValuesToClipboard(list, solver.OrderedNodes.Where((CFDNode n) => n.isSolverNode).ToList(), includeNumbering, includePositions);
+			List<Func<CFDNode, float>> funcList = new List<Func<CFDNode, float>>(1) { (CFDNode n) => n.SolverValue };
+			CopyAllValuesToClipboard(funcList, solver.OrderedNodes.Where((CFDNode n) => n.isSolverNode).ToList(), includeNumbering, includePositions);
 		}
 	}
 }

@@ -67,11 +67,11 @@ namespace Insight.CFD
             // to 1. Far from walls F1 tends to 0.
             this.F1[i] = (float)Math.Tanh((double)(e * e * e * e));
 
-            float num8 = (float)Math.Tanh((double)(f * f)) * (Version == SSTVersion.SST2003 ? StrainInvariant(node) : VorticityMagnitude(node)) / SST.a1;
+            float strainTerm = (float)Math.Tanh((double)(f * f)) * (Version == SSTVersion.SST2003 ? StrainInvariant(node) : VorticityMagnitude(node)) / SST.a1;
             // mut = rho * k / max(omega, F2 * S / a1). The strain term only takes over where it
             // exceeds omega. The result is floored at 1% of molecular viscosity.
-            float num9 = node.rho.Value * k / (w > num8 ? w : num8);
-            node.mut = Utilities.Limit(num9, 0.01f * mu, float.MaxValue);
+            float mut = node.rho.Value * k / (w > strainTerm ? w : strainTerm);
+            node.mut = Utilities.Limit(mut, 0.01f * mu, float.MaxValue);
         }
 
         internal override void SetTurbulence()

@@ -615,11 +615,11 @@ namespace Insight.CFD.PostProcessing
         internal CFDNode GetClosestExternalAlongEdge(CFDNode startNode, CFDNode endNode, int edgeDirection, bool edgeSign, int edgeLevel)
         {
             CFDNode externalNode = null;
-            // Despite its name, directConn is true when the nodes are not direct stencil
-            // neighbours. Traversal runs only in that case.
-            bool directConn = !DirectConnection(edgeSign ? startNode : endNode, edgeSign ? endNode : startNode, edgeDirection);
+            // notDirectConnection is true when the nodes are not direct stencil neighbours.
+            // Traversal runs only in that case.
+            bool notDirectConnection = !DirectConnection(edgeSign ? startNode : endNode, edgeSign ? endNode : startNode, edgeDirection);
 
-            if (startNode.IsExternal && endNode.IsExternal && directConn)
+            if (startNode.IsExternal && endNode.IsExternal && notDirectConnection)
             {
                 // Traverse to the next highest level and compare edge
                 externalNode = startNode.Traverse(edgeLevel + 1, edgeDirection, edgeSign);
