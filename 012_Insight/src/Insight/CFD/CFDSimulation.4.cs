@@ -51,10 +51,10 @@ namespace Insight.CFD
                     var Yi = Utilities.Limit(GetYi(n), 0, 1);
                     // N2 is capped at 0.7552 and any remaining mass goes to O2. Example: Yi = 0.1
                     // gives 1 - Yi = 0.9, so N2 = 0.7552 and O2 rises by 0.1448.
-                    if (1 - Yi > 0.7552f)
+                    if (1 - Yi > Fluid.N2AirMassFraction)
                     {
-                        setN2(n, 0.7552f);
-                        setO2(n, getO2(n) + ((1 - Yi) - 0.7552f));
+                        setN2(n, Fluid.N2AirMassFraction);
+                        setO2(n, getO2(n) + ((1 - Yi) - Fluid.N2AirMassFraction));
                     }
                     else
                     {

@@ -233,7 +233,7 @@ namespace Insight.CFD
         /// <summary>
         /// Standard atmospheric pressure in pascals.
         /// </summary>
-        internal float AmbientPressure { get { return 101325f; } }
+        internal float AmbientPressure { get { return Fluid.NormalPressure; } }
         internal float AmbientTemperature { get { return (float)AssociatedWrapper.AmbientTemperature.Value; } }
 
         #region Timing

@@ -435,7 +435,7 @@ namespace Insight.CFD
                 var scalarO2 = Simulation.MultiComponentScalarAssignments.First(kvp => kvp.Key.Equals(Fluid.O2)).Value;
                 // The same value is used as the OXYGEN initial condition in SetInitialConditions,
                 // so change both together.
-                Simulation.Octree.SetValues(scalarO2, 0.24479997f, true);
+                Simulation.Octree.SetValues(scalarO2, Fluid.O2AirMassFraction, true);
                 Simulation.SetBaseMassFractionValues(null);
             }
 
@@ -719,8 +719,8 @@ namespace Insight.CFD
                     // The OXYGEN and NITROGEN values sum to 1 (0.24479997 + 0.7552), and every
                     // other species starts at zero. Add throws if a species scalar was already
                     // copied from the ventilation conditions.
-                    if (substanceScalar.Key.Name == "OXYGEN") Simulation.InitialConditions.Add(substanceScalar.Value, new InitialCondition(Simulation, InitialConditionType.ConstantValue, new[] { 0.24479997f }));
-                    else if (substanceScalar.Key.Name == "NITROGEN") Simulation.InitialConditions.Add(substanceScalar.Value, new InitialCondition(Simulation, InitialConditionType.ConstantValue, new[] { 0.7552f }));
+                    if (substanceScalar.Key.Name == "OXYGEN") Simulation.InitialConditions.Add(substanceScalar.Value, new InitialCondition(Simulation, InitialConditionType.ConstantValue, new[] { Fluid.O2AirMassFraction }));
+                    else if (substanceScalar.Key.Name == "NITROGEN") Simulation.InitialConditions.Add(substanceScalar.Value, new InitialCondition(Simulation, InitialConditionType.ConstantValue, new[] { Fluid.N2AirMassFraction }));
                     else Simulation.InitialConditions.Add(substanceScalar.Value, new InitialCondition(Simulation, InitialConditionType.ConstantValue, new[] { 0.0f }));
                 }
             }

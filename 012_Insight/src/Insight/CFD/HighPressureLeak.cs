@@ -717,7 +717,7 @@ namespace Insight.CFD
             double idealCp = Fluid.Cp;
             double upstreamDensity = Fluid.CalcDensity((float)upstreamPressureValue, (float)upstreamTemperatureValue);
             // Example: a molar mass of 16 kg/kmol gives rm ≈ 519.6 J/(kg.K).
-            double rm = 8314 / fuelMolarMass;         // universal gas constant (J/kmol.K) / molar mass (kg/kmol) = [J/(kg.K)]
+            double rm = Fluid.UniversalGasConstant / fuelMolarMass;         // universal gas constant (J/kmol.K) / molar mass (kg/kmol) = [J/(kg.K)]
             double diskPressureValue = Common.Units.Pressure.Atmospheric.Value;
             // gamma = Cp/Cv with Cv = Cp - rm. Example: rm/Cp = 0.2857 gives gamma = 1.4.
             double gamma = 1.0 / (1.0 - (rm / idealCp));
@@ -802,7 +802,7 @@ namespace Insight.CFD
             double fuelMolarMass = Fluid.MolarMass;
             double idealCp = Fluid.Cp;
             double upstreamDensity = Fluid.CalcDensity((float)upstreamPressureValue, (float)upstreamTemperatureValue);
-            double rm = 8314 / fuelMolarMass;         // universal gas constant (J/kmol.K) / molar mass (kg/kmol) = [J/(kg.K)]
+            double rm = Fluid.UniversalGasConstant / fuelMolarMass;         // universal gas constant (J/kmol.K) / molar mass (kg/kmol) = [J/(kg.K)]
             double diskPressureValue = Common.Units.Pressure.Atmospheric.Value;
             double gamma = 1.0 / (1.0 - (rm / idealCp));
             double area = 1.0;                  // unknown @ this stage - need to know by solving expansion

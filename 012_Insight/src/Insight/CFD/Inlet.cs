@@ -187,18 +187,18 @@ namespace Insight.CFD
                 BoundaryValueFunctions.Add(Scalar.h, bn =>
                 {                
                     var normalTemp = BoundaryValueFunctions[Scalar.T].Invoke(bn);
-                    var tRefCp = Fluid.GetCp(bn.Node, 273.15f);
+                    var tRefCp = Fluid.GetCp(bn.Node, CFDSimulation.EnthalpyTemperatureReference);
                     var tCp = Fluid.GetCp(bn.Node, normalTemp);
                     // Enthalpy is taken relative to 273.15 using the mean of Cp at both ends.
                     // Example: T = 293.15 with Cp 1000 at 273.15 and 1010 at T gives 0.5 × 2010 ×
                     // 20 = 20100.
-                    return 0.5f * (tRefCp + tCp) * (normalTemp - 273.15f);
+                    return 0.5f * (tRefCp + tCp) * (normalTemp - CFDSimulation.EnthalpyTemperatureReference);
                 });
             }
             else
             {
                 // no temperature dependence -> keep it simple
-                BoundaryValueFunctions.Add(Scalar.h, bn => Fluid.GetCp(bn.Node, false) * (BoundaryValueFunctions[Scalar.T].Invoke(bn) - 273.15f));
+                BoundaryValueFunctions.Add(Scalar.h, bn => Fluid.GetCp(bn.Node, false) * (BoundaryValueFunctions[Scalar.T].Invoke(bn) - CFDSimulation.EnthalpyTemperatureReference));
             }
 
             // Multi-component fluid
@@ -227,8 +227,8 @@ namespace Insight.CFD
                         // The air fraction is split between N2 and O2 with weights summing to just
                         // under 1. Example: an air fraction of 0.5 adds 0.3776 to N2 and about
                         // 0.1224 to O2.
-                        if (airMassFraction > 0f && component.Key.Equals(Fluid.N2)) airComponentAdjust = airMassFraction * 0.7552f;
-                        else if (airMassFraction > 0f && component.Key.Equals(Fluid.O2)) airComponentAdjust = airMassFraction * 0.2447999734f;
+                        if (airMassFraction > 0f && component.Key.Equals(Fluid.N2)) airComponentAdjust = airMassFraction * Fluid.N2AirMassFraction;
+                        else if (airMassFraction > 0f && component.Key.Equals(Fluid.O2)) airComponentAdjust = airMassFraction * Fluid.O2AirMassFraction;
                         BoundaryValueFunctions.Add(component.Value, UniformValue(Fluid.GetOverlappingMassFraction(component.Key) + airComponentAdjust));
                     }
                 }

@@ -200,7 +200,7 @@ namespace Insight.CFD
             if (isW)
             {
                 // Reference density is taken at 101325 Pa and the ambient temperature.
-                float referenceDensity = Simulation.Settings.Fluid.CalcDensity(101325.0f, Simulation.AmbientTemperature);
+                float referenceDensity = Simulation.Settings.Fluid.CalcDensity(Fluid.NormalPressure, Simulation.AmbientTemperature);
                 switch (Simulation.Settings.BuoyancyModel)
                 {
                     case BuoyancyModel.Full:

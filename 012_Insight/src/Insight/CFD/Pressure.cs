@@ -91,10 +91,10 @@ namespace Insight.CFD
             {
                 MixedBoundaryFunctions.Add(Scalar.h, delegate(BoundaryNode bn)
                 {
-                    float cp1 = Simulation.Settings.Fluid.GetCp(bn.Node, 273.15f);
+                    float cp1 = Simulation.Settings.Fluid.GetCp(bn.Node, CFDSimulation.EnthalpyTemperatureReference);
                     float cp2 = Simulation.Settings.Fluid.GetCp(bn.Node, Simulation.AmbientTemperature);
                     float avg = 0.5f * (cp1 + cp2);
-                    return avg * (Simulation.AmbientTemperature - 273.15f);
+                    return avg * (Simulation.AmbientTemperature - CFDSimulation.EnthalpyTemperatureReference);
                 });
             }
             else
@@ -102,7 +102,7 @@ namespace Insight.CFD
                 MixedBoundaryFunctions.Add(Scalar.h, delegate(BoundaryNode bn)
                 {
                     // Constant cp: enthalpy is cp times the ambient temperature above 273.15 K.
-                    return Simulation.Settings.Fluid.GetCp(bn.Node, false) * (Simulation.AmbientTemperature - 273.15f);
+                    return Simulation.Settings.Fluid.GetCp(bn.Node, false) * (Simulation.AmbientTemperature - CFDSimulation.EnthalpyTemperatureReference);
                 });
             }
             // Species are set only when more than one component is tracked.

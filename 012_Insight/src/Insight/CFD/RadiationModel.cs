@@ -66,7 +66,7 @@ namespace Insight.CFD
             {
                 CFDNode node;
 
-                float Tref = 273.15f;
+                float Tref = CFDSimulation.EnthalpyTemperatureReference;
 
                 //Loop over a range of the solver noes
                 for (int i = partRange.Item1; i < partRange.Item2; i++)

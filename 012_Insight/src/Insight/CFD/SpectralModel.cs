@@ -82,7 +82,7 @@ namespace Insight.CFD
 		{
 			// Uses the same rho*Y/2000 soot term as the soot volume fraction. For T=1000, rho=0.3,
 			// Y=0.001: 0.196, which Hottel caps at 0.1.
-			var D = Utilities.Limit(1307f * node.T.Value * node.rho.Value * node.YSoot.Value / 2000f, 0, KSootLimiter);
+			var D = Utilities.Limit(1307f * node.T.Value * node.rho.Value * node.YSoot.Value / SootModel.SootParticleDensity, 0, KSootLimiter);
 			return D;
 		}
 		#endregion

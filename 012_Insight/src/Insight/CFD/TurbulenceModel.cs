@@ -252,7 +252,7 @@ namespace Insight.CFD
                                 // Below y* = 11.06 the log-law term is zero and only the
                                 // normal-velocity term contributes. Otherwise u = Ut / (ln(y*) /
                                 // kappa + B).
-                                u = bn.YStar < 11.06f ? 0 : bn.TangentialVelocityMagnitude / ((1 / kappa) * Math.Log(bn.YStar) + bn.B);
+                                u = bn.YStar < Wall.yvstar ? 0 : bn.TangentialVelocityMagnitude / ((1 / kappa) * Math.Log(bn.YStar) + bn.B);
                                 n.doubleN += bn.Weighting * n.rho.Value * (u * u * u) / (kappa * bn.DistanceToAdjacentNode);
                                 n.doubleN += bn.Weighting * 2 * n.mut * Utilities.Squared(bn.NormalVelocity / bn.DistanceToAdjacentNode);
                             }

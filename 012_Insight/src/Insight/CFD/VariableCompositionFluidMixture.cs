@@ -225,7 +225,7 @@ namespace Insight.CFD
                 // 101325 ≈ 0.0115 of water, scaled by the air share. ambientT must be set whenever
                 // relativeHumidity is above zero.
                 double saturationPressure = 610.78 * Math.Exp(17.27 * celsius / (celsius + 237.3));
-                float humidityFraction = (float)(relativeHumidity * saturationPressure / 101325d);
+                float humidityFraction = (float)(relativeHumidity * saturationPressure / Fluid.NormalPressure);
                 partialPressure += humidityFraction * AirPartialPressure(node);
             }
 

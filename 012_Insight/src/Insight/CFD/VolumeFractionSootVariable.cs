@@ -22,7 +22,7 @@ namespace Insight.CFD
 		internal override float GetValue(CFDNode node)
 		{
 			// Example: rho=1.2, Y=0.001, multiplier 1e6 gives 1e6*1.2*0.001/2000 = 0.6 ppm.
-			return Multiplier * node.rho.Value * getBaseScalarValue(node) / 2000f;
+			return Multiplier * node.rho.Value * getBaseScalarValue(node) / SootModel.SootParticleDensity;
 		}
 		internal override float GetMinValue(CFDSimulation simulation)
 		{
@@ -32,7 +32,7 @@ namespace Insight.CFD
 		{
 			// Combines the maximum density-driving temperature and the maximum soot, each taken
 			// separately across the field.
-			return Multiplier * FluidMixture.CalcDensity(simulation.GetMaxValue(Scalar.T)) * simulation.GetMaxValue(Scalar.Soot) / 2000f;
+			return Multiplier * FluidMixture.CalcDensity(simulation.GetMaxValue(Scalar.T)) * simulation.GetMaxValue(Scalar.Soot) / SootModel.SootParticleDensity;
 		}
 		internal override List<PostVariable> GetMinimalBaseVariables(CFDSimulationWrapper wrapper)
 		{

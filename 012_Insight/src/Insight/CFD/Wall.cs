@@ -467,7 +467,7 @@ namespace Insight.CFD
                                 // Smooth walls keep B = 5.2. A rough wall lowers it by
                                 // log(flux)/0.41 - 3.3, and the smooth check avoids log(0) when m
                                 // is zero.
-                                bNode.B = (RoughnessLength == 0.0f) ? B : B - ((1.0f / 0.41f) * (float)Math.Log(flux) - 3.3F);
+                                bNode.B = (RoughnessLength == 0.0f) ? B : B - ((1.0f / kappa) * (float)Math.Log(flux) - 3.3F);
 
                                 // Example: rho 1.2, u* 0.1, d 0.05, mu 1.8e-5 give y* ≈ 333, so
                                 // the turbulent branch applies, with effective viscosity 0.006 /
@@ -480,10 +480,10 @@ namespace Insight.CFD
                                 else
                                 {
                                     //Turbulant Profile
-                                    bNode.EffectiveViscosity = rho * bNode.UStar * d / ((1.0f / 0.41f) * (float)Math.Log(bNode.YStar) + bNode.B);
+                                    bNode.EffectiveViscosity = rho * bNode.UStar * d / ((1.0f / kappa) * (float)Math.Log(bNode.YStar) + bNode.B);
                                     // u*^3/(0.41 d); for u* = 0.1 and d = 0.05 this is 0.001 /
                                     // 0.0205 ≈ 0.049.
-                                    bNode.WallEpsilon = (bNode.UStar * bNode.UStar * bNode.UStar) / (0.41f * d);
+                                    bNode.WallEpsilon = (bNode.UStar * bNode.UStar * bNode.UStar) / (kappa * d);
 
                                     float dw = bNode.UStar / (0.1271f * d);
                                     float t = 6.0f * mu / (rho * 0.0750000029802322f * Utilities.Squared(d));
@@ -567,7 +567,7 @@ namespace Insight.CFD
                         .ToList()                                       //aim to avoid repeat evaluation each ForEach pass
                         .ForEach(bn =>
                         {
-                            setEnthalpy(bn.Node, fluid.GetCp(bn.Node, true) * (bn.Node.T.Value - 273.15f));
+                            setEnthalpy(bn.Node, fluid.GetCp(bn.Node, true) * (bn.Node.T.Value - CFDSimulation.EnthalpyTemperatureReference));
                         });
                 }
             }

@@ -33,7 +33,7 @@ namespace Insight.CFD.FlowProfiles
             {
                 // k does not vary with height: k = utau² / √0.09, since 0.5477226 is 0.09^0.25.
                 // For example, utau 0.5 gives k ≈ 0.833.
-                return Utilities.Squared(utau / 0.5477226f);
+                return Utilities.Squared(utau / Wall.cmu25);
             };
         }
 
@@ -44,7 +44,7 @@ namespace Insight.CFD.FlowProfiles
                 float zd = n.Z - minz;
                 if (zd <= 0) return 0;
                 // ε = utau³ / (0.41 z). This is undefined at the wall, so 0 is returned there.
-                return utau * utau * utau / (0.41f * zd);
+                return utau * utau * utau / (TurbulenceModel.kappa * zd);
             };
         }
 

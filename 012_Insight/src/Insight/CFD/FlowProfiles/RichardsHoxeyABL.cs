@@ -18,7 +18,7 @@ namespace Insight.CFD.FlowProfiles
                 {
                     dz = 0f;
                 }
-                return   ustar / 0.41f * (float)Math.Log((dz + z0) / z0);
+                return   ustar / TurbulenceModel.kappa * (float)Math.Log((dz + z0) / z0);
             };
         }
         internal static Func<Octrees.CFDNode, float> TKEProfile(CFDSimulation simulation,
@@ -112,7 +112,7 @@ namespace Insight.CFD.FlowProfiles
                     dz = 0f;
                 }
                 
-                return ustar3 / (0.41f * (dz + z0));
+                return ustar3 / (TurbulenceModel.kappa * (dz + z0));
             };
         }
         internal static Func<Octrees.CFDNode, float> TWDProfile(CFDSimulation simulation, float uref, float minz, float zref = 10, float z0 = 0.01f)
@@ -151,7 +151,7 @@ namespace Insight.CFD.FlowProfiles
                 }
                 
                 // Equals Cμ·k²/ε from the k and ε profiles, so all three stay consistent.
-                float mut = Math.Abs(ustar) * 0.41f * (dz + z0);
+                float mut = Math.Abs(ustar) * TurbulenceModel.kappa * (dz + z0);
                 return mut;
             };
         }
@@ -161,7 +161,7 @@ namespace Insight.CFD.FlowProfiles
         /// </summary>
         internal static float GetUStar(float uref, float zref, float z0)
         {
-            return ((0.41f * uref) / ((float)Math.Log((zref + z0) / z0)));
+            return ((TurbulenceModel.kappa * uref) / ((float)Math.Log((zref + z0) / z0)));
         }
     }
 }

@@ -93,7 +93,7 @@ namespace Insight.CFD.TestCases
 
       SiteConditions site = new SiteConditions();
       Fluid fluid = Settings.Fluid;
-      float density = fluid.CalcDensity(101325, 283.15f);
+      float density = fluid.CalcDensity(Fluid.NormalPressure, 283.15f);
       // Inlet speed is derived from the Reynolds number based on step height: U = Re·μ/(ρ·H). With
       // Re 36000 and H 0.1 m this is 360000·μ/ρ.
       ReferenceSpeed = new Speed(ReynoldsNumber * fluid.MolecularViscosity / (density * StepHeight));

@@ -52,7 +52,7 @@ namespace Insight.CFD.TestCases
             utau = (float)(kappa * uref / (Math.Log(Yplus) + B));
             Air = FluidDatabase.StandardFluids.Fluids.First(f => f.Name == "AIR");
             mu = Air.MolecularViscosity;
-            rho = Air.CalcDensity(101325, (float)Temperature.NTP.Value);
+            rho = Air.CalcDensity(Fluid.NormalPressure, (float)Temperature.NTP.Value);
             // Wall shear stress, so tauw / rho = utau², the value used for the wu stress.
             tauw = rho * utau * utau;
             // zref is the height where y+ = 1000. The domain extents, the reference height and the

@@ -44,7 +44,7 @@ namespace Insight.CFD.TestCases
             var site = new SiteConditions();
             var Air = Settings.Fluid;
             // Density at 101325 Pa and 283.15 K.
-            float rho = Air.CalcDensity(101325, 283.15f);
+            float rho = Air.CalcDensity(Fluid.NormalPressure, 283.15f);
             // From Re = rho U H / mu, U = Re mu / (rho H), with H the channel height.
             ReferenceSpeed = new Speed(ReynoldsNumber * Air.MolecularViscosity / (rho * ChannelHeight));
             // Domain is 150 H long, 0.1 H across in y and 0.5 H high.

@@ -72,7 +72,7 @@ namespace Insight.CFD.TestCases
             if (JetInflow == null)
             {
                 Temperature tg = new Temperature(OpenWrapper.AmbientTemperature.Value + DeltaTemperature);
-                double normalisedDeltaT = Speed.Value / Math.Sqrt(Diameter.Value * 9.81 * (1.24 - f.GetDensity(null, 101325, (float)tg.Value)) / 1.24);
+                double normalisedDeltaT = Speed.Value / Math.Sqrt(Diameter.Value * 9.81 * (1.24 - f.GetDensity(null, Fluid.NormalPressure, (float)tg.Value)) / 1.24);
                 JetInflow = new GenericEmission("Jet", new LengthPoint3D(0, 0, 0), Direction, f, Speed, tg, Diameter);
             }
             JetInflow.Visible = true;
@@ -160,7 +160,7 @@ namespace Insight.CFD.TestCases
         internal static Jet BuoyantJet(float deltaT, float diameter, float froudeNumber)
         {
             Fluid air = new Fluid(FluidDatabase.StandardFluids.Fluids.Single(f => f.Name == "AIR"));
-            float surfaceP = 101325;
+            float surfaceP = Fluid.NormalPressure;
             float surfaceT = 283.15f;
             float densSurface = air.CalcDensity(surfaceP, surfaceT);
             float densJet = air.CalcDensity(surfaceP, surfaceT + deltaT);

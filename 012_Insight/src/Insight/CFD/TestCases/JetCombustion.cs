@@ -74,7 +74,7 @@ namespace Insight.CFD.TestCases
       // The jet is DeltaTemperature warmer than ambient. Density is evaluated at 101325 Pa and
       // that temperature.
       Temperature temp = new Temperature(OpenWrapper.AmbientTemperature.Value + DeltaTemperature);
-      float density = envGas.GetDensity(null, 101325, (float)temp.Value);
+      float density = envGas.GetDensity(null, Fluid.NormalPressure, (float)temp.Value);
       double estuVel = Speed.Value / Math.Sqrt(Diameter.Value * 9.81 * (1.24 - density) / 1.24);
 
       JetInflow = new GenericEmission("Jet", new LengthPoint3D(0, 0, 0), Direction, envGas, Speed, temp, Diameter);

@@ -373,7 +373,7 @@ namespace Insight.CFD.TestCases
 
 			SiteConditions sites = new SiteConditions();
 			Fluid fluid = Settings.Fluid;
-			float density = fluid.CalcDensity(101325, 283.15F);
+			float density = fluid.CalcDensity(Fluid.NormalPressure, 283.15F);
 			// U = Re * mu / (rho * L), with rho taken at 101325 Pa and 283.15 K. For example, Re =
 			// 1000, mu = 1.8e-5, rho = 1.25 and L = 1 give 0.0144.
 			ReferenceSpeed = new Speed(ReynoldsNumber * fluid.MolecularViscosity / (density * shape.ReferenceLength));
