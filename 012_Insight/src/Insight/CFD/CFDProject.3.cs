@@ -14,7 +14,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
-using Menu = Ookii.Dialogs.Wpf;
+using Dialogs = Ookii.Dialogs.Wpf;
 
 
 namespace Insight.CFD
@@ -341,7 +341,7 @@ namespace Insight.CFD
 
             if (DataFiles.Where(f => f.Exists && f.RelativePath).Select(f => Path.GetDirectoryName(f.RelativeFileName)).Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList().Count > 0)
             {
-                var f = new Menu.VistaFolderBrowserDialog() { Description = "Select Data File Folder", UseDescriptionForTitle = true, ShowNewFolderButton = true };
+                var f = new Dialogs.VistaFolderBrowserDialog() { Description = "Select Data File Folder", UseDescriptionForTitle = true, ShowNewFolderButton = true };
                 if (f.ShowDialog() == true)
                 {
                     rootDirectory = f.SelectedPath;
