@@ -42,7 +42,7 @@ namespace Insight
         /// </returns>
         public override bool Equals(object obj)
         {
-            return obj is SolverWork && (object)Wrapper == (object)(obj as SolverWork).Wrapper;
+            return obj is SolverWork && Wrapper == (obj as SolverWork).Wrapper;
         }
 
         /// <summary>

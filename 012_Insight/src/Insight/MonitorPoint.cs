@@ -207,7 +207,7 @@ namespace Insight.CFD.PostProcessing
 
         internal override List<Point3D> GetPickPoints()
         {
-            return new List<Point3D>(1) { (Point3D)Point };
+            return new List<Point3D>(1) { Point };
         }
 
         internal override List<Entity> GenerateEntities(Color color)

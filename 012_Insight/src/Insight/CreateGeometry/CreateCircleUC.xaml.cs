@@ -131,7 +131,7 @@ namespace Insight.CreateGeometry
             List<Entity> entities = new List<Entity>();
             // Returns null for an invalid centre. The caller then adds nothing, and the old
             // preview has already been removed.
-            if (!CenterPoint.IsValid() || (Point3D)CenterPoint == null)
+            if (!CenterPoint.IsValid() || CenterPoint == null)
                 return null;
             // The radius is converted to standard units before the circle is built.
             entities.Add(new Circle(ActiveCanvas.Plane, new Point3D(CenterPoint.X, CenterPoint.Y, CenterPoint.Z), Insight.Common.Units.Units.ConvertToStandard(Radius, RadiusUnit)));
@@ -174,7 +174,7 @@ namespace Insight.CreateGeometry
 
         private void addCircle_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (!CenterPoint.IsValid() || (Point3D)CenterPoint == null)
+            if (!CenterPoint.IsValid() || CenterPoint == null)
                 return;
             Line.Visible = false;
             Line.Line = new devDept.Eyeshot.Entities.Circle(ActiveCanvas.Plane, CenterPoint, Insight.Common.Units.Units.ConvertToStandard(Radius, RadiusUnit));

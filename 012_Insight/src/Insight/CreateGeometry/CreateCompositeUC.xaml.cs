@@ -81,9 +81,8 @@ namespace Insight.CreateGeometry
         {
             Line.Visible = false;
             Line.Line = GetComposite();
-            // The cast to object makes this a plain reference null test; nothing is added when no
-            // composite was built.
-            if ((Object)Line.Line == null)
+            // Nothing is added when no composite was built.
+            if (Line.Line == null)
                 return;
             Line.Entities = GenerateEntities();
             Line.Visible = true;

@@ -1610,7 +1610,7 @@ namespace Insight.Geometry
 		{
 			// The clone gets a unique name, its own octree and viewport entities before it joins
 			// the project.
-			Geometry clone = (Geometry)this.DeepClone();
+			Geometry clone = this.DeepClone();
 			clone.Name = Utilities.MakeNameUnique(clone.Name, Project.Current.Geometry.Select((g) => g.Name).ToList());
 			clone.GenerateOctree();
 			clone.AddEntitiesAfterDeserialization();

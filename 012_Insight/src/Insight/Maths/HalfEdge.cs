@@ -390,7 +390,7 @@ namespace Insight.Maths
                 }
 
                 // check triangle quality
-                if (Common.Utilities.TriangleQuality(p1, p2, p3) < 0.3 * Common.Utilities.TriangleQuality((Point3DLite)v1, (Point3DLite)v2, (Point3DLite)v3))
+                if (Common.Utilities.TriangleQuality(p1, p2, p3) < 0.3 * Common.Utilities.TriangleQuality(v1, v2, v3))
                 {
                     faceOk = false;
                     break;

@@ -336,7 +336,7 @@ namespace Insight.Maths
                     {
                         if (Vertices[index].GetConnectedFaces().Count > 0)
                         {
-                            vertices.Add((Point3DLite)Vertices[index]);
+                            vertices.Add(Vertices[index]);
                             Vertices[index].NewIndex = vertices.Count - 1;
                         }
                         numbered[index] = true;

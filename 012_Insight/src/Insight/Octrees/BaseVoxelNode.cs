@@ -265,7 +265,7 @@ namespace Insight.Octrees {
 
 		internal static void ShowNodes(List<N> nodes, System.Drawing.Color color, int lineWeight = 5) {
 			var pointCloud = GetPointCloud(nodes, color, lineWeight);
-			AppViewModel.Viewport.AddRemoveEntities((Entity)pointCloud, AppViewModel.Viewport.PreviewLayer, true, true);
+			AppViewModel.Viewport.AddRemoveEntities(pointCloud, AppViewModel.Viewport.PreviewLayer, true, true);
 		}
 
 		internal static PointCloud GetPointCloud(List<N> nodes, System.Drawing.Color color, int lineWeight = 5) {

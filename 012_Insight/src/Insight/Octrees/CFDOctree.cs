@@ -331,7 +331,7 @@ namespace Insight.Octrees
             double rad = Utilities.deg2rad(angleFromX);
             foreach (var entity in entities)
             {
-                Entity e = entity as Entity;
+                Entity e = entity;
                 if (e != null)
                     e.Rotate(rad, Vector3D.AxisZ);
             }

@@ -2262,15 +2262,15 @@ namespace Insight.Octrees
                         }
                     }
 
-                    intI = (int)Utilities.Limit(intI - 1, 0, Level.ni - 1);
-                    intJ = (int)Utilities.Limit(intJ - 1, 0, Level.nj - 1);
+                    intI = Utilities.Limit(intI - 1, 0, Level.ni - 1);
+                    intJ = Utilities.Limit(intJ - 1, 0, Level.nj - 1);
                 }
                 else
                 {
                     // Uniform axes floor by the step and clamp, so a point on MaxPoint maps to the
                     // last cell.
-                    intI = (int)Utilities.Limit((int)((x - mp.X) / Level.StandardStep.X), 0, Level.ni - 1);
-                    intJ = (int)Utilities.Limit((int)((y - mp.Y) / Level.StandardStep.Y), 0, Level.nj - 1);
+                    intI = Utilities.Limit((int)((x - mp.X) / Level.StandardStep.X), 0, Level.ni - 1);
+                    intJ = Utilities.Limit((int)((y - mp.Y) / Level.StandardStep.Y), 0, Level.nj - 1);
                 }
 
                 if (Root.Settings.BoundaryLayerGrading)
@@ -2284,11 +2284,11 @@ namespace Insight.Octrees
                         }
                     }
 
-                    intK = (int)Utilities.Limit(intK - 1, 0, Level.nk - 1);
+                    intK = Utilities.Limit(intK - 1, 0, Level.nk - 1);
                 }
                 else
                 {
-                    intK = (int)Utilities.Limit((int)((z - mp.Z) / Level.StandardStep.Z), 0, Level.nk - 1);
+                    intK = Utilities.Limit((int)((z - mp.Z) / Level.StandardStep.Z), 0, Level.nk - 1);
                 }
 
                 hh = intI + intJ * Level.ni + intK * Level.ninj;

@@ -225,13 +225,13 @@ namespace Insight.Octrees
         // The threshold grows toward deeper levels and never drops below MaxTriangles. For
         // example, with MaxTriangles 100, a level maximum of 4000, MaxLevel 6 and NumLevel 2: 4000
         // * 0.5^4 = 250.
-        int gAdjustedMaxTriangles = (int)Math.Max((double)Settings.MaxTriangles, (double)maxNumThisLevel * Math.Pow(.5, Settings.MaxLevel - (double)currentLevel.NumLevel));
+        int gAdjustedMaxTriangles = (int)Math.Max(Settings.MaxTriangles, maxNumThisLevel * Math.Pow(.5, Settings.MaxLevel - (double)currentLevel.NumLevel));
 
         // The voxel budget applies only when it is positive and not int.MaxValue.
         if (Settings.MaxVoxels > 0 && Settings.MaxVoxels < int.MaxValue)
         {
           //number of voxels to use must be greater than current created voxels = current descendents
-          double aim = (double)Settings.MaxVoxels - (double)GetNumVoxelsUndivided();
+          double aim = (double)Settings.MaxVoxels - GetNumVoxelsUndivided();
           // Once the budget is used up, int.MaxValue stops every voxel on this level from
           // dividing.
           if (aim <= 0.0)
@@ -240,7 +240,7 @@ namespace Insight.Octrees
           {
             int min = Settings.MaxTriangles;
             int max = Math.Max(maxNumThisLevel, settings.MaxTriangles);
-            int currentNumTriangles = (int)Math.Round((double)(min + max) * .5);
+            int currentNumTriangles = (int)Math.Round((min + max) * .5);
 
             // Bisects the threshold. A larger threshold predicts fewer voxels, so when the
             // prediction exceeds the aim the lower bound rises. For example, min 100 and max 900
@@ -252,7 +252,7 @@ namespace Insight.Octrees
                 min = currentNumTriangles;
               else if (numVoxelsPredicted <= aim)
                 max = currentNumTriangles;
-              currentNumTriangles = (int)Math.Round((double)(min + max) * .5);
+              currentNumTriangles = (int)Math.Round((min + max) * .5);
             }
             gAdjustedMaxTriangles = currentNumTriangles;
           }

@@ -123,7 +123,7 @@ namespace Insight.Octrees
     {
       // Requiring an edge of at least twice MinEdgeLength keeps the halved children at or above
       // the minimum.
-      return ContainedObjects.Count > (double)Root.Settings.AdjustedMaxTriangles && (double)Level.NumLevel < (double)Root.Settings.MaxLevel && MinEdgeLength() >= 2 * Root.Settings.MinEdgeLength;
+      return ContainedObjects.Count > (double)Root.Settings.AdjustedMaxTriangles && Level.NumLevel < Root.Settings.MaxLevel && MinEdgeLength() >= 2 * Root.Settings.MinEdgeLength;
     }
 
     /// <summary>
@@ -137,7 +137,7 @@ namespace Insight.Octrees
       if (ContainedObjects.Count <= maxTriangles)
         return 0.0;
 
-      double levelsBelow = Math.Min(Math.Max(Math.Log((double)maxTriangles / (double)ContainedObjects.Count) / Math.Log(.125), 1), (double)Root.Settings.MaxLevel - (double)Level.NumLevel);
+      double levelsBelow = Math.Min(Math.Max(Math.Log((double)maxTriangles / ContainedObjects.Count) / Math.Log(.125), 1), Root.Settings.MaxLevel - Level.NumLevel);
 
       if (ContainedObjects.Count > maxTriangles)
         return Math.Pow(8.0, levelsBelow);

@@ -75,11 +75,11 @@ namespace Insight.Octrees {
 		internal V GetHost() {
 			if (PlusVoxel != null)
 				for (int i = 0; i < 6; i++)
-					if (PlusVoxel.Faces[i] == (ThisFace as F))
+					if (PlusVoxel.Faces[i] == ThisFace)
 						return PlusVoxel;
 			if (MinusVoxel != null)
 				for (int i = 0; i < 6; i++)
-					if (MinusVoxel.Faces[i] == (ThisFace as F))
+					if (MinusVoxel.Faces[i] == ThisFace)
 						return MinusVoxel;
 			return null;
 		}

@@ -682,7 +682,7 @@ namespace Insight.Octrees
                     intervalMeshes[i].Triangles = triangles[i].ToArray();
                     intervalMeshes[i].Index();
 
-                    ((Entity)intervalMeshes[i]).Regen(1);
+                    intervalMeshes[i].Regen(1);
                 });
 
             return intervalMeshes;

@@ -346,9 +346,9 @@ namespace Insight.Octrees
             var boxcenterY = tuple.Item2;
             var boxcenterZ = tuple.Item3;
 
-            return CalculateTriangleOverlap((double)V0.X - boxcenterX, (double)V0.Y - boxcenterY, (double)V0.Z - boxcenterZ,
-                                            (double)V1.X - boxcenterX, (double)V1.Y - boxcenterY, (double)V1.Z - boxcenterZ,
-                                            (double)V2.X - boxcenterX, (double)V2.Y - boxcenterY, (double)V2.Z - boxcenterZ);
+            return CalculateTriangleOverlap(V0.X - boxcenterX, V0.Y - boxcenterY, V0.Z - boxcenterZ,
+                                            V1.X - boxcenterX, V1.Y - boxcenterY, V1.Z - boxcenterZ,
+                                            V2.X - boxcenterX, V2.Y - boxcenterY, V2.Z - boxcenterZ);
         }
         /// <summary>
         /// Vertices arrive in global coordinates. XY is rotated by minus the octree angle about Z,
@@ -371,17 +371,17 @@ namespace Insight.Octrees
             // Transform points into coordinate system with root octree center as origin
             // Rotate points into coordinate system of domain octree
 
-            var relV0X = (double)V0.X * cosAngle + (double)V0.Y * sinAngle - centerX;
-            var relV0Y = (double)V0.X * -sinAngle + (double)V0.Y * cosAngle - centerY;
-            var relV0Z = (double)V0.Z - centerZ;
+            var relV0X = V0.X * cosAngle + V0.Y * sinAngle - centerX;
+            var relV0Y = V0.X * -sinAngle + V0.Y * cosAngle - centerY;
+            var relV0Z = V0.Z - centerZ;
 
-            var relV1X = (double)V1.X * cosAngle + (double)V1.Y * sinAngle - centerX;
-            var relV1Y = (double)V1.X * -sinAngle + (double)V1.Y * cosAngle - centerY;
-            var relV1Z = (double)V1.Z - centerZ;
+            var relV1X = V1.X * cosAngle + V1.Y * sinAngle - centerX;
+            var relV1Y = V1.X * -sinAngle + V1.Y * cosAngle - centerY;
+            var relV1Z = V1.Z - centerZ;
 
-            var relV2X = (double)V2.X * cosAngle + (double)V2.Y * sinAngle - centerX;
-            var relV2Y = (double)V2.X * -sinAngle + (double)V2.Y * cosAngle - centerY;
-            var relV2Z = (double)V2.Z - centerZ;
+            var relV2X = V2.X * cosAngle + V2.Y * sinAngle - centerX;
+            var relV2Y = V2.X * -sinAngle + V2.Y * cosAngle - centerY;
+            var relV2Z = V2.Z - centerZ;
 
             return CalculateTriangleOverlap(relV0X, relV0Y, relV0Z,
                                             relV1X, relV1Y, relV1Z,

@@ -217,7 +217,7 @@ namespace Insight.Optimization
             RunTime = baseRunTime + (DateTime.UtcNow - AlgorithmStartTime);
             if (AlgorithmComplete != null)
             {
-                AlgorithmComplete((object)this, new EventArgs());
+                AlgorithmComplete(this, new EventArgs());
             }
             InsightAppSetup.Singleton.RecordData("OPTIMIZATION COMPLETE");
         }
@@ -257,7 +257,7 @@ namespace Insight.Optimization
                 
                 CurrentGeneration = generation;
                 ProblemDefinition.GenerationComplete();
-                GenerationComplete?.Invoke((object)this, new EventArgs());
+                GenerationComplete?.Invoke(this, new EventArgs());
                 // A deferred stop is checked only after the generation is recorded and announced,
                 // so that generation always counts.
                 if (StopWhenCurrentGenerationCompletes)
@@ -289,11 +289,11 @@ namespace Insight.Optimization
             
             if (!HasStarted)
             {
-                AlgorithmStarted?.Invoke((object)this, new EventArgs());
+                AlgorithmStarted?.Invoke(this, new EventArgs());
             }
             else
             {
-                AlgorithmResumed?.Invoke((object)this, new EventArgs());
+                AlgorithmResumed?.Invoke(this, new EventArgs());
             }
             HasStarted = true;
             // Both stop flags are cleared before the worker starts, so a stop request left from an
@@ -357,7 +357,7 @@ namespace Insight.Optimization
         {
             // Called from the worker thread and from parallel local-optimizer threads, so
             // subscribers run on those threads, not on the UI thread.
-            TaskUpdated?.Invoke((object)this, new GATaskEventArgs(description, progress));
+            TaskUpdated?.Invoke(this, new GATaskEventArgs(description, progress));
         }
         #endregion
 

@@ -89,7 +89,7 @@ namespace Insight.Risk
                 NotifyChanged("Name");
                 if (RegionLabel != null)
                 {
-                    ((devDept.Eyeshot.Labels.TextOnly)RegionLabel).Text = Name;
+                    RegionLabel.Text = Name;
                     AppViewModel.InvalidateViewport(false);
                 }
             }

@@ -389,11 +389,11 @@ namespace Insight.Risk
                 if (this.IsCalm)
                     this.DirectionProbability = new WindProbability(0.0, 1.0);
 
-                this.WindProbability = (Probability)this.DirectionProbability * (Probability)this.SpeedProbability;
+                this.WindProbability = this.DirectionProbability * this.SpeedProbability;
 
                 // For example, 2e-3 /yr × 0.25 direction × 0.4 speed = 2e-4 /yr.
                 if (this.Inflow != null && this.DirectionProbability != null && this.SpeedProbability != null)
-                    this.ScenarioFrequency = this.Inflow.LeakFrequency * (Probability)this.DirectionProbability * (Probability)this.SpeedProbability;
+                    this.ScenarioFrequency = this.Inflow.LeakFrequency * this.DirectionProbability * this.SpeedProbability;
             }
         }
 

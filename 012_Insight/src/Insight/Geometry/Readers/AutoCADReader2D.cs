@@ -33,7 +33,7 @@ namespace Insight.Geometry.Readers
 
         public override bool Read(bool serial = false)
         {
-            using (OdDbDatabase database = ((OdDbHostAppServices)TeighaServices.DWGHostApp).readFile(Path))
+            using (OdDbDatabase database = TeighaServices.DWGHostApp.readFile(Path))
             {
                 InsightApp.Current.NotificationWindow.UpdateText("Processing " + System.IO.Path.GetFileName(Path));
 

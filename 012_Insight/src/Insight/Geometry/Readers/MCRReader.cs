@@ -669,7 +669,7 @@ namespace Insight.Geometry.Readers
             }
 
             // The bar advances at most one percent per call, however far the real ratio has moved.
-            if(((double)Entities.Count/(double)numParts)*100 > progress + 1)
+            if(((double)Entities.Count/numParts)*100 > progress + 1)
             {
                 progress++;
                 InsightApp.Current.NotificationWindow.SetProgressBar(progress, true);

@@ -179,7 +179,7 @@ namespace Insight.Risk.Optimization
                 // The number of samples equals the number of voxels the line crosses. If the
                 // traversal throws or finds none, nSteps stays 0, the loop is skipped and both
                 // arrays stay all false.
-                nSteps = analysis.Octree.GetTraversedVoxels((Point3D)point, new Vector3D((Point3D)point, (Point3D)other), 1000, false, 1000).Count;
+                nSteps = analysis.Octree.GetTraversedVoxels(point, new Vector3D(point, other), 1000, false, 1000).Count;
             }
             catch (Exception) { }
 
@@ -197,16 +197,16 @@ namespace Insight.Risk.Optimization
                     {
                         // Samples run from Point1 towards Point2 but never reach Point2. For
                         // example, with nSteps = 4, t is 0, 0.25, 0.5 and 0.75.
-                        double t = (double)k / (double)nSteps;
+                        double t = (double)k / nSteps;
                         var p = point * (1 - t) + other * t;
-                        values[k] += analysis.Octree.InterpolateAtLocation((Maths.Point3F)(Point3D)p, octreeIndex);
+                        values[k] += analysis.Octree.InterpolateAtLocation((Maths.Point3F)p, octreeIndex);
                     }
 
                     // The line detector compares a path integral, not a concentration: the mean of
                     // the samples times the line length. For example, a mean of 0.02 along a 10 m
                     // line gives 0.2, which is then tested against the same thresholds as a point
                     // value.
-                    double valueToCompare = values.Average() * Point3D.Distance((Point3D)point, (Point3D)other);
+                    double valueToCompare = values.Average() * Point3D.Distance(point, other);
 
                     // Both arrays are indexed by position in IncludedSimulationIDs. A value
                     // exactly at a threshold counts as detected.
@@ -308,7 +308,7 @@ namespace Insight.Risk.Optimization
 
             // An explicit Location takes precedence over the monitor point. Location is set only
             // by the Point3F constructor.
-            Maths.Point3F point = this.Location ?? (Maths.Point3F)(Point3D)(this.ReferenceMonitor as MonitorPoint).Point;
+            Maths.Point3F point = this.Location ?? (Maths.Point3F)(this.ReferenceMonitor as MonitorPoint).Point;
 
             for (int j = 0; j < analysis.IncludedSimulationIDs.Count; j++)
             {

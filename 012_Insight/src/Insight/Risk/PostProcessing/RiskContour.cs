@@ -113,7 +113,7 @@ namespace Insight.Risk.PostProcessing
         internal override List<InsightMesh> GenerateEntities()
         {
             var meshes = new List<InsightMesh>(NumIntervals);
-            if (Plane as Plane == null)
+            if (Plane == null)
                 return meshes;
 
             // Probability needs every included simulation to be wind or ventilation, while
