@@ -363,8 +363,7 @@ namespace Insight
             // Posted rather than run inline, so the caller carries on while the modal error window
             // is open.
             InUIThread(() => {
-                ExceptionWindow window = new ExceptionWindow(ex, false, caption);
-                window.ShowDialog();
+                new ExceptionWindow(ex, false, caption).ShowDialog();
             });
         }
 

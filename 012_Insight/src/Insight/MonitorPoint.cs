@@ -360,8 +360,7 @@ namespace Insight.CFD.PostProcessing
         /// <param name="update"></param>
         public void Translate(double dx, double dy, double dz, bool update = false)
         {
-            Translation t = new Translation(dx, dy, dz);
-            Transform(t, update);
+            Transform(new Translation(dx, dy, dz), update);
         }
 
         /// <summary>
@@ -373,8 +372,7 @@ namespace Insight.CFD.PostProcessing
         /// <param name="update"></param>
         public void Rotate(double angle, Vector3D axis, Point3D center, bool update = false)
         {
-            Rotation r = new Rotation(angle, axis, center);
-            Transform(r, update);
+            Transform(new Rotation(angle, axis, center), update);
         }
 
         /// <summary>

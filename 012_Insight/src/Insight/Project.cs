@@ -844,8 +844,7 @@ namespace Insight
             {
                 if (ex != null)
                 {
-                    var exceptionWindow = new ExceptionWindow(ex);
-                    exceptionWindow.Show();
+                    new ExceptionWindow(ex).Show();
                 }
                 else
                 {
@@ -906,8 +905,7 @@ namespace Insight
                 }
                 catch (Exception ex)
                 {
-                    var exceptionWindow = new ExceptionWindow(ex);
-                    exceptionWindow.Show();
+                    new ExceptionWindow(ex).Show();
                     return false;
                 }
             }
@@ -1087,8 +1085,7 @@ namespace Insight
             else
             {
                 InsightApp.Current.NotificationWindow.HideWindowNow();
-                var exceptionWindow = new ExceptionWindow(error, false, "Project loading failed");
-                exceptionWindow.ShowDialog();
+                new ExceptionWindow(error, false, "Project loading failed").ShowDialog();
 
                 error = null;
 

@@ -409,8 +409,7 @@ namespace Insight.CreateGeometry
             Point3D p1 = Canvas.ChangeBasisToCanvas(p, activeCanvas.Plane);
             // Only canvas X and Y are carried into the rebuilt point, so the snapped point lies on
             // the canvas plane.
-            Point3D p2 = Canvas.ChangeBasisToGlobal(new Point3D(Math.Round(p1.X / minor) * minor, Math.Round(p1.Y / minor) * minor), activeCanvas.Plane);
-            return p2;
+            return Canvas.ChangeBasisToGlobal(new Point3D(Math.Round(p1.X / minor) * minor, Math.Round(p1.Y / minor) * minor), activeCanvas.Plane);
         }
 
         private void HighlightPreviewPoint()

@@ -784,14 +784,12 @@ namespace Insight.Export
 
         internal static void HandleFileSavingException(Exception ex)
         {
-            var exceptionWindow = new UserInterface.ExceptionWindow(ex, false, "File saving failed with the following error.");
-            exceptionWindow.ShowDialog();
+            new UserInterface.ExceptionWindow(ex, false, "File saving failed with the following error.").ShowDialog();
         }
 
         internal static void HandleFileImportException(Exception ex)
         {
-            var exceptionWindow = new UserInterface.ExceptionWindow(ex, false, "File import failed with the following error.");
-            exceptionWindow.ShowDialog();
+            new UserInterface.ExceptionWindow(ex, false, "File import failed with the following error.").ShowDialog();
         }
 
         internal static void ShowFileSaveConfirmation(string path)

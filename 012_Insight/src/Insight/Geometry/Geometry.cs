@@ -1146,8 +1146,7 @@ namespace Insight.Geometry
 		{
 			// Completion can run off the UI thread, so the anchor is set through
 			// InsightApp.InUIThread.
-			Action call = () => { GeometryLabel.AnchorPoint = GetRandomPoint(); };
-			InsightApp.InUIThread(call);
+			InsightApp.InUIThread(() => { GeometryLabel.AnchorPoint = GetRandomPoint(); });
 		}
 
 		/// <summary>

@@ -499,8 +499,7 @@ namespace Insight.Geometry
             double cy = -(ax * bz - bx * az);
             double cz = ax * by - bx * ay;
 
-            double area = 0.5 * Math.Sqrt(cx * cx + cy * cy + cz * cz);
-            return area;
+            return 0.5 * Math.Sqrt(cx * cx + cy * cy + cz * cz);
         }
 
 

@@ -89,8 +89,7 @@ namespace Insight.Maths
 
 			(double x, double y, double z) = Utilities.CrossProductT(v1.X - v0.X, v1.Y - v0.Y, v1.Z - v0.Z, v2.X - v0.X, v2.Y - v0.Y, v2.Z - v0.Z, false);
 			// The cross product's length is twice the area: legs (1,0,0) and (0,1,0) give 0.5.
-			double sqrtMag = x * x + y * y + z * z;
-			return 0.5 * Math.Sqrt(sqrtMag);
+			return 0.5 * Math.Sqrt(x * x + y * y + z * z);
 		}
 
 		internal List<HalfEdge> Edges()

@@ -79,8 +79,7 @@ namespace Insight.Maths
             // iterating Triangles does not meet null.
             if (Triangles == null)
             {
-                IndexTriangle[] t = new InsightTriangle[0];
-                Triangles = t;
+                Triangles = new InsightTriangle[0];
             }
             if (Vertices == null)
             {

@@ -1012,8 +1012,7 @@ namespace Insight.Octrees
                         {
                             if (!ThisVoxel.Faces[0].IsSplit)
                             {
-                                int k2 = this.Level.njnk;
-                                ThisVoxel.Faces[0].Split(k2);
+                                ThisVoxel.Faces[0].Split(this.Level.njnk);
                             }
                             // Boundary children take a patch of the split parent face. The patch
                             // index is j + k * nj on an x face, i + k * ni on a y face, and i + j
@@ -1029,8 +1028,7 @@ namespace Insight.Octrees
                         {
                             if (!ThisVoxel.Faces[1].IsSplit)
                             {
-                                int k2 = this.Level.njnk;
-                                ThisVoxel.Faces[1].Split(k2);
+                                ThisVoxel.Faces[1].Split(this.Level.njnk);
                             }
                             voxel.Faces[1] = ThisVoxel.Faces[1].Children[j + k * this.Level.nj];
                         }
@@ -1046,8 +1044,7 @@ namespace Insight.Octrees
                         {
                             if (!ThisVoxel.Faces[2].IsSplit)
                             {
-                                int k2 = this.Level.nink;
-                                ThisVoxel.Faces[2].Split(k2);
+                                ThisVoxel.Faces[2].Split(this.Level.nink);
                             }
                             voxel.Faces[2] = ThisVoxel.Faces[2].Children[i + k * this.Level.ni];
                         }
@@ -1060,8 +1057,7 @@ namespace Insight.Octrees
                         {
                             if (!ThisVoxel.Faces[3].IsSplit)
                             {
-                                int k2 = this.Level.nink;
-                                ThisVoxel.Faces[3].Split(k2);
+                                ThisVoxel.Faces[3].Split(this.Level.nink);
                             }
                             voxel.Faces[3] = ThisVoxel.Faces[3].Children[i + k * this.Level.ni];
                         }
@@ -1077,8 +1073,7 @@ namespace Insight.Octrees
                             // With ninj = 1 the single child shares the whole parent face.
                             if (!ThisVoxel.Faces[4].IsSplit && this.Level.ninj > 1)
                             {
-                                int k2 = this.Level.ninj;
-                                ThisVoxel.Faces[4].Split(k2);
+                                ThisVoxel.Faces[4].Split(this.Level.ninj);
 
                             }
                             voxel.Faces[4] = ThisVoxel.Faces[4].IsSplit ? ThisVoxel.Faces[4].Children[i + j * this.Level.ni] : ThisVoxel.Faces[4];
@@ -1092,8 +1087,7 @@ namespace Insight.Octrees
                         {
                             if (!ThisVoxel.Faces[5].IsSplit && this.Level.ninj > 1)
                             {
-                                int k2 = this.Level.ninj;
-                                ThisVoxel.Faces[5].Split(k2);
+                                ThisVoxel.Faces[5].Split(this.Level.ninj);
                             }
                             voxel.Faces[5] = ThisVoxel.Faces[5].IsSplit ? ThisVoxel.Faces[5].Children[i + j * this.Level.ni] : ThisVoxel.Faces[5];
                         }
@@ -3202,8 +3196,7 @@ namespace Insight.Octrees
         {
             if (ContainsPoint(p))
             {
-                var list = GetAllExternalNodes();
-                foreach (var node in list)
+                foreach (var node in GetAllExternalNodes())
                 {
                     if (node.Stencil.ContainsPoint(p, false, false))
                     {

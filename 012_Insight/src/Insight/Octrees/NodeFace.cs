@@ -139,8 +139,7 @@ namespace Insight.Octrees {
 				return 0;
 		}
 		internal (int, bool) GetFaceDirection() {
-			var nFace = GetFaceNumber();
-			return GetFaceDirection(nFace);
+			return GetFaceDirection(GetFaceNumber());
 		}
 		internal static (int, bool) GetFaceDirection(int nFace) {
 			// A face number maps to (axis, plus side), where odd numbers are the plus side. -1

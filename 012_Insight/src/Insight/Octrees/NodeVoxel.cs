@@ -1031,8 +1031,7 @@ namespace Insight.Octrees
                 return n;
             }
             // The result may be null when neither a corner nor a mid node is close.
-            n = GetClosestMidNode(x, y, z, eps);
-            return n;
+            return GetClosestMidNode(x, y, z, eps);
         }
 
         internal N GetFaceNode(int nface, int n)

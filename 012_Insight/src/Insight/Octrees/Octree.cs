@@ -341,8 +341,7 @@ namespace Insight.Octrees
 
             // Children are stored X fastest, then Y, then Z, with ninj as the Z stride. Example:
             // ni = 4, ninj = 12, (i, j, k) = (2, 2, 1) gives 2 + 8 + 12 = 22.
-            int l = (int)(i + j * Levels[0].ni + k * Levels[0].ninj);
-            return Voxel.Children[l];
+            return Voxel.Children[(int)(i + j * Levels[0].ni + k * Levels[0].ninj)];
         }
 
      
@@ -802,8 +801,7 @@ namespace Insight.Octrees
 
             // Duplicates arise because one object can sit in several cells. Distinct uses C's
             // default equality.
-            objs = objs.Distinct().ToList();
-            return objs;
+            return objs.Distinct().ToList();
         }
 
         /// <summary>

@@ -229,9 +229,7 @@ namespace Insight.PostProcessing
                 }
             }
 
-            var triMesh = new InsightMesh() { Vertices = points, Triangles = triangles.ToArray() };
-
-            return triMesh;
+            return new InsightMesh() { Vertices = points, Triangles = triangles.ToArray() };
         }
 
         #region Static methods

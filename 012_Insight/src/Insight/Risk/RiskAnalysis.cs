@@ -465,8 +465,7 @@ namespace Insight.Risk
 
         internal static void UpdateSimulationLists()
         {
-            Action<RiskAnalysis> simulationListCommand = r => r.SetAllSimulationList();
-            CFDProject.CurrentCFDProject.RiskAnalyses.ToList().ForEach(simulationListCommand);
+            CFDProject.CurrentCFDProject.RiskAnalyses.ToList().ForEach(r => r.SetAllSimulationList());
         }
 
         internal bool CanAdd(CFDSimulationWrapper wrapper)
@@ -991,8 +990,7 @@ namespace Insight.Risk
 
         private void ShowAllSimulations(object obj)
         {
-            SimulationsViewer viewer = new SimulationsViewer(this);
-            viewer.Show();
+            new SimulationsViewer(this).Show();
         }
 
         internal List<CFDSimulationWrapper> GetSimulationsRequiringUpdates()
@@ -1029,8 +1027,7 @@ namespace Insight.Risk
 
         internal static void EvaluateAllStatus()
         {
-            Action<RiskAnalysis> simulationListCommand = r => r.EvaluateStatus();
-            CFDProject.CurrentCFDProject.RiskAnalyses.ToList().ForEach(simulationListCommand);
+            CFDProject.CurrentCFDProject.RiskAnalyses.ToList().ForEach(r => r.EvaluateStatus());
         }
 
         #endregion Included/All Simulation Retrieval

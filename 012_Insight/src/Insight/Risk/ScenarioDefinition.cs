@@ -513,8 +513,7 @@ namespace Insight.Risk
 
                     if (existingInProject != null) return existingInProject;
 
-                    VentilationSimulation newSim = scenario.GetNewVentilationSimulation();
-                    return newSim;
+                    return scenario.GetNewVentilationSimulation();
                 }
                 else
                 {
@@ -522,8 +521,7 @@ namespace Insight.Risk
 
                     if (existingInProject != null) return existingInProject;
                     
-                    WindSimulation newSim = scenario.GetNewWindSimulation();
-                    return newSim;
+                    return scenario.GetNewWindSimulation();
                 }
             }
             if (scenario.Type == AnalysisType.Dispersion)
@@ -532,8 +530,7 @@ namespace Insight.Risk
 
                 if (existingInProject != null) return existingInProject;
                 
-                InflowSimulation newSim = scenario.GetNewDispersionSimulation();
-                return newSim;
+                return scenario.GetNewDispersionSimulation();
             }
             if (scenario.Type == AnalysisType.Fire)
             {
@@ -541,8 +538,7 @@ namespace Insight.Risk
 
                 if (existingInProject != null) return existingInProject;
                 
-                FireSimulation newSim = scenario.GetNewFireSimulation();
-                return newSim;
+                return scenario.GetNewFireSimulation();
             }
             return null;
         }

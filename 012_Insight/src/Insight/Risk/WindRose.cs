@@ -142,8 +142,7 @@ namespace Insight.Risk
 
         internal static WindRose Import()
         {
-            WindRose wr = Insight.Export.Export.XMLDeserialize<WindRose>(false);
-            return wr;
+            return Insight.Export.Export.XMLDeserialize<WindRose>(false);
         }
 
         #region Notify Calls
