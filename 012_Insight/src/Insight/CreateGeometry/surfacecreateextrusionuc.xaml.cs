@@ -171,10 +171,10 @@ namespace Insight.CreateGeometry
             AllLines.RemoveAll(line => line is Arc && (line as Arc).Vertices.Length == 3);
 
             //another iteration
-            Dictionary<ICurve, bool> dtc = new Dictionary<ICurve, bool>(AllLines.Count);
+            Dictionary<ICurve, bool> curveSurfaced = new Dictionary<ICurve, bool>(AllLines.Count);
             foreach (var line in AllLines)
             {
-                dtc.Add(line, false);
+                curveSurfaced.Add(line, false);
             }
 
             // create a 3D mesh of object
@@ -231,7 +231,7 @@ namespace Insight.CreateGeometry
                         {
                             try
                             {
-                                // If planar meshing throws, the line stays false in dtc and is
+                                // If planar meshing throws, the line stays false in curveSurfaced and is
                                 // left to the loop search below.
                                 Mesh meshThisLine = Mesh.CreatePlanar(line, 0.01, meshNatureType.PhongMaterialBackFaceCulling);
                                 // The top cap is a moved copy, so the bottom cap stays on the
@@ -258,7 +258,7 @@ namespace Insight.CreateGeometry
                                     triList.Add(new InsightTriangle(meshNewThisLine.Triangles[i].V1 + j, meshNewThisLine.Triangles[i].V2 + j, meshNewThisLine.Triangles[i].V3 + j));
                                 }
 
-                                dtc[line] = true;
+                                curveSurfaced[line] = true;
                             }
                             catch (Exception ex)
                             {
@@ -281,11 +281,11 @@ namespace Insight.CreateGeometry
 
                             _newMesh.Vertices = m.Vertices;
                             _newMesh.Triangles = m.Triangles;
-                            dtc[line] = true;
+                            curveSurfaced[line] = true;
                         }
                         catch (Exception ex)
                         {
-                            dtc[line] = false;
+                            curveSurfaced[line] = false;
                         }
                     }
 
@@ -309,7 +309,7 @@ namespace Insight.CreateGeometry
             {
                 _newMesh = new InsightMesh(meshNatureType.PhongMaterialBackFaceCulling);
                 List<ICurve> notSurfaced = new List<ICurve>();
-                foreach (var kp in dtc)
+                foreach (var kp in curveSurfaced)
                 {
                     if (kp.Value == false)
                     {

@@ -554,7 +554,7 @@ namespace Insight.Maths
                 List<PointCloudVoxel> vl = octree.GetUndividedVoxels().Where(v => v.ContainedObjects.Count > 1).ToList();
                 List<int> l;
                 int pf, ps;
-                double xyz, xyz2;
+                double delta, distanceSquared;
                 int l2;
                 Point3D ppf, pps;
 
@@ -577,19 +577,19 @@ namespace Insight.Maths
                             if (welded[ps] != ps) continue;
                             pps = Vertices[ps];
 
-                            xyz = ppf.X - pps.X;
-                            xyz2 = xyz * xyz;
+                            delta = ppf.X - pps.X;
+                            distanceSquared = delta * delta;
                             // The partial sum can only grow, so once one axis alone reaches the
                             // threshold the pair is rejected.
-                            if (xyz2 >= esqu) continue; // No point in further comparison.
+                            if (distanceSquared >= esqu) continue; // No point in further comparison.
 
-                            xyz = ppf.Y - pps.Y;
-                            xyz2 += xyz * xyz;
-                            if (xyz2 >= esqu) continue; // No point in further comparison.
+                            delta = ppf.Y - pps.Y;
+                            distanceSquared += delta * delta;
+                            if (distanceSquared >= esqu) continue; // No point in further comparison.
 
-                            xyz = ppf.Z - pps.Z;
-                            xyz2 += xyz * xyz;
-                            if (xyz2 >= esqu) continue; // No point in further comparison.
+                            delta = ppf.Z - pps.Z;
+                            distanceSquared += delta * delta;
+                            if (distanceSquared >= esqu) continue; // No point in further comparison.
 
                             // Points are within the threshold, so the index map is updated.
                             welded[ps] = pf;

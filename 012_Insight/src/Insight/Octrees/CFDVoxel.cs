@@ -2317,14 +2317,14 @@ namespace Insight.Octrees
             CFDNode nMinus, nPlus, nLast;
             CFDEdge edgeMinus, edgePlus;
             GhostNode n;
-            bool ccc;
+            bool minusEdgeFiner;
 
             var ghostsAdded = new List<GhostNode>();
-            CFDNode[] iggy;
+            CFDNode[] valueNodes;
 
             // This is evaluated once. When the voxel or any descendant holds triangles, no direct
             // stencil links are made anywhere in this voxel; ghosts are used instead.
-            var hcfo = HasContainedObjects();
+            var hasContainedObjects = HasContainedObjects();
 
             // Level 0 gets no ghost nodes.
             if (Level.NumLevel == 0)
@@ -2345,21 +2345,21 @@ namespace Insight.Octrees
                     edgePlus = nPlus.GetPlusEdge(d);
                     edgeMinus = nMinus.GetPlusEdge(d);
                     // An edge finer than the voxel has a node one level finer along it; nLast and
-                    // tt are those nodes, when present.
-                    bool go = edgePlus.Level > EdgeLevel[d];
-                    ccc = edgeMinus.Level > EdgeLevel[d];
-                    nLast = go ? nPlus.Traverse(EdgeLevel[d] + 1, d, true) : null;
-                    CFDNode tt = ccc ? nMinus.Traverse(EdgeLevel[d] + 1, d, true) : null;
+                    // nMinusFiner are those nodes, when present.
+                    bool plusEdgeFiner = edgePlus.Level > EdgeLevel[d];
+                    minusEdgeFiner = edgeMinus.Level > EdgeLevel[d];
+                    nLast = plusEdgeFiner ? nPlus.Traverse(EdgeLevel[d] + 1, d, true) : null;
+                    CFDNode nMinusFiner = minusEdgeFiner ? nMinus.Traverse(EdgeLevel[d] + 1, d, true) : null;
                     //if both plus and minus edges have a higher level than the current voxel then there is already a ghost 
                     //else we should examine whether we can connect these two nodes
-                    if (go && nLast.IsExternal && nLast.MinusEdge(connectingEdgeDirection) == null && !nLast.Stencil.HasGoodConnectionMinus(connectingEdgeDirection))
+                    if (plusEdgeFiner && nLast.IsExternal && nLast.MinusEdge(connectingEdgeDirection) == null && !nLast.Stencil.HasGoodConnectionMinus(connectingEdgeDirection))
                     {
                         // Such a node, lacking an edge and a good stencil link across the face,
                         // gets one. It links directly to the end of the opposite chain when
                         // allowed, otherwise it gets a ghost node.
-                        if (tt != null && tt.IsExternal && !hcfo)
+                        if (nMinusFiner != null && nMinusFiner.IsExternal && !hasContainedObjects)
                         {
-                            na = tt;
+                            na = nMinusFiner;
 
                             // The walk goes to the last node of the chain, so the link attaches
                             // where no edge continues.
@@ -2375,12 +2375,12 @@ namespace Insight.Octrees
                             if (n != null) ghostsAdded.Add(n);
                         }
                     }
-                    if (ccc && tt.IsExternal
-                        && tt.PlusEdge(connectingEdgeDirection) == null
-                        && !tt.Stencil.HasGoodConnectionPlus(connectingEdgeDirection)
+                    if (minusEdgeFiner && nMinusFiner.IsExternal
+                        && nMinusFiner.PlusEdge(connectingEdgeDirection) == null
+                        && !nMinusFiner.Stencil.HasGoodConnectionPlus(connectingEdgeDirection)
                         )
                     {
-                        if (nLast != null && nLast.IsExternal && !hcfo)
+                        if (nLast != null && nLast.IsExternal && !hasContainedObjects)
                         {
                             na = nLast;
 
@@ -2389,11 +2389,11 @@ namespace Insight.Octrees
                                 na = na.MinusEdge(connectingEdgeDirection).StartNode;
                             }
 
-                            na.Stencil.SetMinusNode(connectingEdgeDirection, tt);
+                            na.Stencil.SetMinusNode(connectingEdgeDirection, nMinusFiner);
                         }
                         else
                         {
-                            n = CreateGhostNode(tt, edgeMinus.Direction, connectingEdgeDirection, true); //direction should represent d
+                            n = CreateGhostNode(nMinusFiner, edgeMinus.Direction, connectingEdgeDirection, true); //direction should represent d
                             if (n != null) ghostsAdded.Add(n);
                         }
                     }
@@ -2410,16 +2410,16 @@ namespace Insight.Octrees
                     && !na.Stencil.HasGoodConnectionPlus(d)
                     )
                 {
-                    if (nb != null && nb.IsExternal && !hcfo)
+                    if (nb != null && nb.IsExternal && !hasContainedObjects)
                     {
                         na.Stencil.SetPlusNode(d, nb);
                     }
                     else
                     {
-                        iggy = TraverseFace(d, true, na);
-                        if (iggy.Any(h => h != null))
+                        valueNodes = TraverseFace(d, true, na);
+                        if (valueNodes.Any(h => h != null))
                         {
-                            n = CreateGhostNode(na, false, d, iggy);
+                            n = CreateGhostNode(na, false, d, valueNodes);
                             if (n != null) ghostsAdded.Add(n);
                         }
                         else
@@ -2434,16 +2434,16 @@ namespace Insight.Octrees
                     && !nb.Stencil.HasGoodConnectionMinus(d)
                     )
                 {
-                    if (na != null && na.IsExternal && !hcfo)
+                    if (na != null && na.IsExternal && !hasContainedObjects)
                     {
                         na.Stencil.SetPlusNode(d, nb);
                     }
                     else
                     {
-                        iggy = TraverseFace(d, false, nb);
-                        if (iggy.Any(h => h != null))
+                        valueNodes = TraverseFace(d, false, nb);
+                        if (valueNodes.Any(h => h != null))
                         {
-                            n = CreateGhostNode(nb, true, d, iggy);
+                            n = CreateGhostNode(nb, true, d, valueNodes);
                             if (n != null) ghostsAdded.Add(n);
                         }
                         else

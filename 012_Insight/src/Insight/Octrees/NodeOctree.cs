@@ -84,13 +84,13 @@ namespace Insight.Octrees
                 {
                     foreach (V voxel in Levels[level].Voxels)
                     {
-                        List<N> nnn = voxel.Nodes.Where(n => !n.Flag).ToList();
+                        List<N> unflaggedNodes = voxel.Nodes.Where(n => !n.Flag).ToList();
 
-                        if (nnn.Count > 0)
+                        if (unflaggedNodes.Count > 0)
                         {
-                            nodes.AddRange(nnn);
+                            nodes.AddRange(unflaggedNodes);
 
-                            nnn.ForEach(n => n.Flag = true);
+                            unflaggedNodes.ForEach(n => n.Flag = true);
                         }
 
                     }

@@ -103,13 +103,12 @@ namespace Insight.Octrees
 
             int maxSubVoxels = Insight.Common.Utilities.Min3(numSubVoxelsX, numSubVoxelsY, numSubVoxelsZ) * 3;
 
-            // rex is the X count.
-            var rex = Math.Min(numSubVoxelsX, maxSubVoxels);
+            var cappedNumSubVoxelsX = Math.Min(numSubVoxelsX, maxSubVoxels);
             numSubVoxelsY = Math.Min(numSubVoxelsY, maxSubVoxels);
             numSubVoxelsZ = Math.Min(numSubVoxelsZ, maxSubVoxels);
 
 
-            return new ValueTuple<int, int, int>(rex, numSubVoxelsY, numSubVoxelsZ);
+            return new ValueTuple<int, int, int>(cappedNumSubVoxelsX, numSubVoxelsY, numSubVoxelsZ);
         }
 
         internal void UpdateNumVoxels()

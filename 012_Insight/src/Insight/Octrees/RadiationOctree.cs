@@ -75,11 +75,11 @@ namespace Insight.Octrees
             double standardEquivSize = Math.Pow(Levels[0].StandardFullSize.X * Levels[0].StandardFullSize.Y * Levels[0].StandardFullSize.Z, 0.3333);
 
             // For a narrow cone, solid angle ≈ π·θ², so this is its half-angle θ.
-            double medhandAngle = Math.Sqrt(ray.SolidAngle / Math.PI);
+            double halfAngle = Math.Sqrt(ray.SolidAngle / Math.PI);
             int overlapLevel;
             while (t < 1 && pos < voxels.Length)
             {
-                double sizeProportion = exitT * ray.Length * medhandAngle;
+                double sizeProportion = exitT * ray.Length * halfAngle;
                 // Picks the level whose cell size matches the beam width at this distance: width
                 // 0.5 against edge 2 gives -log2(0.25)+1 = 3. Widths of 1e-3 or less ask for the
                 // deepest level.

@@ -38,11 +38,11 @@ namespace Insight.ViewModels
                 // The command is rebuilt from the current SelectedItem on every read.
                 // IAnalysisObject is checked first. The getter returns null when the item is
                 // neither type, which leaves the binding with no command.
-                IAnalysisObject obj1 = SelectedItem as IAnalysisObject;
+                IAnalysisObject analysisObject = SelectedItem as IAnalysisObject;
                 Detect3D.Zone z = SelectedItem as Detect3D.Zone;
-                if (obj1 != null)
+                if (analysisObject != null)
                 {
-                    return new DelegateCommand(obj1.Remove);
+                    return new DelegateCommand(analysisObject.Remove);
                 }
                 if (z != null)
                 {

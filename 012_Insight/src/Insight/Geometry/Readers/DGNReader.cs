@@ -361,13 +361,13 @@ namespace Insight.Geometry.Readers
             List<Point3DLite> xplodedPoints = new List<Point3DLite>();
             List<TriangleLite> xplodedTriangles = new List<TriangleLite>();
 
-            using (OdRxObjectPtrArray explived = new OdRxObjectPtrArray())
+            using (OdRxObjectPtrArray exploded = new OdRxObjectPtrArray())
             {
-                if (shape.explodeGeometry(explived) == OdResult.eOk)
+                if (shape.explodeGeometry(exploded) == OdResult.eOk)
                 {
-                    if (explived.Count == 1 && explived[0] is OdDgShape3d)
+                    if (exploded.Count == 1 && exploded[0] is OdDgShape3d)
                     {
-                        using (OdDgShape3d smallShape = explived[0] as OdDgShape3d)
+                        using (OdDgShape3d smallShape = exploded[0] as OdDgShape3d)
                         {
                             OdGePoint3d point = new OdGePoint3d();
                             uint count = smallShape.getVerticesCount();
@@ -388,9 +388,9 @@ namespace Insight.Geometry.Readers
 
                     }
 
-                    for (int i = 0; i < explived.Count; i++)
+                    for (int i = 0; i < exploded.Count; i++)
                     {
-                        ExplodeEntity(explived[i], out xplodedPoints, out xplodedTriangles);
+                        ExplodeEntity(exploded[i], out xplodedPoints, out xplodedTriangles);
                         int offset = points.Count;
                         xplodedTriangles.ForEach(t => t.OffsetBy(offset));
                         triangles.AddRange(xplodedTriangles);
@@ -408,13 +408,13 @@ namespace Insight.Geometry.Readers
             List<Point3DLite> xplodedPoints = new List<Point3DLite>();
             List<TriangleLite> xplodedTriangles = new List<TriangleLite>();
 
-            using (OdRxObjectPtrArray explived = new OdRxObjectPtrArray())
+            using (OdRxObjectPtrArray exploded = new OdRxObjectPtrArray())
             {
-                if (shape.explodeGeometry(explived) == OdResult.eOk)
+                if (shape.explodeGeometry(exploded) == OdResult.eOk)
                 {
-                    if (explived.Count == 1 && explived[0] is OdDgLineString3d)
+                    if (exploded.Count == 1 && exploded[0] is OdDgLineString3d)
                     {
-                        using (OdDgLineString3d lineString = explived[0] as OdDgLineString3d)
+                        using (OdDgLineString3d lineString = exploded[0] as OdDgLineString3d)
                         {
                             OdGePoint3d point = new OdGePoint3d();
                             uint count = lineString.getVerticesCount();
@@ -435,9 +435,9 @@ namespace Insight.Geometry.Readers
 
                     }
 
-                    for (int i = 0; i < explived.Count; i++)
+                    for (int i = 0; i < exploded.Count; i++)
                     {
-                        ExplodeEntity(explived[i], out xplodedPoints, out xplodedTriangles);
+                        ExplodeEntity(exploded[i], out xplodedPoints, out xplodedTriangles);
                         int offset = points.Count;
                         xplodedTriangles.ForEach(t => t.OffsetBy(offset));
                         triangles.AddRange(xplodedTriangles);
@@ -588,24 +588,24 @@ namespace Insight.Geometry.Readers
             List<Point3DLite> xplodedPoints = new List<Point3DLite>();
             List<TriangleLite> xplodedTriangles = new List<TriangleLite>();
 
-            using (OdRxObjectPtrArray explived = new OdRxObjectPtrArray())
+            using (OdRxObjectPtrArray exploded = new OdRxObjectPtrArray())
             {
-                OdResult res = element.explodeGeometry(explived);
+                OdResult res = element.explodeGeometry(exploded);
 
                 // A single result of the element's own runtime type is treated as a failed
                 // explode. ExplodeEntity would route that result straight back here, and the
                 // recursion would never end.
-                if (explived.Count == 1 && element.GetType() == explived[0].GetType())
+                if (exploded.Count == 1 && element.GetType() == exploded[0].GetType())
                     res = OdResult.eFail;
 
                 if (res == OdResult.eOk)
                 {
-                    for (int i = 0; i < explived.Count; i++)
+                    for (int i = 0; i < exploded.Count; i++)
                     {
-                        if (explived[i] is OdDgCellHeader3d)
-                            ExplodeGenericElement(explived[i] as OdDgCellHeader3d, out xplodedPoints, out xplodedTriangles);
+                        if (exploded[i] is OdDgCellHeader3d)
+                            ExplodeGenericElement(exploded[i] as OdDgCellHeader3d, out xplodedPoints, out xplodedTriangles);
                         else
-                            ExplodeEntity(explived[i], out xplodedPoints, out xplodedTriangles);
+                            ExplodeEntity(exploded[i], out xplodedPoints, out xplodedTriangles);
 
                         // Children that produced no points are skipped, so they cannot add
                         // triangles that index nothing.
