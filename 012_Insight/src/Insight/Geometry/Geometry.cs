@@ -72,7 +72,7 @@ namespace Insight.Geometry
 		/// Matches DefaultOctreeLevelsForGeometry. OnDeserialization resets octreeLevels and
 		/// octreeMaxVoxels to their defaults, so saved values for these two do not survive a load.
 		/// </summary>
-		private int octreeLevels = 8;
+		private int octreeLevels = DefaultOctreeLevelsForGeometry;
 		private int octreeMaxTriangles = 8;
 		private int octreeMaxVoxels = 50000;
 

@@ -1505,7 +1505,7 @@ namespace Insight.Octrees
             }
 
             double nn = NX * (px - cV0X) + NY * (py - cV0Y) + NZ * (pz - cV0Z);
-            if (nn > -0.0001)
+            if (nn > -triangleTestBuffer)
             {
                 return true;
             }

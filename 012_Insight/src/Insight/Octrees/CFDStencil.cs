@@ -251,7 +251,7 @@ namespace Insight.Octrees
 
             K = new Vector3F();
 
-            BoundaryModified = new bool[6];
+            BoundaryModified = new bool[NumberOfNodesPerVoxel];
 
             // Must be set before the update below, because the length and gradient helpers do
             // nothing while Initialized is false.
@@ -1156,10 +1156,10 @@ namespace Insight.Octrees
         {
             if (BoundaryModified == null)
             {
-                BoundaryModified = new bool[6];
+                BoundaryModified = new bool[NumberOfNodesPerVoxel];
             }
 
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < NumberOfNodesPerVoxel; i++)
             {
                 BoundaryModified[i] = false;
             }

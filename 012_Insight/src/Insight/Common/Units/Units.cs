@@ -417,7 +417,7 @@ namespace Insight.Common.Units
         {
             // Barg is special case - cannot use factor if value is zero
             if (from == PressureUnit.barg) 
-                return value * pressureConversionDict[from] + 101325;
+                return value * pressureConversionDict[from] + CFD.Fluid.NormalPressure;
             return value * pressureConversionDict[from];
         }
 
@@ -524,7 +524,7 @@ namespace Insight.Common.Units
         {            
             // Barg is special case - cannot use factor if value is zero (which is a legit startup condition)
             if (to == PressureUnit.barg)
-                return (value - 101325) / pressureConversionDict[to];
+                return (value - CFD.Fluid.NormalPressure) / pressureConversionDict[to];
             return value / pressureConversionDict[to];
         }
 
