@@ -585,7 +585,7 @@ namespace Detect3D
 
             int percent = 0;
             currentProgress = 0;
-            double percentBase = 1.0 / (double)detectors.Count;
+            double percentBase = 1.0 / detectors.Count;
             int detectorCount = 0;
             List<ZoneVoxel> undividedVoxels = new List<ZoneVoxel>();
 
@@ -660,7 +660,7 @@ namespace Detect3D
                                     // detectorCount has already been incremented for the current
                                     // detector. Example: 4 detectors, detectorCount 2 and voxel 5
                                     // of 10 gives (2 + 0.5) * 0.25 * 100 = 62.
-                                    percent = (int)((((double)detectorCount + (double)voxelIndex * voxRatio) * percentBase) * 100);
+                                    percent = (int)(((detectorCount + voxelIndex * voxRatio) * percentBase) * 100);
                                     // Progress is only reported when the whole-number percent
                                     // rises above the last value sent.
                                     if (percent > currentProgress)

@@ -1490,7 +1490,7 @@ namespace Detect3D
 			// Example: level 2 of 4, halfway through its rows, gives 0.5 * 0.25 * 100 + 25 = 37.
 			double progdiv = (1 / ((double)ni * nj));
 			double entprogdiv = (1 / (double)progressNumEntities);
-			double entprogbase = ((double)(progressEntityNumber - 1)) * entprogdiv * 100;
+			double entprogbase = (progressEntityNumber - 1) * entprogdiv * 100;
 			bool flag;
 
 			for (int m = 0; m < nj - 1; m++)

@@ -164,10 +164,10 @@ namespace Detect3D
                 // True only when the boxes are disjoint on some axis. Touching faces count as in
                 // bounds, and an unattached sub-zone is never out of bounds.
                 return (Zone != null && (
-                    (MinPoint as Point2D).X > (Zone.MaxPoint as Point2D).X ||
-                    ((Point2D)MaxPoint).X < ((Point2D)Zone.MinPoint).X ||
-                    ((Point2D)MinPoint).Y > ((Point2D)Zone.MaxPoint).Y ||
-                    ((Point2D)MaxPoint).Y < ((Point2D)Zone.MinPoint).Y ||
+                    MinPoint.X > Zone.MaxPoint.X ||
+                    MaxPoint.X < Zone.MinPoint.X ||
+                    MinPoint.Y > Zone.MaxPoint.Y ||
+                    MaxPoint.Y < Zone.MinPoint.Y ||
                     MinPoint.Z > Zone.MaxPoint.Z ||
                     MaxPoint.Z < Zone.MinPoint.Z));
             }

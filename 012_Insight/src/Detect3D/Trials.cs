@@ -61,7 +61,7 @@ namespace Detect3D
                 for (int i = 0; i < subzones; i++) {
                     // Reference comparison, so only the same SubZone instance matches; if none
                     // matches, ind stays 0 and z stays the whole zone.
-                    if ((object)gen.CoverageData[0, i].AssociatedZone == (object)SubZone) {
+                    if (gen.CoverageData[0, i].AssociatedZone == SubZone) {
                         ind = i;
                         z = SubZone;
                         break;

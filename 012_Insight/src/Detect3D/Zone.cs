@@ -230,7 +230,7 @@ namespace Detect3D
                 }
                 if (ZoneLabel != null)
                 {
-                    ((TextOnly)ZoneLabel).Text = Name;
+                    ZoneLabel.Text = Name;
                     NotifyPropertyChanged.RaiseAndValidate(PropertyChanged, this, "LocationLabel");
                 }
                 AppViewModel.InvalidateViewport(false);

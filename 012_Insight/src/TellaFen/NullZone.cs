@@ -316,7 +316,7 @@ namespace Detect3D
                 // The label does not exist yet while the constructor sets Name.
                 if (ZoneLabel != null)
                 {
-                    ((TextOnly)ZoneLabel).Text = Name;
+                    ZoneLabel.Text = Name;
                     NotifyPropertyChanged.Raise(PropertyChanged, this, "LocationLabel");
                 }
                 AppViewModel.InvalidateViewport();

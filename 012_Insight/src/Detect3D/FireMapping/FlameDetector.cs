@@ -1182,7 +1182,7 @@ namespace Detect3D.FireMapping
         {
             GenerateAllEntities(System.Drawing.Color.Black);
             EntityColor = System.Drawing.Color.FromArgb(128, System.Drawing.Color.Chartreuse);
-            DetectorLabel = ProjectOptions.DefaultLabel((Point3D)new LengthPoint3D(Origin), Name);
+            DetectorLabel = ProjectOptions.DefaultLabel(new LengthPoint3D(Origin), Name);
             PreviewLabel = ProjectOptions.DefaultLabel(Origin, "Preview: Flame Detector");
             this.CreateDetectorInfoLabel();
             AppViewModel.InvalidateViewport(false);
@@ -3268,7 +3268,7 @@ namespace Detect3D.FireMapping
             SerializationInfoEnumerator infoEnumerator = info.GetEnumerator();
             while (infoEnumerator.MoveNext())
             {
-                SerializationEntry entry = (SerializationEntry)infoEnumerator.Current;
+                SerializationEntry entry = infoEnumerator.Current;
                 fieldName = entry.Name;
                 bool containsMarker = fieldName.Contains("+");
                 if (containsMarker)
@@ -3319,8 +3319,8 @@ namespace Detect3D.FireMapping
             {
                 Multiplier = 1;
             }
-            resolution = (double)info.GetDouble("Resolution");
-            numRefinements = (int)info.GetInt32("NumRefinements");
+            resolution = info.GetDouble("Resolution");
+            numRefinements = info.GetInt32("NumRefinements");
             azimuth = info.GetDouble("Azimuth");
             elevation = info.GetDouble("Elevation");
             Normal = (Vector3D)info.GetValue("Normal", typeof(Vector3D));
@@ -3383,16 +3383,16 @@ namespace Detect3D.FireMapping
             UpdateOnDeserialization = false;
             DetectorLabel = (LeaderAndText)info.GetValue("DetectorLabel", typeof(LeaderAndText));
             PreviewLabel = (LeaderAndText)info.GetValue("PreviewLabel", typeof(LeaderAndText));
-            var naz = (int)info.GetInt32("RayMesh_naz");
-            var nel = (int)info.GetInt32("RayMesh_nel");
+            var naz = info.GetInt32("RayMesh_naz");
+            var nel = info.GetInt32("RayMesh_nel");
 
             // Model sizes the ray mesh below, hence the default when the stored one is null.
             if (Model == null)
             {
                 Model = Detect3D.Project.Current.ProjectSettings.DefaultFlameDetectorModel;
             }
-            var totalNumRays2 = (int)info.GetInt32("RayMesh_TotalNumRays");
-            var totalNumQuads = (int)info.GetInt32("Rays_TotalNumQuads");
+            var totalNumRays2 = info.GetInt32("RayMesh_TotalNumRays");
+            var totalNumQuads = info.GetInt32("Rays_TotalNumQuads");
 
             // Rebuilt from the stored grid size and counts, then filled with T values and quads.
             // Ray lengths are scaled later, in OnDeserialization.

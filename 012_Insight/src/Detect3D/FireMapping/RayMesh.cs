@@ -154,7 +154,7 @@ namespace Detect3D.FireMapping
 
 			// One elevation step per azimuth column, since the span can vary with azimuth.
 			DeltaEl = new double[naz];
-			FOVType type = (FOVType)Model.FOVType;
+			FOVType type = Model.FOVType;
 			double t = type == FOVType.Rotated ? 0 : -Model.HorizAngle;
 			// Type Port covers 0 to 2π. Other types cover -HorizAngle to +HorizAngle. Example:
 			// HorizAngle = π/4 spans π/2, and with naz = 100, DeltaAz = (π/2)/99.
@@ -167,7 +167,7 @@ namespace Detect3D.FireMapping
 			var rayLimiterElevation = nelInv * Model.CalcTheta0(Model.LimiterRayAzimuth + Math.PI / 2);
 			// Number of uniform steps needed to reach the limiter elevation, capped at nel - 1.
 			// Example: a step of 1/29 rad and a limiter elevation of 0.5 rad give ceil(14.5) = 15.
-			int maxElevationIndex = (int)Math.Min(Math.Ceiling(Model.FOVLimiterElevation(Model.LimiterRayAzimuth + Math.PI / 2) / rayLimiterElevation) , (double)(nel-1));
+			int maxElevationIndex = (int)Math.Min(Math.Ceiling(Model.FOVLimiterElevation(Model.LimiterRayAzimuth + Math.PI / 2) / rayLimiterElevation) , nel-1);
 
 			double azimuthAngle, halfAngleLower, halfAngleUpper;
 			for (int i = 0; i < naz; i++)

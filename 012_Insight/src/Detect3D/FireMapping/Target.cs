@@ -393,7 +393,7 @@ namespace Detect3D.FireMapping
                     {
                         // Runs from 0 at Point1 to 1 at Point2. points_Count is at least 10, so
                         // the divisor is never zero.
-                        factor = (double)i / (double)(points_Count - 1);
+                        factor = (double)i / (points_Count - 1);
                         points.Add((1 - factor) * Point1 + factor * Point2);
                     }
                     break;
@@ -486,7 +486,7 @@ namespace Detect3D.FireMapping
                         {
                             rotationalAngle -= 2 * Math.PI;
                         }
-                        currentStepSize += (double)1 / (lengthPointI - 1);
+                        currentStepSize += 1 / (lengthPointI - 1);
                         z += lengthStep;
                     }
 
@@ -973,7 +973,7 @@ namespace Detect3D.FireMapping
                 {
                     case "Point1":
                         {
-                            if (((Point3D)Point1 == null || !Point1.Valid()))
+                            if ((Point1 == null || !Point1.Valid()))
                                 return "Point1 is not valid";
                             break;
                         }
@@ -982,7 +982,7 @@ namespace Detect3D.FireMapping
                             // Point2 is checked only for lines and cones.
                             if (Type != TargetType.Point)
                             {
-                                if (((Point3D)Point2 == null || !Point2.Valid()))
+                                if ((Point2 == null || !Point2.Valid()))
                                     return "Point2 is not valid";
                                 if (Point2.Equals(Point1)) 
                                     return "The points cannot be the same";

@@ -401,7 +401,7 @@ namespace Detect3D.GasMapping
             EntityColor = Color.FromArgb(128, Color.DarkOrchid);
 
             DetectorLabel = ProjectOptions.DefaultLabel(new LengthPoint3D(Origin), Name);
-            PreviewLabel = ProjectOptions.DefaultLabel((Point3D)Origin, "Preview: Acoustic Leak Detector");
+            PreviewLabel = ProjectOptions.DefaultLabel(Origin, "Preview: Acoustic Leak Detector");
 
             CreateDetectorInfoLabel();
 
@@ -684,7 +684,7 @@ namespace Detect3D.GasMapping
         {
             // Vertical plane through Origin containing straight down and the azimuth heading, the
             // plane in which elevation turns. The compass spans 0 to 90.
-            var plane = new devDept.Geometry.Plane((Point3D)Origin, (Point3D)(Origin + new Vector3D(0, 0, -1)), (Point3D)(Origin + new Vector3D(CosAz, SinAz, 0)));
+            var plane = new devDept.Geometry.Plane(Origin, Origin + new Vector3D(0, 0, -1), Origin + new Vector3D(CosAz, SinAz, 0));
 
             return GenerateCompassEntities(plane, color, 0, 90, false);
         }

@@ -610,7 +610,7 @@ namespace Detect3D.GasMapping
         void CalcAngles()
         {
             // angles for rotating the detector model into position
-            Utilities.cart2sph((Point3D)point2 - point1, out Az, out El, out _);
+            Utilities.cart2sph(point2 - point1, out Az, out El, out _);
             // El is replaced by π/2 minus the value cart2sph returns. PositionMesh and
             // CalcVisibilityOfPoint both depend on this form.
             El = -(El - (0.5 * Math.PI));

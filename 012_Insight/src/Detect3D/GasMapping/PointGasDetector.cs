@@ -96,7 +96,7 @@ namespace Detect3D.GasMapping
 				NotifyPropertyChanged("Name");
 				if (DetectorLabel != null)
 				{
-					((TextOnly)DetectorLabel).Text = Name;
+					DetectorLabel.Text = Name;
 					NotifyPropertyChanged("DetectorLabel");
 				}
 				AppViewModel.InvalidateViewport();

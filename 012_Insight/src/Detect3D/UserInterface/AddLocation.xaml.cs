@@ -242,7 +242,7 @@ namespace Detect3D.UserInterface
             {
                 // The cast to double avoids integer division, which would make t zero everywhere
                 // except at the last point.
-                t = (double)i / (double)(N - 1);
+                t = (double)i / (N - 1);
                 SelectedLocations.Add(new Location((1 - t) * Point1.X + t * Point2.X,
                                                   (1 - t) * Point1.Y + t * Point2.Y,
                                                   (1 - t) * Point1.Z + t * Point2.Z,
