@@ -1144,8 +1144,7 @@ namespace Detect3D
 		private void RaiseAndRefreshPropertyGrid(string property)
 		{
             NotifyPropertyChanged(property);
-			var co = AppViewModel.CurrentBase;
-            co.AssertObject(this);
+            AppViewModel.CurrentBase.AssertObject(this);
         }
 
 		#endregion Misc 3

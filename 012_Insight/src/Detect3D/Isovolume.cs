@@ -1089,8 +1089,7 @@ namespace Detect3D
             {
                 InsightMesh mesh = new InsightMesh(meshNatureType.MulticolorSmooth);
                 mesh.Vertices = vertices.ToArray();
-                IndexTriangle[] tri = triangles.ToArray();
-                mesh.Triangles = tri;
+                mesh.Triangles = triangles.ToArray();
                 mesh.Index();
 
                 return mesh;

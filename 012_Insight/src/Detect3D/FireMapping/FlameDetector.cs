@@ -1771,8 +1771,7 @@ namespace Detect3D.FireMapping
             var pts = base.GetPointList();
             if (AimingRayVisible && AimingRayEntity != null && AimingRayEntity.Count > 0)
             {
-                var IDisLine = AimingRayEntity[0] is Line;
-                if (IDisLine)
+                if (AimingRayEntity[0] is Line)
                 {
                     var line = AimingRayEntity[0] as Line;
                     var mp = line.EndPoint - 0.000001 * line.EndTangent; // Times by 0.000001 to insure the point is inside the detector when drawn
@@ -3206,13 +3205,11 @@ namespace Detect3D.FireMapping
 
             // T is stored at single precision, so values read back can differ slightly from those
             // computed.
-            float[] Rays__T_float = RayMesh.GetFloatingT();
-            info.AddValue("Rays_T", Rays__T_float);
+            info.AddValue("Rays_T", RayMesh.GetFloatingT());
 
             var Rays__TotalNumQuads = RayMesh.GetQuadCount();
             info.AddValue("Rays_TotalNumQuads", Rays__TotalNumQuads);
-            var quadRecord = RayMesh.GetQuadRecord(Rays__TotalNumQuads);
-            info.AddValue("RayMesh_QuadRecord", quadRecord);
+            info.AddValue("RayMesh_QuadRecord", RayMesh.GetQuadRecord(Rays__TotalNumQuads));
         }
 
         /// <summary>
