@@ -389,8 +389,8 @@ namespace Detect3D.UserInterface
         {
             try
             {
-                PerformanceStandardEditor ion = new PerformanceStandardEditor();
-                ion.Show();
+                PerformanceStandardEditor editor = new PerformanceStandardEditor();
+                editor.Show();
             }
             catch (Exception ex)
             {
