@@ -355,7 +355,7 @@ namespace Detect3D
                         // Each CoverageResults supplies four values, for zero and for at least 1,
                         // 2 and 3 detectors. The header count must equal Detectors.Count plus 4
                         // times the number of coverage columns, or the data rows will not line up.
-                        for (int j = 0; j < 4; j++)
+                        for (int j = 0; j < CoverageResults.Levels; j++)
                         {
                             if (j == 0)
                             {
@@ -376,7 +376,7 @@ namespace Detect3D
                         foreach (var subzone in Zone.BaseZone.Subzones)
                         {
                             string subzonePrefix = subzone.Name + ": ";
-                            for (int j = 0; j < 4; j++)
+                            for (int j = 0; j < CoverageResults.Levels; j++)
                             {
                                 if (j == 0)
                                 {
@@ -410,7 +410,7 @@ namespace Detect3D
 
                         for (int j = 0; j < columns; j++)
                         {
-                            for (int k = 0; k < 4; k++)
+                            for (int k = 0; k < CoverageResults.Levels; k++)
                             {
                                 row.Add(coverageData[i, j][k].ToString());
                             }

@@ -239,7 +239,7 @@ namespace Detect3D
                 // Only indices 1..3 are copied from the old arrays; index 0 keeps whatever
                 // CoverageResults starts with. The old layout always had exactly three risk
                 // grades.
-                for (int ii = 1; ii < 4; ii++)
+                for (int ii = 1; ii < CoverageResults.Levels; ii++)
                 {
                     coverage[ii] = backwardCoverage[ii];
                     RiskGradeCoverage[0][ii] = backwardCoverageR1[ii];
@@ -1002,7 +1002,7 @@ namespace Detect3D
                                 if (isExternal && isNotNull)
                                 {
                                     // Restrict visibility to a 2 bit data range  
-                                    useful_visibility = visibility[index] >= 4 ? 3 : visibility[index]; ;
+                                    useful_visibility = visibility[index] >= CoverageResults.Levels ? CoverageResults.MaxLevel : visibility[index]; ;
                                     results.Counter[useful_visibility]++;
                                 }
                             }
@@ -1014,13 +1014,13 @@ namespace Detect3D
                 // Ascending order matters: Counter[1] must add the raw Counter[2] and Counter[3]
                 // before Counter[2] absorbs Counter[3], or points would be counted twice. Example:
                 // raw 10, 5, 3, 2 for indices 0..3 becomes 10, 10, 5, 2.
-                for (int ii = 1; ii < 4; ii++)
+                for (int ii = 1; ii < CoverageResults.Levels; ii++)
                 {
                     // Accumulate values of fully covered.  If all points are visible from at least 2 it can see from 3 etc as
                     // well.  It is done like this because of grouping.
-                    if (ii < 3)
+                    if (ii < CoverageResults.MaxLevel)
                     {
-                        for (int jj = ii + 1; jj < 4; jj++)
+                        for (int jj = ii + 1; jj < CoverageResults.Levels; jj++)
                         {
                             results.Counter[ii] += results.Counter[jj];
                         }
@@ -1093,7 +1093,7 @@ namespace Detect3D
                 // already be current. forceExplicit recomputes from the given visibility instead.
                 if (!forceExplicit)
                 {
-                    for (int ii = 0; ii < 4; ii++)
+                    for (int ii = 0; ii < CoverageResults.Levels; ii++)
                     {
                         results[ii] = Coverage[ii];
                     }
@@ -1140,7 +1140,7 @@ namespace Detect3D
                                     if (!considered[index] && isExternal && isNotNull && isSubzoneNotNull)
                                     {
                                         
-                                        useful_visibility = visibility[index] >= 4 ? 3 : visibility[index]; ;
+                                        useful_visibility = visibility[index] >= CoverageResults.Levels ? CoverageResults.MaxLevel : visibility[index]; ;
 
                                         results.Counter[useful_visibility]++;
                                         considered[index] = true;
@@ -1157,13 +1157,13 @@ namespace Detect3D
                 // subzones. When it is zero, the percentages stay at their defaults.
                 if (counter > 0)
                 {
-                    for (int ii = 1; ii < 4; ii++)
+                    for (int ii = 1; ii < CoverageResults.Levels; ii++)
                     {
                         // Accumulate values of fully covered.  If all points are visible from at least 2 it can see from 3 etc as
                         // well.  It is done like this because of grouping.
-                        if (ii < 3)
+                        if (ii < CoverageResults.MaxLevel)
                         {
-                            for (int jj = ii + 1; jj < 4; jj++)
+                            for (int jj = ii + 1; jj < CoverageResults.Levels; jj++)
                             {
                                 results.Counter[ii] += results.Counter[jj];
                             }

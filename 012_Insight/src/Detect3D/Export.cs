@@ -343,7 +343,7 @@ namespace Detect3D
                         CoverageResults gradedCoverage;
                         // Index 0 is the 0ooN share and 1–3 are ≥1ooN to ≥3ooN, each a percentage
                         // with one decimal, for example "87.3 %".
-                        for (int i = 0; i < 4; i++)
+                        for (int i = 0; i < CoverageResults.Levels; i++)
                         {
                             row.Add(zone.Coverage[i].StringFormat(1) + " %");
                         }
@@ -358,7 +358,7 @@ namespace Detect3D
                         {
                             row = new CsvRow() { Project.Current.RiskGrades[i].Name };
                             gradedCoverage = zone.RiskGradeCoverage[i];
-                            for (int j = 0; j < 4; j++)
+                            for (int j = 0; j < CoverageResults.Levels; j++)
                                 row.Add(gradedCoverage[j].StringFormat(1) + " %");
                             writer.WriteRow(row);
                         }
@@ -416,7 +416,7 @@ namespace Detect3D
             
             CoverageResults gradedCoverage;
 
-            for (var i = 0; i < 4; i++)
+            for (var i = 0; i < CoverageResults.Levels; i++)
             {
                 cell = new PdfPCell(new Phrase(zone.Coverage[i].StringFormat(1) + " %", TableSubTitleFont))
                 {
@@ -453,7 +453,7 @@ namespace Detect3D
                 };
                 table.AddCell(cell);
 
-                for (int j = 0; j < 4; j++)
+                for (int j = 0; j < CoverageResults.Levels; j++)
                 {
                     cell = new PdfPCell(new Phrase(gradedCoverage[j].StringFormat(1) + " %", TableTextFont))
                     {
@@ -483,7 +483,7 @@ namespace Detect3D
             table.AddCell(cell);
 
             CoverageResults gradedCoverage;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CoverageResults.Levels; i++)
             {
                 cell = new PdfPCell(new Phrase(zone.Coverage[i].StringFormat(1) + " %", TableSubTitleFont))
                 {
@@ -512,7 +512,7 @@ namespace Detect3D
                 // Fire zones report each subzone's fire mapping coverage, and gas zones its gas
                 // mapping coverage.
                 gradedCoverage = zone.IsFireZone? subzone.FireMappingCoverage : subzone.GasMappingCoverage;
-                for (int j = 0; j < 4; j++)
+                for (int j = 0; j < CoverageResults.Levels; j++)
                 {
                     cell = new PdfPCell(new Phrase(gradedCoverage[j].StringFormat(1) + " %", TableTextFont))
                     {

@@ -1578,7 +1578,7 @@ namespace Detect3D
                             {
                                 // idx is reused as the bin number; the next iteration recomputes
                                 // it. Visibility values of 4 or more all go into bin 3.
-                                idx = visibility[idx] < 4 ? visibility[idx] : 3;
+                                idx = visibility[idx] < CoverageResults.Levels ? visibility[idx] : CoverageResults.MaxLevel;
                                 c.Counter[idx]++;
                             }
                         }
@@ -1587,15 +1587,15 @@ namespace Detect3D
             }
             
             // Find the percentage of points covered to an acceptable level.
-            for (int ctr = 1; ctr < 4; ctr++)
+            for (int ctr = 1; ctr < CoverageResults.Levels; ctr++)
             {
                 // The running sums turn the raw bins into "covered at level ctr or better".
                 // Ascending order matters: bin 1 takes the raw values of bins 2 and 3 before bin 2
                 // gets bin 3 added to it. Example: raw bins 1 to 3 of 10, 5 and 2 become 17, 7 and
                 // 2. With 20 counted points that gives 85 %, 35 % and 10 %.
-                if (ctr < 3)
+                if (ctr < CoverageResults.MaxLevel)
                 {
-                    for (int ctr2 = ctr + 1; ctr2 < 4; ctr2++)
+                    for (int ctr2 = ctr + 1; ctr2 < CoverageResults.Levels; ctr2++)
                     {
                         c.Counter[ctr] += c.Counter[ctr2];
                     }
@@ -1619,12 +1619,12 @@ namespace Detect3D
             if (commonZone.IsFireZone)
             {
                 // Only levels 1 to 3 are copied into the stored results; level 0 is not.
-                for (int ctr = 1; ctr < 4; ctr++)
+                for (int ctr = 1; ctr < CoverageResults.Levels; ctr++)
                     FireMappingCoverage[ctr] = c[ctr];
             }
             else
             {
-                for (int ctr = 1; ctr < 4; ctr++)
+                for (int ctr = 1; ctr < CoverageResults.Levels; ctr++)
                     GasMappingCoverage[ctr] = c[ctr];
             }
         }
@@ -1656,7 +1656,7 @@ namespace Detect3D
                             if ((Zone.IgnoreInternalCalcs || (Zone.External != null && Zone.External[idx])) &&
                                 (Zone.NullPoints != null && !Zone.NullPoints[idx] && !NullPoints[idx2]))
                             {
-                                idx = visibility[idx] < 4 ? visibility[idx] : 3;
+                                idx = visibility[idx] < CoverageResults.Levels ? visibility[idx] : CoverageResults.MaxLevel;
                                 c.Counter[idx]++;
                             }
                         }
@@ -1665,13 +1665,13 @@ namespace Detect3D
             }
 
             // Find the percentage of points covered to an acceptable level.
-            for (int ctr = 1; ctr < 4; ctr++)
+            for (int ctr = 1; ctr < CoverageResults.Levels; ctr++)
             {
                 // Same running sums as the other overload: bin 1 gets raw bins 2 and 3, then bin 2
                 // gets bin 3. Example: 10, 5, 2 become 17, 7, 2.
-                if (ctr < 3)
+                if (ctr < CoverageResults.MaxLevel)
                 {
-                    for (int ctr2 = ctr + 1; ctr2 < 4; ctr2++)
+                    for (int ctr2 = ctr + 1; ctr2 < CoverageResults.Levels; ctr2++)
                     {
                         c.Counter[ctr] += c.Counter[ctr2];
                     }

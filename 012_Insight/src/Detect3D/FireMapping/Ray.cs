@@ -66,13 +66,13 @@ namespace Detect3D.FireMapping
 			var level_powerTwo = 1d / Utilities.IntegerPower(2d, Level);
 			int i_min = (int)Math.Floor(level_powerTwo * I);
 			int j_min = (int)Math.Floor(level_powerTwo * J);
-			double horHalfAngle = Level0Mesh.Model.FOVType == 0 ? 0 : -Level0Mesh.Model.HorizAngle;
+			double horHalfAngle = Level0Mesh.Model.FOVType == FOVType.Rotated ? 0 : -Level0Mesh.Model.HorizAngle;
 			// Az is the azimuth of the ray, the angle measured relative to 
 			// the base plane of the FOV, or the port sector of the FOV
 			Az = horHalfAngle + I * Level0Mesh.DeltaAz * level_powerTwo;
 			// The downward half angle is 0 for port sector, and -DownAngle for all
 			// other FOV types
-			double downHalfAngle = Level0Mesh.Model.FOVType == 0 ? 0 : -Level0Mesh.Model.DownAngle;
+			double downHalfAngle = Level0Mesh.Model.FOVType == FOVType.Rotated ? 0 : -Level0Mesh.Model.DownAngle;
 			// El is the elevation of the ray, measured above the down half-angle
 			// plane of the FOV, or the downward/port directed plane of the FOV.
 			El = (downHalfAngle) + J * Level0Mesh.DeltaEl[i_min] * level_powerTwo;
@@ -80,7 +80,7 @@ namespace Detect3D.FireMapping
 			// Handle some boundary conditions. In panoramic view, azimuth rays that are 
 			// close to 2pi (with no pseudo-rays beyond), must set to exact values to
 			// ensure azimuthal endpoints align
-			if (level0Mesh.Model.FOVType == 0)
+			if (level0Mesh.Model.FOVType == FOVType.Rotated)
 			{
 				// Summing I * DeltaAz can miss 2π by rounding, so the last column is pinned to
 				// exactly 2π.
@@ -101,7 +101,7 @@ namespace Detect3D.FireMapping
 		/// </summary>
 		internal override void CalcCartesianCoordinates()
 		{
-			if (level0Mesh.Model.FOVType == 0)
+			if (level0Mesh.Model.FOVType == FOVType.Rotated)
 			{
 				base.CalcCartesianCoordinates();
 				return;
@@ -121,7 +121,7 @@ namespace Detect3D.FireMapping
 		/// <param name="detector">Detector to be transformed to</param>
 		internal void CalcCartesianCoordinates(FlameDetector detector)
 		{
-			if (level0Mesh.Model.FOVType == 0)
+			if (level0Mesh.Model.FOVType == FOVType.Rotated)
 			{
 				Utilities.sph2cart(Az, El, R, out y, out z, out x);
 			}

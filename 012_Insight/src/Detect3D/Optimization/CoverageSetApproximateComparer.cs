@@ -21,7 +21,7 @@ namespace Detect3D.Optimization
                 var xCoverage = x[i];
                 var yCoverage = y[i];
 
-                for (int j = 0; j < 4; j++)
+                for (int j = 0; j < CoverageResults.Levels; j++)
                 {
                     // For example, 0.9500 and 0.9508 match here, but 0.950 and 0.952 do not.
                     if (Math.Abs(xCoverage[j] - yCoverage[j]) > 0.001) { return false; }

@@ -492,7 +492,7 @@ namespace Detect3D.Optimization
                 // Every coverage entry needs a target for its zone. Find returns null otherwise,
                 // and indexing that target throws.
                 CoverageResults target = Settings.CoverageTarget.Find(c => c.AssociatedZone == coverage.AssociatedZone);
-                for (int i = 1; i < 4; i++)
+                for (int i = 1; i < CoverageResults.Levels; i++)
                 {
                     if (target[i] > 0)
                     {
@@ -958,7 +958,7 @@ namespace Detect3D.Optimization
             int minDetectorCount = 0;
             foreach (CoverageResults target in Settings.CoverageTarget)
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < CoverageResults.Levels; i++)
                 {
                     if (target[i] > 0)
                     {
@@ -992,7 +992,7 @@ namespace Detect3D.Optimization
                         CoverageResults curr = lastBestCoverageSet.First(c => c.AssociatedZone == target.AssociatedZone);
                         double diff;
                         double devRatio = 0;
-                        for (int i = 1; i < 4; i++)
+                        for (int i = 1; i < CoverageResults.Levels; i++)
                         {
                             diff = curr[i] - prev[i];
                             if (target[i] > 0)
@@ -1098,7 +1098,7 @@ namespace Detect3D.Optimization
                 foreach (CoverageResults target in Settings.CoverageTarget)
                 {
                     resultsForZone = coverageSet.First(c => c.AssociatedZone == target.AssociatedZone);
-                    for (int i = 1; i < 4; i++)
+                    for (int i = 1; i < CoverageResults.Levels; i++)
                     {
                         if (target[i] > 0)
                         {
@@ -1254,7 +1254,7 @@ namespace Detect3D.Optimization
             foreach (CoverageResults target in Settings.CoverageTarget)
             {
                 resultsForZone = coverageSet.First(c => c.AssociatedZone == target.AssociatedZone);
-                for (int i = 1; i < 4; i++)
+                for (int i = 1; i < CoverageResults.Levels; i++)
                 {
                     // Meeting a target exactly counts as met. Only indices 1 to 3 with a positive
                     // target are checked.
