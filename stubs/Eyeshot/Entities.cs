@@ -316,7 +316,7 @@ namespace devDept.Eyeshot.Entities
         {
             int n = Vertices.Length;
             Vertices = Vertices.Concat(other.Vertices.Select(p => new Point3D(p))).ToArray();
-            Triangles = Triangles.Concat(other.Triangles.Select(t => (IndexTriangle)new IndexTriangle(t.V1 + n, t.V2 + n, t.V3 + n))).ToArray();
+            Triangles = Triangles.Concat(other.Triangles.Select(t => new IndexTriangle(t.V1 + n, t.V2 + n, t.V3 + n))).ToArray();
             UpdateBoundingBox();
         }
     }

@@ -58,7 +58,7 @@ namespace Insight.Tests
             {
                 var fire = RunOnFansOn<FireSimulation>();
                 CFDProject.CurrentCFDProject.FireSimulations.Add(fire);
-                var scenario = (ScenarioDefinition)(CFDSimulationWrapper)fire;
+                var scenario = (ScenarioDefinition)fire;
 
                 Assert.True(scenario.IsEquivalentTo(fire));
                 var weighting = new ConsequenceWeighting(3);
@@ -78,7 +78,7 @@ namespace Insight.Tests
                 var dispersion = RunOnFansOn<InflowSimulation>();
                 dispersion.Simulation = new CFDSimulation(dispersion) { Status = SimulationStatus.Crashed };
                 CFDProject.CurrentCFDProject.InflowSimulations.Add(dispersion);
-                var scenario = (ScenarioDefinition)(CFDSimulationWrapper)dispersion;
+                var scenario = (ScenarioDefinition)dispersion;
 
                 Assert.True(scenario.SimulationCrashed);
             }

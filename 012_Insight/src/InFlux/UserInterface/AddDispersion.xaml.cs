@@ -112,13 +112,13 @@ namespace InFlux.UserInterface
                 {
                     switch (comboBoxOutputScheme.SelectedIndex)
                     {
-                        case 0: return (float)1;
-                        case 1: return (float)1;
-                        case 2: return (float)2;
-                        case 3: return (float)5;
-                        case 4: return (float)10;
-                        case 5: return (float)30;
-                        case 6: return (float)60;
+                        case 0: return 1;
+                        case 1: return 1;
+                        case 2: return 2;
+                        case 3: return 5;
+                        case 4: return 10;
+                        case 5: return 30;
+                        case 6: return 60;
                         default: return float.MaxValue;                            
                     }
                 }
@@ -139,7 +139,7 @@ namespace InFlux.UserInterface
             {
                 if (this.comboBoxOutputScheme != null)
                 {
-                    return this.comboBoxOutputScheme.SelectedIndex == 0 ? (float)1 : float.MaxValue;
+                    return this.comboBoxOutputScheme.SelectedIndex == 0 ? 1 : float.MaxValue;
                 }
                 else
                 {

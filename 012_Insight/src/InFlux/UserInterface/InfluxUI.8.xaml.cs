@@ -84,7 +84,7 @@ namespace InFlux.UserInterface
             // Only do this menu if using  the eyeshot viewport and if the menu has been activated by mouseover
             if (EyeshotViewport.InEquipmentSelection && e.SystemKey == Key.LeftAlt) // detect 'ALT' on key up
             {
-                ((System.Windows.Forms.Control)EyeshotViewport).Focus();
+                EyeshotViewport.Focus();
                 // Focus moves to the Windows Forms viewport before the Alt release is forwarded,
                 // so the viewport handles it as the active control.
                 EyeshotViewport.AltKeyUp(new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Alt));

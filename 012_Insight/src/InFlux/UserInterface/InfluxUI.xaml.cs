@@ -36,10 +36,9 @@ namespace InFlux.UserInterface
 
 		public CFDViewport EyeshotViewport
 		{
-			// Returns null before the viewport host exists; the cast throws if the layout is not a
-			// CFDViewport. Initialize dereferences this without a check, so it must run after
-			// InitializeComponent.
-			get { return this.EyeshotViewportHost == null ? null : (CFDViewport)this.EyeshotViewportHost.singleViewportLayout1; }
+			// Returns null before the viewport host exists. Initialize dereferences this without a
+			// check, so it must run after InitializeComponent.
+			get { return this.EyeshotViewportHost == null ? null : this.EyeshotViewportHost.singleViewportLayout1; }
 		}
 
         public RenderingViewModel RenderingViewModel { get; set; }
@@ -95,13 +94,13 @@ namespace InFlux.UserInterface
 			this.progressBar.Foreground = new System.Windows.Media.SolidColorBrush(Insight.Common.Utilities.ColorConversion(
 				InsightProductSettings.UIAccentColor[InsightAppSetup.ThisProduct]));
 
-			((devDept.Eyeshot.ViewportLayout)this.EyeshotViewport).SmallSize = CFDAppSetup.Singleton.SmallTriangleSize;
+			this.EyeshotViewport.SmallSize = CFDAppSetup.Singleton.SmallTriangleSize;
 			// The same silhouette style goes to the wireframe, shaded and rendered modes, so
 			// switching display mode keeps the same silhouettes.
 			devDept.Eyeshot.silhouettesDrawingType style = CFDAppSetup.Singleton.ConvertSilhouetteTypes(CFDAppSetup.Singleton.SilhouetteMode);
-			((devDept.Eyeshot.ViewportLayout)this.EyeshotViewport).Wireframe.SilhouettesDrawingMode = style;
-			((devDept.Eyeshot.DisplayModeSettings)((devDept.Eyeshot.ViewportLayout)this.EyeshotViewport).Shaded).SilhouettesDrawingMode = style;
-			((devDept.Eyeshot.DisplayModeSettings)((devDept.Eyeshot.ViewportLayout)this.EyeshotViewport).Rendered).SilhouettesDrawingMode = style;
+			this.EyeshotViewport.Wireframe.SilhouettesDrawingMode = style;
+			this.EyeshotViewport.Shaded.SilhouettesDrawingMode = style;
+			this.EyeshotViewport.Rendered.SilhouettesDrawingMode = style;
 
 			this.Loaded += InitOpenGLTextRenderer;
 			this.Loaded += ShowReleaseNotesIfUpdated;

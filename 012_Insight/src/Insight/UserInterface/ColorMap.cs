@@ -334,7 +334,7 @@ namespace Insight.UserInterface
             for (int i = 0; i < numColors; i++)
             {
                 rx = 1f * i / (numColors - 1);
-                colors[i] = Color.FromArgb(alpha, (int)(255 * 1),(int)(255 * rx), (int)(255 * (1-rx)));
+                colors[i] = Color.FromArgb(alpha, 255 * 1,(int)(255 * rx), (int)(255 * (1-rx)));
             }
 
             return colors;
@@ -363,7 +363,7 @@ namespace Insight.UserInterface
             for (int i = 0; i < numColors; i++)
             {
                 rx = 1f * i / (numColors - 1);
-                colors[i] = Color.FromArgb(alpha, (int)(255*1),(int)(255*rx), 0);
+                colors[i] = Color.FromArgb(alpha, 255*1,(int)(255*rx), 0);
             }
 
             return colors;
@@ -421,11 +421,11 @@ namespace Insight.UserInterface
             {
                 //shared ramp profile: rising from zero to one, a plateau at one, then falling back to zero
                 if (i < totalDistinctColors)
-                    rcunique[i] = (float)(i + 1) / (float)(totalDistinctColors);
+                    rcunique[i] = (float)(i + 1) / totalDistinctColors;
                 else if (i >= totalDistinctColors && i < 2 * totalDistinctColors - 1)
                     rcunique[i] = 1;
                 else if (i >= 2 * totalDistinctColors - 1)
-                    rcunique[i] = (float)(3 * totalDistinctColors - 1 - i) / (float)(totalDistinctColors);
+                    rcunique[i] = (float)(3 * totalDistinctColors - 1 - i) / totalDistinctColors;
 
                 //index of the start of the green rising edge
                 rcidx[i] = (int)(Math.Ceiling((float)totalDistinctColors / 2)) - adj + i;
@@ -539,7 +539,7 @@ namespace Insight.UserInterface
             for (int i = 0; i < numColors; i++)
             {
                 rx = 1f * i / (numColors - 1);
-                colors[i] = Color.FromArgb(alpha,(int)(255 * rx),(int)(255 * (1-rx)),(int)(255 ));
+                colors[i] = Color.FromArgb(alpha,(int)(255 * rx),(int)(255 * (1-rx)),255 );
             }
 
             return colors;

@@ -225,7 +225,7 @@ namespace Insight.UserInterface
 			Entities.Parallel = true; // make parallel in constructor to prevent reversion on load
 
 			Rendered.PlanarReflections = false; // can cause graphics exceptions
-			((DisplayModeSettingsShaded)Rendered).ShadowMode = shadowType.None;
+			Rendered.ShadowMode = shadowType.None;
 			HideSmall = true;
 
 			closest = new Point3D();
@@ -253,12 +253,12 @@ namespace Insight.UserInterface
 
 			#region Lighting
 			Rendered.PlanarReflections = false; // can cause graphics exceptions
-			((DisplayModeSettingsShaded)Rendered).ShadowMode = shadowType.None;
+			Rendered.ShadowMode = shadowType.None;
 			Shaded.ShadowMode = shadowType.None;
 
 			Wireframe.SilhouettesDrawingMode = silhouettesDrawingType.None;
-			((DisplayModeSettings)Shaded).SilhouettesDrawingMode = silhouettesDrawingType.None;
-			((DisplayModeSettings)Rendered).SilhouettesDrawingMode = silhouettesDrawingType.None;
+			Shaded.SilhouettesDrawingMode = silhouettesDrawingType.None;
+			Rendered.SilhouettesDrawingMode = silhouettesDrawingType.None;
 
 			DefaultMaterial.Shininess = 0.5f;
 			DefaultMaterial.Environment = 0f;
@@ -636,7 +636,7 @@ namespace Insight.UserInterface
 
 			foreach (T e in entities)
 			{
-				Entity en = e as Entity;
+				Entity en = e;
 
 				if (en != null)
 				{
@@ -754,7 +754,7 @@ namespace Insight.UserInterface
 				{
 					foreach (var item in entities)
 					{
-						Entity e = item as Entity;
+						Entity e = item;
 						Entities.Remove(e);
 					}
 				}
@@ -1752,33 +1752,33 @@ namespace Insight.UserInterface
 			if (!string.IsNullOrWhiteSpace(subtitle))
 			{
 				line++;
-				DrawText((int)x1, top - pad - line * lineHeight, subtitle, pickSubTitleFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x1, top - pad - line * lineHeight, subtitle, pickSubTitleFont, textColor, ContentAlignment.BottomLeft);
 			}
 			line++;
-			DrawText((int)x1, top - pad - line * lineHeight, mouseCommands, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
+			DrawText(x1, top - pad - line * lineHeight, mouseCommands, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
 			for (int i = 0; i < nMC; i++)
 			{
 				line++;
-				DrawText((int)x1, top - pad - line * lineHeight, mc[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
-				DrawText((int)x2, top - pad - line * lineHeight, mc[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x1, top - pad - line * lineHeight, mc[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x2, top - pad - line * lineHeight, mc[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
 			}
 			line++;
-			DrawText((int)x1, top - pad - line * lineHeight, hotKeys, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
+			DrawText(x1, top - pad - line * lineHeight, hotKeys, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
 
 			for (int i = 0; i < nHK; i++)
 			{
 				line++;
-				DrawText((int)x1, top - pad - line * lineHeight, hk[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
-				DrawText((int)x2, top - pad - line * lineHeight, hk[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x1, top - pad - line * lineHeight, hk[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x2, top - pad - line * lineHeight, hk[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
 
 				// A null toggle shows no marker, true shows a green ON and false shows a grey OFF.
 				if (tog[i] == true)
 				{
-					DrawText((int)(right - pad), top - pad - line * lineHeight, "ON", pickFontBold, System.Drawing.Color.LimeGreen, System.Drawing.ContentAlignment.BottomRight);
+					DrawText(right - pad, top - pad - line * lineHeight, "ON", pickFontBold, System.Drawing.Color.LimeGreen, System.Drawing.ContentAlignment.BottomRight);
 				}
 				else if (tog[i] == false)
 				{
-					DrawText((int)(right - pad), top - pad - line * lineHeight, "OFF", pickFontBold, System.Drawing.Color.LightGray, System.Drawing.ContentAlignment.BottomRight);
+					DrawText(right - pad, top - pad - line * lineHeight, "OFF", pickFontBold, System.Drawing.Color.LightGray, System.Drawing.ContentAlignment.BottomRight);
 				}
 			}
 		}
@@ -1874,32 +1874,32 @@ namespace Insight.UserInterface
 			if (!string.IsNullOrWhiteSpace(subtitle))
 			{
 				line++;
-				DrawText((int)x1, top - pad - line * lineHeight, subtitle, pickSubTitleFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x1, top - pad - line * lineHeight, subtitle, pickSubTitleFont, textColor, ContentAlignment.BottomLeft);
 			}
 			line++;
-			DrawText((int)x1, top - pad - line * lineHeight, mouseCommands, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
+			DrawText(x1, top - pad - line * lineHeight, mouseCommands, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
 			for (int i = 0; i < nMC; i++)
 			{
 				line++;
-				DrawText((int)x1, top - pad - line * lineHeight, mc[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
-				DrawText((int)x2, top - pad - line * lineHeight, mc[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x1, top - pad - line * lineHeight, mc[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x2, top - pad - line * lineHeight, mc[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
 			}
 			line++;
-			DrawText((int)x1, top - pad - line * lineHeight, hotKeys, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
+			DrawText(x1, top - pad - line * lineHeight, hotKeys, pickHotKeyTitleFont, textColor, ContentAlignment.BottomLeft);
 
 			for (int i = 0; i < nHK; i++)
 			{
 				line++;
-				DrawText((int)x1, top - pad - line * lineHeight, hk[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
-				DrawText((int)x2, top - pad - line * lineHeight, hk[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x1, top - pad - line * lineHeight, hk[i][0], pickFont, textColor, ContentAlignment.BottomLeft);
+				DrawText(x2, top - pad - line * lineHeight, hk[i][1], pickFont, textColor, ContentAlignment.BottomLeft);
 
 				if (tog[i] == true)
 				{
-					DrawText((int)(right - pad), top - pad - line * lineHeight, "ON", pickFontBold, System.Drawing.Color.LimeGreen, System.Drawing.ContentAlignment.BottomRight);
+					DrawText(right - pad, top - pad - line * lineHeight, "ON", pickFontBold, System.Drawing.Color.LimeGreen, System.Drawing.ContentAlignment.BottomRight);
 				}
 				else if (tog[i] == false)
 				{
-					DrawText((int)(right - pad), top - pad - line * lineHeight, "OFF", pickFontBold, System.Drawing.Color.LightGray, System.Drawing.ContentAlignment.BottomRight);
+					DrawText(right - pad, top - pad - line * lineHeight, "OFF", pickFontBold, System.Drawing.Color.LightGray, System.Drawing.ContentAlignment.BottomRight);
 				}
 			}
 		}
@@ -2025,11 +2025,11 @@ namespace Insight.UserInterface
 
 				if (tog[i] == true)
 				{
-					DrawText((int)(right - pad), top - pad - line * lineHeight, "ON", pickFontBold, System.Drawing.Color.LimeGreen, System.Drawing.ContentAlignment.BottomRight);
+					DrawText(right - pad, top - pad - line * lineHeight, "ON", pickFontBold, System.Drawing.Color.LimeGreen, System.Drawing.ContentAlignment.BottomRight);
 				}
 				else if (tog[i] == false)
 				{
-					DrawText((int)(right - pad), top - pad - line * lineHeight, "OFF", pickFontBold, System.Drawing.Color.LightGray, System.Drawing.ContentAlignment.BottomRight);
+					DrawText(right - pad, top - pad - line * lineHeight, "OFF", pickFontBold, System.Drawing.Color.LightGray, System.Drawing.ContentAlignment.BottomRight);
 				}
 			}
 		}

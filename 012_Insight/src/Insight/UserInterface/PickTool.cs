@@ -911,14 +911,14 @@ namespace Insight.UserInterface
 
                 // Each axis is checked alone first, so most points are rejected before the full
                 // squared distance is formed.
-                dPixelsX = (double)p.X - (double)e.X;
+                dPixelsX = p.X - e.X;
                 if (dPixelsX * dPixelsX > this.rangeSquared)
                 {
                     continue;
                 }
                 // Screen Y from WorldToScreen counts up from the bottom while mouse Y counts down,
                 // hence the flip.
-                dPixelsY = (double)AppViewModel.Viewport.Height - (double)p.Y - (double)e.Y;
+                dPixelsY = AppViewModel.Viewport.Height - p.Y - e.Y;
                 if (dPixelsY * dPixelsY > this.rangeSquared)
                 {
                     continue;

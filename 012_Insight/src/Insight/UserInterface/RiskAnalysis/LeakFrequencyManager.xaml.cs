@@ -772,7 +772,7 @@ namespace Insight.UserInterface.RiskAnalysis
                 // The entered total is split evenly, so the leak frequencies sum to it. For
                 // example, 0.0001 over 4 leaks gives 2.5e-5 each. The count is taken from the
                 // targets, so with Set and Copy each clone gets this share.
-                double numSelected = (double)targetLeaks.Count;
+                double numSelected = targetLeaks.Count;
                 change = leak => leak.LeakFrequency = new Frequency(CumulativeFrequency.Value / numSelected); 
             }
             else if (GroupVisibility == Visibility.Visible)

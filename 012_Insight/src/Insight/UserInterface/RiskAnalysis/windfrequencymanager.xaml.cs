@@ -387,7 +387,7 @@ namespace Insight.UserInterface.RiskAnalysis
             double r1;
             for (int i = 1; i <= numRadials; i++)
             {
-                r1 = (double)i / (double)numRadials * maxRadius;
+                r1 = (double)i / numRadials * maxRadius;
                 if (r1 > 0) { var p1 = new Path { Data = new EllipseGeometry(center, r1, r1) }; axes.Add(p1); }
             }
 
@@ -446,7 +446,7 @@ namespace Insight.UserInterface.RiskAnalysis
             // Radial distances and labels 
             for (int i = 1; i <= numRadials; i++)
             {
-                double r = (double)i / (double)numRadials * maxRadius;
+                double r = (double)i / numRadials * maxRadius;
                 // Ring values are in percent, so 0.01 turns them into a fraction for the "%"
                 // format. Spacing 10 at ring 2 reads "20.0 %". Labels sit on the 45-degree
                 // diagonal, where sin equals cos.
