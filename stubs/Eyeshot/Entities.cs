@@ -145,8 +145,7 @@ namespace devDept.Eyeshot.Entities
         // --- primitives: real vertices and triangles -------------------------------------------
         static Mesh Make(List<Point3D> v, List<IndexTriangle> t, meshNatureType n, meshEdgeStyleType e)
         {
-            var m = new Mesh(v, t) { MeshNature = n, EdgeStyle = e };
-            return m;
+            return new Mesh(v, t) { MeshNature = n, EdgeStyle = e };
         }
         public static Mesh CreateBox(double width, double depth, double height) => CreateBox(width, depth, height, meshNatureType.Smooth);
         public static Mesh CreateBox(double width, double depth, double height, meshNatureType nature) => CreateBox(width, depth, height, nature, meshEdgeStyleType.Sharp);

@@ -493,9 +493,8 @@ namespace InFlux.UserInterface
         /// </summary>
         private List<IAnalysisObject> GetSelectedAnalysisObjects()
         {
-            var objects = (tabItemEditItem.DataContext as Insight.ViewModels.EditItemViewModel).
+            return (tabItemEditItem.DataContext as Insight.ViewModels.EditItemViewModel).
                 SelectedObjectsToEdit;
-            return objects;
         }
 
         #endregion

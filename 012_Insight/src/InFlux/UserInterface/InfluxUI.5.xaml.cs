@@ -551,8 +551,7 @@ namespace InFlux.UserInterface
         private void checkBoxEditItemPreview_Unchecked(object sender, RoutedEventArgs e)
         {
 
-            var objList = GetSelectedAnalysisObjects();
-            objList.ForEach(obj => ShowEditPreview(obj, false));
+            GetSelectedAnalysisObjects().ForEach(obj => ShowEditPreview(obj, false));
         }
         private void checkBoxAddItemPreview_Checked(object sender, RoutedEventArgs e)
         {

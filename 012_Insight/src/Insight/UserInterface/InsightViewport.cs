@@ -704,14 +704,12 @@ namespace Insight.UserInterface
 
 		internal void AddRemoveEntitiesSync(Entity entity, bool add, bool autoInvalidateViewport = true)
 		{
-			List<Entity> ent = new List<Entity>(1) { entity };
-			AddRemoveEntitiesSync(ent, this.PreviewLayer, add, autoInvalidateViewport);
+			AddRemoveEntitiesSync(new List<Entity>(1) { entity }, this.PreviewLayer, add, autoInvalidateViewport);
 		}
 
 		internal void AddRemoveEntitiesSync(Entity entity, Layer layer, bool add, bool autoInvalidateViewport = true)
 		{
-			List<Entity> ent = new List<Entity>(1) { entity };
-			AddRemoveEntitiesSync(ent, layer, add, autoInvalidateViewport);
+			AddRemoveEntitiesSync(new List<Entity>(1) { entity }, layer, add, autoInvalidateViewport);
 		}
 
 		internal void AddRemoveEntitiesSync<T>(List<T> entities, bool add, bool autoInvalidateViewport = true) where T : Entity
@@ -754,8 +752,7 @@ namespace Insight.UserInterface
 				{
 					foreach (var item in entities)
 					{
-						Entity e = item;
-						Entities.Remove(e);
+						Entities.Remove(item);
 					}
 				}
 
