@@ -752,7 +752,7 @@ namespace InFlux.UserInterface
         private void InfluxUI_InitializationComplete(object sender, EventArgs e)
         {
             var simulation = sender as CFDSimulationWrapper;
-            var scount = simulation.Simulation.Octree;
+            var octree = simulation.Simulation.Octree;
             simulation.InitializationComplete -= this.InfluxUI_InitializationComplete;
 
             simulation.ViewInController(null);
@@ -770,7 +770,7 @@ namespace InFlux.UserInterface
             {
                 case SimulationState.AwakeForPost:
                     simulation.StateChanged -= this.InfluxUI_StateChanged;
-                    var scount = simulation.Simulation.Octree;
+                    var octree = simulation.Simulation.Octree;
                     break;
             }
         }

@@ -364,8 +364,8 @@ namespace InFlux.UserInterface
 
         private void setSolarIntensity_Click(object sender, RoutedEventArgs e)
         {
-            SolarIntensitySelector dose = new SolarIntensitySelector();
-            dose.Show();
+            SolarIntensitySelector selector = new SolarIntensitySelector();
+            selector.Show();
         }
 
         #endregion

@@ -414,9 +414,9 @@ namespace Insight.UserInterface
             // When numColors % 4 == 1 the start of every ramp shifts one index earlier.
             if (numColors % 4 == 1) adj = 1;
             var rcunique = new float[3 * totalDistinctColors - 1];
-            var gcidx = new int[rcunique.Length]; //beginning of increase from zero to one for red
-            var rcidx = new int[rcunique.Length]; //beginning of increase from zero to one for green
-            var bcidx = new int[rcunique.Length]; //end index, or when blue becomes non-zero (2nd to last non-zero channel)
+            var redIdx = new int[rcunique.Length]; //beginning of increase from zero to one for red
+            var greenIdx = new int[rcunique.Length]; //beginning of increase from zero to one for green
+            var blueIdx = new int[rcunique.Length]; //end index, or when blue becomes non-zero (2nd to last non-zero channel)
             for (int i = 0; i < rcunique.Length; i++)
             {
                 //shared ramp profile: rising from zero to one, a plateau at one, then falling back to zero
@@ -428,20 +428,20 @@ namespace Insight.UserInterface
                     rcunique[i] = (float)(3 * totalDistinctColors - 1 - i) / totalDistinctColors;
 
                 //index of the start of the green rising edge
-                rcidx[i] = (int)(Math.Ceiling((float)totalDistinctColors / 2)) - adj + i;
+                greenIdx[i] = (int)(Math.Ceiling((float)totalDistinctColors / 2)) - adj + i;
                 //index of the start of the red rising edge
-                gcidx[i] = rcidx[i] + totalDistinctColors;
+                redIdx[i] = greenIdx[i] + totalDistinctColors;
                 //blue index
-                bcidx[i] = rcidx[i] - totalDistinctColors;
+                blueIdx[i] = greenIdx[i] - totalDistinctColors;
             }
 
             // Offsets the blue lookup so index 0 reads the part of the ramp that would have begun
             // before it; for 64 colours the count is 38, so blue reads rcunique[8 + i].
             int positiveIndexCntr = 0;
 
-            //positiveIndexCntr is the number of elements of bcidx that are greater than zero
-            for (int i = 0; i < bcidx.Length; i++)
-                if (bcidx[i]>0)
+            //positiveIndexCntr is the number of elements of blueIdx that are greater than zero
+            for (int i = 0; i < blueIdx.Length; i++)
+                if (blueIdx[i]>0)
                     positiveIndexCntr++;
 
             for (int i = 0; i < numColors; i++)
@@ -449,27 +449,27 @@ namespace Insight.UserInterface
                 //iterate over the global array looking for matches
                 //everywhere else there is a 0
                 //if the index is not out of range
-                for (int x = 0; x < gcidx.Length; x++)
+                for (int x = 0; x < redIdx.Length; x++)
                 {
-                    if (i == gcidx[x] && gcidx[x] < numColors)
+                    if (i == redIdx[x] && redIdx[x] < numColors)
                     {
                         //grab the non-zero value of the unique array for that index into rcolors
-                        rColors[i, 0] = rcunique[i - gcidx[0]];
+                        rColors[i, 0] = rcunique[i - redIdx[0]];
                     }
                     
                 }
 
-                for (int x = 0; x < rcidx.Length; x++)
+                for (int x = 0; x < greenIdx.Length; x++)
                 {
-                    if (i == rcidx[x] && rcidx[x] < numColors)
+                    if (i == greenIdx[x] && greenIdx[x] < numColors)
                     {
-                        rColors[i, 1] = rcunique[i - rcidx[0]];
+                        rColors[i, 1] = rcunique[i - greenIdx[0]];
                     }
                 }
 
-                for (int x = 0; x < bcidx.Length; x++)
+                for (int x = 0; x < blueIdx.Length; x++)
                 {
-                    if (i == bcidx[x] && bcidx[x] >= 0)
+                    if (i == blueIdx[x] && blueIdx[x] >= 0)
                     {
                         rColors[i, 2] = rcunique[rcunique.Length - 1 - positiveIndexCntr + i];
                     }

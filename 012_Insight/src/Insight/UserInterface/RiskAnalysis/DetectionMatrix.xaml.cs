@@ -182,42 +182,42 @@ namespace Insight.UserInterface.RiskAnalysis
             else if (cboxItemContributingDetectionsOnlyAlarm.IsSelected || cboxItemContributingDetectionsOnlyControl.IsSelected || cboxItemContributingDetectionsOnlyBoth.IsSelected)
             {
                 //map the indices of the detector layout to the equivalent indices in the simulation list
-                List<int> map2 = Insight.Common.Utilities.GetMap(Layout, Detectors, true);
+                List<int> layoutIndices = Insight.Common.Utilities.GetMap(Layout, Detectors, true);
                 //map the indices of the simulations that are included in the detection matrix
-                List<CFDSimulationWrapper> cfdMap = new List<CFDSimulationWrapper>();
+                List<CFDSimulationWrapper> contributingSimulations = new List<CFDSimulationWrapper>();
                 // For a detector at layout position p, compares the first p detectors with the
                 // first p + 1. For example, p = 3 compares the first three detectors with the
                 // first four. A contribution depends on the detectors ahead of it in Layout, not
                 // on which others are selected.
-                for (int i = 0; i < map2.Count; ++i)
+                for (int i = 0; i < layoutIndices.Count; ++i)
                 //iterate over all the detector layouts by adding one detector at a time and comparing which simulations get detected.  Include the difference in the map if alarm or control changed when adding a detector
                 {
                     // Voting is copied so both partial layouts decide alarm and control by the
                     // same rules as Layout. Each selected detector costs two full evaluations.
-                    DetectorSet law1 = new DetectorSet(Layout.AssociatedRiskAnalysis, OptmizationSettings) { AlarmVoting = Layout.AlarmVoting, ControlVoting = Layout.ControlVoting };
-                    law1.AddRange(Layout.GetRange(0, map2[i]));
-                    law1.SetDetectedAlarmAndControl();
+                    DetectorSet withoutDetector = new DetectorSet(Layout.AssociatedRiskAnalysis, OptmizationSettings) { AlarmVoting = Layout.AlarmVoting, ControlVoting = Layout.ControlVoting };
+                    withoutDetector.AddRange(Layout.GetRange(0, layoutIndices[i]));
+                    withoutDetector.SetDetectedAlarmAndControl();
 
-                    DetectorSet law2 = new DetectorSet(Layout.AssociatedRiskAnalysis, OptmizationSettings) { AlarmVoting = Layout.AlarmVoting, ControlVoting = Layout.ControlVoting };
-                    law2.AddRange(Layout.GetRange(0, map2[i] + 1));
-                    law2.SetDetectedAlarmAndControl();
+                    DetectorSet withDetector = new DetectorSet(Layout.AssociatedRiskAnalysis, OptmizationSettings) { AlarmVoting = Layout.AlarmVoting, ControlVoting = Layout.ControlVoting };
+                    withDetector.AddRange(Layout.GetRange(0, layoutIndices[i] + 1));
+                    withDetector.SetDetectedAlarmAndControl();
                     if (cboxItemContributingDetectionsOnlyAlarm.IsSelected)
                     {
-                        cfdMap.AddRange(Enumerable.Except(law2.DetectedAlarm, law1.DetectedAlarm));
+                        contributingSimulations.AddRange(Enumerable.Except(withDetector.DetectedAlarm, withoutDetector.DetectedAlarm));
                     }
                     else if (cboxItemContributingDetectionsOnlyControl.IsSelected)
                     {
-                        cfdMap.AddRange(Enumerable.Except(law2.DetectedControl, law1.DetectedControl));
+                        contributingSimulations.AddRange(Enumerable.Except(withDetector.DetectedControl, withoutDetector.DetectedControl));
                     }
                     else
                     {
-                        cfdMap.AddRange(Enumerable.Concat(Enumerable.Except(law2.DetectedAlarm, law1.DetectedAlarm), Enumerable.Except(law2.DetectedControl, law1.DetectedControl)));
+                        contributingSimulations.AddRange(Enumerable.Concat(Enumerable.Except(withDetector.DetectedAlarm, withoutDetector.DetectedAlarm), Enumerable.Except(withDetector.DetectedControl, withoutDetector.DetectedControl)));
                     }
                     // Drops scenarios already added for an earlier detector.
-                    cfdMap = cfdMap.Distinct().ToList();
+                    contributingSimulations = contributingSimulations.Distinct().ToList();
 
                 }
-                return Insight.Common.Utilities.GetMap(Layout.AssociatedRiskAnalysis.IncludedSimulations, cfdMap, true);
+                return Insight.Common.Utilities.GetMap(Layout.AssociatedRiskAnalysis.IncludedSimulations, contributingSimulations, true);
             }
             else
             {
