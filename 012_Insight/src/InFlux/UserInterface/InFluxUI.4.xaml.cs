@@ -74,7 +74,7 @@ namespace InFlux.UserInterface
                 
                 // The value is compared against one standard atmosphere in pascals (101325), so an
                 // upstream pressure equal to atmospheric is rejected.
-                if (hpl.UpstreamPressure.Value <= 101325)
+                if (hpl.UpstreamPressure.Value <= Fluid.NormalPressure)
                 {
                     feedbackString = "The upstream pressure must be greater than atmospheric pressure.";
                     return false;
