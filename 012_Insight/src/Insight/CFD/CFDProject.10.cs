@@ -1,8 +1,0 @@
-using System.Runtime.Serialization;
-
-namespace Insight.CFD
-{
-    public abstract partial class CFDProject : Project, IDeserializationCallback
-    {
-    }
-}
