@@ -137,7 +137,7 @@ namespace PilotIcePlugin
                             // complete when the view adopts it as parent for new layouts.
                             _fileNode.State = (StateRecognize)productParam.state;
                             _fileNode.dbId = productParam.id;
-                            commonRecognizeTreeView.SetParentNode((TreeNode)_fileNode);
+                            commonRecognizeTreeView.SetParentNode(_fileNode);
                             List<LayoutParam> layoutParams = databaseCover.database.storeGetLayouts(productParam.id);
                             if (layoutParams != null)
                             {

@@ -53,7 +53,7 @@ namespace LogicPlugin
             this.isRadioButton = documentTreeNode.isRadioButton;
             state = (byte)documentTreeNode.state;
             Area = new CommonRectInfo();
-            Area.SetupParams(((CommonDocumentTreeNode)documentTreeNode).Area);
+            Area.SetupParams(documentTreeNode.Area);
 
                 Plugin2DocumentTreeNode p = documentTreeNode as Plugin2DocumentTreeNode;
                 if (p != null)

@@ -20,7 +20,7 @@ namespace LogicPlugin
         {
             // Each node owns its own document, marked NO_PAGE (-1) instead of the constructor's
             // default page 0.
-            pluginDocument = new PluginDocument() { Page = (int)PluginDocument.Attributes.NO_PAGE };
+            pluginDocument = new PluginDocument() { Page = PluginDocument.Attributes.NO_PAGE };
         }
     }
 }

@@ -30,7 +30,7 @@ namespace LogicPlugin
 
         private void sectionForm_Load(object sender, EventArgs e)
         {
-            projectTreeView.Nodes.Add((TreeNode)Plugin.LoadProject());
+            projectTreeView.Nodes.Add(Plugin.LoadProject());
             LoadAutoTree();
             autoSectionChoice = false;
             if (!autoSectionChoice)

@@ -74,10 +74,10 @@ namespace RecognizeInterface
             string baseName = asm.GetName().Name + ".Properties.Resources";
             ResourceManager rm = new ResourceManager(baseName, asm);
 
-            imgList.Images.Add("1.gif", (Image)(Bitmap)rm.GetObject("_1"));
-            imgList.Images.Add("4.gif", (Image)(Bitmap)rm.GetObject("_4"));
-            imgList.Images.Add("2.gif", (Image)(Bitmap)rm.GetObject("_2"));
-            imgList.Images.Add("6.gif", (Image)(Bitmap)rm.GetObject("_6"));
+            imgList.Images.Add("1.gif", (Bitmap)rm.GetObject("_1"));
+            imgList.Images.Add("4.gif", (Bitmap)rm.GetObject("_4"));
+            imgList.Images.Add("2.gif", (Bitmap)rm.GetObject("_2"));
+            imgList.Images.Add("6.gif", (Bitmap)rm.GetObject("_6"));
 
             return imgList;
         }

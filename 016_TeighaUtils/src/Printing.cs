@@ -604,7 +604,7 @@ namespace TeighaUtils
                               Cancel = true
                           });
 
-                        OdRxDictionary pProperties = ((OdGsDevice)m_pPrinterDevice).properties();
+                        OdRxDictionary pProperties = m_pPrinterDevice.properties();
                         if (pProperties != null)
                         {
                             if (pProperties.has("UseTTFCache"))

@@ -104,7 +104,7 @@ namespace PilotIcePlugin.Tests
                 var form = t.Click<fileTreeForm>(Publish, t.DrawingsPath);
                 var tree = (TreeView)form.Controls.Find("fileTreeView", true).Single();
                 var publish = form.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.Find("tbPublication", true)).Single();
-                var listed = TestHost.WaitFor(() => (string[])form.Invoke((Func<string[]>)(() => publish.Enabled ? Documents(tree.Nodes).ToArray() : null)));
+                var listed = TestHost.WaitFor(() => (string[])form.Invoke(() => publish.Enabled ? Documents(tree.Nodes).ToArray() : null));
                 Assert.Equal(new[] { "A-01.dwg: 12-01-АР [Лист - 1] True", "A-02.dwg: 12-02-АР [Лист - 1] True" }, listed);
 
                 form.Invoke((MethodInvoker)publish.PerformClick);

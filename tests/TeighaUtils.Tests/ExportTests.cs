@@ -65,7 +65,7 @@ namespace TeighaUtils.Tests
         {
             Printing printing = new Printing();
             Assert.False(printing.Print(Path.Combine(dir, "missing.dwg"), 1, new AreaInfo(0, 210, 0, 297), 1, false));
-            Assert.False(printing.Print((RecognizeCtrls.ViewControl)null, new AreaInfo(0, 210, 0, 297), 1, false));
+            Assert.False(printing.Print(null, new AreaInfo(0, 210, 0, 297), 1, false));
         }
     }
 }
