@@ -742,8 +742,7 @@ namespace LogicPlugin
             saveFileDialog.Filter = "Чертежи AutoCad (*.dwg)|*.dwg";
             saveFileDialog.FileName = pftn.GetFileName();
             saveFileDialog.AddExtension = true;
-            DialogResult res = saveFileDialog.ShowDialog();
-            if (res == DialogResult.OK)
+            if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
                 // The copy overwrites an existing target. The dialog starts with the full source
                 // path as its file name.

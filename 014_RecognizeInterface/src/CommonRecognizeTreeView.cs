@@ -613,9 +613,8 @@ namespace RecognizeInterface
                         dlg.FileName = string.IsNullOrEmpty(strList) ? strNumber : strNumber + "_" + strList;
                         dlg.Filter = "Документы XPS|*.xps";
                         dlg.AddExtension = true;
-                        DialogResult dr = dlg.ShowDialog();
                         // Cancelling the dialog skips this document and keeps on with the rest.
-                        doSave = (dr == DialogResult.OK);
+                        doSave = (dlg.ShowDialog() == DialogResult.OK);
                         if (doSave)
                             outFile = dlg.FileName;
                     }

@@ -133,8 +133,7 @@ namespace SAPR_Alpha
                 fontPaths = new List<string>();
                 // The folder of this assembly is always the first search path unless a priority
                 // path is inserted ahead of it.
-                string dirName = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\";
-                fontPaths.Add(dirName);
+                fontPaths.Add(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\");
             }
             isInit = true;
         }

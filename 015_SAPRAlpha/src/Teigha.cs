@@ -15,8 +15,7 @@ namespace SAPR_Alpha
         /// <returns>имя шрифта для подстановки</returns>
         public override string getSubstituteFontByChar(Teigha.Core.OdFont pFont, char unicodeChar, Teigha.TD.OdDbDatabase pDb)
 		{
-			string retValue = string.Empty;
-			return retValue;
+			return string.Empty;
 		}
 
         /// <summary>

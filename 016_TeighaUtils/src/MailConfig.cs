@@ -33,9 +33,8 @@ namespace TeighaUtils
                 // Needs a CR or LF after the value, so a last line without a line break is not
                 // matched; case is ignored.
                 String pattern = @"set[\s\t]+server_path[\s\t]*=.+[\r\n]";
-                RegexOptions myRegexOptions = RegexOptions.IgnoreCase;
                 // Match the regular expression pattern against a text string.
-                foreach (Match item in Regex.Matches(script, pattern, myRegexOptions))
+                foreach (Match item in Regex.Matches(script, pattern, RegexOptions.IgnoreCase))
                 {
                     return item.Value.Substring(item.Value.IndexOf("=") + 1).Trim();
                 }
@@ -50,8 +49,7 @@ namespace TeighaUtils
         /// <returns></returns>
         public static MailConfig Load()
         {
-            string path = GetServerPath();
-            return Load(path + "\\" + c_NameMailConfigFile);
+            return Load(GetServerPath() + "\\" + c_NameMailConfigFile);
         }
 
         /// <summary>

@@ -542,14 +542,12 @@ namespace TeighaUtils
                             m_pPrinterDevice.setUserGiContext(pGiCtx);
                             // Alpha 0 white background. The palette background is synced with it
                             // so colour matching uses the same value.
-                            uint color = (uint)System.Drawing.Color.FromArgb(0, 255, 255, 255).ToArgb();
-                            m_pPrinterDevice.setBackgroundColor(color);
+                            m_pPrinterDevice.setBackgroundColor((uint)System.Drawing.Color.FromArgb(0, 255, 255, 255).ToArgb());
                             pGiCtx.setPaletteBackground(m_pPrinterDevice.getBackgroundColor());
 
                             if (isColor)
                             {
-                                uint[] pPalette = AllPalettes.getLightPalette();
-                                m_pPrinterDevice.setLogicalPalette(pPalette, 256);
+                                m_pPrinterDevice.setLogicalPalette(AllPalettes.getLightPalette(), 256);
                             }
                             else
                             {
