@@ -167,25 +167,25 @@ namespace PilotIcePlugin
         /// <returns></returns>
         private bool SafeCompareAttribute(IDataObject _iDataObject, string _attributeName, string _value)
         {
-            bool id = false;
+            bool equal = false;
             try
             {
                 if (_iDataObject.Attributes.ContainsKey(_attributeName))
                 {
-                    id = (_iDataObject.Attributes[_attributeName].ToString() == _value);
+                    equal = (_iDataObject.Attributes[_attributeName].ToString() == _value);
                 }
                 else
                 {   //если отсутствует инициализация аттрибута айсом возвращаем факт строки параметра
                     // A missing attribute counts as equal only when the expected value is empty or
                     // whitespace, so a new document with no code still matches an object that has
                     // none.
-                    id = string.IsNullOrWhiteSpace(_value);
+                    equal = string.IsNullOrWhiteSpace(_value);
                 }
             }
             catch (System.Exception)
             {
             }
-            return id;
+            return equal;
         }
 
         /// <summary>

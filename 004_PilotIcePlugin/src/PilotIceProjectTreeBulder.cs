@@ -99,23 +99,23 @@ namespace PilotIcePlugin
         /// </summary>
         public static void CreateSourceFileLink(System.Guid _guidSrc, System.Guid _guidDst, IObjectModifier _modifier)
         {
-            Guid guidSetting = Guid.NewGuid();
+            Guid guidRelation = Guid.NewGuid();
             // The relation name is built from a fresh GUID in "N" format, 32 hex digits with no
             // dashes, so each call gives a distinct name.
-            string name = "RL_" + guidSetting.ToString("N");
+            string name = "RL_" + guidRelation.ToString("N");
             ObjectRelationType type = ObjectRelationType.Custom;
             // The two ends of the link point at the source file and at the recognition result and
             // share one Id and name.
             Relation objSource = new Relation
             {
-                Id = guidSetting,
+                Id = guidRelation,
                 Type = type,
                 Name = name,
                 TargetId = _guidSrc,
             };
             Relation objDecoration = new Relation
             {
-                Id = guidSetting,
+                Id = guidRelation,
                 Type = type,
                 Name = name,
                 TargetId = _guidDst,

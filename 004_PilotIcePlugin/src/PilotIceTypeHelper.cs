@@ -45,7 +45,7 @@ namespace PilotIcePlugin
         protected static List<string> allTypes = null;
 
         protected static int fileTypeId;
-        protected static int documentFileId;
+        protected static int documentTypeId;
 
         public static List<string> FolderTypes
         {
@@ -91,11 +91,11 @@ namespace PilotIcePlugin
             types.Add(new LinkFolder() { typeName = PilotIceTypes.Project });
 
             fileTypeId = GetTypeId(PilotIceTypes.File);
-            documentFileId = GetTypeId(PilotIceTypes.Document);
+            documentTypeId = GetTypeId(PilotIceTypes.Document);
 
             // Returns false and builds no tree if the File or Document type is missing.
             return (fileTypeId != LinkFolder.c_NoType) 
-                && (documentFileId != LinkFolder.c_NoType)
+                && (documentTypeId != LinkFolder.c_NoType)
                 && BuildTree(types[0]);
         }
 
@@ -133,7 +133,7 @@ namespace PilotIcePlugin
                 int indexFirstNew = types.Count;
                 foreach (int childTypeId in ictype.Children)
                 {
-                    if (childTypeId == documentFileId)
+                    if (childTypeId == documentTypeId)
                     {
                         _linkFolder.hasDocument = true;
 

@@ -21,11 +21,11 @@ namespace LogicPlugin
         private decimal m_max;
         private int m_increment;
 
-        public MinMaxAttribute(int min, int max, int i)
+        public MinMaxAttribute(int min, int max, int increment)
         {
             m_min = min;
             m_max = max;
-            m_increment = i;
+            m_increment = increment;
         }
 
         public decimal Min
@@ -89,15 +89,15 @@ namespace LogicPlugin
               (IWindowsFormsEditorService)provider.GetService(
               typeof(IWindowsFormsEditorService));
 
-            MinMaxAttribute min = (MinMaxAttribute)context.PropertyDescriptor.Attributes[typeof(MinMaxAttribute)];
+            MinMaxAttribute minMax = (MinMaxAttribute)context.PropertyDescriptor.Attributes[typeof(MinMaxAttribute)];
 
             NumericUpDown nud = new NumericUpDown();
-            nud.Minimum = min.Min;
-            nud.Maximum = min.Max;
+            nud.Minimum = minMax.Min;
+            nud.Maximum = minMax.Max;
             // Minimum and Maximum are set first because NumericUpDown rejects a Value outside its
             // range. The current value must already lie within it.
             nud.Value = (int)value; 
-            nud.Increment = min.Increment;
+            nud.Increment = minMax.Increment;
  
 
             if (service != null && value is int)
@@ -155,24 +155,24 @@ namespace LogicPlugin
             {
                 // The second argument tells the form whether the section is still the
                 // automatically assigned one.
-                using (var fileTreeForm = new sectionForm(Plugin, pluginDocument.Section == pluginDocument.SectionAuto))
+                using (var sectionForm = new sectionForm(Plugin, pluginDocument.Section == pluginDocument.SectionAuto))
                 {
-                    fileTreeForm.Value = valueStr;
+                    sectionForm.Value = valueStr;
 
                     // A document with a ProductID opens at its full path: section, backslash, then
                     // document name.
                     if (!String.IsNullOrWhiteSpace(pluginDocument.ProductID) &&
                         pluginDocument.Props.ContainsKey("Имя документа в Pilot-ICE"))
                     {
-                        fileTreeForm.Value += "\\" + pluginDocument.Props["Имя документа в Pilot-ICE"].Value;
+                        sectionForm.Value += "\\" + pluginDocument.Props["Имя документа в Pilot-ICE"].Value;
                     }
 
-                    fileTreeForm.SectionAuto = pluginDocument.SectionAuto;
+                    sectionForm.SectionAuto = pluginDocument.SectionAuto;
 
-                    fileTreeForm.pluginDocument = pluginDocument;
-                    if (fileTreeForm.ShowDialog(parentForm) == DialogResult.OK)
+                    sectionForm.pluginDocument = pluginDocument;
+                    if (sectionForm.ShowDialog(parentForm) == DialogResult.OK)
                     {
-                        value = fileTreeForm.Value;
+                        value = sectionForm.Value;
 
                         // With parentUid, the document name resets to defaultDocumentName. The
                         // whole chosen path becomes Section. Config is saved only when section or
@@ -185,7 +185,7 @@ namespace LogicPlugin
 
                         if (!String.IsNullOrWhiteSpace(pluginDocument.parentUid))
                         {
-                            pluginDocument.Section = fileTreeForm.Value;
+                            pluginDocument.Section = sectionForm.Value;
 
                             if (parentForm.pluginConfig.section != pluginDocument.Section ||
                                 parentForm.pluginConfig.sectionGuid != pluginDocument.parentUid)
@@ -199,14 +199,14 @@ namespace LogicPlugin
                         }
                         else if (!String.IsNullOrWhiteSpace(pluginDocument.ProductID))
                         {
-                            pluginDocument.Section = fileTreeForm.Value;
+                            pluginDocument.Section = sectionForm.Value;
                             // The path splits at the last backslash. For "АР\Планы\Лист1", Section
                             // is "АР\Планы" and the name is "Лист1". With no backslash, i is -1,
                             // Section is "", and the name is the whole value.
-                            int i = fileTreeForm.Value.LastIndexOf('\\');
+                            int i = sectionForm.Value.LastIndexOf('\\');
                             if (i >= 0)
                             {
-                                pluginDocument.Section = fileTreeForm.Value.Substring(0, i);
+                                pluginDocument.Section = sectionForm.Value.Substring(0, i);
                             }
                             else
                             {
@@ -214,7 +214,7 @@ namespace LogicPlugin
                             }
                             if (pluginDocument.Props.ContainsKey("Имя документа в Pilot-ICE"))
                             {
-                                pluginDocument.Props["Имя документа в Pilot-ICE"].Value = fileTreeForm.Value.Substring(i+1);
+                                pluginDocument.Props["Имя документа в Pilot-ICE"].Value = sectionForm.Value.Substring(i+1);
                             }
                         }
                     }

@@ -52,14 +52,14 @@ namespace LogicPlugin
             sec = _pluginDocument.Section;
             dfdn = _pluginDocument.defaultDocumentName;
             thickn = _pluginDocument.Thickness.ToString();
-            foreach (KeyValuePair<string, CustomProperty> kvp in _pluginDocument.Props) { CustomProperty i = kvp.Value;
-                if (i != null)
+            foreach (KeyValuePair<string, CustomProperty> kvp in _pluginDocument.Props) { CustomProperty property = kvp.Value;
+                if (property != null)
                 {
                     // Value must be non-null, since ToString is called on it.
                     props.Add(new PairKV()
                     {
-                        k = i.Name,
-                        v = i.Value.ToString()
+                        k = property.Name,
+                        v = property.Value.ToString()
                     });
                 }
             }

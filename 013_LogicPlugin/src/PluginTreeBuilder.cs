@@ -42,8 +42,8 @@ namespace LogicPlugin
             {
                 // Code is set only when the pattern matches somewhere in the value. Otherwise Code
                 // keeps its value, and the text still lands in Props.
-                System.Text.RegularExpressions.Regex match = new System.Text.RegularExpressions.Regex(@"(\d+)-.+-([А-Яа-я\.]+)(:?\.ТЧ)?_?");
-                System.Text.RegularExpressions.Match m = match.Match(_fieldValue);
+                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(\d+)-.+-([А-Яа-я\.]+)(:?\.ТЧ)?_?");
+                System.Text.RegularExpressions.Match m = regex.Match(_fieldValue);
                 if (m.Success)
                 {
                     _doc.Code = _fieldValue; // Обозначение
@@ -170,8 +170,8 @@ namespace LogicPlugin
                 RecognizeLib.StampFieldParam stampFieldParam = _stampFieldParams.FirstOrDefault<RecognizeLib.StampFieldParam>(sf => sf.name == "Обозначение документа");
                 if (stampFieldParam != null)
                 {
-                    System.Text.RegularExpressions.Regex match = new System.Text.RegularExpressions.Regex(@"(\d+)-.+-([А-Яа-я\.]+)(:?\.ТЧ)?_?");
-                    System.Text.RegularExpressions.Match m = match.Match(stampFieldParam.value);
+                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(\d+)-.+-([А-Яа-я\.]+)(:?\.ТЧ)?_?");
+                    System.Text.RegularExpressions.Match m = regex.Match(stampFieldParam.value);
                     if (m.Success)
                     {
                         doc.Code = stampFieldParam.value; // Обозначение

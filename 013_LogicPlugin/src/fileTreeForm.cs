@@ -1489,20 +1489,20 @@ namespace LogicPlugin
         private void CommonAllExport(TypeExport _typeAllExport)
         {
             // Index of the checked view button, in the same order as toolButtons.
-            int codeNvodView = -1;
+            int codeView = -1;
             for (int i = 0; i < toolButtons.Length; i++)
             {
                 if (toolButtons[i].Checked)
                 {
-                    codeNvodView = i;
+                    codeView = i;
                     break;
                 }
             }
             // Any view other than full (index 0) is switched to full for the duration of the
             // export, for the same reason publication restores nodes: the document list is
-            // collected by walking the file/layout structure. codeNvodView stays -1 when no view
+            // collected by walking the file/layout structure. codeView stays -1 when no view
             // button is checked.
-            if(codeNvodView > 0)
+            if(codeView > 0)
             {
                 setupView(0);
             }
@@ -1523,12 +1523,12 @@ namespace LogicPlugin
                     progressBar1.Value = 0;
                     progressBar1.Step = 1;          
 
-                    foreach (PublicationNodes deserializePublicationNode in printDocuments)
+                    foreach (PublicationNodes publicationNode in printDocuments)
                     {
-                        Plugin2DocumentTreeNode plug = deserializePublicationNode.plugin2DocumentTreeNode;
+                        Plugin2DocumentTreeNode plug = publicationNode.plugin2DocumentTreeNode;
                         if (plug != null)
                         {
-                            fileName = deserializePublicationNode.pluginFileTreeNode.GetFileName();
+                            fileName = publicationNode.pluginFileTreeNode.GetFileName();
                             string dstFileName = String.Empty;
                             switch (_typeAllExport)
                             {
@@ -1623,9 +1623,9 @@ namespace LogicPlugin
                 }
             }
             // The view that was active before the export is put back.
-            if (codeNvodView > 0)
+            if (codeView > 0)
             {
-                setupView((byte)codeNvodView);
+                setupView((byte)codeView);
             }        
         }
 

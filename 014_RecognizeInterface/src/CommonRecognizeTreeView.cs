@@ -112,10 +112,10 @@ namespace RecognizeInterface
         /// <returns>Объект класса TreeNode.</returns>
         public TreeNode treeView_findLayoutNodeById(long _id, TreeNode treeNode = null)
         {
-            TreeNode treeNode1 = treeView_findDatabaseNode(treeNode == null ? this.SelectedNode : treeNode);
-            if (treeNode1 != null)
+            TreeNode databaseNode = treeView_findDatabaseNode(treeNode == null ? this.SelectedNode : treeNode);
+            if (databaseNode != null)
             {
-                foreach (TreeNode n in treeNode1.Nodes)
+                foreach (TreeNode n in databaseNode.Nodes)
                 {
                     // Every child of the database node is assumed to be a LayoutTreeNode; any
                     // other node type throws here.

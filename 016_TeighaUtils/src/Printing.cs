@@ -168,9 +168,9 @@ namespace TeighaUtils
 
                     bool bPerspective = pPE.isPerspective(pGsView);
                     // Acquire direction
-                    OdGeVector3d vPerspective = pPE.direction(pGsView);
+                    OdGeVector3d vDirection = pPE.direction(pGsView);
                     // Acquire up vector
-                    OdGeVector3d vDirection = pPE.upVector(pGsView);
+                    OdGeVector3d vUpVector = pPE.upVector(pGsView);
 
                     pPE.eyeToWorld(pGsView);
                     pPE.worldToEye(pGsView);
@@ -184,7 +184,7 @@ namespace TeighaUtils
                     double dBBoxW = (pArea.boundUpperX - pArea.boundLowerX) + 1;
                     OdGePoint3d ptCen = new OdGePoint3d((pArea.boundLowerX + pArea.boundUpperX) / 2.0,
                         (pArea.boundLowerY + pArea.boundUpperY) / 2.0, 0);
-                    bool isReinit = vPerspective.normal().Equals(OdGeVector3d.kZAxis);
+                    bool isReinit = vDirection.normal().Equals(OdGeVector3d.kZAxis);
                     {
                         OdGePoint3d ptTarg = ptCen;
                         double dViewWRatio = dBBoxW;
@@ -192,8 +192,8 @@ namespace TeighaUtils
                         // The centre is projected onto the plane through the target that is normal
                         // to the view direction, and the eye is placed one unit back along that
                         // direction.
-                        ptCen = ptCen.orthoProject(new OdGePlane(ptTarg, vPerspective));
-                        pGsView.setView(ptCen + vPerspective, ptCen, vDirection,
+                        ptCen = ptCen.orthoProject(new OdGePlane(ptTarg, vDirection));
+                        pGsView.setView(ptCen + vDirection, ptCen, vUpVector,
                             dViewWRatio, dViewHRatio,
                             bPerspective ? OdGsView.Projection.kPerspective : OdGsView.Projection.kParallel);
                     }
