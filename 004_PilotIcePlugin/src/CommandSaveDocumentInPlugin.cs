@@ -210,7 +210,7 @@ namespace PilotIcePlugin
                 else
                 {   //если такого аттрибута нет
                     // Page -1 means "no sheet number", matching an object without that attribute.
-                    page = (_pluginDocument.Page == -1);
+                    page = (_pluginDocument.Page == PluginDocument.Attributes.NO_PAGE);
                 }
             }
             catch (System.Exception)

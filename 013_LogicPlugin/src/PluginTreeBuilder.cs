@@ -60,7 +60,7 @@ namespace LogicPlugin
                 }
                 else
                 {
-                    _doc.Page = -1;
+                    _doc.Page = PluginDocument.Attributes.NO_PAGE;
                 }
             
             }
@@ -130,7 +130,7 @@ namespace LogicPlugin
                     }
                     sr.Close();
                     // Zero and negative page numbers are all stored as -1.
-                    if (pDoc.Page <= 0) pDoc.Page = -1;
+                    if (pDoc.Page <= 0) pDoc.Page = PluginDocument.Attributes.NO_PAGE;
                     // If no section node is returned, the document node is built but attached
                     // nowhere and not returned.
                     TreeNode node = _plugin.getSectionTreeBottom(_pluginFileTreeNode, pDoc);
@@ -193,7 +193,7 @@ namespace LogicPlugin
                     }
                     else
                     {
-                        doc.Page = -1;
+                        doc.Page = PluginDocument.Attributes.NO_PAGE;
                     }
 
                     stampFieldParam = null;
