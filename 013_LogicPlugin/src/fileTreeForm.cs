@@ -1538,7 +1538,7 @@ namespace LogicPlugin
                                         SetStatusText(String.Format("Экспортируется документ {0}", dstFileName));
                                     
                                         {
-                                            #region Stop Ship 01
+                                            #region PDF export
 
                                             // A true result from ExportCustomSizePDF.Export is
                                             // counted as an error here and in CommonAloneExport. A
@@ -1580,7 +1580,7 @@ namespace LogicPlugin
                                             dstFileName = DialogFF.FindNoExistsFile(folder, DialogFF.CreateDocumentName(DialogFF.GetFileNameWithoutExt(fileName), Path.GetExtension(fileName)));
                                             SetStatusText(String.Format("Экспортируется файл {0}", Path.GetFileName(fileName)));
 
-                                            #region Stop Ship 02
+                                            #region File export
 
                                             ExportFile(fileName, Path.Combine(folder, dstFileName), report);
 
@@ -1598,7 +1598,7 @@ namespace LogicPlugin
                                         dstFileName = DialogFF.FindNoExistsFile(folder, DialogFF.GetFileNameWithoutExt(fileName) + "_" + DialogFF.CreateDocumentName(plug.Text, ".dwg"));
                                         SetStatusText(String.Format("Экспортируется документ {0}", dstFileName));
 
-                                        #region Stop Ship 03
+                                        #region Document export
 
                                         ExportDocument(plug, fileName, Path.Combine(folder, dstFileName), report);
 
@@ -1667,7 +1667,7 @@ namespace LogicPlugin
                         filePath = DialogFF.SaveFile(Path.GetDirectoryName(fileName), "pdf", DialogFF.GetFileNameWithoutExt(fileName) + "_" + DialogFF.CreateDocumentName(plugin2DocumentTreeNode.Text, ".pdf"));
                         if (!String.IsNullOrWhiteSpace(filePath))
                         {
-                            #region Stop Ship 04
+                            #region PDF export
 
                             // The same return convention applies as in CommonAllExport: false is
                             // reported as success. Here StampScale is passed unchanged, even when
@@ -1704,7 +1704,7 @@ namespace LogicPlugin
                         filePath = DialogFF.SaveFile(Path.GetDirectoryName(fileName), Path.GetExtension(fileName).Substring(1), fileName);
                         if (!String.IsNullOrWhiteSpace(filePath))
                         {
-                            #region Stop Ship 05
+                            #region File export
 
                             ExportFile(fileName, filePath);
 
@@ -1716,7 +1716,7 @@ namespace LogicPlugin
                         filePath = DialogFF.SaveFile(Path.GetDirectoryName(fileName), "dwg", DialogFF.GetFileNameWithoutExt(fileName) + "_" + DialogFF.CreateDocumentName(plugin2DocumentTreeNode.Text, ".dwg"));
                         if (!String.IsNullOrWhiteSpace(filePath))
                         {
-                            #region Stop Ship 06
+                            #region Document export
 
                             ExportDocument(plugin2DocumentTreeNode, fileName, filePath);
                             #endregion
@@ -1735,7 +1735,7 @@ namespace LogicPlugin
             string str;
             try
             {
-                #region Stop Ship 07
+                #region Document export
                 DWGExporter.ExportDocument(_srcFileName, _dstFileName, _documentNode.LayoutId, _documentNode.Area);
                 #endregion
                 str = String.Format("Экспорт документа {0} успешно завершён.", _dstFileName);
