@@ -92,7 +92,7 @@ namespace Teigha.Customization
 
         public override int IndexOf(string macroID)
         {
-            return List.IndexOf(macroID);
+            return base.IndexOf(macroID);
         }
 
         public int IndexOf(MenuMacro item)
@@ -113,10 +113,6 @@ namespace Teigha.Customization
             if (array != null && index >= 0 && index < List.Count)
             {
                 List.CopyTo(array, index);
-                for (int i = 0; i < array.Length; i++)
-                {
-                    Insert(i + index, (MenuMacro)array.GetValue(i));
-                }
             }
         }
 

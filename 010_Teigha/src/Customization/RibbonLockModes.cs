@@ -12,7 +12,7 @@ namespace Teigha.Customization
         None = 0x0,
         LockDockedPanels = 0x1,
         LockFloatingPanels = 0x2,
-        LockTabs = 0x3,
-        LockAll = 0x4
+        LockTabs = 0x4,
+        LockAll = 0x7
     }
 }

@@ -260,25 +260,17 @@ namespace Teigha.Customization
         }
 
         /// <summary>
-        /// Copy the collection to the array, then insert the array's items
-        /// into this collection starting at the given index
+        /// Copy the collection to the array starting at the given index
         /// </summary>
         /// <param name="array">The destination array</param>
         /// <param name="index">The index at which copying begins</param>
         public override void CopyTo(RibbonTabSource[] array, int index)
         {
-            // Copies the list into the array, then inserts each array element back into this list
-            // starting at index. With 2 tabs, index 0 and a 2-slot array, the list grows to 4.
+            // Copies the list into the array starting at index; the list itself is left as it is.
             // Note that index must be below Count.
             if (array != null && index >=0 && index < List.Count)
             {
                 List.CopyTo(array, index);
-                for (int i=0; i <array.Length; i++)
-                {
-                    // Each insert moves the bound: the insert at i+index succeeds only while
-                    // i+index is less than the count that is growing.
-                    this.Insert(i+index, (RibbonTabSource) (array.GetValue(i)));
-                }
             }
         }
 

@@ -199,11 +199,11 @@ namespace Teigha.EditorInput
         }
 
         /// <summary>
-        /// The text comes from DefaultValueWorker, not from m_defaultValue.
+        /// The text comes from m_defaultValue, which DefaultValue sets.
         /// </summary>
         protected internal sealed override string GetDefaultValueString()
         {
-            return DefaultValueWorker.ToString();
+            return m_defaultValue.ToString();
         }
     }
 
@@ -251,7 +251,7 @@ namespace Teigha.EditorInput
 
         protected internal sealed override string GetDefaultValueString()
         {
-            return DefaultValueWorker.ToString();
+            return m_defaultValue.ToString();
         }
     }
 
