@@ -3,6 +3,7 @@ using System.Linq;
 using devDept.Geometry;
 using Insight.Common;
 using Insight.Maths;
+using Insight.Octrees;
 using Insight.Rays;
 using Sutherland;
 using Xunit;
@@ -49,6 +50,19 @@ namespace Insight.Tests
             // Parallel to a face outside the box, and a box wholly behind the ray.
             Assert.False(Utilities.RayBoxIntersection(min, max, -1, 3, 1, 1, 0, 0, out _, out _));
             Assert.False(Utilities.RayBoxIntersection(min, max, 5, 1, 1, 1, 0, 0, out _, out _));
+        }
+
+        [Fact]
+        public void FaceSimplify_AfterItsChildrenWentToASibling_KeepsItChildless()
+        {
+            var face = new CFDFace();
+            face.AddChild(new CFDFace());
+            face.CreateSibling();
+
+            face.SimplifyChildren();
+
+            Assert.Null(face.Children);
+            Assert.Single(face.Sibling.Children);
         }
 
         [Fact]

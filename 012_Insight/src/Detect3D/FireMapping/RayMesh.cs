@@ -156,7 +156,7 @@ namespace Detect3D.FireMapping
 			DeltaEl = new double[naz];
 			FOVType type = Model.FOVType;
 			double t = type == FOVType.Rotated ? 0 : -Model.HorizAngle;
-			// Type Port covers 0 to 2π. Other types cover -HorizAngle to +HorizAngle. Example:
+			// Type Rotated covers 0 to 2π. Other types cover -HorizAngle to +HorizAngle. Example:
 			// HorizAngle = π/4 spans π/2, and with naz = 100, DeltaAz = (π/2)/99.
 			double HorzFOV = (type == FOVType.Rotated ? 2 * Math.PI : Model.HorizAngle) - t;
 			// Azimuthal angular interval needs nothing special
@@ -275,7 +275,7 @@ namespace Detect3D.FireMapping
 			// of the mesh for special handling at triangulation.
 			if (Model.FOVType == FOVType.Rotated)
 			{
-				// The flags are set only for type Port here.
+				// The flags are set only for type Rotated here, as in the seed quads.
 				Quads[Quads.Count - 1].ContainedQuads[0].IsSeam = (i == ni - 1);
 				Quads[Quads.Count - 1].ContainedQuads[0].IsCenter = (j == 0);
 			}

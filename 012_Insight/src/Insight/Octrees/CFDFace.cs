@@ -119,7 +119,7 @@ namespace Insight.Octrees
 
         internal void SimplifyChildren()
         {
-            Children = Children.Distinct().ToList();
+            Children = Children?.Distinct().ToList();
             if (Children != null)
             {
                 foreach (var child in Children)

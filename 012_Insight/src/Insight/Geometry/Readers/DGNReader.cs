@@ -78,6 +78,7 @@ namespace Insight.Geometry.Readers
             catch (Exception)
             {
                 database?.Dispose();
+                throw;
             }
 
             if (badBSplineSurfaces > 0)
