@@ -317,6 +317,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
             else
             {
                 // Only entry 0 of the mono palette is set, in the constructor, to white.
+                _currentPalette = _monoPalette;
                 _gsDevice.setBackgroundColor(_monoPalette[0]);
                 _gsDevice.setLogicalPalette(_monoPalette, 256);
             }
@@ -342,7 +343,7 @@ namespace TALLENEX.Applications.DrawingViewer.Controls
                     OdGsView pView = pDevice.viewAt(i);
                     pView.setViewportBorderVisibility(true);
 
-                    // White colors from palette
+                    // Foreground colour (entry 7) of the palette in use
                     pView.setViewportBorderProperties(_currentPalette[7], 1);
                 }
             }

@@ -210,6 +210,22 @@ namespace TALLENEX.Applications.DrawingViewer.Controls.Tests
         }
 
         [Fact]
+        public void Colours_OffGiveViewportBordersTheForegroundOfTheMonoPalette()
+        {
+            _control.BackgroundColor = Color.Black;
+            _control.ShowColors = false;
+            _control.LoadDrawing(Drawing("plan.dgn", "DGN"));
+            OdGsView second = new OdGsView();
+            second.setViewportBorderProperties(Device().getBackgroundColor(), 1);
+            ((System.Collections.Generic.List<OdGsView>)typeof(OdGsDevice).GetField("views", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Device())).Add(second);
+
+            View().SetViewportBorderProperties(Device(), false);
+
+            uint[] palette = (uint[])typeof(OdGsDevice).GetField("palette", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Device());
+            Assert.Equal(palette[7], typeof(OdGsView).GetField("borderColor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(second));
+        }
+
+        [Fact]
         public void LoadDrawing_HandsTheChoicesMadeBeforeToTheNewView()
         {
             _control.BackgroundColor = Color.Red;
