@@ -43,9 +43,9 @@ namespace Insight.CFD
                 for (int i = partRange.Item1; i < partRange.Item2; i++)
                 {
                     var n = Simulation.Octree.SolverNodes[i];
-                    // Diffusivity is 1/(3Ka). For example, Ka=0.5 gives about 0.667, and Ka=0
-                    // gives float infinity.
-                    n.Gamma.Value = 1 / (3 * n.Ka); 
+                    // Diffusivity is 1/(3Ka). For example, Ka=0.5 gives about 0.667. A transparent
+                    // cell (Ka=0) takes the spectral model's atmospheric floor, about 333.
+                    n.Gamma.Value = 1 / (3 * Utilities.Limit(n.Ka, SpectralModel.AtmosphericAbsoprtionCoefficient, float.MaxValue)); 
                 }
             });
             // Boundary Gamma values are set only after all interior values are in place.

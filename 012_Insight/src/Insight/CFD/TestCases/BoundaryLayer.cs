@@ -47,9 +47,9 @@ namespace Insight.CFD.TestCases
         internal BoundaryLayer(float uref = 1f, float gridYPlus = 100f, float z0 = 0f)
         {
             float Yplus = 1000f;
-            // Friction velocity found from uref at y+ = 1000. For uref = 1, ln(1000) + 5.2 =
-            // 12.108, so utau = 0.41 / 12.108 ≈ 0.0339.
-            utau = (float)(kappa * uref / (Math.Log(Yplus) + B));
+            // Friction velocity found from uref at y+ = 1000. For uref = 1, ln(1000) + 0.41 * 5.2 =
+            // 9.040, so utau = 0.41 / 9.040 ≈ 0.0454.
+            utau = (float)(kappa * uref / (Math.Log(Yplus) + kappa * B));
             Air = FluidDatabase.StandardFluids.Fluids.First(f => f.Name == "AIR");
             mu = Air.MolecularViscosity;
             rho = Air.CalcDensity(Fluid.NormalPressure, (float)Temperature.NTP.Value);
@@ -141,7 +141,7 @@ namespace Insight.CFD.TestCases
                     0);
                 simulation.InitialConditions[Scalar.vw] = new InitialCondition(simulation, InitialConditionType.ConstantValue,
                     0);
-                // Uniform -tauw/rho = -utau², about -0.00115 for utau ≈ 0.0339. kzd returns the
+                // Uniform -tauw/rho = -utau², about -0.00206 for utau ≈ 0.0454. kzd returns the
                 // same value.
                 simulation.InitialConditions[Scalar.wu] = new InitialCondition(simulation, InitialConditionType.ConstantValue,
                     -tauw/rho);
