@@ -24,6 +24,28 @@ namespace Insight.Tests
         }
 
         [Fact]
+        public void UnitSwitched_OnAStoredQuantity_KeepsItsValue()
+        {
+            var pressure = new Pressure(101325, PressureUnit.pascal);
+            var temperature = new Temperature(293.15, TemperatureUnit.centigrade);
+            var speed = new Speed(1.234, VelocityUnit.metersPerSecond);
+            var time = new Time(90, TimeUnit.seconds);
+            var point = new Insight.Maths.LengthPoint3D(1.234, 0, 0, LengthUnit.meters);
+
+            pressure.Unit = PressureUnit.kiloPascal;
+            temperature.Unit = TemperatureUnit.kelvin;
+            speed.Unit = VelocityUnit.milesPerHour;
+            time.Unit = TimeUnit.minutes;
+            point.Unit = LengthUnit.mm;
+
+            Assert.Equal(101325, pressure.Value, 9);
+            Assert.Equal(293.15, temperature.Value, 9);
+            Assert.Equal(1.234, speed.Value, 9);
+            Assert.Equal(90, time.Value, 9);
+            Assert.Equal(1.234, point.X, 9);
+        }
+
+        [Fact]
         public void DisplayValueSetToZero_OnANewQuantity_ClearsItsValue()
         {
             var fraction = new VolumeFraction(0.5f);

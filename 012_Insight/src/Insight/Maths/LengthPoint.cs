@@ -67,11 +67,10 @@ namespace Insight.Maths
                     return;
                 }
 
-                // DisplayValue is read before unit changes, so the number currently shown is kept
-                // and reinterpreted in the new unit, and Value changes.
-                Value = Units.ConvertToStandard(DisplayValue, value);
+                // Value stays; only the shown number follows the new unit.
                 unit = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Unit");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "DisplayValue");
             }
         }
 

@@ -29,12 +29,7 @@ namespace Insight.Maths
             get { return unit; }
             set
             {
-                // DisplayX/Y/Z are read before unit changes, so the rounded numbers shown in the
-                // old unit are kept and reinterpreted in the new one; e.g. 1.234 m at accuracy 2
-                // becomes 1.23 mm.
-                X = Units.ConvertToStandard(DisplayX, value);
-                Y = Units.ConvertToStandard(DisplayY, value);
-                Z = Units.ConvertToStandard(DisplayZ, value);
+                // X, Y and Z stay; only the shown numbers follow the new unit.
                 unit = value;
             }
         }

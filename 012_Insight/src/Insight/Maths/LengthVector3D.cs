@@ -28,11 +28,7 @@ namespace Insight.Maths
             get { return unit; }
             set
             {
-                // Reads the rounded display components before unit changes, so the shown numbers
-                // are kept and reinterpreted in the new unit.
-                X = Units.ConvertToStandard(DisplayX, value);
-                Y = Units.ConvertToStandard(DisplayY, value);
-                Z = Units.ConvertToStandard(DisplayZ, value);
+                // X, Y and Z stay; only the shown numbers follow the new unit.
                 unit = value;
             }
         }

@@ -36,11 +36,10 @@ namespace Insight.Common.Units
             get { return unit; }
             set
             {
-                // There is no equality guard, so assigning the current unit still re-rounds Value
-                // and raises Unit. The rounded number is reinterpreted in the new unit.
-                this.Value = Units.ConvertToStandard(this.DisplayValue, value);
+                // Value stays; only the shown number follows the new unit.
                 this.unit = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Unit");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "DisplayValue");
             }
         }
 

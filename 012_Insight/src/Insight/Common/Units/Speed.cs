@@ -37,11 +37,10 @@ namespace Insight.Common.Units
             get { return unit; }
             set
             {
-                // Reads the rounded display value in the old unit before switching. The shown
-                // number carries over, so Value changes and loses digits past DisplayAccuracy.
-                this.Value = Units.ConvertToStandard(this.DisplayValue, value);
+                // Value stays; only the shown number follows the new unit.
                 this.unit = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Unit");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "DisplayValue");
             }
         }
 

@@ -39,11 +39,10 @@ namespace Insight.Common.Units
             get { return unit; }
             set
             {
-                // The rounded display value in the old unit is reinterpreted in the new unit. The
-                // shown number stays, and Value changes.
-                this.Value = Units.ConvertToStandard(this.DisplayValue, value);
+                // Value stays; only the shown number follows the new unit.
                 this.unit = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Unit");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "DisplayValue");
             }
         }
 

@@ -25,9 +25,10 @@ namespace Insight.Common.Units
             get { return unit; }
             set
             {
-                this.Value = ToStandard(this.DisplayValue, value);
+                // Value stays; only the shown number follows the new unit.
                 this.unit = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Unit");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "DisplayValue");
             }
         }
 

@@ -73,11 +73,10 @@ namespace Insight.Common.Units
             {
                 if (unit == value)
                     return;
-                // DisplayValue is read before unit is replaced, so it is still in the old unit.
-                // The shown number is kept and reinterpreted in the new unit, which changes Value.
-                this.Value = Units.ConvertToStandard(this.DisplayValue, value);
+                // Value stays; only the shown number follows the new unit.
                 unit = value;
                 NotifyPropertyChanged.Raise(PropertyChanged, this, "Unit");
+                NotifyPropertyChanged.Raise(PropertyChanged, this, "DisplayValue");
             }
         }
 
