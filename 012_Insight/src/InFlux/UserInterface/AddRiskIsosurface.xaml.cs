@@ -112,7 +112,8 @@ namespace InFlux.UserInterface
             if (linkToPrevious && lastIsosurface != null)
             {
                 // The clone has its events hooked explicitly. Analysis is reassigned so it refers
-                // to the same analysis instance as the previous isosurface.
+                // to the same analysis instance as the previous isosurface, or to the first
+                // analysis when that had none.
                 RiskIsosurface = lastIsosurface.DeepClone();
                 RiskIsosurface.HookUpEvents();
                 RiskIsosurface.Analysis = lastIsosurface.Analysis ?? (Project.Current.RiskAnalyses.Count > 0 ? Project.Current.RiskAnalyses[0] : null);

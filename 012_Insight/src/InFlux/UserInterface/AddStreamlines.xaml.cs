@@ -179,11 +179,11 @@ namespace InFlux.UserInterface
         {
             if ((sender as ComboBox).SelectedIndex == 1)
             {
-                // Keeps the chosen boundary if it still belongs to the simulation. Otherwise this
-                // requires a selected simulation with at least one Inlet, because First throws
-                // without one.
-                if (BoundaryStreamlines.AssociatedBoundary == null || !SelectedSimulation.Simulation.BoundaryConditions.Contains(BoundaryStreamlines.AssociatedBoundary))
-                    BoundaryStreamlines.AssociatedBoundary = selectedSimulation.Simulation.BoundaryConditions.First(bc => bc is Inlet);
+                // Keeps the chosen boundary if it still belongs to the simulation. Otherwise it
+                // takes the first Inlet, or null when the simulation has none. Without a selected
+                // simulation the boundary is left as it is.
+                if (SelectedSimulation?.Simulation != null && (BoundaryStreamlines.AssociatedBoundary == null || !SelectedSimulation.Simulation.BoundaryConditions.Contains(BoundaryStreamlines.AssociatedBoundary)))
+                    BoundaryStreamlines.AssociatedBoundary = selectedSimulation.Simulation.BoundaryConditions.FirstOrDefault(bc => bc is Inlet);
             }
         }
     }

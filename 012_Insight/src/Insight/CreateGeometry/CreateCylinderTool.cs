@@ -138,7 +138,8 @@ namespace Insight.CreateGeometry
                 if (SnapToGrid)
                     canvasPoint = SnapPointToGrid(canvasPoint);
 
-                // A pick on the base point leaves the previous radius and upPlane unchanged.
+                // A pick on the base point leaves the previous radius and upPlane unchanged, and
+                // is not confirmed, so a click there does not advance to the end point.
                 if (Point3D.Distance(canvasPoint, BasePoint) > 0)
                 {
                     Radius = Point3D.Distance(canvasPoint, BasePoint);
@@ -147,6 +148,8 @@ namespace Insight.CreateGeometry
                     // plane.
                     upPlane = new Plane(BasePoint, canvasPoint, BasePoint + activeCanvas.Plane.AxisZ);
                 }
+                else
+                    radiusConfirmed = false;
             }
             else if (Mode == CreateCylinderMode.EndPoint)
             {
