@@ -1642,7 +1642,9 @@ namespace TALLENEX.DstvReader
                 // ignore double points in the contour, profiles are closed automatically
                 if (sqDist >= 0.01 || i == 0)
                 {
-                    if (Math.Abs(currentPoint.Radius) > 1e-08)
+                    // The last point repeats the first, whose arc is drawn at index 0, so it only
+                    // closes the profile.
+                    if (Math.Abs(currentPoint.Radius) > 1e-08 && i < currentContour.ContourPoints.Count - 1)
                     {
                         bool radialProfile = false;
                         DstvContourPoint arcStart = null;
@@ -1664,8 +1666,8 @@ namespace TALLENEX.DstvReader
 
                         DstvContourPoint arcStartPoint = currentPoint; // set line arc start point
                         int arcEndIndex;
-                        // An arc on the last point wraps to index 1, not index 0, because a closed
-                        // contour repeats its first point at the end.
+                        // The last point starts no arc (see above), so this wrap to index 1 is
+                        // not reached; the notch cases below wrap the same way.
                         if (i == currentContour.ContourPoints.Count - 1)
                         {
                             arcEndIndex = 1; // last point is always same as first
@@ -1838,7 +1840,8 @@ namespace TALLENEX.DstvReader
                         }
 
                         // The arc end point itself is not emitted here. It is added by the next
-                        // pass, because i jumps to arcEndIndex - 1 and the loop then increments.
+                        // pass, because i jumps to arcEndIndex - 1 and the loop then increments;
+                        // an end wrapped to index 1 was already added at the start.
                         for (int x = firstIndex; x < segs; x++)
                         {
                             // add the new points to the local profile
@@ -1873,8 +1876,8 @@ namespace TALLENEX.DstvReader
                         prevPoint = arcEndPoint;
 
                         // Because the loop increments i, the next point processed is arcEndIndex.
-                        // When arcEndIndex wrapped to 1, iteration resumes at index 1.
-                        i = arcEndIndex - 1;
+                        // When arcEndIndex wrapped to 1, the contour has come round and the loop ends.
+                        i = arcEndIndex > i ? arcEndIndex - 1 : currentContour.ContourPoints.Count;
                     }
                     else
                     {

@@ -87,6 +87,30 @@ public class ReaderTests
     }
 
     [Fact]
+    public async Task Process_ContourClosingOnItsArcStartEndsWithTheArcOnce()
+    {
+        var reader = Read(Dstv("B", "100.00", "10.00",
+            "AK\n v 280.00o 100.00 20.00\n v 300.00o 80.00 0.00\n v 300.00o 0.00 0.00\n v 0.00o 0.00 0.00\n v 0.00o 100.00 0.00\n v 280.00o 100.00 20.00\nEN\n"));
+
+        Task<Piece> run = Task.Run(() => reader.Process());
+
+        Assert.Same(run, await Task.WhenAny(run, Task.Delay(10000)));
+        Profile outline = (await run).Profiles.Single();
+        Assert.Equal(outline.ProfilePoints.Count, outline.ProfilePoints.Select(p => p.X + "," + p.Y).Distinct().Count());
+    }
+
+    [Fact]
+    public async Task Process_ArcPastANotchOnTheClosingPointEnds()
+    {
+        var reader = Read(Dstv("B", "100.00", "10.00",
+            "AK\n v 0.00o 0.00t 0.00\n v 300.00o 0.00 0.00\n v 300.00o 100.00 0.00\n v 20.00o 100.00 20.00\n v 0.00o 0.00t 0.00\nEN\n"));
+
+        Task<Piece> run = Task.Run(() => reader.Process());
+
+        Assert.Same(run, await Task.WhenAny(run, Task.Delay(10000)));
+    }
+
+    [Fact]
     public void Process_TeeFacesTurnAndBottomHolesMirrorAboutDepth()
     {
         string path = Dstv("T", "150.00", "120.00", "BO\n v  100.00o  40.00  18.00\n u  200.00o  30.00  18.00\nEN\n");
