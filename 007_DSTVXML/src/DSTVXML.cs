@@ -935,17 +935,17 @@ namespace DSTVXML
                         AddElementToParent(originalFileNode, child);
                     }
                 }
-                //Blank out control characters other than backspace, line feed and carriage return.
+                //Blank out control characters other than tab, line feed and carriage return.
                 b = ascii.GetBytes(line);
                 for (int j = 0; j < b.Length; j++)
                 {
-                    if (b[j] < 32 && b[j] != 8 && b[j] != 10 && b[j] != 13)
+                    if (b[j] < 32 && b[j] != 9 && b[j] != 10 && b[j] != 13)
                     {
-                        b[j] = 0;
+                        b[j] = 32;
                     }
                 }
                 fileLineCount++;
-                // Nulled control bytes, and non-ASCII characters turned into '?' by ASCIIEncoding,
+                // Blanked control bytes, and non-ASCII characters turned into '?' by ASCIIEncoding,
                 // change the stored line. The XML writer escapes "&" itself. The flag keeps an
                 // empty line as an empty attribute.
                 AddAttributeToElement(dataNode, "line", ascii.GetString(b), true);

@@ -52,6 +52,14 @@ public class DstvXmlTests
     }
 
     [Fact]
+    public void LineKeepsItsTabAndBlanksOtherControlCharacters()
+    {
+        Converter c = Convert(Dstv("B", "0\n0\n0\n0\n", "** a\tb\bc\nEN\n"));
+
+        Assert.Equal("** a\tb c", One(c, "//OriginalFile/DSTV[27]").GetAttribute("line"));
+    }
+
+    [Fact]
     public void LoadedDstvXmlListsAndUpdatesItsModifiableAttributes()
     {
         string xmlPath = Path.GetTempFileName();
