@@ -1,7 +1,9 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using Insight.CFD;
@@ -42,6 +44,18 @@ namespace Insight.Tests
                 "[System.SByte[], mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089]]");
 
             Assert.Equal(typeof(Dictionary<Detect3D.CoverageReference, sbyte[]>), type);
+        }
+
+        [Fact]
+        public void ProjectFileHoldingAnotherType_IsRefused()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "foreign.d3d");
+            using (var fs = File.Create(path))
+                new BinaryFormatter().Serialize(fs, new Hashtable { { "key", 1 } });
+
+            Project.DeserializeFromFile(path, out var error, false);
+
+            Assert.IsType<SerializationException>(error);
         }
     }
 }

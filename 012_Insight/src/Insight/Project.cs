@@ -1063,7 +1063,7 @@ namespace Insight
 
         private static BinaryFormatter GetBinaryFormatter(bool forDetect3D, SerializationBinder binder = null)
         {
-            return new BinaryFormatter { Binder = new TypeNameConverter() };
+            return new BinaryFormatter { Binder = new SavedFileBinder(new TypeNameConverter()) };
         }
 
         internal virtual void DeserializeWorkCompleteActions()

@@ -287,6 +287,7 @@ namespace Insight.CFD
             SurrogateSelector ss = new SurrogateSelector();
             ss.AddSurrogate(typeof(ObservableCollection<object>), new StreamingContext(StreamingContextStates.All), new ObservableCollectionSerializationSurrogate<object>());
             binaryFormatter.SurrogateSelector = ss;
+            binaryFormatter.Binder = new SavedFileBinder();
 
             return binaryFormatter;
         }

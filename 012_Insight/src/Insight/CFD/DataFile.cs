@@ -349,7 +349,7 @@ namespace Insight.CFD
 
         internal CFDProject GetProject()
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new SavedFileBinder() };
             CFDProject proj = Utilities.GetEntry<CFDProject>(Path, string.Empty, CFDProject.MetaDataName, formatter);
             if (proj != null)
             {

@@ -267,8 +267,8 @@ namespace Insight.Common
         {
             using (var ms = new MemoryStream(bytes))
             {
-                if (!compressed) return new BinaryFormatter().Deserialize(ms);
-                using (var gz = new GZipStream(ms, CompressionMode.Decompress)) return new BinaryFormatter().Deserialize(gz);
+                if (!compressed) return new BinaryFormatter { Binder = new SavedFileBinder() }.Deserialize(ms);
+                using (var gz = new GZipStream(ms, CompressionMode.Decompress)) return new BinaryFormatter { Binder = new SavedFileBinder() }.Deserialize(gz);
             }
         }
 

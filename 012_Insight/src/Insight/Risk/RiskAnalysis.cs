@@ -1475,7 +1475,7 @@ namespace Insight.Risk
             string path = string.IsNullOrEmpty(Path) ? CFDProject.CurrentCFDProject.ProjectPath : Path;
             string folder = ID.ToString();
             var entryNames = Utilities.GetAllEntryNames(path).Where(s => s.Contains(folder)).ToList();
-            var helper = Utilities.GetEntry<RiskOctreeSerializationHelper>(path, folder, "RiskHelper", new BinaryFormatter());
+            var helper = Utilities.GetEntry<RiskOctreeSerializationHelper>(path, folder, "RiskHelper", new BinaryFormatter { Binder = new SavedFileBinder() });
             if (helper != null)
             {
                 var parts = entryNames.Where(e => e.Contains("Part")).ToList();
@@ -1485,7 +1485,7 @@ namespace Insight.Risk
                 {
                     Parallel.ForEach(chunkPartitions, (part, loopState) =>
                     {
-                        BinaryFormatter deserializer = new BinaryFormatter();
+                        BinaryFormatter deserializer = new BinaryFormatter { Binder = new SavedFileBinder() };
                         using (ZipArchive zip = ZipFile.OpenRead(path))
                         {
                             var parse = Utilities.GetEntry<object>(Utilities.GetArchiveEntry(zip, folder, GetPartString(part.Item1)), deserializer);

@@ -80,7 +80,7 @@ namespace Insight.UserInterface
                 return;
             ViewCamera camera;
             using (var stream = File.OpenRead(dialog.FileName))
-                camera = (ViewCamera)new BinaryFormatter().Deserialize(stream);
+                camera = (ViewCamera)new BinaryFormatter { Binder = new SavedFileBinder() }.Deserialize(stream);
             camera.Name = Utilities.MakeNameUnique(camera.Name, Project.Current.CameraList.Select(c => c.Name));
             camera.CanDelete = true;
             Project.Current.CameraList.Add(camera);
