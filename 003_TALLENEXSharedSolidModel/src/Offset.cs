@@ -608,9 +608,9 @@ namespace TALLENEX.Shared.SolidModel
             }
             else
             {
-                vertex.Position = intersect3.Value;
+                vertex.Position = intersect4.Value;
 
-                var normalVertex = new Vertex(intersect1.Value);
+                var normalVertex = new Vertex(intersect2.Value);
                 if (coedge4.Edge.StartVertex == vertex)
                     coedge4.Edge.StartVertex = normalVertex;
                 else if (coedge4.Edge.EndVertex == vertex)
@@ -628,7 +628,7 @@ namespace TALLENEX.Shared.SolidModel
 
                 var newEdge = new Edge(vertex, normalVertex);
                 var newCoedge = new Coedge(loopList[1], newEdge, Coedge.Direction.Forward);
-                var index = loopList[1].CoedgeList.IndexOf(coedge2);
+                var index = loopList[1].CoedgeList.IndexOf(coedge3);
                 loopList[1].CoedgeList.Insert(index, newCoedge);
 
                 var newCoedge2 = new Coedge(loopList[3], newEdge, Coedge.Direction.Reversed);

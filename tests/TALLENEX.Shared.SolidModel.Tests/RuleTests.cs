@@ -55,6 +55,25 @@ namespace TALLENEX.Shared.SolidModel.Tests
             Assert.Equal(Vector3.ZAxis, ((Plane)face.Surface).Normal);
         }
 
+        /// <summary>A pin's side face holds its seam edge twice: a copy of it still moves once.</summary>
+        [Fact]
+        public void TransformMovesASeamOnce()
+        {
+            Face face;
+            Construct.MakeCircleFace(2, out face);
+            BrepSolid pin;
+            Assert.True(Sweep.SweepFace(face, new Vector3(0, 0, 5), out pin));
+            Face side = pin.FaceList.First(f => f.Surface is Cone);
+            Face moved = side.Clone();
+            moved.TransformLocalToGlobal(new CoordinateSystem(Vector3.XAxis, Vector3.YAxis, Vector3.ZAxis, new Vector3(10, 0, 0)));
+            for (int i = 0; i < side.LoopList[0].CoedgeList.Count; i++)
+            {
+                Coedge coedge = moved.LoopList[0].CoedgeList[i];
+                Near(side.LoopList[0].CoedgeList[i].StartVertex.Position + new Vector3(10, 0, 0), coedge.StartVertex.Position);
+                Assert.Equal(0.0, Distance.PointToCurve(coedge.EndVertex.Position, coedge.Edge.Curve), 9);
+            }
+        }
+
         /// <summary>
         /// A block whose front is two coplanar faces, one of them drilled: merging them must hand
         /// the hole to the face that stays, or the SAT export cannot find the hole's face.
@@ -122,6 +141,26 @@ namespace TALLENEX.Shared.SolidModel.Tests
             Assert.True(Drill.DrillHole(box, slot, new Drill.Hole('O', Vector3.Zero, Vector3.ZAxis, 1)));
             Assert.True(Offset.Expand(box, 0.5));
             Assert.Contains(box.VertexList, v => (v.Position - new Vector3(0.5, 2, 10.5)).Length() < 1e-9);
+        }
+
+        /// <summary>
+        /// The apex of a pyramid on a rectangle has four faces whose offset planes do not meet in
+        /// one point: it is split in two, each part on the planes of its faces, with the loops closed.
+        /// </summary>
+        [Fact]
+        public void OffsetSplitsFourFaceApex()
+        {
+            var vertices = new List<Vector3> { new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(10, 20, 0), new Vector3(0, 20, 0), new Vector3(5, 10, 5) };
+            var faces = new List<List<int>> { new List<int> { 0, 3, 2, 1 }, new List<int> { 0, 1, 4 }, new List<int> { 1, 2, 4 }, new List<int> { 2, 3, 4 }, new List<int> { 3, 0, 4 } };
+            BrepSolid pyramid = new FacetedSolid(vertices, faces).ConvertToBrepSolid(FacetedSolid.StitchAction.PerformStitching);
+            Assert.True(Offset.Expand(pyramid, 1));
+            Assert.Equal(6, pyramid.VertexList.Count());
+            foreach (Face face in pyramid.FaceList)
+                foreach (Coedge coedge in face.LoopList[0].CoedgeList)
+                {
+                    Assert.Same(coedge.EndVertex, coedge.NextCoedge.StartVertex);
+                    Assert.Equal(0.0, Distance.PointToSurface(coedge.StartVertex.Position, face.Surface), 9);
+                }
         }
 
         /// <summary>An arc in a plane through a cylinder's axis, wider than the cylinder, crosses it.</summary>
