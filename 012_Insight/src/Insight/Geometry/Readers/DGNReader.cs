@@ -335,17 +335,16 @@ namespace Insight.Geometry.Readers
                     // Every face is expected to have at least three indices. Indices refer to the
                     // point list built above.
                     triangles.Add(new TriangleLite((int)facelist[0].m_pointIndex, (int)facelist[1].m_pointIndex, (int)facelist[2].m_pointIndex));
-                    // Faces with an even index count are fanned from the first index: a quad
-                    // a,b,c,d gives (a,b,c),(a,c,d).
-                    if (facelist.Count == 4 || facelist.Count % 2 == 0)
+                    // Faces of four or more indices are fanned from the first index: a quad
+                    // a,b,c,d gives (a,b,c),(a,c,d), and a,b,c,d,e adds (a,d,e).
+                    if (facelist.Count >= 4)
                     {
                         for (int i = 3; i < facelist.Count; i++)
                             triangles.Add(new TriangleLite((int)facelist[0].m_pointIndex, (int)facelist[i -1].m_pointIndex, (int)facelist[i].m_pointIndex));                        
                     }
                     else
                     {
-                        // Faces with an odd count of five or more step by two: a,b,c,d,e gives
-                        // (a,b,c),(c,d,e).
+                        // A triangle needs nothing more.
                         for (int i = 4; i < facelist.Count; i += 2)
                             triangles.Add(new TriangleLite((int)facelist[i - 2].m_pointIndex, (int)facelist[i - 1].m_pointIndex, (int)facelist[i].m_pointIndex));
                     }
