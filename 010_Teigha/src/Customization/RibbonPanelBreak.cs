@@ -4,9 +4,8 @@ namespace Teigha.Customization
     {
         public RibbonPanelBreak(RibbonPanelSource parent) : base(parent)
         {
-            // Adding a break marks the whole parent panel as broken; the flag is set at
-            // construction and nothing here clears it.
-            parent.m_bIsPanelBreak = true;
+            // The break flags itself; its parent panel is left as it is.
+            m_bIsPanelBreak = true;
         }
     }
 }

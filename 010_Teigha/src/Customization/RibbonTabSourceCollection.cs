@@ -229,9 +229,9 @@ namespace Teigha.Customization
         /// <param name="value">The ribbon tab to insert</param>
         public override void Insert(int index, RibbonTabSource value)
         {
-            // Index == Count is rejected, so Insert cannot append. For example, with 3 tabs,
-            // Insert(3, t) does nothing; use Add to append.
-            if (index >= 0 && index < List.Count)
+            // Index == Count appends, as in an empty collection. A negative index or one past
+            // Count does nothing.
+            if (index >= 0 && index <= List.Count)
             {
                 List.Insert(index, value);
                 m_root.OnRibbonTabInsert(index, value);

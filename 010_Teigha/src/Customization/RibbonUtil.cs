@@ -26,10 +26,12 @@ namespace Teigha.Customization
         }
 
         /// <summary>
-        /// The string parameters are passed by value, so nothing split here reaches the caller.
+        /// Hands the menu group name and the id part back through the out parameters.
         /// </summary>
-        public static void SplitId(string sQualifiedId, string sMenuGroupName, string sIdPart)
+        public static void SplitId(string sQualifiedId, out string sMenuGroupName, out string sIdPart)
         {
+            sMenuGroupName = ExtractMenuGroupName(sQualifiedId);
+            sIdPart = ExtractId(sQualifiedId);
         }
 
         public static string ExtractId(string sQualifiedId)

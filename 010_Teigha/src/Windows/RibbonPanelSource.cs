@@ -15,6 +15,12 @@ namespace Teigha.Windows
         /// Item list for this panel; not created here, so it stays null until assigned.
         /// </summary>
         internal RibbonItemCollection m_Items;
+        /// <summary>
+        /// Managed-only construction leaves the native pointer null.
+        /// </summary>
+        public RibbonPanelSource()
+        {
+        }
         /// The Panel Source only Wraps the CFxUIRibbonPanel.
         internal unsafe RibbonPanelSource(CFxUIRibbonPanel* pImpl)
         {
