@@ -358,8 +358,11 @@ namespace TALLENEX.Shared.SolidModel
                         // counts get a fan of triangular faces.
                         if (vertex.EdgeList.Count == 4)
                             FourFaceAtVertex(vertex);
-                        else
-                            MultiFaceAtVertex(vertex, offset);
+                        else if (!MultiFaceAtVertex(vertex, offset))
+                        {
+                            Trace.WriteLine("Offset.Expand failed with: Cannot fix a multi-face vertex whose faces do not form one ring");
+                            return false;
+                        }
                     }
                     else
                     {

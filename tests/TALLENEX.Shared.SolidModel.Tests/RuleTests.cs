@@ -163,6 +163,22 @@ namespace TALLENEX.Shared.SolidModel.Tests
                 }
         }
 
+        /// <summary>
+        /// Two pyramids, of four and three sides, touching at their apexes: the coedges around the
+        /// apex form no single ring, so the corner cannot be patched and the offset fails.
+        /// </summary>
+        [Fact]
+        public void OffsetFailsOnApexItCannotPatch()
+        {
+            var vertices = new List<Vector3> { Vector3.Zero, new Vector3(-5, -5, -5), new Vector3(5, -5, -5), new Vector3(5, 5, -5), new Vector3(-5, 5, -5),
+                new Vector3(5, 0, 5), new Vector3(-5, 5, 5), new Vector3(-5, -5, 5) };
+            var faces = new List<List<int>> { new List<int> { 4, 3, 2, 1 }, new List<int> { 1, 2, 0 }, new List<int> { 2, 3, 0 }, new List<int> { 3, 4, 0 },
+                new List<int> { 4, 1, 0 }, new List<int> { 5, 6, 7 }, new List<int> { 6, 5, 0 }, new List<int> { 7, 6, 0 }, new List<int> { 5, 7, 0 } };
+            BrepSolid solid = new FacetedSolid(vertices, faces).ConvertToBrepSolid(FacetedSolid.StitchAction.PerformStitching);
+            Assert.Equal(7, solid.VertexList.First(v => v.Position == Vector3.Zero).EdgeList.Count);
+            Assert.False(Offset.Expand(solid, 1));
+        }
+
         /// <summary>An arc in a plane through a cylinder's axis, wider than the cylinder, crosses it.</summary>
         [Fact]
         public void ArcThroughCylinderAxisCrossesIt()
