@@ -57,5 +57,13 @@ namespace Insight.Tests
             Assert.Equal(0, fraction.Value);
             Assert.Equal(0, length.Value);
         }
+
+        [Fact]
+        public void PointAndVectorMadeFromCoordinates_WithNoProjectOpen_AreInMeters()
+        {
+            Assert.Null(Project.Current);
+            Assert.Equal(LengthUnit.meters, new Insight.Maths.LengthPoint3D(1, 2, 3).Unit);
+            Assert.Equal(LengthUnit.meters, new Insight.Maths.LengthVector3D(1, 2, 3).Unit);
+        }
     }
 }

@@ -108,9 +108,9 @@ namespace Insight.Maths
         internal LengthPoint3D(Point3DLite p) : this(p.X, p.Y, p.Z) { }
 
         /// <summary>
-        /// Falls back to meters when the project has no settings.
+        /// Falls back to meters when no project is open or it has no settings.
         /// </summary>
-        internal LengthPoint3D(double x, double y, double z) : this(x, y, z, Project.Current.ProjectSettings == null ? LengthUnit.meters : Project.Current.ProjectSettings.DefaultLengthUnit) { }
+        internal LengthPoint3D(double x, double y, double z) : this(x, y, z, Project.Current?.ProjectSettings == null ? LengthUnit.meters : Project.Current.ProjectSettings.DefaultLengthUnit) { }
 
         internal LengthPoint3D(Point3D p, LengthUnit unit) : this(p.X, p.Y, p.Z, unit) { }
 

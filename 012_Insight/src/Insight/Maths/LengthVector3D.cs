@@ -89,9 +89,9 @@ namespace Insight.Maths
         internal LengthVector3D() : this(0.0, 0.0, 0.0) { }
 
         /// <summary>
-        /// Falls back to meters when the project has no settings.
+        /// Falls back to meters when no project is open or it has no settings.
         /// </summary>
-        internal LengthVector3D(double x, double y, double z) : this(x, y, z, Project.Current.ProjectSettings == null ? LengthUnit.meters : Project.Current.ProjectSettings.DefaultLengthUnit) { }
+        internal LengthVector3D(double x, double y, double z) : this(x, y, z, Project.Current?.ProjectSettings == null ? LengthUnit.meters : Project.Current.ProjectSettings.DefaultLengthUnit) { }
 
         //copy ctor
         internal LengthVector3D(LengthVector3D another) : this(another.X, another.Y, another.Z, another.Unit) { }
