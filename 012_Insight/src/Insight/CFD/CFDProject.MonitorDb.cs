@@ -405,8 +405,8 @@ namespace Insight.CFD
 
 			string monitorDbName = GetNewMonitorDbName(ProjectTitle);
 			string monitorDbPath = Path.Combine(GetLocalDbFolder(), monitorDbName);
-			// An existing file is reused, and the CREATE TABLE IF NOT EXISTS statements below
-			// tolerate that.
+			// An existing file is reused, and the IF NOT EXISTS table and index statements
+			// below tolerate that.
 			if(!File.Exists(monitorDbPath))
 			{
 				// An empty file is a valid empty SQLite db. If adding it to the project file
@@ -557,19 +557,19 @@ namespace Insight.CFD
 					Monitor.AddToDb(MonitorRegions.ToList());
 					Monitor.AddToDb(MonitorSurfaces.ToList());
 
-					command.CommandText = "CREATE UNIQUE INDEX wrapper_guid ON Simulations(guid)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS wrapper_guid ON Simulations(guid)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE UNIQUE INDEX mpoint_guid ON MonitorPoints(guid)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS mpoint_guid ON MonitorPoints(guid)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE UNIQUE INDEX mline_guid ON MonitorLines(guid)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS mline_guid ON MonitorLines(guid)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE UNIQUE INDEX mregion_guid ON MonitorRegions(guid)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS mregion_guid ON MonitorRegions(guid)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE UNIQUE INDEX msurface_guid ON MonitorSurfaces(guid)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS msurface_guid ON MonitorSurfaces(guid)";
 					command.ExecuteNonQuery();
 
 					// Existing data is converted before the unique data indexes are built. A
@@ -578,52 +578,52 @@ namespace Insight.CFD
 					ConvertMonitorLineData(conn);
 					ConvertMonitorRegionData(conn);
 
-					command.CommandText = "CREATE UNIQUE INDEX mpdata ON MonitorPointData(monitor, simulation, variable, transient, time)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS mpdata ON MonitorPointData(monitor, simulation, variable, transient, time)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE UNIQUE INDEX mldata ON MonitorLineData(monitor, simulation, variable, transient, time)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS mldata ON MonitorLineData(monitor, simulation, variable, transient, time)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE UNIQUE INDEX mrdata ON MonitorRegionData(monitor, simulation, transient, time)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS mrdata ON MonitorRegionData(monitor, simulation, transient, time)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE UNIQUE INDEX msdata ON MonitorSurfaceData(monitor, simulation, transient, time)";
+					command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS msdata ON MonitorSurfaceData(monitor, simulation, transient, time)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mpdata_monitor ON MonitorPointData(monitor)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mpdata_monitor ON MonitorPointData(monitor)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mpdata_simulation ON MonitorPointData(simulation)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mpdata_simulation ON MonitorPointData(simulation)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mpdata_time ON MonitorPointData(time)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mpdata_time ON MonitorPointData(time)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mldata_monitor ON MonitorLineData(monitor)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mldata_monitor ON MonitorLineData(monitor)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mldata_simulation ON MonitorLineData(simulation)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mldata_simulation ON MonitorLineData(simulation)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mldata_time ON MonitorLineData(time)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mldata_time ON MonitorLineData(time)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mrdata_monitor ON MonitorRegionData(monitor)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mrdata_monitor ON MonitorRegionData(monitor)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mrdata_simulation ON MonitorRegionData(simulation)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mrdata_simulation ON MonitorRegionData(simulation)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX mrdata_time ON MonitorRegionData(time)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS mrdata_time ON MonitorRegionData(time)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX msdata_monitor ON MonitorSurfaceData(monitor)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS msdata_monitor ON MonitorSurfaceData(monitor)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX msdata_simulation ON MonitorSurfaceData(simulation)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS msdata_simulation ON MonitorSurfaceData(simulation)";
 					command.ExecuteNonQuery();
 
-					command.CommandText = "CREATE INDEX msdata_time ON MonitorSurfaceData(time)";
+					command.CommandText = "CREATE INDEX IF NOT EXISTS msdata_time ON MonitorSurfaceData(time)";
 					command.ExecuteNonQuery();
 				}
 			}

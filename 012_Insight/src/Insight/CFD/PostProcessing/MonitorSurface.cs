@@ -484,9 +484,10 @@ namespace Insight.CFD.PostProcessing
                 foreach (var t in Surface.Triangles)
                 {
                     var (xBar, yBar, zBar) = ((InsightTriangle)t).GetNormalT(false);
-                    // Only triangles whose normal points upward take solar load.
+                    // Only triangles whose normal points upward take solar load. The unscaled normal
+                    // is twice the triangle's area, so half its z part is the area seen from above.
                     if (zBar > 0) // only the direct beam that is facing the sun, not the entire building to avoid r^2 errors
-                        totalSolarHeatFlow += zBar * Emissivity * 0.001 * solarIntensity; // [kW/m2] * [m2]
+                        totalSolarHeatFlow += 0.5 * zBar * Emissivity * 0.001 * solarIntensity; // [kW/m2] * [m2]
                 }
             }
 
