@@ -591,9 +591,8 @@ namespace Insight.Octrees
                 plusNode = GetPlusNode(n);
                 minusNode = GetMinusNode(n);
 
-                // Both neighbours of the axis must be non-null here, because Flag is read without
-                // a null check.
-                if (plusNode != CenterNode && plusNode.Flag && minusNode != CenterNode && minusNode.Flag)
+                // An axis with a missing neighbour is skipped, as in CanInterpolate.
+                if (plusNode != null && plusNode != CenterNode && plusNode.Flag && minusNode != null && minusNode != CenterNode && minusNode.Flag)
                 {
                     // A zero arm is given weight 1 rather than an infinite weight.
                     inverseMinusLength = MinusLength[n] == 0 ? 1 : 1 / MinusLength[n];
