@@ -725,11 +725,17 @@ namespace TeighaUtils
 
                 DWGExporter exporter = new DWGExporter();
 
+                StringBuilder errors = new StringBuilder();
+                exporter.OnError += (error) => errors.AppendFormat("{0} : {1} {2}\n", error.Error, error.FileName, error.XrefName);
+
                 //*** 2. Сохраняем внешние документы, к которым привязан файл
                 exporter.ExportXRef(_dstFile, Path.GetDirectoryName(_dstFile), fontLocations);
 
                 //*** 3. Сохраняем все шрифты для только что созданного документа
                 exporter.ExportFonts(_dstFile, Path.GetDirectoryName(_dstFile), fontLocations);
+
+                if (errors.Length > 0)
+                    throw new Exception(errors.ToString());
             }
         }
         #endregion

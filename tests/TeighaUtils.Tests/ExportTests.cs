@@ -49,6 +49,15 @@ namespace TeighaUtils.Tests
         }
 
         [Fact]
+        public void DocumentExportThatWritesNothingThrows()
+        {
+            string src = Path.Combine(dir, "plan.dgn");
+            File.WriteAllText(src, "dgn drawing");
+            string doc = Path.Combine(dir, "plan_sheet1.dwg");
+            Assert.ThrowsAny<Exception>(() => DWGExporter.ExportDocument(src, doc, 1, new AreaInfo(0, 420, 0, 297)));
+        }
+
+        [Fact]
         public void PrintSettingsRoundTripThroughXml()
         {
             string file = Path.Combine(dir, "settings", "print.xml");
