@@ -203,7 +203,12 @@ namespace Teigha.TD
     public class OdDb2dVertex : OdDbEntity
     {
         OdGePoint3d pos = new OdGePoint3d();
+        double bulgeValue;
+        public static OdDb2dVertex createObject() => new OdDb2dVertex();
         public OdGePoint3d position() => new OdGePoint3d(pos.x, pos.y, pos.z);
+        public void setPosition(OdGePoint3d point) { pos = new OdGePoint3d(point.x, point.y, point.z); }
+        public double bulge() => bulgeValue;
+        public void setBulge(double newVal) { bulgeValue = newVal; }
     }
 
     public class OdDb3dPolylineVertex : OdDbEntity
@@ -216,6 +221,8 @@ namespace Teigha.TD
     {
         readonly List<OdDb2dVertex> vertices = new List<OdDb2dVertex>();
         bool closed;
+        public static OdDb2dPolyline createObject() => new OdDb2dPolyline();
+        public OdDbObjectId appendVertex(OdDb2dVertex vertex) { vertices.Add(vertex); return vertex.objectId(); }
         public OdDbObjectIterator vertexIterator() => new OdDbObjectIterator(vertices);
         public bool isClosed() => closed;
     }

@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Insight.Geometry;
 using Insight.Geometry.Readers;
 using Teigha.Core;
+using Teigha.TD;
 using Xunit;
 
 namespace Insight.Tests
@@ -43,6 +48,24 @@ namespace Insight.Tests
             var corner = new Point3D(1, 2, 3);
             corner.TransformBy(xform);
             Assert.Equal(new[] { 11.0, 22.0, 33.0 }, new[] { corner.X, corner.Y, corner.Z });
+        }
+
+        [Fact]
+        public void OldStylePolylineVertexWithBulge_IsReadAsAnArc()
+        {
+            // From (0, 0) to (2, 0) with bulge 1: a half circle of radius 1 through (1, -1).
+            var poly = OdDb2dPolyline.createObject();
+            var start = OdDb2dVertex.createObject();
+            start.setBulge(1);
+            poly.appendVertex(start);
+            var end = OdDb2dVertex.createObject();
+            end.setPosition(new OdGePoint3d(2, 0, 0));
+            poly.appendVertex(end);
+            var reader = new AutoCADReader2D("plan.dwg") { Layers = new List<Layer>() };
+
+            var curve = (Entity)typeof(AutoCADReader2D).GetMethod("Convert2DPolyline", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reader, new object[] { poly });
+
+            Assert.Equal(-1.0, curve.Vertices.Min(p => p.Y), 6);
         }
     }
 }

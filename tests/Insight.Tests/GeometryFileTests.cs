@@ -72,6 +72,20 @@ namespace Insight.Tests
         }
 
         [Fact]
+        public void KFXSurface_IsReadInMillimetres_LikeABox()
+        {
+            var reader = new KFXReader("plant.kfx");
+            typeof(KFXReader).GetField("currentPartEntities", Private).SetValue(reader, new List<LiteEntity>());
+            // A 2 × 2 grid: one cell 1000 mm square.
+            typeof(KFXReader).GetField("surfaceData", Private).SetValue(reader, new List<string> { "PARA 2 2", "0 0 0", "1000 0 0", "0 1000 0", "1000 1000 0" });
+
+            typeof(KFXReader).GetMethod("ProcessSurfaceChunk", Private).Invoke(reader, null);
+
+            var surface = Assert.Single((List<LiteEntity>)typeof(KFXReader).GetField("currentPartEntities", Private).GetValue(reader));
+            Assert.Equal(1.0, surface.Vertices.Max(p => p.X), 9);
+        }
+
+        [Fact]
         public void MCREditMaterial_NamingNoListedMaterial_KeepsTheLayerColour()
         {
             var reader = new MCRReader("plant.mcr");

@@ -1999,6 +1999,9 @@ namespace Detect3D
         /// <param name="multiplier">The unit multiplier.</param>
         internal static void ExportToDGN(string path, List<Detector> detectors, bool includeLabels = true, bool includeFOV = false, bool includeArrow = true, bool includeBeam = true, double multiplier = 1)
         {
+            // As in the DWG export, a zero or negative multiplier falls back to 1.
+            if (multiplier <= 0)
+                multiplier = 1;
             // Same split as the DWG export: enabled detectors only, grouped by concrete type.
             var flameDetectors = detectors.Where(d => d.Enabled && d is FlameDetector).Select(d => d as FlameDetector).ToList();
             var pointGasDetectors = detectors.Where(d => d.Enabled && d is PointGasDetector).Select(d => d as PointGasDetector).ToList();
@@ -2085,8 +2088,8 @@ namespace Detect3D
                                     // the tip colour is the palette entry nearest black.
                                     Point3D p1 = p0 - dir * flameDetectorModelLength;
 
-                                    SetCone(meshConeBase, p1, p0 - 0.1 * dir * flameDetectorModelLength, flameDetectorModelRadius, red);
-                                    SetCone(meshConeTip, p0 - 0.2 * dir * flameDetectorModelLength, p0, 1.1 * flameDetectorModelRadius, black);
+                                    SetCone(meshConeBase, p1, p0 - 0.1 * dir * flameDetectorModelLength, flameDetectorModelRadius, red, multiplier);
+                                    SetCone(meshConeTip, p0 - 0.2 * dir * flameDetectorModelLength, p0, 1.1 * flameDetectorModelRadius, black, multiplier);
 
                                     meshConeBase.setLevelId(level.elementId());
                                     meshConeTip.setLevelId(level.elementId());
@@ -2099,7 +2102,7 @@ namespace Detect3D
                                 {
                                     using (OdDgMeshFaceLoops meshArrow = OdDgMeshFaceLoops.createObject())
                                     {
-                                        MeshToDGNMesh(devDept.Eyeshot.Entities.Mesh.CreateArrow(p0, dir, ArrowRadius, ArrowLength, 3 * ArrowRadius, 0.5 * ArrowLength), meshArrow, yellow);
+                                        MeshToDGNMesh(devDept.Eyeshot.Entities.Mesh.CreateArrow(p0, dir, ArrowRadius, ArrowLength, 3 * ArrowRadius, 0.5 * ArrowLength), meshArrow, yellow, multiplier);
 
                                         meshArrow.setLevelId(level.elementId());
                                         model.addElement(meshArrow);
@@ -2138,8 +2141,8 @@ namespace Detect3D
                                 using (var meshCylinder = OdDgMeshFaceLoops.createObject())
                                 using (var meshConeTip = OdDgMeshFaceLoops.createObject())
                                 {
-                                    SetCone(meshCylinder, p0 - dir, p0 + dir, gasDetectorRadius, 3);
-                                    SetCone(meshConeTip, p0 - 0.2 * dir, p0 + 0.2 * dir, 1.1 * gasDetectorRadius, 255);
+                                    SetCone(meshCylinder, p0 - dir, p0 + dir, gasDetectorRadius, 3, multiplier);
+                                    SetCone(meshConeTip, p0 - 0.2 * dir, p0 + 0.2 * dir, 1.1 * gasDetectorRadius, 255, multiplier);
 
                                     meshCylinder.setLevelId(level.elementId());
                                     meshConeTip.setLevelId(level.elementId());
@@ -2188,16 +2191,16 @@ namespace Detect3D
                                 using (var meshBeam = OdDgMeshFaceLoops.createObject())
                                 using (var meshCylinderTip2 = OdDgMeshFaceLoops.createObject())
                                 {
-                                    SetCone(meshCylinder1, p0, p0 - dirHalf, gasDetectorRadius, blue);
-                                    SetCone(meshCylinderTip1, p0, p0 + dirHalf, 0.6 * gasDetectorRadius, black);
+                                    SetCone(meshCylinder1, p0, p0 - dirHalf, gasDetectorRadius, blue, multiplier);
+                                    SetCone(meshCylinderTip1, p0, p0 + dirHalf, 0.6 * gasDetectorRadius, black, multiplier);
 
                                     // The beam is a thin cylinder of radius 0.01016 m between the
                                     // two end points. It is always built but only added when
                                     // includeBeam is true.
-                                    SetCone(meshBeam, p0, p1, 0.1 * gasDetectorRadius, red);
+                                    SetCone(meshBeam, p0, p1, 0.1 * gasDetectorRadius, red, multiplier);
 
-                                    SetCone(meshCylinder2, p1, p1 + dirHalf, gasDetectorRadius, blue);
-                                    SetCone(meshCylinderTip2, p1, p1 - dirHalf, 0.6 * gasDetectorRadius, black);
+                                    SetCone(meshCylinder2, p1, p1 + dirHalf, gasDetectorRadius, blue, multiplier);
+                                    SetCone(meshCylinderTip2, p1, p1 - dirHalf, 0.6 * gasDetectorRadius, black, multiplier);
 
                                     meshCylinder1.setLevelId(level.elementId());
                                     meshCylinderTip1.setLevelId(level.elementId());
@@ -2252,8 +2255,8 @@ namespace Detect3D
 
                                     // The first model entity is drawn as the body and the second
                                     // as the tip. Both are expected to be meshes.
-                                    MeshToDGNMesh(d.ModelEntities[0] as devDept.Eyeshot.Entities.Mesh, meshBody, black);
-                                    MeshToDGNMesh(d.ModelEntities[1] as devDept.Eyeshot.Entities.Mesh, meshCylinderTip, green);
+                                    MeshToDGNMesh(d.ModelEntities[0] as devDept.Eyeshot.Entities.Mesh, meshBody, black, multiplier);
+                                    MeshToDGNMesh(d.ModelEntities[1] as devDept.Eyeshot.Entities.Mesh, meshCylinderTip, green, multiplier);
 
                                     meshBody.setLevelId(level.elementId());
                                     meshCylinderTip.setLevelId(level.elementId());
@@ -2297,33 +2300,33 @@ namespace Detect3D
         /// <summary>
         /// Equal radii at both ends make this a cylinder.
         /// </summary>
-        private static void SetCone(OdDgMeshFaceLoops dgnMesh, Point3D p0, Point3D p1, double r0, uint colorIndex)
+        private static void SetCone(OdDgMeshFaceLoops dgnMesh, Point3D p0, Point3D p1, double r0, uint colorIndex, double multiplier)
         {
-            SetCone(dgnMesh, p0, p1, r0, r0, colorIndex);
+            SetCone(dgnMesh, p0, p1, r0, r0, colorIndex, multiplier);
         }
 
         /// <summary>
         /// The cone runs from radius r0 at p0 to radius r1 at p1, with 20 smooth slices around its
-        /// axis.
+        /// axis. The result is scaled by multiplier.
         /// </summary>
-        private static void SetCone(OdDgMeshFaceLoops dgnMesh, Point3D p0, Point3D p1, double r0, double r1, uint colorIndex)
+        private static void SetCone(OdDgMeshFaceLoops dgnMesh, Point3D p0, Point3D p1, double r0, double r1, uint colorIndex, double multiplier)
         {
-            MeshToDGNMesh(devDept.Eyeshot.Entities.Mesh.CreateCone(r0, r1, p0, p1, 20, meshNatureType.Smooth), dgnMesh, colorIndex);
+            MeshToDGNMesh(devDept.Eyeshot.Entities.Mesh.CreateCone(r0, r1, p0, p1, 20, meshNatureType.Smooth), dgnMesh, colorIndex, multiplier);
         }
 
         /// <summary>
         /// Copies an Eyeshot mesh into a DGN face-loop mesh. Point and face counts are declared
         /// before anything is added. colorIndex is an index into the DGN colour table, not an RGB
-        /// value.
+        /// value. Every vertex is scaled by multiplier, as in the DWG conversion.
         /// </summary>
-        private static void MeshToDGNMesh(devDept.Eyeshot.Entities.Mesh m, OdDgMeshFaceLoops dgnMesh, uint colorIndex)
+        private static void MeshToDGNMesh(devDept.Eyeshot.Entities.Mesh m, OdDgMeshFaceLoops dgnMesh, uint colorIndex, double multiplier)
         {
             dgnMesh.setPointsNumber((uint)m.Vertices.Length);
             dgnMesh.setFacesNumber((uint)m.Triangles.Length);
 
             foreach (var v in m.Vertices)
             {
-                using (OdGePoint3d vertex = new OdGePoint3d(v.X, v.Y, v.Z))
+                using (OdGePoint3d vertex = new OdGePoint3d(v.X * multiplier, v.Y * multiplier, v.Z * multiplier))
                 {
                     dgnMesh.addPoint(vertex);
                 }
@@ -2355,8 +2358,7 @@ namespace Detect3D
         }
 
         /// <summary>
-        /// Same cone construction as the DGN overload, but the result is scaled by multiplier and
-        /// coloured by RGB.
+        /// Same cone construction as the DGN overload, but the result is coloured by RGB.
         /// </summary>
         private static void SetCone(OdDbPolyFaceMesh mesh, Point3D p0, Point3D p1, double r0, double r1, System.Drawing.Color color, double multiplier)
         {

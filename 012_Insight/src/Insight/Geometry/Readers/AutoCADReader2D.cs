@@ -237,11 +237,12 @@ namespace Insight.Geometry.Readers
 
         private Entity Convert2DPolyline(OdDbEntity entity)
         {
-            LinearPath nurbsCurve = null;
+            Entity nurbsCurve = null;
 
             using (OdDb2dPolyline poly = entity as OdDb2dPolyline)
             {
                 List<Point3D> lPoints = new List<Point3D>();
+                List<double> bulges = new List<double>();
 
                 OdGePoint3d startpoint = new OdGePoint3d();
 
@@ -256,6 +257,7 @@ namespace Insight.Geometry.Readers
                             {
                                 startpoint = vertx.position();
                                 lPoints.Add(ConvertPoint(startpoint));
+                                bulges.Add(vertx.bulge());
                             }
                         }
                         i++;
@@ -272,10 +274,33 @@ namespace Insight.Geometry.Readers
                         lPoints.Add(new Point3D(lPoints.First().X, lPoints.First().Y, lPoints.First().Z));
                 }
 
-                // If LinearPath rejects the collected points, the polyline is skipped.
+                // A vertex with a nonzero bulge starts an arc to the next vertex, as the arc
+                // segments of a lightweight polyline do, and the polyline then becomes a composite
+                // of lines and arcs. If the curves reject the collected points, the polyline is
+                // skipped.
                 try
                 {
-                    nurbsCurve = new devDept.Eyeshot.Entities.LinearPath(lPoints);
+                    if (bulges.All(b => b == 0))
+                        nurbsCurve = new devDept.Eyeshot.Entities.LinearPath(lPoints);
+                    else
+                    {
+                        List<ICurve> curves = new List<ICurve>();
+                        for (int k = 0; k + 1 < lPoints.Count; k++)
+                        {
+                            double b = bulges[k];
+                            Vector3D chord = Vector3D.Subtract(lPoints[k + 1], lPoints[k]);
+                            if (b == 0 || chord.Length == 0)
+                                curves.Add(new Line(lPoints[k], lPoints[k + 1]));
+                            else
+                            {
+                                // The bulge is the tangent of a quarter of the arc's angle,
+                                // positive counter-clockwise: 1 gives a half circle on the chord.
+                                Point3D center = lPoints[k] + 0.5 * chord + (1 - b * b) / (4 * b) * Vector3D.Cross(Vector3D.AxisZ, chord);
+                                curves.Add(new Arc(new Plane(center, new Vector3D(0, 0, System.Math.Sign(b))), center, chord.Length * (1 + b * b) / (4 * System.Math.Abs(b)), lPoints[k], lPoints[k + 1], false));
+                            }
+                        }
+                        nurbsCurve = new CompositeCurve(curves);
+                    }
                 }
                 catch (Exception)
                 {

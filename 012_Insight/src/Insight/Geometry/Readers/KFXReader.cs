@@ -445,9 +445,9 @@ namespace Insight.Geometry.Readers
         }
 
         /// <summary>
-        /// Header field 1 is the row count and field 2 the points per row. Coordinates are used as
-        /// they stand, with no millimetre scaling. Example: wid 4, len 3 gives 12 vertices and
-        /// 3·2·2 = 12 triangles.
+        /// Header field 1 is the row count and field 2 the points per row. Coordinates are in
+        /// millimetres and divided by 1000, like every other shape. Example: wid 4, len 3 gives 12
+        /// vertices and 3·2·2 = 12 triangles.
         /// </summary>
         private void ProcessSurfaceChunk()
         {
@@ -461,7 +461,7 @@ namespace Insight.Geometry.Readers
             for (int i = 1; i < surfaceData.Count; i++)
             {
                 xy = surfaceData[i].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                surface.Vertices.Add(new Point3DLite(Parse(xy[0]), Parse(xy[1]), Parse(xy[2])));
+                surface.Vertices.Add(new Point3DLite(Parse(xy[0]) * 0.001, Parse(xy[1]) * 0.001, Parse(xy[2]) * 0.001));
             }
             int offset; int tlVertNum;
 
