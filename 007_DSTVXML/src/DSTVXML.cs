@@ -1048,14 +1048,14 @@ namespace DSTVXML
                             // The line after the first line containing "X-ABS" is checked once;
                             // only its X value is recorded, and only when the second field is "s".
                             // v11 splits on spaces and v12 on commas. A line with fewer than two
-                            // fields throws, which makes CreateDSTVXML return false.
+                            // fields records nothing.
                             if (stampSearching == AttributeSearch.True)
                             {
-                                if (mCAMFormat == CAMFormat.CAMv11 && line.Split(new Char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1] == "s")
+                                if (mCAMFormat == CAMFormat.CAMv11 && line.Split(new Char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(1) == "s")
                                 {
                                     modifiable.Add(new StruMISAttribute(StruMISAttribute.AttributeType.ScribeXLocation, fileLineCount, line.Split(new Char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[0].Trim()));
                                 }
-                                else if (mCAMFormat == CAMFormat.CAMv12 && line.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[1] == "s")
+                                else if (mCAMFormat == CAMFormat.CAMv12 && line.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(1) == "s")
                                 {
                                     modifiable.Add(new StruMISAttribute(StruMISAttribute.AttributeType.ScribeXLocation, fileLineCount, line.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0].Trim()));
                                 }

@@ -101,6 +101,18 @@ public class DstvXmlTests
     }
 
     [Fact]
+    public void CamFileWithABlankLineAfterItsTableHeaderConverts()
+    {
+        string path = Path.GetTempFileName();
+        File.WriteAllLines(path, new[] { "Contract : C7 Revision : R2 Mark : M3", "", "", "", "", "", "4", "", "PL10", "", "S275", "X-ABS,Y-ABS", "" });
+
+        Converter c = Convert(path);
+
+        Assert.Equal("C7", One(c, "//workpiece").GetAttribute("order"));
+        Assert.Null(One(c, "//DataLocation[@type='ScribeXLocation']"));
+    }
+
+    [Fact]
     public void FileWithNeitherHeaderIsRefused()
     {
         string path = Path.GetTempFileName();

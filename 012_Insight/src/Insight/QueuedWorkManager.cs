@@ -583,8 +583,8 @@ namespace Insight
             Description = description;
             DoWork += Work_DoWork;
             // Subscribed in the constructor, before the manager's handler, so WorkCompletedAction
-            // runs before the queue advances. It also runs when DoWorkAction threw, since the
-            // completion args are not checked.
+            // runs before the queue advances. It also runs when DoWorkAction threw, after the
+            // error is shown under the work's description.
             RunWorkerCompleted += Work_RunWorkerCompleted;
         }
 
@@ -605,6 +605,9 @@ namespace Insight
 
         private void Work_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // Shown through a delegate, so compiling this handler does not load InsightApp, whose
+            // WPF fields Mono (which runs the queue without WPF) cannot load.
+            if (e.Error != null) new Action(() => InsightApp.IssueError(e.Error, Description))();
             if (WorkCompletedAction != null) WorkCompletedAction(Data);
         }
 
